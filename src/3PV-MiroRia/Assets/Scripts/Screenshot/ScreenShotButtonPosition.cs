@@ -1,0 +1,24 @@
+using TMPro;
+using UnityEngine;
+
+public class ScreenShotButtonPosition : MonoBehaviour
+{
+    [SerializeField] private RectTransform _rectTransformButton;
+
+    private void Start()
+    {
+        SetButtonPosition();
+    }
+
+    public void OnChangeText()
+    {
+        SetButtonPosition();
+    }
+
+    private void SetButtonPosition()
+    {
+        float rightValue = GetComponent<TextMeshProUGUI>().textInfo.characterInfo[0].topRight.x;
+        _rectTransformButton.localPosition = new Vector3(-rightValue + 30, 0);
+
+    }
+}

@@ -1,0 +1,415 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UILightPanel : MonoBehaviour
+{
+	[SerializeField] private Toggle ToggleFixLight;
+	[SerializeField] private Slider IntensitySlider;
+	[SerializeField] private Slider HorAngleSlider;
+	[SerializeField] private Slider VerAngleSlider;
+	[SerializeField] private Slider HueColorSlider;
+	[SerializeField] private Image HueColorSliderHandle;
+	[SerializeField] private Slider SaturationColorSlider;
+	[SerializeField] private Image SaturationColorSliderBackground;
+	[SerializeField] private Slider ValueColorSlider;
+	[SerializeField] private Toggle NoneToggle;
+
+	private bool _lockAssembly;
+	private float _intensity;
+	private float _horizontalOrientation;
+	private float _verticalOrientation;
+	private Color _color;
+
+	private ModelScene3DLight ms3dl;
+
+	public void SetPanel(ModelScene3DLight light)
+	{
+		this.ms3dl = light;
+		SetUIvalue();
+	}
+
+	public void SetUIvalue()
+	{
+		SetAnchorageUIValue();
+		SetIntensityUIValue();
+		SetAngleUIValue();
+		SetColorUIValue();
+		SetShadowUIValue();
+		ApplyLightParameters();
+	}
+
+	private void UpdateLight()
+	{
+		ms3dl.ApplyConfig();
+
+		if (AbstractControler.IsModelViewerMode)
+		{
+			ViewEditor.Instance.SendNotification("INTERNALM3PSYSAZA_NOTIFLight");
+		}
+	}
+
+	public void SetAnchorageUIValue()
+	{
+		ToggleFixLight.Set(My3DplayerManager.Instance.IsFixedLight, false);
+		this._lockAssembly = My3DplayerManager.Instance.IsFixedLight;
+	}
+
+	public void SetIntensityUIValue()
+	{
+		IntensitySlider.value = My3DplayerManager.Instance.LightIntensity;
+		_intensity = My3DplayerManager.Instance.LightIntensity;
+	}
+
+	public void SetAngleUIValue()
+	{
+		HorAngleSlider.value = My3DplayerManager.Instance.LightHorizontalOrientation;
+		VerAngleSlider.value = My3DplayerManager.Instance.LightVerticalOrientation;
+
+		_horizontalOrientation = My3DplayerManager.Instance.LightHorizontalOrientation;
+		_verticalOrientation = My3DplayerManager.Instance.LightVerticalOrientation;
+	}
+
+	public void SetColorUIValue()
+	{
+		Color color;
+		ColorUtility.TryParseHtmlString("#" + My3DplayerManager.Instance.LightColor, out color);
+
+		RGBToHSV(color, out var h, out var s, out var v);
+
+		if (h == 0)
+		{
+			h = HueColorSlider.value;
+		}
+
+		HueColorSlider.value = h;
+
+		HueColorSliderHandle.color = HSVToRGB(h, 1f, 1f);
+
+		SaturationColorSliderBackground.color = HueColorSliderHandle.color;
+
+		SaturationColorSlider.value = s;
+
+		ValueColorSlider.value = v;
+
+		_color = color;
+	}
+
+	public void SetShadowUIValue()
+	{
+		if (ms3dl.m_shadowType == LightShadows.Soft)
+		{
+			NoneToggle.Set(true, false);
+		}
+		else
+		{
+			NoneToggle.Set(false, false);
+		}
+	}
+
+	private void ResetLightParametersAsDefault()
+	{
+		ResetAnchorageUIValue();
+		ResetAngleUIValue();
+		ResetColorUIValue();
+		ResetIntensityUIValue();
+	}
+
+	public void ResetAnchorageUIValue()
+	{
+		ToggleFixLight.Set(false, false);
+		this._lockAssembly = false;
+	}
+
+	public void ResetIntensityUIValue()
+	{
+		IntensitySlider.value = 1.2f;
+		_intensity = 1.2f;
+	}
+
+	public void ResetAngleUIValue()
+	{
+		HorAngleSlider.value = 0f;
+		VerAngleSlider.value = 16.61912f;
+
+		_horizontalOrientation = 0f;
+		_verticalOrientation = 16.61912f;
+	}
+
+	public void ResetColorUIValue()
+	{
+		Color color;
+		ColorUtility.TryParseHtmlString("#E5D0D0FF", out color);
+
+		RGBToHSV(color, out var h, out var s, out var v);
+
+		if (h == 0)
+		{
+			h = HueColorSlider.value;
+		}
+
+		HueColorSlider.value = h;
+
+		HueColorSliderHandle.color = HSVToRGB(h, 1f, 1f);
+
+		SaturationColorSliderBackground.color = HueColorSliderHandle.color;
+
+		SaturationColorSlider.value = s;
+
+		ValueColorSlider.value = v;
+
+		_color = color;
+	}
+
+	public void OnClickReinitializeLight()
+	{
+		ResetLightParametersAsDefault();
+	}
+
+	public void OnValueChangedIntensityLightValue(float f)
+	{
+		_intensity = f;
+		My3DplayerManager.Instance.LightIntensity = _intensity;
+	}
+
+	public void OnValueChangedHorAngleLightValue(float f)
+	{
+		_horizontalOrientation = f;
+		My3DplayerManager.Instance.LightHorizontalOrientation = _horizontalOrientation;
+	}
+
+	public void OnValueChangedVerAngleLightValue(float f)
+	{
+		_verticalOrientation = f;
+		My3DplayerManager.Instance.LightVerticalOrientation = _verticalOrientation;
+	}
+
+	public void OnValueChangedHueColorLightValue(float f)
+	{
+		float h;
+		float s;
+		float v;
+
+		RGBToHSV(_color, out h, out s, out v);
+		h = f;
+
+		_color = HSVToRGB(h, s, v);
+
+		My3DplayerManager.Instance.LightColor =
+			ColorUtility.ToHtmlStringRGBA(_color);
+
+		SetColorUIValue();
+	}
+
+	public void OnValueChangedSaturationColorLightValue(float f)
+	{
+		var h = HueColorSlider.value;
+		var s = f;
+		var v = ValueColorSlider.value;
+
+		_color = HSVToRGB(h, s, v);
+	}
+
+	public void OnValueChangedValueColorLightValue(float f)
+	{
+		float h;
+		float s;
+		float v;
+
+		RGBToHSV(_color, out h, out s, out v);
+		v = f;
+
+		_color = HSVToRGB(h, s, v);
+	}
+
+	public void OnValueChangedValueFixedValue(bool b)
+	{
+		this._lockAssembly = b;
+	}
+
+	public void OnValueChangedValueShadowValue(bool b)
+	{
+		if (b == false)
+		{
+			ms3dl.m_shadowType = LightShadows.None;
+		}
+		else
+		{
+			ms3dl.m_shadowType = LightShadows.Soft;
+		}
+
+		UpdateLight();
+	}
+
+	public void OnValueChangedValueNoShadowValue()
+	{
+		ms3dl.m_shadowType = LightShadows.None;
+		UpdateLight();
+	}
+
+	public void OnValueChangedValueSoftShadowValue()
+	{
+		ms3dl.m_shadowType = LightShadows.Soft;
+		UpdateLight();
+	}
+
+	public void OnValueChangedValueHardShadowValue()
+	{
+		ms3dl.m_shadowType = LightShadows.Hard;
+		UpdateLight();
+	}
+
+	private static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
+	{
+		if (rgbColor.b > rgbColor.g && rgbColor.b > rgbColor.r)
+		{
+			RGBToHSVHelper(4f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
+		}
+		else if (rgbColor.g > rgbColor.r)
+		{
+			RGBToHSVHelper(2f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
+		}
+		else
+		{
+			RGBToHSVHelper(0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
+		}
+	}
+
+	private static void RGBToHSVHelper(float offset, float dominantcolor, float colorone, float colortwo, out float H,
+		out float S, out float V)
+	{
+		V = dominantcolor;
+		if (V != 0f)
+		{
+			float num;
+			if (colorone > colortwo)
+			{
+				num = colortwo;
+			}
+			else
+			{
+				num = colorone;
+			}
+
+			var num2 = V - num;
+			if (num2 != 0f)
+			{
+				S = num2 / V;
+				H = offset + (colorone - colortwo) / num2;
+			}
+			else
+			{
+				S = 0f;
+				H = offset + (colorone - colortwo);
+			}
+
+			H = H / 6f;
+
+			if (H < 0f)
+			{
+				H = H + 1f;
+				return;
+			}
+		}
+		else
+		{
+			S = 0f;
+			H = 0f;
+		}
+	}
+
+	private static Color HSVToRGB(float H, float S, float V)
+	{
+		var white = Color.white;
+		if (S == 0f)
+		{
+			white.r = V;
+			white.g = V;
+			white.b = V;
+		}
+		else if (V == 0f)
+		{
+			white.r = 0f;
+			white.g = 0f;
+			white.b = 0f;
+		}
+		else
+		{
+			white.r = 0f;
+			white.g = 0f;
+			white.b = 0f;
+			var num = H * 6f;
+			var num2 = (int) Mathf.Floor(num);
+			var num3 = num - num2;
+			var num4 = V * (1f - S);
+			var num5 = V * (1f - S * num3);
+			var num6 = V * (1f - S * (1f - num3));
+			switch (num2 + 1)
+			{
+				case 0:
+					white.r = V;
+					white.g = num4;
+					white.b = num5;
+					break;
+				case 1:
+					white.r = V;
+					white.g = num6;
+					white.b = num4;
+					break;
+				case 2:
+					white.r = num5;
+					white.g = V;
+					white.b = num4;
+					break;
+				case 3:
+					white.r = num4;
+					white.g = V;
+					white.b = num6;
+					break;
+				case 4:
+					white.r = num4;
+					white.g = num5;
+					white.b = V;
+					break;
+				case 5:
+					white.r = num6;
+					white.g = num4;
+					white.b = V;
+					break;
+				case 6:
+					white.r = V;
+					white.g = num4;
+					white.b = num5;
+					break;
+				case 7:
+					white.r = V;
+					white.g = num6;
+					white.b = num4;
+					break;
+			}
+
+			white.r = Mathf.Clamp(white.r, 0f, 1f);
+			white.g = Mathf.Clamp(white.g, 0f, 1f);
+			white.b = Mathf.Clamp(white.b, 0f, 1f);
+		}
+
+		return white;
+	}
+
+	public void ApplyLightParameters()
+	{
+		ms3dl.m_fixed = _lockAssembly;
+		ms3dl.m_intensity = _intensity;
+		ms3dl.m_rotation.y = _horizontalOrientation;
+		ms3dl.m_rotation.x = _verticalOrientation;
+		ms3dl.m_color = _color;
+
+		My3DplayerManager.Instance.IsFixedLight = _lockAssembly;
+		My3DplayerManager.Instance.LightIntensity = _intensity;
+		My3DplayerManager.Instance.LightHorizontalOrientation = _horizontalOrientation;
+		My3DplayerManager.Instance.LightVerticalOrientation = _verticalOrientation;
+		My3DplayerManager.Instance.LightColor = ColorUtility.ToHtmlStringRGBA(_color);
+
+		UpdateLight();
+	}
+}

@@ -1,0 +1,47 @@
+using System;
+using TMPro;
+using UnityEngine;
+using Object = System.Object;
+
+public class UISelectionPanel : MonoBehaviour
+{
+	[SerializeField] private TextMeshProUGUI ObjectName;
+	[SerializeField] private GameObject _deleteButton;
+	[SerializeField] private GameObject _restoreButton;
+
+	public void UpdateDeleteButton()
+	{
+		if (AbstractControler.IsExternalViewerMode)
+		{
+			_deleteButton.SetActive(false);
+			_restoreButton.SetActive(false);
+		}
+		else
+		{
+			var isSet = AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete();
+
+			_deleteButton.SetActive(isSet);
+			_restoreButton.SetActive(!isSet);
+		}
+	}
+
+	public void SetTitleSelection(string nameSelection)
+	{
+		ObjectName.text = nameSelection;
+	}
+
+	public void OnClickObjectDelete()
+	{
+		AbstractControler.AbstractInstance.SelectedObjects.SetDelete(!AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete(), false);
+		ControlerEditor.Instance.ChangeSelection(Object3DElement.ObjectParam.delete);
+
+		if (!AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete())
+		{
+			ControlerEditor.Instance.DeselectAllSelectedObjects(true);
+		}
+
+		AbstractView.AbstractInstance.SetTreeViewNodeState();
+
+		UpdateDeleteButton();
+	}
+}

@@ -1,0 +1,34 @@
+public class UtilsVariables
+{
+
+    public static bool DisplayReturnButtonInPreviewWebGl; // display return button in case of webgl
+
+    public static bool DisplayReturnButtonInExternalViewerWebGl; // display return button in case of webgl
+
+    public enum Plans
+    {
+        PlanXY,
+        PlanXZ,
+        PlanYZ,
+        Custom,
+        None
+    }
+
+    public enum DownloadVersion
+    {
+        PCInstaller,
+        VRInstaller,
+        PCPortable,
+        VRPortable,
+        Android,
+        IOS,
+        PCEditorInstaller,
+        PCEditorPortable,
+        PCExternalViewInstaller,
+        PCExternalViewerPortable
+    }
+
+    public static bool IsCamFirstAnimInitDone;
+
+    public static BreakPoint breakPoint;
+}

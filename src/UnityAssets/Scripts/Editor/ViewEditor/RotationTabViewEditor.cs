@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class RotationTabViewEditor : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
