@@ -716,7 +716,7 @@ public class ResourcesManager : MonoBehaviour
     try
     {
       using var client = new WebClient();
-      using (client.OpenRead("http://www.google.com"))
+      using (client.OpenRead(EditorConfigConst.M3PURLDL + "ServiceStatus/ServiceStatus.json"))
       {
         return true;
       }

@@ -52,7 +52,7 @@ public class ControlerEditor : AbstractControler {
 #region Load Modes
 
     private void StartEditorMode() {
-        if(My3DplayerManager.Instance.IsGlobalVersion || (My3DplayerManager.Instance.IsPreviewVersion && My3DplayerManager.Instance.FirstModeLaunch == My3DplayerManager.My3DPlayerVersion.ModelViewer)) {
+        if(My3DplayerManager.Instance.IsGlobalVersion || (My3DplayerManager.Instance.IsPreviewVersion && My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.ModelViewer)) {
             if(IsModelViewerMode) {
                 if (My3DplayerManager.Instance.IsNewPlayer) {
                     Debug.Log("Start ModelViewer in New Player Mode with id " + My3DplayerManager.Instance.GetNewPlayerModelId());

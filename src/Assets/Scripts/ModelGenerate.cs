@@ -1,4 +1,3 @@
-using BackEndCommunication;
 using UnityEngine;
 
 

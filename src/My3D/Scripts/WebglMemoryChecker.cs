@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using DataModel;
 
 public class WebglMemoryChecker : MonoBehaviour
 {

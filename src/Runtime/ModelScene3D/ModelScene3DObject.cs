@@ -11,33 +11,33 @@ using UnityEngine.Events;
 [Serializable]
 public class ModelScene3DObject
 {
-    [@XmlElement("Id")]
+    [XmlElement("Id")]
     public string m_id = "";
 
     /// <summary>
     /// Object name with full path concatenated with a slash
     /// </summary>
-    [@XmlElement("Name")]
+    [XmlElement("Name")]
     public string m_objectName = "";
 
     /// <summary>
     /// Obtained from m_objectName.
     /// </summary>
-    [@XmlElement("HashName")]
+    [XmlElement("HashName")]
     public int m_hashName = -1;
 
     [Obsolete("Old animation system, do not use")]
-    [@XmlElement("Visible", IsNullable = true)]
+    [XmlElement("Visible", IsNullable = true)]
     public bool? m_isVisible;
 
-    [@XmlElement("Delete", IsNullable = true)]
+    [XmlElement("Delete", IsNullable = true)]
     public bool? m_isNotDelete;
-    [@XmlElement("Masked", IsNullable = true)]
+    [XmlElement("Masked", IsNullable = true)]
     public bool? m_isMasked;
 
     [Obsolete("Old animation system, do not use")]
-    [@XmlArray("Animations"), @XmlArrayItem("MaterialAnimation", typeof(ModelScene3DMaterialAnimation)), @XmlArrayItem("BasicAnimation", typeof(ModelScene3DBasicAnimation)),
-        @XmlArrayItem("RotateAnimation", typeof(ModelScene3DRotateAnimation)), @XmlArrayItem("TranslateAnimation", typeof(ModelScene3DTranslateAnimation))]
+    [XmlArray("Animations"), XmlArrayItem("MaterialAnimation", typeof(ModelScene3DMaterialAnimation)), XmlArrayItem("BasicAnimation", typeof(ModelScene3DBasicAnimation)),
+        XmlArrayItem("RotateAnimation", typeof(ModelScene3DRotateAnimation)), XmlArrayItem("TranslateAnimation", typeof(ModelScene3DTranslateAnimation))]
     public List<ModelScene3DAnimation> m_animations;
 
     public bool ShouldSerializem_isVisible()

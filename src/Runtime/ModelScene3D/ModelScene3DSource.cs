@@ -7,28 +7,28 @@ using Newtonsoft.Json;
 [Serializable]
 public class ModelScene3DSource
 {
-    [@XmlElement("FileName")]
+    [XmlElement("FileName")]
     public string m_fileName = "filename";
 
-    [@XmlElement("Id")]
+    [XmlElement("Id")]
     public string m_id = "ID";
 
-    [@XmlElement("DefaultVisibility")]
+    [XmlElement("DefaultVisibility")]
     public bool m_defaultVisibility = true;
 
-    [@XmlElement("IsInBoundingBox")]
+    [XmlElement("IsInBoundingBox")]
     public bool m_isInBoundingBox = true;
 
-    [@XmlElement("Parent")]
+    [XmlElement("Parent")]
     public string m_parentObj = "";
 
-    [@XmlElement("Position")]
+    [XmlElement("Position")]
     public Vector3 m_position = Vector3.zero;
 
-    [@XmlElement("Rotation")]
+    [XmlElement("Rotation")]
     public Vector3 m_rotation = Vector3.zero;
 
-    [@XmlElement("Scale")]
+    [XmlElement("Scale")]
     public Vector3 m_scale = Vector3.one;
 
     protected GameObject m_sourceObject;

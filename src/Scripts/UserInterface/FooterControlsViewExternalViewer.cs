@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
-using SYSAZA;
 
 public class FooterControlsViewExternalViewer : AbstractWindowView
 {
@@ -445,7 +444,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void OnClickMeasureButton(bool value)
 	{
-		ControlerExternalViewer.Instance.DeselectAllSelectedObjects(myThirdParty: true);
+		ControlerExternalViewer.Instance.DeselectAllSelectedObjects(true);
 		if (!AbstractControler.AbstractInstance.HasModelEdges)
 		{
 			_rulerNoEdgesModelWarningText.text = Utils.ReplaceLinkWithUrl(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_NoEdgesModelSandboxRulerMessage"), InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_DocumentationLink"), "", "#0645AD");
@@ -572,7 +571,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void StopRulerMode()
 	{
-		_rulerCustomToggle.ForceChangeToggle(value: false);
+		_rulerCustomToggle.ForceChangeToggle(false);
 	}
 
 	public void ResetRuler()
@@ -693,7 +692,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void StopExplodedMode()
 	{
-		_explodedViewCustomToggle.ForceChangeToggle(value: false);
+		_explodedViewCustomToggle.ForceChangeToggle(false);
 	}
 
 	private void ComputeLevelMaxForGameObject(GameObject gameobject)
@@ -1108,7 +1107,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
     public void StopCrossSectionMode()
 	{
-		_crossSectionCustomToggle.ForceChangeToggle(value: false);
+		_crossSectionCustomToggle.ForceChangeToggle(false);
 	}
 
 	public void OnClickOnResetCrossSection()

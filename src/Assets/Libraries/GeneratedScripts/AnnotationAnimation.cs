@@ -105,7 +105,7 @@ public class AnnotationAnimation : CustomAbstractAnimation
         }
         else if (AbstractControler.IsExternalViewerMode)
         {
-            messageId = "<size=60%>" + _annotation.m_lastUpdateName + " " + System.DateTime.FromFileTime(_annotation.m_lastUpdateDate).ToString("dd/MM/yy HH:mm") + "</size>\n" + _annotation.m_message;
+            messageId = "<size=60%>" + _annotation.m_lastUpdateName + " " + System.DateTime.FromFileTime((long)_annotation.m_lastUpdateDate).ToString("dd/MM/yy HH:mm") + "</size>\n" + _annotation.m_message;
         }
 
         return false;

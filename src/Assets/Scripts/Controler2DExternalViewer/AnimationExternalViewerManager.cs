@@ -1,9 +1,7 @@
 using DG.Tweening;
-using GPUInstancer.CrowAnimations;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityModelInfo;
 
 public class AnimationExternalViewerManager
 {

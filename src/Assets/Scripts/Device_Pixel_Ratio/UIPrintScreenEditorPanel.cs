@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI.Extensions.FileBrowser;
 
 public class UIPrintScreenEditorPanel : UIPrintScreenPanel
 {

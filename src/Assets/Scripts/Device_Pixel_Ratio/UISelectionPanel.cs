@@ -18,7 +18,7 @@ public class UISelectionPanel : MonoBehaviour
 		}
 		else
 		{
-			var isSet = AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete();
+			var isSet = ((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).IsNotDelete();
 
 			_deleteButton.SetActive(isSet);
 			_restoreButton.SetActive(!isSet);
@@ -32,10 +32,10 @@ public class UISelectionPanel : MonoBehaviour
 
 	public void OnClickObjectDelete()
 	{
-		AbstractControler.AbstractInstance.SelectedObjects.SetDelete(!AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete(), false);
+		((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).SetDelete(!((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).IsNotDelete(), false);
 		ControlerEditor.Instance.ChangeSelection(Object3DElement.ObjectParam.delete);
 
-		if (!AbstractControler.AbstractInstance.SelectedObjects.IsNotDelete())
+		if (!((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).IsNotDelete())
 		{
 			ControlerEditor.Instance.DeselectAllSelectedObjects(true);
 		}

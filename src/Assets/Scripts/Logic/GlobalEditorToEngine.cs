@@ -61,7 +61,7 @@ public class LoadedCallback
     #endregion
 }
  
-public class GlobalEditorToEngine_Ctrl : AbstractControler
+public class GlobalEditorToEngine_Ctrl : MonoBehaviour
 {
  
     #region init private fields
@@ -71,18 +71,15 @@ public class GlobalEditorToEngine_Ctrl : AbstractControler
     private bool _projecting = false;
  
     /// Redefine the update function to process intention in a given order
-    protected override void UpdateBehaviours()
+    protected void UpdateBehaviours()
     {
  
         if (_projecting)
         {
             // Check for a hit on the surface in order to display the point.
-            this.currentRaycastHit = this.Autofocus();
  
         }
  
-        AbstractControler.currentHasDragged = AbstractControler.hasDragged;
-        AbstractControler.hasDragged = false;
  
     }
 

@@ -10,6 +10,7 @@ public class ModelBackEndAttachments : ModelBackEndGeneric<ModelBackEndAttachmen
     public string contentType;
 
     public string storageId;
+    public string typeMedia;
 
     [NonSerialized]
     [JsonIgnore]

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using vzw.unity.Serialization;
 
 public class RulerPreview : MonoBehaviour
 {
@@ -710,7 +709,7 @@ public class RulerPreview : MonoBehaviour
             case RulerType.CircleDiameterEdge:
                 return ComputeDistanceWithUnitMeasureAndDecimalNumberExternalViewer(_distance) + My3DplayerManager.Instance.GetMeasureUnitEquivalent();
             case RulerType.AngleEdge:
-                if (My3DplayerManager.Instance.AngleUnit != AngleUnit.Degrees)
+                if (My3DplayerManager.Instance.AngleUnit != AngleUnit.degrees)
                 {
                     return System.Math.Round(_distance * Mathf.Deg2Rad, My3DplayerManager.Instance.RulerDecimalNumber) + "rad";
                 }

@@ -513,7 +513,7 @@ public class ModelEditorMaterial
         if (File.Exists(Utils.GetStreamingAssetPathForCurrentPlatform() + "/Textures/MaterialTextures/" + textureName))
             SetMaterial(mat, textureType, ResourcesManager.Instance.LoadTexture(textureName));
         else
-            ResourcesManager.Instance.LoadTextureFromALVILIXServer(mat, textureType, textureName, SetMaterial);
+            ResourcesManager.Instance.LoadTextureFromM3PServer(mat, textureType, textureName, SetMaterial);
     }
 
     public static void SetMaterial(Material mat, string textureType, Texture tex)

@@ -417,7 +417,7 @@ public class AnimationEditorManager<T> where T : ModelScene3DEditorStepInfo
                         rot.m_pivotVectorLocal = group.m_editorsAxe.m_distancePivotLocal;
                         rot.m_multiLocalPivot = group.m_editorsAxe.m_multiLocalPivot;
                         rot.m_Orientation = group.m_editorsAxe.m_Axis;
-                        rot.m_orientationAxisRef = group.m_editorsAxe.m_gameObjectLinked == "{ROOT_OBJECT}" ? ModelScene3DRotateAnimation.OrientationAxisReference.HOME : ModelScene3DRotateAnimation.OrientationAxisReference.LOCAL;
+                        rot.m_orientationAxisRef = group.m_editorsAxe.m_gameObjectLinked == "{ROOT_OBJECT}" ? ModelScene3DRotateAnimation.OrientationAxisReference.GlobalRef : ModelScene3DRotateAnimation.OrientationAxisReference.LocalRef;
                         animation.Add(rot);
                         break;
                     case AnimationType.Alpha:

@@ -24,8 +24,8 @@ public class RecorderUserViewPreview : MonoBehaviour
     public void SetSizeRectTransform()
     {
         float scale;
-        var WidthResult = My3DplayerManager.Instance.ResolutionChooseWidth;
-        var heightResult = My3DplayerManager.Instance.ResolutionChooseHeight;
+        float WidthResult = My3DplayerManager.Instance.ResolutionChooseWidth;
+        float heightResult = My3DplayerManager.Instance.ResolutionChooseHeight;
 
         var ecartWidth = Screen.width - My3DplayerManager.Instance.ResolutionChooseWidth;
         var ecartHeight = Screen.height - My3DplayerManager.Instance.ResolutionChooseHeight;

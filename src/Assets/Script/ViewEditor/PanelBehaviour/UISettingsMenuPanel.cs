@@ -1,5 +1,4 @@
 using System.Linq;
-using M3P;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -123,13 +122,13 @@ public class SettingsMenuViewEditor : AbstractWindowView
                 CameraManager.Instance.SideView("modelViewerView"); 
                 if (AbstractControler.AbstractInstance.SelectedObjects == null)
                     AbstractControler.AbstractInstance.CreateVirtualSelectedObject();
-                LightPanel.SetPanel(AbstractControler.AbstractInstance.SelectedObjects.GetLightedLight());
+                LightPanel.SetPanel(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).GetLightedLight());
                 break;
             case GlobalSettingsPanel.Environment:
                 CameraManager.Instance.SideView("modelViewerView");
                 if (AbstractControler.AbstractInstance.SelectedObjects == null)
                     AbstractControler.AbstractInstance.CreateVirtualSelectedObject();
-                EnvironmentPanel.SetPanel(AbstractControler.AbstractInstance.SelectedObjects.GetCameredCamera());
+                EnvironmentPanel.SetPanel(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).GetCameredCamera());
                 break;
             case GlobalSettingsPanel.Transform:
                 CameraManager.Instance.SideView("modelViewerView");
@@ -178,8 +177,8 @@ public class SettingsMenuViewEditor : AbstractWindowView
                         ColorPanel.gameObject.SetActive(_currentSelectionSettingsPanel == SelectionSettingsPanel.Appearance);
                         if (_currentSelectionSettingsPanel == SelectionSettingsPanel.Appearance)
                         {
-                            ColorPanel.SetPanel(AbstractControler.AbstractInstance.SelectedObjects);
-                            ColorPanel.ShowHideRenitializeButton(AbstractControler.AbstractInstance.SelectedObjects.IsMaterialed());
+                            ColorPanel.SetPanel(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects));
+                            ColorPanel.ShowHideRenitializeButton(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).IsMaterialed());
                         }
                     }
                 }
@@ -196,8 +195,8 @@ public class SettingsMenuViewEditor : AbstractWindowView
     public void ChangeMaterialObjectSelection(ModelEditorMaterial mem)
     {
         var material = mem;
-        AbstractControler.AbstractInstance.SelectedObjects.SetIsMaterialed(true);
-        AbstractControler.AbstractInstance.SelectedObjects.SetMaterialedMaterial(material, false);
+        ((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).SetIsMaterialed(true);
+        ((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).SetMaterialedMaterial(material, false);
         ControlerEditor.Instance.ChangeSelection(Object3DElement.ObjectParam.material);
     }
     public void UpdateScreenShotWithScreenSize()

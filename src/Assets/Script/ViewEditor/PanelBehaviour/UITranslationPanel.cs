@@ -1,4 +1,3 @@
-using M3P;
 using System;
 using TMPro;
 using UnityEngine;

@@ -74,7 +74,7 @@ public class ModelScene3D
 		Wait,
 		Play,
 		Pause,
-		Done
+		Done, Stop
 	}
 
     ////
@@ -334,7 +334,7 @@ public class ModelScene3D
         }
         else
         {
-            ModelScene3DAnimation.AnimationModeToPlay animModetoPlay = goToMode ? ModelScene3DAnimation.AnimationModeToPlay.GoTo : ModelScene3DAnimation.AnimationModeToPlay.BackAndFor;
+            ModelScene3DAnimation.AnimationModeToPlay animModetoPlay = goToMode ? ModelScene3DAnimation.AnimationModeToPlay.GoTo : ModelScene3DAnimation.AnimationModeToPlay.normal;
 
             foreach (ModelScene3DAnimation sceneAnim in m_animations)
             {
@@ -633,7 +633,7 @@ public class ModelScene3D
         else
         {
             m_transformSetters.Add(new TransformSetter(gameobjectToAdd));
-            CheckModelScene3DObjectOrCreateIt(gameobjectToAdd).SetSolidworksMatTemporaryObject(temporaryObject: false);
+            CheckModelScene3DObjectOrCreateIt(gameobjectToAdd).SetSolidworksMatTemporaryObject(false);
         }
     }
 

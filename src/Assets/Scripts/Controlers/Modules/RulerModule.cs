@@ -1,4 +1,3 @@
-using DUCK;
 using System;
 using System.Collections.Generic;
 using System.Linq;

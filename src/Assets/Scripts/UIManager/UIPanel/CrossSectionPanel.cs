@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 
 public class CrossSectionPanel : MonoBehaviour
 {
@@ -285,7 +283,7 @@ public class CrossSectionPanel : MonoBehaviour
                 break;
         }
 
-        List<Vector3> extremesPointsFromAxis = Utils.Utils.GetExtremePointsLimitFromAxis(direction);
+        List<Vector3> extremesPointsFromAxis = Utils.GetExtremePointsLimitFromAxis(direction);
         _currentPositionSection1 = Vector3.Lerp(extremesPointsFromAxis[0], extremesPointsFromAxis[1], 0.5f);
         _inputFieldOrientationX.SetTextWithoutNotify("0");
         _inputFieldOrientationY.SetTextWithoutNotify("0");
@@ -353,7 +351,7 @@ public class CrossSectionPanel : MonoBehaviour
                 direction = new Vector3(1f, 0f, 0f);
                 break;
         }
-        List<Vector3> extremesPointsFromAxis = Utils.Utils.GetExtremePointsLimitFromAxis(direction);
+        List<Vector3> extremesPointsFromAxis = Utils.GetExtremePointsLimitFromAxis(direction);
         _currentPositionSection2 = Vector3.Lerp(extremesPointsFromAxis[0], extremesPointsFromAxis[1], 0.5f);
         _inputFieldOrientation2X.SetTextWithoutNotify("0");
         _inputFieldOrientation2Y.SetTextWithoutNotify("0");
@@ -494,7 +492,7 @@ public class CrossSectionPanel : MonoBehaviour
         float orientationX = isFirstPlanChanging ? _orientationX2 : _orientationX;
         float orientationY = isFirstPlanChanging ? _orientationY2 : _orientationY;
 
-        Vector3 currentSectionPosition = _currentSelectedPlan == UtilsVariables.Plans.Custom ? (isFirstPlanChanging ? _currentPositionSection2 : _currentPositionSection1) : Vector3.Lerp(Utils.Utils.GetExtremePointsLimitFromAxis(normalNormalized)[0], Utils.Utils.GetExtremePointsLimitFromAxis(normalNormalized)[1], 0.5f);
+        Vector3 currentSectionPosition = _currentSelectedPlan == UtilsVariables.Plans.Custom ? (isFirstPlanChanging ? _currentPositionSection2 : _currentPositionSection1) : Vector3.Lerp(Utils.GetExtremePointsLimitFromAxis(normalNormalized)[0], Utils.GetExtremePointsLimitFromAxis(normalNormalized)[1], 0.5f);
         Vector3 newSectionPosition = currentSectionPosition + normalNormalized * _moveSection;
 
         ControlerExternalViewer.Instance.AnimationManager.GenerateAndPlayCrossSectionAnimation(false,
@@ -1006,7 +1004,7 @@ public class CrossSectionPanel : MonoBehaviour
                         ResetParameters();
                         ModelLimits.RecalculateLimits();
 
-                        List<Vector3> extremesPointsFromAxis = Utils.Utils.GetExtremePointsLimitFromAxis(hit.normal);
+                        List<Vector3> extremesPointsFromAxis = Utils.GetExtremePointsLimitFromAxis(hit.normal);
                         Vector3 projectedIntersection = Vector3.Project(hit.point - extremesPointsFromAxis[1], extremesPointsFromAxis[0] - extremesPointsFromAxis[1]) + extremesPointsFromAxis[1];
                         float distance = 0;
                         for (int i = 0; i < extremesPointsFromAxis.Count; i++)

@@ -1,4 +1,3 @@
-using DTT.Utils.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

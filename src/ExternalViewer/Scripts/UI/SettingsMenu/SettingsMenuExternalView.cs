@@ -456,8 +456,8 @@ public class SettingsMenuExternalView : AbstractWindowView
 
             if (_externalSelectionChangePanel == ExternalSelectionChangePanel.Appearance)
             {
-                _colorPanel.SetPanel(AbstractControler.AbstractInstance.SelectedObjects);
-                _colorPanel.ShowHideRenitializeButton(AbstractControler.AbstractInstance.SelectedObjects.IsMaterialed());
+                _colorPanel.SetPanel(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects));
+                _colorPanel.ShowHideRenitializeButton(((Object3DElementEditor)AbstractControler.AbstractInstance.SelectedObjects).IsMaterialed());
             }
 
         }

@@ -25,7 +25,7 @@ public class UtilsVariables
         PCEditorInstaller,
         PCEditorPortable,
         PCExternalViewInstaller,
-        PCExternalViewerPortable
+        PCExternalViewerPortable, VRViewer, M3PViewer
     }
 
     public static bool IsCamFirstAnimInitDone;

@@ -201,7 +201,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 					path = GetGlbPath(ResourcesManager.locationType.persistentDataPath, "", m_id, "_sd");
 				}
 
-				if (My3DplayerManager.Instance.ModelDefinitionSettings != My3DplayerManager.Definition.LowSize)
+				if (My3DplayerManager.Instance.ModelDefinitionSettings != My3DplayerManager.Definition.Low)
 				{
 					if (!File.Exists(path))
 					{

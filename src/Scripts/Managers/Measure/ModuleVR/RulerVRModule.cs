@@ -1,5 +1,4 @@
 using UnityEngine;
-using Unity3dPlayer;
 
 public class RulerVRModule : RulerModule
 {

@@ -1,4 +1,3 @@
-using PG.ControllersEditor;
 using UnityEngine;
 using UnityEngine.UI;
 

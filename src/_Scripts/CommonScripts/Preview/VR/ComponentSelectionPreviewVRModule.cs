@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DTT.Utils.Extensions;
 using System.Xml.Serialization;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using IndusGames;
 using System;
 using System.Collections.Generic;
 

@@ -104,7 +104,7 @@ public class PlayersSelectionViewPreview : MonoBehaviour
     private void InstantiatePlayer(ProjectModel playerModel)
     {
         PlayerViewPreview playerInstance = Instantiate(_playerPrefab, _playersContainer.transform).GetComponent<PlayerViewPreview>();
-        playerInstance.SetPlayer(playerModel, hideButtons:false);
+        playerInstance.SetPlayer(playerModel, false);
         _players.Add(playerInstance);
     }
 

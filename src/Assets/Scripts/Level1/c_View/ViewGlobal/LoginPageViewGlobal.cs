@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Level2;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using Utils;
 
 public class OldAnimationSystemConverter
 {
@@ -130,7 +129,7 @@ public class OldAnimationSystemConverter
                         }
                         else
                         {
-                            AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_NoInternetTitle", "INTERNALM3PSYSAZA_NoInternetMaterialUpdatedMessage", closeButtonTextKey : "INTERNALM3PSYSAZA_Close");
+                            AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_NoInternetTitle", "INTERNALM3PSYSAZA_NoInternetMaterialUpdatedMessage", closeId : "INTERNALM3PSYSAZA_Close");
                         }
                     }
                     UpDateOldMaterialAnimation(modelScene, true);
@@ -300,7 +299,7 @@ public class OldAnimationSystemConverter
     private void UpdatePositionAnim(ModelScene3DBasicAnimation anim)
     {
         //One single split of position in the front end
-        Vector3 position = Utils.Utils.RoundVector3(anim.ParseVector3(anim.m_value), 0.00001);
+        Vector3 position = Utils.RoundVector3(anim.ParseVector3(anim.m_value), 0.00001);
         if ((position.x == 0 && position.y == 0) || (position.y == 0 && position.z == 0) || (position.x == 0 && position.z == 0))
         {
             if (position.x != 0)
@@ -483,7 +482,7 @@ public class OldAnimationSystemConverter
 
     private void ConvertBlinkAnimToNewAnimGroup(ModelScene3DBasicAnimation blinkAnimation, ModelScene3DEditorStepInfo stepInfo, string gameObjectRecursiveName)
     {
-        Color blinkColor = Utils.Utils.ParseColor(blinkAnimation.m_value);
+        Color blinkColor = Utils.ParseColor(blinkAnimation.m_value);
         ModelScene3DEditorAnimGroup animGroup = stepInfo.m_editorAnimGroup.Find(g => g.GetAnimationType() == AnimationType.BlinkColor 
             && g.m_delay == blinkAnimation.m_delay && g.m_color == blinkColor);
 
@@ -590,7 +589,7 @@ public class OldAnimationSystemConverter
 
         foreach (ModelScene3DObject scene3DObject in poi.m_scene3DModel.m_objects)
         {
-            scene3DObject.m_objectName = Utils.Utils.ReplaceBeforeFirstOccurence(scene3DObject.m_objectName, "/", indexAssembly.ToString());
+            scene3DObject.m_objectName = Utils.ReplaceBeforeFirstOccurence(scene3DObject.m_objectName, "/", indexAssembly.ToString());
             newNameHash.Add(Animator.StringToHash(scene3DObject.m_objectName));
         }
 
@@ -616,7 +615,7 @@ public class OldAnimationSystemConverter
 
             if (animation is ModelScene3DRotateAnimation)
             {
-                ((ModelScene3DRotateAnimation)animation).m_pivotGameObjectNamePath = Utils.Utils.ReplaceBeforeFirstOccurence(((ModelScene3DRotateAnimation)animation).m_pivotGameObjectNamePath, "/", indexAssembly.ToString());
+                ((ModelScene3DRotateAnimation)animation).m_pivotGameObjectNamePath = Utils.ReplaceBeforeFirstOccurence(((ModelScene3DRotateAnimation)animation).m_pivotGameObjectNamePath, "/", indexAssembly.ToString());
             }
         }
 
@@ -633,13 +632,13 @@ public class OldAnimationSystemConverter
                 {
                     foreach (ModelScene3DEditorElement element in item.m_editorsElements)
                     {
-                        element.m_ElementGOName = Utils.Utils.ReplaceBeforeFirstOccurence(element.m_ElementGOName, "/", indexAssembly.ToString());
+                        element.m_ElementGOName = Utils.ReplaceBeforeFirstOccurence(element.m_ElementGOName, "/", indexAssembly.ToString());
                     }
                 }
 
                 if (item.m_editorsAxe != null && (item.m_editorsAxe.m_gameObjectLinked != string.Empty))
                 {
-                    item.m_editorsAxe.m_gameObjectLinked = Utils.Utils.ReplaceBeforeFirstOccurence(item.m_editorsAxe.m_gameObjectLinked, "/", indexAssembly.ToString());
+                    item.m_editorsAxe.m_gameObjectLinked = Utils.ReplaceBeforeFirstOccurence(item.m_editorsAxe.m_gameObjectLinked, "/", indexAssembly.ToString());
                 }
             }
         }
@@ -743,7 +742,7 @@ public class OldAnimationSystemConverter
 
     private bool CheckTexturePath(ModelEditorMaterial mat, Dictionary<string, string> textureNamePath)
     {
-        string pathTexture = $"{Utils.Utils.GetStreamingAssetPathForCurrentPlatform()}/Textures/MaterialTextures/";
+        string pathTexture = $"{Utils.GetStreamingAssetPathForCurrentPlatform()}/Textures/MaterialTextures/";
         if (!File.Exists(pathTexture + GetFamilyMaterialFromCSV(mat.m_albedoTextureName, textureNamePath)) && !string.IsNullOrEmpty(mat.m_albedoTextureName))
         {
             return false;

@@ -444,7 +444,7 @@ public class ModelScene
         {
             if (AbstractControler.IsEditorMode)
             {
-                BackEndStep backEndStep = GlobalModelManager.Instance.CurrentSequence.GetBackEndStepWithId(CurrentPOI.m_id);
+                ModelBackEndStep backEndStep = GlobalModelManager.Instance.CurrentSequence.GetBackEndStepWithId(CurrentPOI.m_id);
                 backEndStep.RevertSpecialCaseChangeFromBackup(CurrentPOI.m_scene3DModel._annotations);
             }
 
@@ -547,7 +547,7 @@ public class ModelScene
 
     public void PlayAnimationCurrentPOI()
     {
-        CurrentPOI.m_scene3DModel.LoadAndPlayAnims();
+        CurrentPOI.m_scene3DModel.LoadAndPlayAnims(true);
     }
 
     public void PlayAnimationCurrentPoiToTime(bool isGoToMode = false, float time = -1f)

@@ -208,7 +208,7 @@ public class HeaderMenuExternalViewer : AbstractWindowView
     {
         bool isDarkfColor = false;
 
-        switch (My3DplayerManager.Instance.ToolbarColor)
+        switch ((ToolbarColor)My3DplayerManager.Instance.ToolbarColor)
         {
             case ToolbarColor.backGroundAuto:
                 isDarkfColor = !Utils.ColorIsDark(My3DplayerManager.Instance.GradientBackgroundColor[1]);

@@ -353,8 +353,8 @@ public class ViewPreview : AbstractView
 
         //Update Window
         _headerViewPreview.UpdateHeaderWithIndexPoi(currentPoiIndex);
-        _footerHeaderMinimalUI?.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused);
-        _footerViewPreview.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused);
+        _footerHeaderMinimalUI?.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused, false);
+        _footerViewPreview.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused, false);
         _recorderUIViewPreview?.SetCurrentPoi(currentPoi, currentPoiIndex);
 
         //Update Progress Bar       

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using gltfImporter;
-using gltfImporter.draco.data;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
-using DigitalOpus.MB.Core;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Cyvivex.WebPlayer.My3DPlayer;
 using UnityEngine;
-using Cyvivex.XR;
 using UnityEngine.UI;
 
 public class TreeView : AbstractWindowView

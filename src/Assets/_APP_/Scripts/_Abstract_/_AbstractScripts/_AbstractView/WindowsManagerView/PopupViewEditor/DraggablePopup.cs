@@ -1,4 +1,3 @@
-using JalviRen_UTILS;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;
