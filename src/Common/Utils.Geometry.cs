@@ -322,6 +322,14 @@ public static partial class Utils {
     // Centre of the circle through three points; null when they are (nearly) aligned. Rounded to 1e-4 so that centres
     // computed from different triples of the same circle compare equal.
     public static Vector3? GetCenterOfCercleByThreePoints(Vector3 a, Vector3 b, Vector3 c) {
+        Vector3? center = CircumCenter(a, b, c);
+        if (!center.HasValue) {
+            return null;
+        }
+        return RoundVector3(center.Value, 0.0001);
+    }
+
+    private static Vector3? CircumCenter(Vector3 a, Vector3 b, Vector3 c) {
         Vector3 ab = b - a;
         Vector3 ac = c - a;
         Vector3 n = Vector3.Cross(ab, ac);
@@ -329,8 +337,7 @@ public static partial class Utils {
         if (n2 < 1e-12f) {
             return null;
         }
-        Vector3 center = a + (Vector3.Cross(n, ab) * ac.sqrMagnitude + Vector3.Cross(ac, n) * ab.sqrMagnitude) / (2f * n2);
-        return RoundVector3(center, 0.0001);
+        return a + (Vector3.Cross(n, ab) * ac.sqrMagnitude + Vector3.Cross(ac, n) * ab.sqrMagnitude) / (2f * n2);
     }
 
     // The point at angleDeg on the circle of the given radius around center, in the plane of the basis' first two columns.

@@ -104,7 +104,7 @@ public static partial class Utils {
         return string.Join(";", new[] { color.r, color.g, color.b, color.a }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
     }
 
-    // Reads "r;g;b[;a]" (0..1, '.' or ',' decimals when ';' separates), "RGBA(r, g, b, a)" or "#RRGGBB[AA]";
+    // Reads "r;g;b[;a]" (0..1, '.' or ',' decimals), "r,g,b[,a]", "RGBA(r, g, b, a)" or "#RRGGBB[AA]";
     // Color(-1, -1, -1, -1) when the text is no colour.
     public static Color ParseColor(string text) {
         Color invalid = new Color(-1, -1, -1, -1);
@@ -120,7 +120,8 @@ public static partial class Utils {
             s = s.Substring(s.IndexOf('(') + 1).TrimEnd(')');
             s = s.Replace(',', ';');
         }
-        string[] parts = s.Split(';');
+        // Without ';', commas separate the components.
+        string[] parts = s.Contains(";") ? s.Split(';') : s.Split(',');
         if (parts.Length < 3 || parts.Length > 4) {
             return invalid;
         }

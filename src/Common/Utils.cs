@@ -36,8 +36,8 @@ public static partial class Utils {
     }
 
     // Undoes what a browser or the OS does to a custom-scheme link (my3dviewer:{json}) before it reaches the app:
-    // percent-escapes (%22 -> ", %7B -> {, %20 -> space ...), and the trailing slash (or closing quote of the
-    // command line) added after the JSON.
+    // percent-escapes (%22 -> ", %7B -> {, %20 -> space ...), slashes put between the scheme and the JSON, and the
+    // trailing slash (or closing quote of the command line) added after the JSON.
     public static string CorrectURLFromWeb(string url) {
         if (string.IsNullOrEmpty(url)) {
             return url;
@@ -52,6 +52,8 @@ public static partial class Utils {
             result = decoded;
         }
         result = result.Trim();
+        // "my3dviewer://{...}" (an OS or browser writing the link as a URL with an authority) -> "my3dviewer:{...}".
+        result = Regex.Replace(result, @":/+\{", ":{");
         int lastBrace = result.LastIndexOf('}');
         if (lastBrace >= 0 && result.IndexOf('{') >= 0 && result.Substring(lastBrace + 1).Trim('/', '"', '\'', ' ').Length == 0) {
             result = result.Substring(0, lastBrace + 1);

@@ -1,4 +1,4 @@
-// The launch mode behind My3DplayerManager.FirstModeLaunch (None until a controller sets it), and the other names the code compares it under.
+// The launch mode behind My3DplayerManager.FirstModeLaunch (None until a controller sets it), and the other names the code compares it under (ControlerPreview.LaunchMode is nested in ControlerPreview).
 public enum FirstModeLaunch
 {
     None,
@@ -23,5 +23,4 @@ public static class Fl3DMode
 public static class LaunchMode
 {
     public const FirstModeLaunch Edition = FirstModeLaunch.Edition;
-    public const FirstModeLaunch Globale = FirstModeLaunch.Globale;
 }

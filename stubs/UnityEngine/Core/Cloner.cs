@@ -82,14 +82,23 @@ namespace UnityEngine {
             bool engine = IsEngineType(t);
             foreach (FieldInfo f in t.GetFields(Declared)) {
                 if (f.IsLiteral || f.IsInitOnly && !engine) continue;
-                if (!engine && !IsSerialized(f)) continue;
+                if (!engine && (!IsSerialized(f) || !IsSerializableType(f.FieldType))) continue;
                 f.SetValue(dst, CopyValue(f.GetValue(src), map, depth + 1));
             }
         }
 
         internal static bool IsEngineType(Type t) => t.Assembly == typeof(Object).Assembly || t.Assembly.GetName().Name == "Plugins";
 
-        internal static bool IsSerializableClass(Type t) => t.IsDefined(typeof(SerializableAttribute), false);
+        internal static bool IsSerializableClass(Type t) =>
+            t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
+
+        // The field types Unity serializes: primitives, enums, strings, Unity's structs and objects, [Serializable] types, arrays and lists of them.
+        internal static bool IsSerializableType(Type t) {
+            if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || IsSerializableClass(t)
+                || t.Assembly == typeof(Object).Assembly && (t.IsValueType || t.GetConstructor(Type.EmptyTypes) != null);
+        }
 
         internal static bool IsSerialized(FieldInfo f) {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;

@@ -226,8 +226,12 @@ namespace UnityEngine {
             }
             foreach (GameObject root in SceneRoots()) SyncTree(root.transform);
             Time.s_levelLoadTime = Time.time;
-            op?.Complete();
-            SceneManager.RaiseLoaded(new Scene(handle), mode);
+            try {
+                op?.Complete();
+                SceneManager.RaiseLoaded(new Scene(handle), mode);
+            } catch (Exception e) {
+                Debug.LogException(e);
+            }
         }
 
         // ---- prefabs ----

@@ -74,7 +74,7 @@ namespace UnityEngine {
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                    if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
             Component c = EngineHost.NewComponent(componentType, this);
             m_components.Add(c);
             EngineHost.Sync(c);

@@ -189,6 +189,9 @@ namespace UnityEngine {
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_width = width; m_height = height; }
 
+        public bool useMipMap { get; set; }
+        public int antiAliasing { get; set; } = 1;
+
         public bool Create() => true;
         public void Release() { }
 
