@@ -12,6 +12,11 @@ using Microsoft.Extensions.Logging;
 namespace Backend {
     public static class Program {
         public static void Main(string[] args) {
+            Build(args).Run();
+        }
+
+        // The app, ready to run: tests start it with StartAsync on --urls http://127.0.0.1:0 and read app.Urls.
+        public static WebApplication Build(string[] args) {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.Logging.AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
@@ -33,7 +38,7 @@ namespace Backend {
             });
             M3pApi.Map(app, store);
             documents.Map(app);
-            app.Run();
+            return app;
         }
     }
 }

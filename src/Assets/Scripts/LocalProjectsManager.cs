@@ -595,7 +595,7 @@ public class LocalProjectsManager : MonoBehaviour
         }
     }
 
-    // Global pages: the current player's model (or the models of the current manual's players, or of all the user's players) stored for the preview
+    // Global pages: the current player's texts and model (or those of the current manual's players, or of all the user's players) stored for the preview
     // and the step editor; the server is asked even in the fake offline mode when force is set.
     public void CheckUpdateGlobalMode(Callback onDone, bool force)
     {
@@ -632,8 +632,15 @@ public class LocalProjectsManager : MonoBehaviour
 
         if (force || !_fakeOfflineInternet)
         {
+            // The texts (LangManager reads the preview's from the project's folder) are taken each time: they change with every edit
+            if (model.CurrentManuel != null)
+            {
+                string manualId = model.CurrentManuel.id.ToString();
+                yield return DownloadTexts(manualId, false, manualId, r => { });
+            }
             foreach (ModelBackEndPlayer player in players)
             {
+                yield return DownloadTexts(player.id.ToString(), true, player.id.ToString(), r => { });
                 if (!string.IsNullOrEmpty(player.documentId))
                 {
                     yield return DownloadModel(player.documentId, new List<string>() { player.id.ToString() }, r => { if (!r) Debug.LogWarning("Model of the player " + player.id + " not downloaded"); }, null);

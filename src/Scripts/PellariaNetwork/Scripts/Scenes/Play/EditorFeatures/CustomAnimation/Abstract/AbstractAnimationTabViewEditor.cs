@@ -25,6 +25,23 @@ public abstract class AbstractAnimationTabViewEditor : MonoBehaviour
         get { return _lock3DSelection; }
     }
 
+    // The duration field and its arrows of the tab prefab.
+    private void Awake()
+    {
+        if (_inputFieldDuration != null)
+        {
+            _inputFieldDuration.onEndEdit.AddListener(OnValidateDuration);
+        }
+        if (_arrowUpDuration != null)
+        {
+            _arrowUpDuration.onClick.AddListener(() => OnClickArrowDuration(1));
+        }
+        if (_arrowDownDuration != null)
+        {
+            _arrowDownDuration.onClick.AddListener(() => OnClickArrowDuration(-1));
+        }
+    }
+
     public void Init(AnimationPanelViewEditor animationPanel)
     {
         _animationPanel = animationPanel;
@@ -97,9 +114,12 @@ public abstract class AbstractAnimationTabViewEditor : MonoBehaviour
         }
     }
 
-    // Duration field (end edit) of the tab prefabs.
     public void OnValidateDuration(string value)
     {
+        if (CurrentGroup == null)
+        {
+            return;
+        }
         if (Utils.TryParseFloat(value, out float duration) && !value.EndsWith(".") && !value.EndsWith(","))
         {
             SetDuration(duration);
@@ -110,6 +130,10 @@ public abstract class AbstractAnimationTabViewEditor : MonoBehaviour
     // Duration arrows: one tenth of a second per step, ten times more with Shift.
     public void OnClickArrowDuration(int step)
     {
+        if (CurrentGroup == null)
+        {
+            return;
+        }
         SetDuration(CurrentGroup.m_duration + OnKeyShiftPress(step / 10f));
         UpdateDurationValue();
     }

@@ -1,0 +1,24 @@
+// Starts the servers' replacement (stubs/Backend) on a free port of 127.0.0.1 with a fresh copy of its seed data,
+// and points the project's settings at it.
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+
+namespace Program.Tests {
+    public sealed class Servers : IDisposable {
+        readonly WebApplication _app;
+        public string Url { get; }
+
+        public Servers() {
+            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _app.StartAsync().GetAwaiter().GetResult();
+            Url = _app.Urls.First() + "/";
+            EditorConfigConst.Server = Url;
+        }
+
+        public void Dispose() {
+            _app.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
