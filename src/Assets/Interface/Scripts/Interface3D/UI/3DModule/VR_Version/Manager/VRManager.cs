@@ -413,6 +413,18 @@ public class VRManager : MonoBehaviour
     #region Init methods
     private void TryInstantiateConnectedHeadsetPrefab()
     {
+        List<InputDevice> headsets = new List<InputDevice>();
+        InputDevices.GetDevicesWithCharacteristics(InputDeviceCharacteristics.HeadMounted, headsets);
+        GameObject prefab = headsets.Count == 0 ? _emulatorAvatarPrefab
+            : headsets[0].name != null && headsets[0].name.Contains("Oculus") ? _oculusAvatarPrefab : _viveAvatarPrefab;
+        if (prefab == null)
+            return;
+        GameObject avatar = Instantiate(prefab, transform);
+        _vrController = avatar.GetComponentInChildren<AbstractVRController>();
+        if (_vrController == null)
+            Destroy(avatar);
+        else
+            _vrController.Init();
     }
     
     private void InitPrimaryHandInputVR() 
