@@ -1,4 +1,4 @@
-// The start: sets the paths, registers the scene builders, loads the boot scene and runs frames until Application.Quit() or --frames N.
+// The start: sets the paths, registers the scene builders, loads the boot scene (or --scene NAME) and runs frames until Application.Quit() or --frames N.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -7,14 +7,16 @@ namespace Host {
     public static class Program {
         public static int Main(string[] args) {
             int frames = -1;
+            string scene = Scenes.Boot;
             for (int i = 0; i < args.Length; i++) {
                 if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
                 else if (args[i] == "--vr") Scenes.VR = true;
+                else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
                 else if (args[i] == "--persistent" && i + 1 < args.Length) EngineHost.PersistentDataPath = args[++i];
             }
             DeliverDeepLinkAsTheOSDoes();
             Scenes.RegisterAll();
-            EngineHost.LoadFirstScene(Scenes.Boot);
+            EngineHost.LoadFirstScene(scene);
             if (frames < 0) while (!EngineHost.QuitRequested) EngineHost.RunFrame();
             else EngineHost.RunFrames(frames);
             return EngineHost.ExitCode;

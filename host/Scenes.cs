@@ -57,7 +57,6 @@ namespace Host {
             go.layer = LayerMask.NameToLayer("UI");
             Add(go, "Canvas");
             Add(go, "CanvasScaler");
-            Add(go, "GraphicRaycaster");
             return go;
         }
 
@@ -77,7 +76,6 @@ namespace Host {
         static GameObject EventSystem() {
             var go = new GameObject("EventSystem");
             Add(go, "EventSystem");
-            Add(go, "StandaloneInputModule");
             return go;
         }
 
@@ -130,7 +128,11 @@ namespace Host {
         public static Component Add(GameObject go, string type) {
             Type t = T(type);
             if (t == null || t.IsAbstract) return null;
-            return go.GetComponent(t) ?? go.AddComponent(t);
+            Component c = go.GetComponent(t);
+            if (c != null) return c;
+            c = go.AddComponent(t);
+            if (s_componentTweaks.TryGetValue(t.Name, out Action<GameObject> tweak)) tweak(go);
+            return c;
         }
 
         // ---- templates ----
@@ -141,10 +143,16 @@ namespace Host {
             GameObject go = EngineHost.NewPrefab(name, typeof(RectTransform));
             List<Type> resolved = types.Select(T).Where(t => t != null).ToList();
             foreach (Type t in resolved)
-                if (!resolved.Any(o => o != t && t.IsAssignableFrom(o))) Add(go, t.Name == t.FullName ? t.Name : t.FullName);
+                if (!resolved.Any(o => o != t && t.IsAssignableFrom(o))) Add(go, t.FullName);
             if (s_tweaks.TryGetValue(name, out Action<GameObject> tweak)) tweak(go);
             Complete(go);
+            if (Environment.GetEnvironmentVariable("HOST_DUMP") == name) Dump(go.transform, "");
             return go;
+        }
+
+        static void Dump(Transform t, string indent) {
+            Console.Error.WriteLine(indent + t.name + " [" + string.Join(", ", t.GetComponents<Component>().Select(c => c.GetType().Name)) + "]");
+            foreach (Transform child in t) Dump(child, indent + "  ");
         }
 
         // The template for a (class.field) prefab field, made once.
@@ -167,11 +175,15 @@ namespace Host {
                     for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                         if (s_self.TryGetValue(t.Name, out string[] selfTypes))
                             foreach (string s in selfTypes) Add(c.gameObject, s);
+                    if (s_componentTweaks.TryGetValue(c.GetType().Name, out Action<GameObject> tweak)) tweak(c.gameObject);
                 }
                 foreach (Component c in todo) {
                     if (c == null || !(c is MonoBehaviour)) continue;
                     SetPrefabFields(c);
                     EngineHost.FillUnsetReferences(c, 1);
+                    UnfillRuntimeFields(c);
+                    FillAbstractReferences(c);
+                    EquipBlankChildren(c);
                 }
             }
         }
@@ -185,9 +197,47 @@ namespace Host {
                 }
         }
 
+        // Fields the code sets itself at run time (a blank live component there would run beside the real one).
+        static void UnfillRuntimeFields(Component c) {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (!s_runtimeFields.Contains(t.Name + "." + f.Name) || !(f.GetValue(c) is Component blank) || blank == null) continue;
+                    if (blank.gameObject.name != f.Name || blank.transform.parent != c.transform) continue;
+                    UnityEngine.Object.DestroyImmediate(blank.gameObject);
+                    f.SetValue(c, null);
+                }
+        }
+
+        // Serialized references of an abstract type (TMP_Text, Graphic, Renderer...), which the stand-in leaves unset:
+        // a blank child carrying the concrete type the scene's object would have.
+        static void FillAbstractReferences(Component c) {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (!f.FieldType.IsAbstract || !typeof(Component).IsAssignableFrom(f.FieldType) || f.IsNotSerialized) continue;
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.GetValue(c) is Component set && set != null) continue;
+                    Type concrete = T(f.FieldType.Name);
+                    if (concrete == null || concrete.IsAbstract || !f.FieldType.IsAssignableFrom(concrete)) continue;
+                    var go = new GameObject(f.Name, c.transform.GetType());
+                    go.transform.SetParent(c.transform, false);
+                    f.SetValue(c, go.AddComponent(concrete));
+                }
+        }
+
+        // The blank children made for serialized references get the components the code reads from them.
+        static void EquipBlankChildren(Component c) {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (!s_childFields.TryGetValue(t.Name + "." + f.Name, out string[] types)) continue;
+                    GameObject go = f.GetValue(c) is GameObject g ? g : (f.GetValue(c) as Component)?.gameObject;
+                    if (go == null || go.name != f.Name || go.transform.parent != c.transform) continue;
+                    foreach (string type in types) Add(go, type);
+                }
+        }
+
         // Sets a prefab field of a component to a template carrying the named components (before Complete).
         static void SetPrefab(Component c, string field, params string[] types) {
-            if (c != null) EngineHost.SetField(c, field, Template(c.GetType().Name + "." + field, types));
+            if (c != null) EngineHost.SetField(c, field, TemplateFor(c.GetType().Name + "." + field + ":" + string.Join(",", types), types));
         }
 
         // ---- prefabs loaded by Resources path ----

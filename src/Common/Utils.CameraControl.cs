@@ -118,8 +118,16 @@ public static partial class Utils {
     public static bool CameraControlFocusZoom() { return Starts(CameraAction.Focus); }
 
     public static bool CameraControlSelectionZoomStart() { return Starts(CameraAction.SelectionZoom); }
-    public static bool CameraControlSelectionZoom() { return Holds(CameraAction.SelectionZoom); }
-    public static bool CameraControlSelectionZoomStop() { return Input.GetMouseButtonUp(GetBinding(CameraAction.SelectionZoom).button); }
+    // CameraManager doesn't remember that a zoom rectangle was started: its drag and end also need the binding's modifiers,
+    // so that another drag of the same button (area selection) draws no zoom rectangle.
+    public static bool CameraControlSelectionZoom() {
+        MouseBinding b = GetBinding(CameraAction.SelectionZoom);
+        return Input.GetMouseButton(b.button) && ModifiersMatch(b);
+    }
+    public static bool CameraControlSelectionZoomStop() {
+        MouseBinding b = GetBinding(CameraAction.SelectionZoom);
+        return Input.GetMouseButtonUp(b.button) && ModifiersMatch(b);
+    }
 
     public static bool CameraControlSelectionObjectsStart() { return Starts(CameraAction.SelectionObjects); }
     public static bool CameraControlSelectionObjects() { return Holds(CameraAction.SelectionObjects); }

@@ -55,7 +55,7 @@ public static partial class Utils {
         // "my3dviewer://{...}" (an OS or browser writing the link as a URL with an authority) -> "my3dviewer:{...}".
         result = Regex.Replace(result, @":/+\{", ":{");
         int lastBrace = result.LastIndexOf('}');
-        if (lastBrace >= 0 && result.IndexOf('{') >= 0 && result.Substring(lastBrace + 1).Trim('/', '"', '\'', ' ').Length == 0) {
+        if (lastBrace >= 0 && result.IndexOf('{') >= 0 && result.Substring(lastBrace + 1).Trim('/', '\\', '"', '\'', ' ').Length == 0) {
             result = result.Substring(0, lastBrace + 1);
         } else if (result.EndsWith("/", StringComparison.Ordinal)) {
             result = result.Substring(0, result.Length - 1);

@@ -444,14 +444,14 @@ public partial class ControlerGlobal : AbstractControler {
 
     public void OpenStepEditorSceneForCurrentPlayerAndSequence(string sequenceId) {
         if (SelectSequence(sequenceId)) {
-            My3DplayerManager.Instance.OpenStepEditorScene();
+            LocalProjectsManager.Instance.CheckUpdateGlobalMode(My3DplayerManager.Instance.OpenStepEditorScene, true);   // the player's model stored first, as for the preview
         }
     }
 
     // A sequence of the current manual: edit it in its player, and come back to the manual (My3DplayerManager.OpenGlobalScene restores it).
     public void OpenStepEditorForSequenceFromManuel(string sequenceId) {
         if (SelectSequence(sequenceId)) {
-            My3DplayerManager.Instance.OpenStepEditorScene();
+            LocalProjectsManager.Instance.CheckUpdateGlobalMode(My3DplayerManager.Instance.OpenStepEditorScene, true);   // the player's model stored first, as for the preview
         }
     }
 
@@ -779,7 +779,7 @@ public partial class ControlerGlobal : AbstractControler {
     public void InverseSequence(string sequenceId) {
         if (SelectSequence(sequenceId)) {
             My3DplayerManager.Instance.InverseCurrentSequence = true;
-            My3DplayerManager.Instance.OpenStepEditorScene();
+            LocalProjectsManager.Instance.CheckUpdateGlobalMode(My3DplayerManager.Instance.OpenStepEditorScene, true);   // the player's model stored first, as for the preview
         }
     }
 

@@ -52,10 +52,11 @@ namespace Backend {
         }
 
         public string NewPubCode() {
-            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+            // 9 digits: the players list takes 9 characters and pastes them as a number
+            const string chars = "0123456789";
             string code;
             do {
-                code = new string(Enumerable.Range(0, 8).Select(i => chars[_random.Next(chars.Length)]).ToArray());
+                code = new string(Enumerable.Range(0, 9).Select(i => chars[i == 0 ? 1 + _random.Next(9) : _random.Next(chars.Length)]).ToArray());
             } while (Players.Concat<Project>(Manuels).Any(p => p.publication != null && p.publication.pubCode == code));
             return code;
         }

@@ -412,7 +412,7 @@ public class TreeViewNode : MonoBehaviour
 
     public Object3DElement _mdlRef;
     [NonSerialized]
-    public List<TreeViewNode> _ListOfChidrens;
+    public List<TreeViewNode> _ListOfChidrens = new List<TreeViewNode>();
     private TreeView _treeView;
 
     [NonSerialized]

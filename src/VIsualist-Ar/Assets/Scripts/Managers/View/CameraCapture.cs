@@ -2,6 +2,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -48,7 +49,8 @@ public class CameraCapture : MonoBehaviour
         _width = Mathf.Max(2, width);
         _height = Mathf.Max(2, height);
         _frameRate = Mathf.Max(1, frameRate);
-        foreach (char c in Path.GetInvalidFileNameChars())
+        fileName = fileName ?? "";
+        foreach (char c in Path.GetInvalidFileNameChars().Concat("\\/:*?\"<>|"))
         {
             fileName = fileName.Replace(c, '_');
         }

@@ -113,17 +113,17 @@ public class UI3DVR : MonoBehaviour
         }
         foreach (ModelSceneMediaMarker media in poi.m_sceneMarkerModel.CheckPOIMedias())
         {
-            AddMediaElement(GetMediaPath(media.m_name, media.m_type), media.m_type).Init(media);
+            AddMediaElement(media.m_name, media.m_type).Init(media);
         }
     }
 
-    private MediaViewElement AddMediaElement(string path, ModelSceneMediaMarker.MediaType type)
+    private MediaViewElement AddMediaElement(string name, ModelSceneMediaMarker.MediaType type)
     {
         MediaViewElement element = Instantiate(_mediaPrefab, _mediaContainer).GetComponent<MediaViewElement>();
         Button button = element.GetComponentInChildren<Button>();
         if (button != null)
         {
-            button.onClick.AddListener(() => ViewPreview.Instance.OpenVRMedia(path, type));
+            button.onClick.AddListener(() => ViewPreview.Instance.OpenVRMedia(type == ModelSceneMediaMarker.MediaType.None ? "" : GetMediaPath(name, type), type));
         }
         _medias.Add(element);
         return element;

@@ -1,0 +1,17 @@
+// The builders of the step editor (my3DplayerStepsEditor) and of the model viewer (my3DplayerModelViewer): one ControlerEditor, two modes.
+using UnityEngine;
+
+namespace Host {
+    public static partial class Scenes {
+        // ControlerEditor with the mode, "View" with ViewEditor whose footer prefab depends on the mode;
+        // the camera carries the old transform gizmo the animation panel uses. ModelEditor makes itself.
+        static void BuildEditor(string mode) {
+            Controller("ControlerEditor", "ControlerEditor", mode);
+            Canvas();
+            View("ViewEditor", v => SetPrefab(v, "_FooterViewPrefab", mode == "StepEditor" ? "StepFooterViewEditor" : "FooterModelViewerViewEditor"));
+            MainCamera("PersonalizedOldTransformGizmo", "HighlightingEffect");
+            Light();
+            EventSystem();
+        }
+    }
+}
