@@ -1,4 +1,5 @@
 // The builders of the login/projects scene (my3DplayerGlobal) and of the generate pages (myGenerate).
+using System;
 using UnityEngine;
 
 namespace Host {
@@ -7,9 +8,44 @@ namespace Host {
         static void BuildGlobal() {
             Controller("ControlerGlobal", "ControlerGlobal", "Global");
             Canvas();
-            View("ViewGlobal");
+            GlobalPageParts(View("ViewGlobal"));
             MainCamera();
             EventSystem();
+        }
+
+        // What the pages' prefabs hold beside their serialized fields: the objects the code reaches by parent or child index.
+        static void GlobalPageParts(Component view) {
+            // the premium players page: the pagination's texts inside their buttons, inside their groups
+            Component players = ((GameObject)EngineHost.GetField(view, "_generatePlayersPagePrefab")).GetComponent<PlayersPageViewGlobal>();
+            var bar = (GameObject)EngineHost.GetField(players, "_paginationSytemContainer");
+            bar.SetActive(false);
+            Component pagination = bar.GetComponent<PaginationSystemGenerate>();
+            foreach (string f in new[] { "_previousPageViewerTextObject", "_nextPageViewerTextObject" }) {
+                var text = (Component)EngineHost.GetField(pagination, f);
+                if (text.transform.parent != bar.transform) continue;
+                GameObject button = Child(Child(bar, f + "Group"), f + "Button");
+                text.transform.SetParent(button.transform, false);
+            }
+            // the filter list's six buttons (All ... Manuel)
+            var filters = (Component)EngineHost.GetField(players, "_playersFilters");
+            var container = (Transform)EngineHost.GetField(filters, "_container");
+            if (container.GetComponentsInChildren<GenericListElementView>(true).Length == 0) {
+                EngineHost.SetField(filters, "_updateButtonListWithClickedChildText", true);
+                for (int i = 0; i < 6; i++) Complete(Child(container.gameObject, "Filter" + i, "Button", "GenericListElementView"));
+            }
+            // the recorder popup's path field is the one it checks
+            Component recorder = ((GameObject)EngineHost.GetField(view, "_optionPopupRecorderPrefab")).GetComponent<RecorderSettingsPopupViewGlobal>();
+            EngineHost.SetField(recorder, "inputFieldPathText", EngineHost.GetField(recorder, "pathText"));
+            // the new player page: the loading and missing-part pages inside their container, the missing part hidden
+            Component newPlayer = ((GameObject)EngineHost.GetField(view, "_NewPlayerPagePrefab")).GetComponent<NewPlayerPageViewGlobal>();
+            var box = (GameObject)EngineHost.GetField(newPlayer, "_loadingAndMissingPartContainer");
+            foreach (string f in new[] { "_loadingPage", "_missingPartPage" }) ((GameObject)EngineHost.GetField(newPlayer, f)).transform.SetParent(box.transform, false);
+            ((GameObject)EngineHost.GetField(newPlayer, "_missingPartPage")).SetActive(false);
+            // the login page's connect button (Return clicks it)
+            var login = ((GameObject)EngineHost.GetField(view, "_LoginPagePrefab")).GetComponent<LoginPageViewGlobal>();
+            var connect = (UnityEngine.UI.Button)EngineHost.GetField(login, "_ConnectButton");
+            if (connect.onClick.GetPersistentEventCount() == 0)
+                connect.onClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), login, "OnConnectButtonClick"));
         }
 
         // ControllerGenerate keeps a Generate mode already set (Generate3D when the scene is opened directly);
@@ -17,7 +53,10 @@ namespace Host {
         static void BuildGenerate() {
             Controller("ControllerGenerate", "ControllerGenerate", "Generate3D");
             GameObject canvas = Canvas();
-            View("ViewGenerate", v => EngineHost.SetField(v, "_canvas", canvas.transform));
+            Component view = View("ViewGenerate", v => EngineHost.SetField(v, "_canvas", canvas.transform));
+            // the premium page animates
+            Component main = ((GameObject)EngineHost.GetField(view, "_generateMainPrefab")).GetComponent<MainPrefabViewGenerate>();
+            Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
             MainCamera();
             Light();
             EventSystem();

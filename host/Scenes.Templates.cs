@@ -8,6 +8,10 @@ namespace Host {
     public static partial class Scenes {
         // From the project's Instantiate(field ...).GetComponent<T>() calls.
         static readonly Dictionary<string, string[]> s_prefabFields = new Dictionary<string, string[]> {
+            ["CameraCapture._canvasOverlayPrefab"] = new[] { "Canvas", "RecorderUIViewPreview" },
+            ["CameraCapture._canvasUserPrefab"] = new[] { "Canvas", "RecorderUserViewPreview" },
+            ["UI3DVR._mediaPrefab"] = new[] { "MediaViewElement", "Button" },
+            ["UI3DVR._poiPrefab"] = new[] { "PoiElementViewPreview" },
             ["AbstractFooterViewPreview._MediaPrefab"] = new[] { "MediaViewElement" },
             ["AbstractUIPanelExternalViewer._prefabGameObjectGenericListExternalViewer"] = new[] { "DynamicListSettingMenuExternalView" },
             ["AbstractView._LightLoadingScreenViewPrefab"] = new string[0],
@@ -46,13 +50,15 @@ namespace Host {
             ["SequencesSelectionViewPreview._sequencePrefab"] = new[] { "SequenceViewPreview" },
             ["StepFooterViewEditor._prefabStepFooterViewElement"] = new[] { "StepFooterViewElement" },
             ["TooltipOnTarget._tooltipPointedGameObjectPrefab"] = new[] { "TooltipView" },
-            ["TreeView.prefab"] = new[] { "TreeViewNode" },
+            ["TreeView._prefabNodeWithChildren"] = new[] { "TreeViewNode" },
+            ["TreeView._prefabNodeNoChildren"] = new[] { "TreeViewNode" },
+            ["TreeView._prefabNodeWithChildrenHidden"] = new[] { "TreeViewNode" },
+            ["TreeView._prefabNodeNoChildrenHidden"] = new[] { "TreeViewNode" },
             ["UIColorPanel.MaterialPrefab"] = new[] { "MaterialIconViewEditor" },
             ["UIPagesSelectionPanelMinimalExternalView._prefabGameObjectPageButton"] = new[] { "RectTransform" },
-            ["UIPrintScreenEditorPanel._FlashEditorPrefab"] = new[] { "FlashViewEditor" },
             ["UIPrintScreenEditorPanel._ScreenShotLayer"] = new[] { "ScreenShotLayer" },
-            ["UIPrintScreenExternalViewerPanel._FlashEditorPrefab"] = new[] { "FlashViewEditor" },
             ["UIPrintScreenPanel._FlashEditorPrefab"] = new[] { "FlashViewEditor" },
+            ["ViewEditor._UIPrintScreenPanelEditorPrefab"] = new[] { "UIPrintScreenEditorPanel" },
             ["UISecondaryHandMenu._currentPOIPrefab"] = new[] { "CurrentPOIVR" },
             ["UISecondaryHandMenu._currentPageAndCameraVRPrefab"] = new[] { "CurrentPageAndCameraVR" },
             ["UITransformPanel._floorAndFrontPrefab"] = new string[0],
@@ -143,7 +149,6 @@ namespace Host {
             ["SettingsMenuMinimalExternalView"] = new[] { "RectTransform" },
             ["ShowHideUIOnMouseOver"] = new[] { "Toggle" },
             ["StepFooterViewEditor"] = new[] { "RectTransform" },
-            ["SubMeshes"] = new[] { "MeshRenderer" },
             ["TextMeshProUrlOpener"] = new[] { "TextMeshProUGUI" },
             ["ToggleColorChanger"] = new[] { "Image", "Toggle" },
             ["ToggleGraphicSwap"] = new[] { "Toggle" },
@@ -162,6 +167,13 @@ namespace Host {
         // From the project's field.GetComponent<T>() calls (and images downloaded into a field's object): what a
         // serialized child reference carries, added to the blank child made for it.
         static readonly Dictionary<string, string[]> s_childFields = new Dictionary<string, string[]> {
+            ["Footer3DViewPreview._PlayPCButton"] = new[] { "Button", "Image" },   // AbstractFooterViewPreview reads them through its _PlayButton property
+            ["FooterHeaderMinimalViewPreview._PlayMinimalButton"] = new[] { "Button", "Image" },
+            ["ToolsMenuViewExternalViewer._annotationTabsToggle"] = new[] { "ToggleColorChanger" },
+            ["ToolsMenuViewExternalViewer._measureTabsToggle"] = new[] { "ToggleColorChanger" },
+            ["ToolsMenuViewExternalViewer._cuttingTabsToggle"] = new[] { "ToggleColorChanger" },
+            ["ToolsMenuViewExternalViewer._explodeTabsToggle"] = new[] { "ToggleColorChanger" },
+            ["ToolsMenuViewExternalViewer._moveComponentTabsToggle"] = new[] { "ToggleColorChanger" },
             ["AbstractFacingFloatingPanelAndLine._message"] = new[] { "ContentSizeFitter", "TextMeshProUGUI" },
             ["AbstractFooterViewPreview._descriptionLanguageText"] = new[] { "TextMeshProUGUI" },
             ["AnimationPanelViewEditor.AnimationModeToggleAlpha"] = new[] { "ToggleGraphicSwap" },
@@ -291,6 +303,49 @@ namespace Host {
                 Child(go, "Title", "TextMeshProUGUI");
                 Child(go, "Arrow", "Image");
             },
+            ["AbstractView._TreeViewPrefab"] = go => {   // the node list inside a ScrollRect; the filter toggles in a VerticalLayoutGroup
+                Component tree = Add(go, "TreeView");
+                if (tree == null) return;
+                GameObject scroll = Child(go, "_ScrollView", "ScrollRect");
+                EngineHost.SetField(tree, "_ScrollView", scroll);
+                EngineHost.SetField(tree, "FondList", Child(scroll, "FondList"));
+                GameObject filters = Child(go, "_popupFilter", "VerticalLayoutGroup");
+                EngineHost.SetField(tree, "_popupFilter", filters);
+                foreach (string f in new[] { "goMaterialedFilter", "goDeletedFilter", "goHiddenFilter", "goHighlightFilter", "goTransparencyFilter" })
+                    EngineHost.SetField(tree, f, Child(filters, f, "Toggle"));
+            },
+            ["ViewPreview._UI3DVRPrefab"] = go => {   // one toggle per MoveMode (Teleport, Walkthrough, Flythrough)
+                Component ui = Add(go, "UI3DVR");
+                if (ui == null) return;
+                var toggles = new List<UnityEngine.UI.Toggle>();
+                foreach (string mode in new[] { "Teleport", "Walkthrough", "Flythrough" })
+                    toggles.Add((UnityEngine.UI.Toggle)Add(Child(go, "MoveMode" + mode), "Toggle"));
+                EngineHost.SetField(ui, "_moveModeToggles", toggles);
+            },
+            ["Laser"] = go => {   // the arc's layers: through the VR floor and zones, colliding with them and the model, the model alone
+                Component laser = Add(go, "LaserPointerMy3dPlayer");
+                if (laser == null) return;
+                EngineHost.SetField(laser, "_layerMaskIncludeThrough", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment"));
+                EngineHost.SetField(laser, "_layerMaskIncludeCollide", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment", "Default"));
+                EngineHost.SetField(laser, "_layerMaskObject3DOnly", (LayerMask)LayerMask.GetMask("Default"));
+            },
+            ["ViewPreview._SecondaryHandVRPrefab"] = go => {   // five menu pages of eight buttons, each with an Animator int "State"
+                Component menu = Add(go, "UISecondaryHandMenu");
+                if (menu == null) return;
+                foreach (string list in new[] { "_buttonsClassicMenu", "_buttonsExternalViewerMenu", "_buttonsPagesAndCamerasMenu", "_buttonsSandboxMenu", "_buttonsCrossSectionMenu" }) {
+                    GameObject page = Child(go, list.Substring(1));
+                    var buttons = new List<GameObject>();
+                    for (int i = 0; i < 8; i++) buttons.Add(Child(page, "Button" + i, "Animator", "Image"));
+                    EngineHost.SetField(menu, list, buttons);
+                }
+            },
+            ["AbstractView._MessagePopupPrefab"] = go => {   // the "do not show again" check box
+                Component popup = Add(go, "MessagePopupView");
+                if (popup == null) return;
+                GameObject box = Child(go, "_checkBoxContainer");
+                Child(box, "Toggle", "Toggle");
+                EngineHost.SetField(popup, "_checkBoxContainer", box);
+            },
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
                 Child(go, "ProductLogo", "RawImage");
@@ -303,6 +358,34 @@ namespace Host {
                 if (go.transform.childCount > 0 && go.transform.GetChild(0).GetComponent<UnityEngine.UI.VerticalLayoutGroup>() != null) return;
                 Child(go, "Layout", "VerticalLayoutGroup").transform.SetSiblingIndex(0);
             },
+            // the animation panel shows the tab of the group's type
+            ["TranslationAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["RotationAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["AlphaAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["BlinkAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["AnnotationAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["ExplodedViewAnimationViewEditor"] = go => go.SetActive(false),
+            ["CrossSectionAnimationViewEditor"] = go => go.SetActive(false),
+            ["RulerAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["LineRenderer"] = go => {   // the lines' material
+                var line = go.GetComponent<LineRenderer>();
+                if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
+            },
+            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields
+                Component panel = go.GetComponent("UIColorPanel");
+                if (EngineHost.GetField(panel, "RVBTab") is GameObject set && set != null) return;
+                GameObject rvb = Child(go, "RVBTab");
+                EngineHost.FillUnsetReferences(Add(rvb, "UIRVBTab"));
+                EngineHost.SetField(panel, "RVBTab", rvb);
+            },
+        };
+
+        // Input fields that the code reads with float.Parse / int.Parse: in the scene they start at "0".
+        static readonly Dictionary<string, string[]> s_numericInputs = new Dictionary<string, string[]> {
+            ["CrossSectionPanel"] = new[] { "_inputFieldOrientationX", "_inputFieldOrientationY", "_inputFieldOrientation2X", "_inputFieldOrientation2Y", "_InputFieldMoveSection", "_InputFieldMoveSection2" },
+            ["FooterControlsViewExternalViewer"] = new[] { "_inputFieldOrientationX", "_inputFieldOrientationY", "_inputFieldOrientation2X", "_inputFieldOrientation2Y" },
+            ["MoveComponentToolPanelViewExternalViewer"] = new[] { "_rotationX", "_rotationY", "_rotationZ", "_translationX", "_translationY", "_translationZ" },
+            ["UIRVBTab"] = new[] { "BleuInputField", "LuminositeInputField", "RGBAlphaInputField", "RougeInputField", "SaturationInputField", "TSLAlphaInputField", "TeinteInputField", "VertInputField" },
         };
 
         static GameObject Child(GameObject parent, string name, params string[] types) {

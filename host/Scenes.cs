@@ -184,6 +184,7 @@ namespace Host {
                     UnfillRuntimeFields(c);
                     FillAbstractReferences(c);
                     EquipBlankChildren(c);
+                    SetNumericInputs(c);
                 }
             }
         }
@@ -195,6 +196,14 @@ namespace Host {
                     if (f.GetValue(c) is GameObject set && set != null) continue;
                     f.SetValue(c, TemplateFor(t.Name + "." + f.Name, types));
                 }
+        }
+
+        static void SetNumericInputs(Component c) {
+            if (!s_numericInputs.TryGetValue(c.GetType().Name, out string[] fields)) return;
+            foreach (string f in fields) {
+                object input = EngineHost.GetField(c, f);
+                if (input is Component comp && comp != null) input.GetType().GetMethod("SetTextWithoutNotify", new[] { typeof(string) })?.Invoke(input, new object[] { "0" });
+            }
         }
 
         // Fields the code sets itself at run time (a blank live component there would run beside the real one).

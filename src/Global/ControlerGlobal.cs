@@ -458,7 +458,7 @@ public partial class ControlerGlobal : AbstractControler {
     public void OpenModelViewerSceneForPlayer(string playerId) {
         Model.SetPlayerId(playerId);
         Model.SetSequenceId(string.Empty);
-        My3DplayerManager.Instance.OpenModelViewerScene();
+        LocalProjectsManager.Instance.CheckUpdateGlobalMode(() => My3DplayerManager.Instance.OpenModelViewerScene(), true);   // the player's model stored first
     }
 
     // Open the published model in the external viewer (or the mode given), keeping the mode we come from.

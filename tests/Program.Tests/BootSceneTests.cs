@@ -19,5 +19,19 @@ namespace Program.Tests {
             EngineHost.RunFrames(2);
             Assert.Equal("my3DplayerExternalViewer", EngineHost.SceneRequests[^1]);
         }
+
+        // The boot copies StreamingAssets to the persistent folder; a link it can't read opens the preview.
+        [Fact]
+        public void BootCopiesStreamingAssetsAndAMalformedDeepLinkFallsBackToThePreview() {
+            Play.Scene(Host.Scenes.Boot);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(EngineHost.PersistentDataPath, "settings.json")));
+            foreach (string link in new[] { "my3dviewer:{%22type%22:", "my3dviewer:", "my3dviewer:{%22type%22:%22other%22}" }) {
+                EngineHost.LoadFirstScene(Host.Scenes.Boot);
+                EngineHost.ActivateDeepLink(link);
+                EngineHost.RunFrames(2);
+                Assert.Equal("my3DplayerPreview", EngineHost.SceneRequests[^1]);
+            }
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
     }
 }

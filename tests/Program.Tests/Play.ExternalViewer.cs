@@ -1,5 +1,13 @@
 // Helpers of the external viewer tests: opening a published model in the viewer the way the global page does, and its UI parts.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Xml.Linq;
 using UnityEngine;
 
 namespace Program.Tests {
@@ -9,25 +17,77 @@ namespace Program.Tests {
         // The global page's "open in the external viewer" (ControlerGlobal.ForceOpenCurrentModelInExternal) with a
         // publication id, logged in as the seed user or not; true once the model and its UI are loaded.
         public static bool Viewer(bool logIn = false, string id = SampleDocument) {
+            // The model list a previous test left in the project's statics (a new process starts without; in the program the model's OnDestroy clears it).
+            ModelScene3D.Reset3DScene(true);
             if (logIn) LogIn();
             else { Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
             ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(id);
             return Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
         }
 
+        // The seed's cube as the document server's converter writes models, in millimetres (the viewer's unit: its near clip
+        // plane is 5 units away at least): its node scaled by 1000, published as a new document; returns its id.
+        public static string PublishMillimetreCube(Servers s) {
+            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
+            byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
+            int jsonLength = BitConverter.ToInt32(glb, 12);
+            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
+            byte[] json = Encoding.UTF8.GetBytes(gltf.ToJsonString().PadRight((gltf.ToJsonString().Length + 3) / 4 * 4));
+            using var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(glb, 0, 8);
+            w.Write(20 + json.Length + glb.Length - 20 - jsonLength);
+            w.Write(json.Length);
+            w.Write(glb, 16, 4);
+            w.Write(json);
+            w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
+            using var form = new MultipartFormDataContent {
+                { new ByteArrayContent(ms.ToArray()), "file", "cube.glb" },
+                { new ByteArrayContent(File.ReadAllBytes(Path.Combine(seed, "Assembly.xml"))), "file", "Assembly.xml" }
+            };
+            using var http = new HttpClient();
+            string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            return JsonNode.Parse(info)["id"].GetValue<string>();
+        }
+
         // A part of the viewer's UI that ViewExternalViewer instantiated (_settingsMenuExternalView, _instantBarExternalViewer ...).
         public static T Ui<T>(string field) => Get<T>(ViewExternalViewer.Instance, field);
 
+        // A mouse click (press, a frame, release) where a world point shows on screen, with keys held meanwhile.
+        public static void ClickOn(Vector3 world, int button = 0, params KeyCode[] held) {
+            Vector3 p = Camera.main.WorldToScreenPoint(world);
+            EngineHost.SetMousePosition(new Vector2(p.x, p.y));
+            foreach (KeyCode k in held) EngineHost.PressKey(k);
+            EngineHost.RunFrames(3);
+            EngineHost.PressMouseButton(button);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseMouseButton(button);
+            EngineHost.RunFrames(2);
+            foreach (KeyCode k in held) EngineHost.ReleaseKey(k);
+            EngineHost.RunFrames(1);
+        }
+
+        // A key pressed for a frame.
+        public static void Key(KeyCode key) {
+            EngineHost.PressKey(key);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseKey(key);
+            EngineHost.RunFrames(1);
+        }
+
         // The message key of the message popup on screen, or null.
         public static string ShownPopupMessageId() {
-            var popup = Object.FindObjectOfType<MessagePopupView>();
+            var popup = UnityEngine.Object.FindObjectOfType<MessagePopupView>();
             return popup != null && popup.gameObject.activeInHierarchy ? Get<LanguageText>(popup, "_messageText").LanguageID : null;
         }
 
-        // What the document server holds for a document: its scene datas ({"value":...}) or a file.
-        public static string DocumentDatas(Servers s, string id = SampleDocument) {
+        // The names of the pages saved on the document server for a document (its scene XML), or null when none is saved.
+        public static List<string> SavedPages(Servers s, string id = SampleDocument) {
             using var http = new HttpClient();
-            return http.GetStringAsync(s.Url + "datakit/documents/" + id + "/datas").GetAwaiter().GetResult();
+            string json = http.GetStringAsync(s.Url + "datakit/documents/" + id + "/datas").GetAwaiter().GetResult();
+            string xml = JsonDocument.Parse(json).RootElement.GetProperty("value").GetString();
+            return xml == null ? null : XDocument.Parse(xml).Root.Element("POIs").Elements("POI").Select(p => (string)p.Element("Id")).ToList();
         }
     }
 }

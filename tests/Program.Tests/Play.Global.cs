@@ -20,22 +20,37 @@ namespace Program.Tests {
         public static void Type(object page, string field, string text) => Get<TMP_InputField>(page, field).text = text;
 
         // my3DplayerGlobal as a fresh program opens it, or in the mode a generate scene left (AbstractControler keeps it across scenes).
-        public static void GlobalScene(UserMode mode = UserMode.Global) {
+        // nextStart: the same persistent folder (PlayerPrefs) as the run before.
+        public static void GlobalScene(UserMode mode = UserMode.Global, bool nextStart = false) {
             AbstractControler.Mode = mode;
             typeof(ControlerGlobal).GetField("_newsPopupShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            Scene("my3DplayerGlobal");
+            if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal");
         }
 
         // Opens my3DplayerGlobal, types the e-mail and password and clicks connect; true once the players page is shown.
-        public static bool LogIn(string mail = DemoMail, string password = DemoPassword, UserMode mode = UserMode.Global) {
-            GlobalScene(mode);
-            Program.Tests.Global.TempPatch.Global();
+        public static bool LogIn(string mail = DemoMail, string password = DemoPassword, UserMode mode = UserMode.Global, bool nextStart = false) {
+            GlobalScene(mode, nextStart);
             Until(() => On(ViewGlobal.GlobalPageView.Login));
             var login = Page<LoginPageViewGlobal>("_loginPageView");
             Type(login, "_mailInputField", mail);
             Type(login, "_passwordInputField", password);
             login.OnConnectButtonClick();
             return Until(() => On(ViewGlobal.GlobalPageView.Players));
+        }
+
+        // Logs in and clicks the tile of that player: true once its page is shown.
+        public static bool OpenPlayer(string name = "Sample cube") {
+            if (!LogIn()) return false;
+            var tiles = Get<System.Collections.Generic.List<PlayerViewGlobal>>(Page<PlayersPageViewGlobal>("_playersPageView"), "_players");
+            tiles.Find(t => Get<TextMeshProUGUI>(t, "_titlePlayer").text == name).OnClickOnPlayer();
+            return Until(() => On(ViewGlobal.GlobalPageView.PlayerSequences));
+        }
+
+        // A click on a button of the players filter list: its selection, then the page's handler (the button's persistent call).
+        public static void ClickFilter(PlayersPageViewGlobal page, PlayersPageViewGlobal.FilterPlayer filter) {
+            Transform list = Get<Transform>(Get<GenericListView>(page, "_playersFilters"), "_container");
+            list.GetChild((int)filter).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            page.OnClickPlayersFilter((int)filter);
         }
 
         // The program's next start: a fresh engine and scene, the same persistent folder (PlayerPrefs).

@@ -194,6 +194,7 @@ public partial class ControlerPreview : AbstractControler
         Messenger.AddListener<string>(EventNameList._ON_END_EDIT_PLAYER_INFO_, OnEndEditPlayerInfo);
         Messenger.AddListener(EventNameList._ON_CLICK_DOWNLOAD_PLAYER_, OnClickDownloadPlayer);
         Messenger.AddListener<bool>("_ON_CLICK_DOWNLOAD_SAMPLE_PLAYER_", OnClickDownloadSamplePlayer);
+        Messenger.AddListener("_LOCAL_PROJECTS_UPDATED_", OnLocalProjectsUpdated);
     }
 
     protected override void DestroyEvents()
@@ -221,6 +222,7 @@ public partial class ControlerPreview : AbstractControler
         Messenger.RemoveListener<string>(EventNameList._ON_END_EDIT_PLAYER_INFO_, OnEndEditPlayerInfo);
         Messenger.RemoveListener(EventNameList._ON_CLICK_DOWNLOAD_PLAYER_, OnClickDownloadPlayer);
         Messenger.RemoveListener<bool>("_ON_CLICK_DOWNLOAD_SAMPLE_PLAYER_", OnClickDownloadSamplePlayer);
+        Messenger.RemoveListener("_LOCAL_PROJECTS_UPDATED_", OnLocalProjectsUpdated);
     }
 
     public override void ShowLoadingScreen(string infoId = "")
@@ -557,6 +559,15 @@ public partial class ControlerPreview : AbstractControler
         });
     }
 
+    // After an update with the server (this controller's or the list's refresh button), the players list shows it
+    private void OnLocalProjectsUpdated()
+    {
+        if (_modelPreview.Scene != null && _modelPreview.Scene.GetSceneType() == ModelScene.SceneType.PlayersSelection)
+        {
+            ViewPreview.Instance.SetPlayerSelectionView();
+        }
+    }
+
     private void OnClickUpdateProject(string projectId)
     {
         RefreshLocalProjects(null);
@@ -593,10 +604,6 @@ public partial class ControlerPreview : AbstractControler
         StartCoroutine(Utils.CoroutineWithBeforeAndAfterCallbacks(LocalProjectsManager.Instance.SetFakeOfflineInternetToFalse, LocalProjectsManager.Instance.Initialization(), () =>
         {
             LocalProjectsManager.Instance.SetFakeOfflineInternetToTrue();
-            if (_modelPreview.Scene != null && _modelPreview.Scene.GetSceneType() == ModelScene.SceneType.PlayersSelection)
-            {
-                ViewPreview.Instance.SetPlayerSelectionView();
-            }
             HideLoadingScreen();
             onDone?.Invoke();
         }));

@@ -51,6 +51,17 @@ public class ControllerGenerate : AbstractControler {
         
     }
 
+    // The web page tells of the uploaded model ("id|name", ExternDialControler.SetGlobalDataKitInfoUploaded).
+    protected override void InitEvents() {
+        base.InitEvents();
+        Messenger.AddListener<string, string>("_M3P_TFT_INFO_UPLOAD_", OnReceiveId);
+    }
+
+    protected override void DestroyEvents() {
+        base.DestroyEvents();
+        Messenger.RemoveListener<string, string>("_M3P_TFT_INFO_UPLOAD_", OnReceiveId);
+    }
+
     public void GetAndDisplayProducts() {
         if (GlobalModelManager.Instance.Products == null) {
             GlobalModelManager.Instance.GetProducts(ReceiveAndDisplayProducts);

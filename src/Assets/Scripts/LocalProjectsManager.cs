@@ -203,6 +203,11 @@ public class LocalProjectsManager : MonoBehaviour
             }
             SaveList();
             _isInit = true;
+            if (online)
+            {
+                // The players list shows the new states (its refresh button, an added or deleted player)
+                Messenger.Broadcast("_LOCAL_PROJECTS_UPDATED_");
+            }
         }
         finally
         {

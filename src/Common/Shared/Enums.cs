@@ -20,7 +20,7 @@ public enum ProjectType
 {
     Player,
     Manuel,
-    Studio
+    Studio = Player   // the player's older name (ModelPreview)
 }
 
 public enum GlobalPlayerState

@@ -63,6 +63,8 @@ namespace UnityEngine {
                 ctor.Invoke(c, null);
             } catch (TargetInvocationException e) {
                 Debug.LogException(e.InnerException ?? e);
+                // A field initialiser of the script threw before the engine's own ones ran: the component still exists.
+                if (c is MonoBehaviour mb && mb.m_coroutines == null) typeof(MonoBehaviour).GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
             }
             return c;
         }
@@ -302,6 +304,7 @@ namespace UnityEngine {
                 s_pendingDestroys.Remove(d);
                 DestroyNow(d.obj);
             }
+            Screen.ApplyPending();
             Time.Advance();
         }
 

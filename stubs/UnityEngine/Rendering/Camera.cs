@@ -184,18 +184,26 @@ namespace UnityEngine {
         // The display's modes, smallest first, the display's own last.
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1600, height = 900 }, s_display }
             .Where(r => r.width <= s_display.width && r.height <= s_display.height).Distinct().ToArray();
+        // As in Unity, a change of size or full-screen mode takes effect when the current frame ends.
+        static (int width, int height, FullScreenMode mode)? s_pending;
+        static (int width, int height, FullScreenMode mode) Next => s_pending ?? (s_width, s_height, s_mode);
+        internal static void ApplyPending() {
+            if (s_pending.HasValue) (s_width, s_height, s_mode) = s_pending.Value;
+            s_pending = null;
+        }
+
         public static bool fullScreen {
             get { return s_mode != FullScreenMode.Windowed; }
-            set { s_mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
+            set { s_pending = (Next.width, Next.height, value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
         }
-        public static FullScreenMode fullScreenMode { get { return s_mode; } set { s_mode = value; } }
+        public static FullScreenMode fullScreenMode { get { return s_mode; } set { s_pending = (Next.width, Next.height, value); } }
 
         public static void SetResolution(int width, int height, bool fullscreen) {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) {
             if (width <= 0 || height <= 0) return;
-            s_width = width; s_height = height; s_mode = fullscreenMode;
+            s_pending = (width, height, fullscreenMode);
         }
     }
 }

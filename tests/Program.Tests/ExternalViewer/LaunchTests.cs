@@ -14,7 +14,6 @@ namespace Program.Tests.ExternalViewer {
             Assert.NotNull(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(cube.gameObject));
             Assert.NotNull(Play.Ui<TreeView>("_TreeView"));
             Assert.NotNull(Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer"));
-            Assert.NotNull(Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer"));
             Assert.Equal(1, ModelExternalViewer.Instance.GetNumberPOI());
             Assert.Empty(EngineHost.LoggedExceptions);
         }

@@ -44,5 +44,29 @@ namespace Program.Tests.Global {
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer));
         }
+
+        static NewsViewGlobal[] NewsPopups => Object.FindObjectsOfType<NewsViewGlobal>().Where(n => n.transform.parent.name == "Canvas").ToArray();
+
+        [Fact]
+        public void NewsPopUpUntilDoNotShowAgainAndOpenFromThePanel() {
+            using var s = new Servers();
+            Assert.True(Play.LogIn(), Dbg.Dump());
+            var panel = Play.Get<NewsPanelViewGlobal>(Play.Page<PlayersPageViewGlobal>("_playersPageView"), "_newsPanel");
+            Assert.True(Play.Until(() => NewsPopups.Length == 1));
+            NewsViewGlobal popup = NewsPopups.Single();
+            Assert.Equal("New version", Play.Get<TMPro.TextMeshProUGUI>(popup, "_title").text);
+            popup.OnClickOnDoNotShowAgain(true);
+            popup.OnCloseNews();
+
+            Assert.True(Play.LogIn(nextStart: true), Dbg.Dump());
+            panel = Play.Get<NewsPanelViewGlobal>(Play.Page<PlayersPageViewGlobal>("_playersPageView"), "_newsPanel");
+            Transform items = Play.Get<Transform>(panel, "_newsContainer");
+            Assert.True(Play.Until(() => items.childCount == 2));
+            Assert.Empty(NewsPopups);
+            items.GetChild(1).GetComponent<NewsViewGlobal>().OnClickOnNews();
+            Assert.Equal("Welcome", Play.Get<TMPro.TextMeshProUGUI>(NewsPopups.Single(), "_title").text);
+            panel.OnClickOnOpenOnlineDoc();
+            Assert.Equal(My3DplayerManager.Instance.my3DplayerDocumentationFirstFoot, EngineHost.OpenedURLs.Last());
+        }
     }
 }

@@ -10,6 +10,16 @@ using UnityEngine.UI;
 
 namespace Program.Tests {
     public static partial class Play {
+        // The preview scene on the servers just started: the backend token of an earlier test's servers is dropped (BackendCommunicator keeps it in a static).
+        public static void Preview() {
+            DropToken();
+            Scene("my3DplayerPreview");
+        }
+
+        public static void DropToken() {
+            typeof(BackendCommunicator).GetField("_token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, string.Empty);
+        }
+
         public static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 
         public static T Field<T>(object target, string field) { return (T)EngineHost.GetField(target, field); }
@@ -44,11 +54,34 @@ namespace Program.Tests {
         // Types the code in the add panel and validates it; runs frames until the list shows the downloaded player.
         public static PlayerViewPreview AddByCode(PlayersSelectionViewPreview list, string code) {
             list.OnClickAddPlayerMenu();
-            Field<TMP_InputField>(list, "_InputFieldWithoutPlayerVR").text = code;
-            Field<TMP_InputField>(list, "_InputFieldWithoutPlayerVR").onEndEdit.Invoke(code);
-            Field<Button>(list, "_addPlayerCodeValidationButton").onClick.Invoke();
+            list.OnPublicationCodeFieldChanged(code);
+            list.OnEndEditPublicationNumber(code);
+            list.OnValidatePublicationNumber();
             Until(() => !AbstractView.AbstractInstance.IsLoadingScreen && Cards(list).Any(c => c.projectModel.pubCode == code), 3000);
             return Cards(list).FirstOrDefault(c => c.projectModel.pubCode == code);
+        }
+
+        public static bool Loaded() { return !AbstractView.AbstractInstance.IsLoadingScreen; }
+
+        // The sample player added by a new code and its sequences page opened from its card.
+        public static SequencesSelectionViewPreview OpenSamplePlayer(Servers s) {
+            AddByCode(PlayersList(), NewPublicationCode(s)).OnClickOnPlayer();
+            Until(() => Find<SequenceViewPreview>() != null && Loaded());
+            return Find<SequencesSelectionViewPreview>();
+        }
+
+        // Its first sequence played from its card, up to the first step.
+        public static ModelScene PlaySampleSequence(Servers s) {
+            OpenSamplePlayer(s);
+            Find<SequenceViewPreview>().OnClickOnSequence();
+            Until(() => ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && StepTitle() != "" && Loaded(), 2000);
+            return ModelPreview.Instance.Scene;
+        }
+
+        // The current step's title in the footer.
+        public static string StepTitle() {
+            var footer = Find<Footer3DViewPreview>();
+            return footer == null ? "" : Field<LanguageText>(footer, "_nextTitlePCLanguageText").GetComponent<TextMeshProUGUI>().text;
         }
     }
 }

@@ -179,7 +179,7 @@ public class My3DplayerManager : MonoBehaviour
     private float _lightHorizontalOrientation = LIGHTHORIZONTALORIENTATIONDEFAULT;
     public const float LIGHTVERTICALORIENTATIONDEFAULT = 16.61912f;
     private float _lightVerticalOrientation = LIGHTVERTICALORIENTATIONDEFAULT;
-    public const string LIGHTCOLORDEFAULT = "#E5D0D0FF";
+    public const string LIGHTCOLORDEFAULT = "E5D0D0FF";   // stored without "#": its readers add it
     private string _lightColor = LIGHTCOLORDEFAULT;
     //Couleur degrade
     public static readonly Color DEFAULTMAINGRADIENTBACKGROUNDCOLOR = new Color(195.0f / 255.0f, 200.0f / 255.0f, 210.0f / 255.0f);

@@ -67,7 +67,7 @@ public abstract class AbstractView : MonoBehaviour
                     }
                     else if (AbstractControler.IsGenerateModeFree)
                     {
-                        _abstractInstance = g.GetComponent<ViewGenerate>();
+                        _abstractInstance = (AbstractView)g.GetComponent<ViewGenerate>() ?? g.GetComponent<ViewGlobal>();   // the generate modes' pages in my3DplayerGlobal
                     }
                 }
             }

@@ -274,6 +274,7 @@ public class ViewPreview : AbstractView
 
     private void ShowHide3DView(bool show = true)
     {
+        if (_secondaryHandMenuVR != null) ShowHideUI3DVR(show);
         if ( _isMinimalUI )
         {
             ShowHideMinimalUI(show);
@@ -353,6 +354,7 @@ public class ViewPreview : AbstractView
 
         //Update Window
         _headerViewPreview.UpdateHeaderWithIndexPoi(currentPoiIndex);
+        if (_secondaryHandMenuVR != null) UpdateViewWithNewIndexPoiVR(currentPoi, currentPoiIndex);
         _footerHeaderMinimalUI?.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused, false);
         _footerViewPreview.UpdateFooterWithCurrentPoi(currentPoi, currentPoiIndex, isPaused, false);
         _recorderUIViewPreview?.SetCurrentPoi(currentPoi, currentPoiIndex);
@@ -413,6 +415,7 @@ public class ViewPreview : AbstractView
     {
         SetProgressBarFooterValue(value);
         SetProgressBarValueHeader(value);
+        if (_secondaryHandMenuVR != null) SetProgressBarValueVR(value);
     }
 
     public void InitScene3DUI(bool showHomeButton, string sequenceId, System.Collections.Generic.List<ModelScenePOI> pois)
@@ -422,6 +425,8 @@ public class ViewPreview : AbstractView
         InitFooter(pois); 
         InitHeader(showHomeButton, sequenceId, pois);
         SetCurrentPoiEndPlayerSequencePopup(showHomeButton, sequenceId);
+        if (_UI3DVR != null) InitUI3DVRListPois(pois);
+        if (_secondaryHandMenuVR != null) _secondaryHandMenuVR.SetUISecondaryHandForPreview();
     }
 
     public void InitScene3DUIExternalViewer()

@@ -1,0 +1,61 @@
+// Issue 13, job 9: the editor's tree view and 3D selection, the L key (performance setting) and Tab between a window's fields.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Program.Tests.Editor {
+    public class TreeViewAndKeysTests {
+        static TreeViewNode NodeOf(GameObject part) => Object.FindObjectsOfType<TreeViewNode>().First(n => n._mdlRef.GetGameObject() == part);
+        static System.Collections.Generic.List<Object3DElement> Selection => ControlerEditor.Instance.GetSelectionList();
+
+        [Fact]
+        public void ATreeNodeSelectsThePartAndACtrlClickIn3DTakesItOut() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Assert.Equal(2, Object.FindObjectsOfType<TreeViewNode>().Length);   // the assembly and its cube
+            Play.ClickNode(Play.Cube);
+            Assert.Equal(Play.Cube, Selection.Single().GetGameObject());
+            Assert.True(NodeOf(Play.Cube)._isSelect);
+
+            Play.ClickOn(Play.Cube, ctrl: true);
+            Assert.Empty(Selection);
+            Assert.False(NodeOf(Play.Cube)._isSelect);
+            Play.ClickOn(Play.Cube);
+            Assert.Equal(Play.Cube, Selection.Single().GetGameObject());
+        }
+
+        [Fact]
+        public void TheTextFilterKeepsTheMatchingParts() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            var tree = Object.FindObjectOfType<TreeView>();
+            tree.OnInputFilterChange("cub");
+            Assert.True(NodeOf(Play.Cube)._filtered);
+            tree.OnInputFilterChange("wheel");
+            Assert.False(NodeOf(Play.Cube)._filtered);
+        }
+
+        [Fact]
+        public void TheLKeySwitchesThePerformanceSettingAndTabMovesToTheNextField() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            bool before = My3DplayerManager.Instance.PerformanceSettings;
+            EngineHost.PressKey(KeyCode.L);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseKey(KeyCode.L);
+            Assert.NotEqual(before, My3DplayerManager.Instance.PerformanceSettings);
+
+            var description = Play.Get<DescriptionPanelViewEditor>(Play.Properties, "_DescriptionPanel");
+            var title = Play.Get<TMPro.TMP_InputField>(description, "TitleStepInputField");
+            var text = Play.Get<TMPro.TMP_InputField>(description, "DescriptionStepInputField");
+            text.transform.position = title.transform.position + Vector3.down * 60;   // the panel's layout: the description under the title
+            Play.Properties.OnPointerEnter(null);                                       // the mouse in the property manager
+            EventSystem.current.SetSelectedGameObject(title.gameObject);
+            EngineHost.PressKey(KeyCode.Tab);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseKey(KeyCode.Tab);
+            Assert.Equal(text.gameObject, EventSystem.current.currentSelectedGameObject);
+        }
+    }
+}

@@ -1,0 +1,64 @@
+// External viewer: the pages (instants) of a model and their cameras, kept on the document server.
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.ExternalViewer {
+    public class PagesTests : IClassFixture<Servers> {
+        readonly Servers _s;
+        public PagesTests(Servers s) { _s = s; }
+
+        static SettingsMenuExternalView Menu => Play.Ui<SettingsMenuExternalView>("_settingsMenu");
+        static int Page => ControlerExternalViewer.Instance.GetCurrentPageIndex();
+
+        [Fact]
+        public void LoggedInUserAddsRenamesOpensAndDeletesPagesSavedOnTheDocumentServer() {
+            Assert.True(Play.Viewer(logIn: true));
+            Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer").OnClickAdd();
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s)?.Count == 2));
+
+            var info = Play.Get<UIInformationsPanelExternalViewer>(Menu, "_informationPanel");
+            info.EditTextInputField("Front view");
+            info.OnClickSavePageButton();
+            Assert.True(Play.Until(() => Play.SavedPages(_s)[1] == "Front view"));
+
+            var minimal = Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal");
+            minimal.OnClikcOpenPreviousPage();
+            Assert.True(Play.Until(() => Page == 0));
+            minimal.OnClickOpenNextPage();
+            Assert.True(Play.Until(() => Page == 1));
+
+            ControlerExternalViewer.Instance.DeletePageIndex(1);
+            Assert.True(Play.Until(() => Page == 0 && Play.SavedPages(_s)?.Count == 1));
+        }
+
+        [Fact]
+        public void VisitorGetsNoPageBarAndSavesNothing() {
+            Assert.True(Play.Viewer());
+            Assert.Null(Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer"));
+            Assert.Null(Play.SavedPages(_s));
+        }
+
+        [Fact]
+        public void CamerasOfAPageAreAddedSelectedWithTheirFieldOfViewAndRemoved() {
+            Assert.True(Play.Viewer(logIn: true));
+            var cameras = Play.Get<UICamerasPanelExternalViewer>(Menu, "_cameraPanel");
+            int before = ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage();
+            cameras.OnClickNewCameraButton();
+            Assert.Equal(before + 1, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
+            Assert.Equal(before, ModelSceneCamera.m_cameraPositionIndex);
+
+            cameras.OnValueChangeFovCamera(30);
+            Assert.Equal(30, Camera.main.fieldOfView);
+            var stored = ControlerExternalViewer.Instance.GetModelCameraInCurrentPage().m_cameraPositions[before];
+            Assert.Equal(30, stored.m_fovValue);
+
+            CameraManager.Instance.SideView("5");
+            Play.Until(() => false, 200);
+            cameras.OnClickSaveCameraButton();
+            Assert.True(Vector3.Distance(stored.m_cameraPosition, CameraManager.Instance.GetCamRelativePos()) < 1e-3f);
+
+            ControlerExternalViewer.Instance.RemoveCameraWithIndexInCurrentPage(before);
+            Assert.Equal(before, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
+        }
+    }
+}

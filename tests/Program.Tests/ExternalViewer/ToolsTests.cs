@@ -1,0 +1,99 @@
+// External viewer: selection, isolation, camera navigation and the 3D tools on the sample cube (published in millimetres: 100 wide, at the origin).
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.ExternalViewer {
+    public class ToolsTests : IClassFixture<Servers> {
+        readonly Servers _s;
+        public ToolsTests(Servers s) { _s = s; }
+        bool Open() => Play.Viewer(id: Play.PublishMillimetreCube(_s));
+
+        static GameObject Cube => GameObject.Find("Cube");
+        static int Selected => ControlerExternalViewer.Instance.GetSelectionList().Count;
+        static ToolsMenuViewExternalViewer Tools => Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer");
+
+        [Fact]
+        public void ClickSelectsCtrlClickUnselectsAndRightClickOpensThePopup() {
+            Assert.True(Open());
+            Play.ClickOn(Vector3.zero);
+            Assert.Equal(1, Selected);
+            Assert.Same(Cube, ControlerExternalViewer.Instance.GetSelectionList()[0].GetGameObject());
+            Play.ClickOn(Vector3.zero, 0, KeyCode.LeftControl);
+            Assert.Equal(0, Selected);
+            Play.ClickOn(Vector3.zero, 1);
+            Assert.True(Play.Get<RightClickPopup>(ViewExternalViewer.Instance, "_rightClickPopup").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void KeyIIsolatesTheSelectionAndKeyRResetsTheAssembly() {
+            Assert.True(Open());
+            Play.ClickOn(Vector3.zero);
+            Play.Key(KeyCode.I);
+            Assert.True(ControlerExternalViewer.Instance.IsActiveIsolation());
+            Play.Key(KeyCode.I);
+            Assert.False(ControlerExternalViewer.Instance.IsActiveIsolation());
+
+            ControlerExternalViewer.Instance.InverseMaskedComponents();
+            Assert.True(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(Cube).IsMasked());
+            Play.Key(KeyCode.R);
+            Assert.False(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(Cube).IsMasked());
+        }
+
+        [Fact]
+        public void WheelZoomsTowardsTheModelAndTopViewLooksDown() {
+            Assert.True(Open());
+            Vector3 p = Camera.main.WorldToScreenPoint(Vector3.zero);
+            EngineHost.SetMousePosition(new Vector2(p.x, p.y));
+            float before = Vector3.Distance(Camera.main.transform.position, Vector3.zero);
+            EngineHost.ScrollMouse(3);
+            EngineHost.RunFrames(30);
+            Assert.True(Vector3.Distance(Camera.main.transform.position, Vector3.zero) < before);
+
+            Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer").OnClickSubPanelFace(2);
+            EngineHost.RunFrames(300);
+            Assert.True(Vector3.Dot(Camera.main.transform.forward, Vector3.down) > 0.99f);
+        }
+
+        [Fact]
+        public void MeasureOfTwoFacesGivesTheirAngle() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMeasureTab();
+            Assert.True(ControlerExternalViewer.Instance.IsRulerModuleActive());
+            Play.ClickOn(new Vector3(10, 10, -50));
+            Play.ClickOn(new Vector3(-50, 10, -10));
+            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
+            Assert.Contains("90", Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField").text);
+        }
+
+        [Fact]
+        public void CrossSectionOnAnAxisPlaneClipsTheModelAndResetClearsIt() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnCuttingTab();
+            var panel = Play.Get<CrossSectionPanel>(Tools, "_crossSectionPanel");
+            panel.OnSelectAxisCrossSectionValue(1);
+            EngineHost.RunFrames(60);
+            Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
+            Assert.True(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.CrossSection));
+            panel.OnClickOnResetCrossSection();
+            EngineHost.RunFrames(10);
+            Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));
+        }
+
+        [Fact]
+        public void ExplodedViewFactorIsPlayedInThePage() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnExplodeTab();
+            var panel = Play.Get<ExplodedToolPanelViewExternalViewer>(Tools, "_explodedToolPanelViewExternalViewer");
+            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 2f;
+            panel.UpdateExplodedView();
+            EngineHost.RunFrames(60);
+            var anim = (ModelScene3DExplodedViewAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Exploded)[0];
+            Assert.Equal(2f, anim.m_distance);
+            panel.ResetExplodedViewUI();
+            Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
+        }
+    }
+}

@@ -1,0 +1,147 @@
+// Jobs 8-9 of my3DplayerGlobal: the player page (title, description, language, thumbnail; sequences; the other scenes; duplicate and delete) and its localisation CSV.
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Global {
+    public class PlayerPageTests {
+        static PlayerSequencesPageViewGlobal PlayerPage => Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView");
+        static SequenceViewGlobal[] Sequences => Play.Get<System.Collections.Generic.List<SequenceViewGlobal>>(PlayerPage, "_sequences").ToArray();
+        static string Png => Path.Combine(EngineHost.RepoRoot, "stubs", "Backend", "seed", "files", "thumbnail.png");
+
+        static JsonElement Stored(Servers s) =>
+            JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + GlobalModelManager.Instance.CurrentPlayer.id)).RootElement;
+
+        [Fact]
+        public void PlayerPageSavesTitleDescriptionLanguageAndThumbnail() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            PlayerPage.OnPlayerNameEndEdit("Cube v2");
+            PlayerPage.OnPlayerDescriptionEndEdit("A renamed cube");
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.description == "A renamed cube"), Dbg.Dump());
+            Assert.Equal("Cube v2", Stored(s).GetProperty("name").GetString());
+            Assert.Equal("A renamed cube", Stored(s).GetProperty("description").GetString());
+
+            PlayerPage.OnClickOnLanguage(InternalLangManager.Instance.GetLangNames().IndexOf("EN"));
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.language == "EN" && Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Dbg.Dump());
+            Assert.Equal("EN", Stored(s).GetProperty("language").GetString());
+
+            EngineHost.SetFileDialogAnswer(Png);
+            PlayerPage.OnThumbnailButtonClick();
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.thumbnail != null), Dbg.Dump());
+            Assert.Equal(GlobalModelManager.Instance.CurrentPlayer.thumbnail.storageId, Stored(s).GetProperty("thumbnail").GetProperty("storageId").GetString());
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        static string[] StoredSequences(Servers s) =>
+            Stored(s).GetProperty("sequences").EnumerateArray().Select(q => q.GetProperty("name").GetString() + "|" + q.GetProperty("description").GetString()).ToArray();
+
+        [Fact]
+        public void SequencesAreCreatedRenamedDescribedDuplicatedAndDeleted() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            PlayerPage.OnClickNewSequenceButton();
+            Assert.True(Play.Until(() => Sequences.Length == 2), Dbg.Dump());
+            SequenceViewGlobal added = Sequences[1];
+            added.OnSequenceNameEndEdit("Intro");
+            added.OnSequenceDescriptionEndEdit("First look");
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.sequences[1].description == "First look"), Dbg.Dump());
+            Assert.Contains("Intro|First look", StoredSequences(s));
+
+            EngineHost.SetFileDialogAnswer(Png);
+            added.OnThumbnailButtonClick();
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.sequences[1].thumbnail != null && Sequences[1] != added), Dbg.Dump());
+            Assert.Equal(JsonValueKind.Object, Stored(s).GetProperty("sequences")[1].GetProperty("thumbnail").ValueKind);
+
+            Sequences[1].OnClickOnCopy();
+            Assert.True(Play.Until(() => StoredSequences(s).Length == 3 && Sequences.Length == 3), Dbg.Dump());
+            Sequences[0].OnClickOnDelete();
+            Assert.True(Play.Until(() => StoredSequences(s).Length == 2 && Sequences.Length == 2), Dbg.Dump());
+            Assert.DoesNotContain("Discover the cube|Two steps around the cube", StoredSequences(s));
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        static bool Asked(string scene) => Play.Until(() => EngineHost.SceneRequests.LastOrDefault() == scene);
+
+        [Fact]
+        public void PlayerPageOpensThePreviewTheStepEditorInvertedAndTheModelViewer() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            string sequence = Sequences[0].Id;
+            Sequences[0].OnClickOnPreview();
+            Assert.True(Asked("my3DplayerPreview"), Dbg.Dump());
+            Assert.Equal(sequence, GlobalModelManager.Instance.SequenceId);
+
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            Sequences[0].OnClickOnInverseSequence();
+            Assert.True(Asked("my3DplayerStepsEditor"), Dbg.Dump());
+            Assert.True(My3DplayerManager.Instance.InverseCurrentSequence);
+
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            PlayerPage.OnClickOnEditPlayerPlayer();
+            Assert.True(Asked("my3DplayerModelViewer"), Dbg.Dump());
+        }
+
+        [Fact]
+        public void PlayerIsDuplicatedThenDeletedAfterConfirmation() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            string original = GlobalModelManager.Instance.CurrentPlayer.id.ToString();
+            PlayerPage.OnClickOnCopyPlayer();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences) && GlobalModelManager.Instance.CurrentPlayer?.id.ToString() != original), Dbg.Dump());
+            string copy = GlobalModelManager.Instance.CurrentPlayer.id.ToString();
+
+            PlayerPage.OnClickOnDeletePlayer();
+            Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            string stored = Play.Api(s, HttpMethod.Get, "players/");
+            Assert.Contains("\"id\":" + original + ",", stored);
+            Assert.DoesNotContain("\"id\":" + copy + ",", stored);
+        }
+
+        [Fact]
+        public void LocalisationCsvIsSavedToAFileAndLoadedBack() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            string path = Path.Combine(EngineHost.PersistentDataPath, "texts.csv");
+            EngineHost.SetFileDialogAnswer(path);
+            PlayerPage.ShowSaveCSVDialogCoroutine();
+            Assert.True(Play.Until(() => File.Exists(path)), Dbg.Dump());
+            string csv = File.ReadAllText(path);
+            Assert.Contains(";Discover the cube;", csv);
+
+            var latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
+            File.WriteAllText(path, csv.Replace(";Discover the cube;", ";Découvrir le cube;"), latin1);
+            EngineHost.SetFileDialogAnswer(path);
+            PlayerPage.ShowOpenCsvDialogCoroutine();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences) && Stored(s).GetProperty("sequences")[0].GetProperty("name").GetString() == "Découvrir le cube"), Dbg.Dump());
+            Assert.Equal("Découvrir le cube", GlobalModelManager.Instance.CurrentPlayer.sequences[0].name);
+        }
+
+        [Fact]
+        public void RecorderSettingsTakeTheFolderAndResolutionThenStartTheSequencesRecording() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            Sequences[0].OnClickOnLauchRecorder();
+            var recorder = Object.FindObjectOfType<RecorderSettingsPopupViewGlobal>();
+            EngineHost.SetFileDialogAnswer("/tmp/records");
+            recorder.SelectPath();
+            Play.Type(recorder, "resolutionWidthText", "1281");
+            recorder.LauchRecord();
+            Assert.True(Object.FindObjectOfType<MessagePopupView>().gameObject.activeSelf);   // an odd width is refused
+            Assert.False(My3DplayerManager.Instance.RecordCurrentSequence);
+
+            Play.Type(recorder, "resolutionWidthText", "1280");
+            recorder.SelectFPS(1);
+            recorder.LauchRecord();
+            Assert.True(Asked("my3DplayerPreview"), Dbg.Dump());
+            Assert.True(My3DplayerManager.Instance.RecordCurrentSequence);
+            Assert.Equal("\\\\tmp\\\\records", My3DplayerManager.Instance.PathChoose);
+            Assert.Equal(1280, My3DplayerManager.Instance.ResolutionChooseWidth);
+            Assert.Equal(30, My3DplayerManager.Instance.ResolutionChooseFPS);
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Job 11 of my3DplayerGlobal: the publication page (publish and unpublish, days and password, new code, e-mail, copies, QR code).
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Global {
+    public class PublicationPageTests {
+        static PublicationPageViewGlobal Page => Play.Page<PublicationPageViewGlobal>("_publicationPageView");
+
+        static JsonElement Stored(Servers s) =>
+            JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + GlobalModelManager.Instance.CurrentProject.id)).RootElement;
+
+        static ModelBackEndPublication Publication => GlobalModelManager.Instance.CurrentProject.publication;
+
+        static bool OpenPublication() {
+            if (!Play.OpenPlayer()) return false;
+            Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickOnPublicationPlayer();
+            return Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication));
+        }
+
+        [Fact]
+        public void PublicationIsUnpublishedRepublishedWithDaysPasswordAndANewCode() {
+            using var s = new Servers();
+            Assert.True(OpenPublication(), Dbg.Dump());
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "SAMPLE01", Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
+            Assert.True(Play.Get<RawImage>(Page, "_publicationQRCodeImage").texture.width >= 21);
+
+            Page.OnStateButtonClick();
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Page, "_publicationButton").activeSelf), Dbg.Dump());
+            Assert.False(Stored(s).GetProperty("published").GetBoolean());
+            Page.OnStateButtonClick();
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Page, "_unPublicationButton").activeSelf), Dbg.Dump());
+            Assert.True(Stored(s).GetProperty("published").GetBoolean());
+
+            Play.Get<Toggle>(Page, "_checkboxOnlyWithPassword").isOn = true;
+            Page.OnOnlyPasswordCheckBoxClick();
+            Play.Type(Page, "_publicationPasswordInputField", "secret");
+            Page.OnDaysButtonClick(30);
+            Page.OnSaveButtonClick();
+            Assert.True(Play.Until(() => !string.IsNullOrEmpty(Publication.cryptedPassword)), Dbg.Dump());
+            // The free plan keeps its 4 days whatever the page asks.
+            Assert.Equal((4L * 24 * 3600 * 1000).ToString(), Stored(s).GetProperty("publication").GetProperty("timeout").GetString());
+            Assert.Equal(Publication.cryptedPassword, Stored(s).GetProperty("publication").GetProperty("cryptedPassword").GetString());
+
+            Page.OnRegenerateCodeButtonClick();
+            Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
+            Assert.True(Play.Until(() => !Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text.EndsWith("SAMPLE01")), Dbg.Dump());
+            Assert.EndsWith(Stored(s).GetProperty("publication").GetProperty("pubCode").GetString(), Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
+        }
+
+        [Fact]
+        public void PublicationMailRefusesAWrongAddressThenGoesAndCodeAndLinkAreCopied() {
+            using var s = new Servers();
+            Assert.True(OpenPublication(), Dbg.Dump());
+            Play.Type(Page, "_emailInputField", "friend@example.com,not-an-address");
+            Page.OnSendEmailButtonClick();
+            Assert.True(Object.FindObjectOfType<MessagePopupView>().gameObject.activeSelf);
+            Play.Type(Page, "_emailInputField", "friend@example.com");
+            Page.OnSendEmailButtonClick();
+            Assert.True(Play.Until(() => Play.Api(s, HttpMethod.Get, "test/mails").Contains("friend@example.com")), Dbg.Dump());
+            Assert.DoesNotContain("not-an-address", Play.Api(s, HttpMethod.Get, "test/mails"));
+
+            Page.OnCopyPublicationCodeButtonClick();
+            Assert.Equal("SAMPLE01", GUIUtility.systemCopyBuffer);
+            Page.OnCopyLinkButtonClick();
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "SAMPLE01", GUIUtility.systemCopyBuffer);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+// Helpers of the shared-jobs tests: servers whose download site says something else, the message popup on screen and its buttons.
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+
+namespace Program.Tests {
+    // The servers' replacement with a copy of its download site where some files are rewritten (service status, version files).
+    public sealed class SiteServers : IDisposable {
+        readonly WebApplication _app;
+
+        public SiteServers(params (string file, string content)[] files) {
+            string site = Path.Combine(Path.GetTempPath(), "m3p-tests", "site-" + Path.GetRandomFileName());
+            foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "site"), "*", SearchOption.AllDirectories)) {
+                string to = Path.Combine(site, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "site"), f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            foreach (var (file, content) in files) File.WriteAllText(Path.Combine(site, file), content);
+            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--site", site });
+            _app.StartAsync().GetAwaiter().GetResult();
+            EditorConfigConst.Server = _app.Urls.First() + "/";
+        }
+
+        public void Dispose() { _app.StopAsync().GetAwaiter().GetResult(); }
+    }
+
+    public static partial class Play {
+        // The message popup on screen (null if none is shown).
+        public static MessagePopupView Popup() {
+            var popup = UnityEngine.Object.FindObjectOfType<MessagePopupView>();
+            return popup != null && popup.gameObject.activeInHierarchy ? popup : null;
+        }
+
+        public static string PopupTitleId() => Popup() == null ? null : Get<LanguageText>(Popup(), "_titleText").LanguageID;
+    }
+}
