@@ -13,7 +13,8 @@ namespace Host {
             EventSystem();
         }
 
-        // What the pages' prefabs hold beside their serialized fields: the objects the code reaches by parent or child index.
+        // What the pages' prefabs hold beside their serialized fields: the objects the code reaches by parent or child index,
+        // two fields set to one object, and the persistent calls of buttons that the code clicks.
         static void GlobalPageParts(Component view) {
             // the premium players page: the pagination's texts inside their buttons, inside their groups
             Component players = ((GameObject)EngineHost.GetField(view, "_generatePlayersPagePrefab")).GetComponent<PlayersPageViewGlobal>();
@@ -57,9 +58,25 @@ namespace Host {
             // the premium page animates
             Component main = ((GameObject)EngineHost.GetField(view, "_generateMainPrefab")).GetComponent<MainPrefabViewGenerate>();
             Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            FormCalls((FormViewGenerate)EngineHost.GetField(main, "_formViewGenerate"));
             MainCamera();
             Light();
             EventSystem();
+        }
+
+        // The form's persistent calls: its fields keep and check what is typed (the recipients again when left), its buttons share or view.
+        static void FormCalls(FormViewGenerate form) {
+            var share = (UnityEngine.UI.Button)EngineHost.GetField(form, "_shareButton");
+            if (share.onClick.GetPersistentEventCount() > 0) return;
+            ((TMPro.TMP_InputField)EngineHost.GetField(form, "_titleTMPInputField")).onValueChanged.AddPersistentListener(form.OnTitleInputFieldChange);
+            ((TMPro.TMP_InputField)EngineHost.GetField(form, "_messageTMPInputField")).onValueChanged.AddPersistentListener(form.OnMessageInputFieldChange);
+            foreach (string f in new[] { "_recipient3DInputField", "_recipientVRInputField" }) {
+                var field = (TMPro.TMP_InputField)EngineHost.GetField(form, f);
+                field.onValueChanged.AddPersistentListener(form.OnRecipientsInputFieldChange);
+                field.onEndEdit.AddPersistentListener(form.OnEndEditCheckValidEmail);
+            }
+            share.onClick.AddPersistentListener(form.OnClickShare);
+            ((UnityEngine.UI.Button)EngineHost.GetField(form, "_viewButton")).onClick.AddPersistentListener(form.OnClickView);
         }
     }
 }

@@ -69,11 +69,10 @@ namespace Host {
             ["ViewEditor._HeaderViewPrefab"] = new[] { "HeaderViewEditor" },
             ["ViewEditor._PropertyManagerPrefab"] = new[] { "PropertyManagerViewEditor" },
             ["ViewEditor._SettingsMenuModelViewerPrefab"] = new[] { "SettingsMenuViewEditor" },
-            ["ViewEditor._UIPrintScreenPanelEditorPrefab"] = new[] { "UIPrintScreenPanel" },
             ["ViewEditor._ValidateButtonEditorPrefab"] = new[] { "ValidateButtonEditor" },
             ["ViewExternalViewer._ExitIsolationUiPrefab"] = new[] { "Button", "Image" },
             ["ViewExternalViewer._HeaderMenuExternalViewerPrefab"] = new[] { "HeaderMenuExternalViewer" },
-            ["ViewExternalViewer._HeaderPrefab"] = new[] { "HeaderViewExternalViewer" },
+            ["ViewExternalViewer._HeaderPrefab"] = new[] { "Canvas", "HeaderViewExternalViewer" },   // its own canvas, instantiated without a parent
             ["ViewExternalViewer._SettingsMenuMinimalPrefab"] = new[] { "SettingsMenuMinimalExternalView" },
             ["ViewExternalViewer._SettingsMenuPrefab"] = new[] { "SettingsMenuExternalView" },
             ["ViewExternalViewer._animationPanelExternalPrefab"] = new[] { "AnimationPanelExternalViewer" },
@@ -169,6 +168,7 @@ namespace Host {
         static readonly Dictionary<string, string[]> s_childFields = new Dictionary<string, string[]> {
             ["Footer3DViewPreview._PlayPCButton"] = new[] { "Button", "Image" },   // AbstractFooterViewPreview reads them through its _PlayButton property
             ["FooterHeaderMinimalViewPreview._PlayMinimalButton"] = new[] { "Button", "Image" },
+            ["HeaderViewExternalViewer._returnButton"] = new[] { "Button", "ReturnButtonExternalViewer" },   // back to the preview
             ["ToolsMenuViewExternalViewer._annotationTabsToggle"] = new[] { "ToggleColorChanger" },
             ["ToolsMenuViewExternalViewer._measureTabsToggle"] = new[] { "ToggleColorChanger" },
             ["ToolsMenuViewExternalViewer._cuttingTabsToggle"] = new[] { "ToggleColorChanger" },
@@ -194,6 +194,7 @@ namespace Host {
             ["FormViewGenerate._recipient3DInputField"] = new[] { "CustomOutline" },
             ["FormViewGenerate._recipientVRInputField"] = new[] { "CustomOutline" },
             ["GenericListView._container"] = new[] { "Animator" },
+            ["HeaderBasicComponent._parentLogo"] = new[] { "CursorChanger", "Button", "Image" },   // HeaderViewGenerate.CheckOnMouseOverLogo
             ["HeaderMenuExternalViewer._ShadedWithEdgesCustomToggle"] = new[] { "SwapGameObject" },
             ["HeaderMenuExternalViewer._ambientOcclusionCustomToggle"] = new[] { "SwapGameObject" },
             ["HeaderMenuExternalViewer._annotationCustomToggle"] = new[] { "ShowHideUIOnMouseOver" },
@@ -227,6 +228,7 @@ namespace Host {
             ["HelpPageView._languageText"] = new[] { "TMPro.TextMeshProUGUI" },
             ["InstantBarViewExternalViewer._parentContainerInstantElement"] = new[] { "HorizontalLayoutGroup" },
             ["LoadingScreenViewer._customLoadingImage"] = new[] { "AspectRatioFitter" },
+            ["MainPrefabViewGenerate._header"] = new[] { "HeaderViewGenerate" },
             ["MainPrefabViewGenerate._premiumPage"] = new[] { "PremiumPageViewGenerate" },
             ["MaterialIconViewEditor._text"] = new[] { "TextMeshProUGUI" },
             ["MediaElementAnnotation._name"] = new[] { "ContentSizeFitter" },
@@ -328,6 +330,9 @@ namespace Host {
                 EngineHost.SetField(laser, "_layerMaskIncludeThrough", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment"));
                 EngineHost.SetField(laser, "_layerMaskIncludeCollide", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment", "Default"));
                 EngineHost.SetField(laser, "_layerMaskObject3DOnly", (LayerMask)LayerMask.GetMask("Default"));
+                // the arc long enough for the avatar's millimetre scale (its speed 100 and gravity 1 reach 10 000 at 45 degrees)
+                EngineHost.SetField(laser, "_pointCount", 20);
+                EngineHost.SetField(laser, "_pointSpacing", 1000f);
             },
             ["ViewPreview._SecondaryHandVRPrefab"] = go => {   // five menu pages of eight buttons, each with an Animator int "State"
                 Component menu = Add(go, "UISecondaryHandMenu");
@@ -346,6 +351,47 @@ namespace Host {
                 Child(box, "Toggle", "Toggle");
                 EngineHost.SetField(popup, "_checkBoxContainer", box);
             },
+            ["ViewGlobal._ProfilePagePrefab"] = go => {   // the interface language list on the page's language drop-down
+                Component page = Add(go, "ProfilePageViewGlobal");
+                if (page == null) return;
+                GameObject languages = Child(go, "_genericListView");
+                Component list = Add(languages, "GenericListView");
+                EngineHost.SetField(page, "_genericListView", list);
+                EngineHost.SetField(Add(languages, "LanguesChangerView"), "_list", list);
+            },
+            ["ViewPreview._SequencesSelectionPrefab"] = go => {   // the project's language list, which the page fills with the project's languages
+                Component page = Add(go, "SequencesSelectionViewPreview");
+                if (page == null) return;
+                GameObject languages = Child(go, "_languePlayer");
+                Component changer = Add(languages, "LanguesChangerView");
+                EngineHost.SetField(changer, "_autoInit", false);
+                EngineHost.SetField(changer, "_list", Add(languages, "GenericListView"));
+                EngineHost.SetField(page, "_languePlayer", changer);
+            },
+            ["ViewExternalViewer._HeaderMenuExternalViewerPrefab"] = go => {   // the tools toggle shows its button and its panel (InitPanelToolMenu moves [1])
+                Component menu = Add(go, "HeaderMenuExternalViewer");
+                if (menu == null) return;
+                GameObject tools = Child(go, "_toolsCustomToggle", "CustomToggle", "SwapGameObject");
+                EngineHost.SetField(tools.GetComponent("CustomToggle"), "_gameObjectToShowHideList", new List<GameObject> { Child(tools, "ToolsButtons"), Child(tools, "ToolsPanel") });
+                EngineHost.SetField(menu, "_toolsCustomToggle", tools.GetComponent("CustomToggle"));
+            },
+            ["ViewExternalViewer._toolsMenuExternalViewerPrefab"] = go => {   // each tool's panel is its body, hidden in the menu's content until a tab shows it
+                Component menu = Add(go, "ToolsMenuViewExternalViewer");
+                if (menu == null) return;
+                GameObject content = Child(go, "_toolsMenuContentGO");
+                EngineHost.SetField(menu, "_toolsMenuContentGO", content);
+                foreach (var (body, panel, type) in new[] {
+                    ("_annotationBodyGO", "_annotationToolPanelViewExternalViewer", "AnnotationToolPanelViewExternalViewer"),
+                    ("_measureBodyGO", "_measureToolPanelViewExternalViewer", "MeasureToolPanelViewExternalViewer"),
+                    ("_cuttingBodyGO", "_crossSectionPanel", "CrossSectionPanel"),
+                    ("_explodeBoyGO", "_explodedToolPanelViewExternalViewer", "ExplodedToolPanelViewExternalViewer"),
+                    ("_moveComponentBodyGO", "_moveComponentToolPanelViewExternalViewer", "MoveComponentToolPanelViewExternalViewer") }) {
+                    GameObject b = Child(content, body, type);
+                    b.SetActive(false);
+                    EngineHost.SetField(menu, body, b);
+                    EngineHost.SetField(menu, panel, b.GetComponent(type));
+                }
+            },
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
                 Child(go, "ProductLogo", "RawImage");
@@ -360,16 +406,36 @@ namespace Host {
             },
             // the animation panel shows the tab of the group's type
             ["TranslationAnimationTabViewEditor"] = go => go.SetActive(false),
-            ["RotationAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["RotationAnimationTabViewEditor"] = go => {   // the multi-pivot toggle sits in its own row (UpdateUI shows or hides the toggle's parent)
+                go.SetActive(false);
+                Component tab = go.GetComponent("RotationAnimationTabViewEditor");
+                if (EngineHost.GetField(tab, "RotationMultiLocalPivotToggle") is Component set && set != null) return;
+                EngineHost.SetField(tab, "RotationMultiLocalPivotToggle", Add(Child(Child(go, "MultiLocalPivotRow"), "RotationMultiLocalPivotToggle"), "Toggle"));
+            },
             ["AlphaAnimationTabViewEditor"] = go => go.SetActive(false),
             ["BlinkAnimationTabViewEditor"] = go => go.SetActive(false),
             ["AnnotationAnimationTabViewEditor"] = go => go.SetActive(false),
             ["ExplodedViewAnimationViewEditor"] = go => go.SetActive(false),
             ["CrossSectionAnimationViewEditor"] = go => go.SetActive(false),
             ["RulerAnimationTabViewEditor"] = go => go.SetActive(false),
+            ["DescriptionPanelViewEditor"] = go => {   // the step's title field above its description field (Tab moves down to it)
+                Component panel = go.GetComponent("DescriptionPanelViewEditor");
+                if (EngineHost.GetField(panel, "TitleStepInputField") is Component set && set != null) return;
+                GameObject title = Child(go, "TitleStepInputField", "TMP_InputField");
+                GameObject description = Child(go, "DescriptionStepInputField", "TMP_InputField");
+                description.transform.localPosition = title.transform.localPosition + Vector3.down * 60;
+                EngineHost.SetField(panel, "TitleStepInputField", title.GetComponent("TMP_InputField"));
+                EngineHost.SetField(panel, "DescriptionStepInputField", description.GetComponent("TMP_InputField"));
+            },
             ["LineRenderer"] = go => {   // the lines' material
                 var line = go.GetComponent<LineRenderer>();
                 if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
+            },
+            ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
+            ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
+            ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
+                Component changer = go.GetComponent("ToggleColorChanger");
+                if (((Color)EngineHost.GetField(changer, "_isOnColor")).a == 0) EngineHost.SetField(changer, "_isOnColor", new Color(0.28f, 0.59f, 0.8f));
             },
             ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields
                 Component panel = go.GetComponent("UIColorPanel");

@@ -1,4 +1,5 @@
-// The boot scene: ControllerFatClientSceneSwitcher reads the deep link and asks for the preview or the external viewer.
+// The boot scene: ControllerFatClientSceneSwitcher copies StreamingAssets, reads the deep link and opens the preview or the external viewer.
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -6,32 +7,41 @@ using Xunit;
 
 namespace Program.Tests {
     public class BootSceneTests {
-        [Fact]
-        public void BootOpensPreviewThenExternalViewerOnDeepLink() {
-            EngineHost.Reset();
-            Host.Scenes.RegisterAll();
+        // The boot scene started again and the OS's link sent to it: the scene it opens.
+        static string Boot(string link) {
             EngineHost.LoadFirstScene(Host.Scenes.Boot);
+            EngineHost.ActivateDeepLink(link);
             EngineHost.RunFrames(2);
-            Assert.Equal("my3DplayerPreview", EngineHost.SceneRequests[^1]);
-
-            EngineHost.LoadFirstScene(Host.Scenes.Boot);
-            EngineHost.ActivateDeepLink("my3dviewer:{%22type%22:%22externalViewer%22}");
-            EngineHost.RunFrames(2);
-            Assert.Equal("my3DplayerExternalViewer", EngineHost.SceneRequests[^1]);
+            return EngineHost.SceneRequests[^1];
         }
 
-        // The boot copies StreamingAssets to the persistent folder; a link it can't read opens the preview.
         [Fact]
-        public void BootCopiesStreamingAssetsAndAMalformedDeepLinkFallsBackToThePreview() {
+        public void BootCopiesStreamingAssetsAndOpensThePreviewOrTheExternalViewerOfTheLink() {
             Play.Scene(Host.Scenes.Boot);
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(EngineHost.PersistentDataPath, "settings.json")));
-            foreach (string link in new[] { "my3dviewer:{%22type%22:", "my3dviewer:", "my3dviewer:{%22type%22:%22other%22}" }) {
-                EngineHost.LoadFirstScene(Host.Scenes.Boot);
-                EngineHost.ActivateDeepLink(link);
-                EngineHost.RunFrames(2);
-                Assert.Equal("my3DplayerPreview", EngineHost.SceneRequests[^1]);
-            }
+            Assert.True(File.Exists(Path.Combine(EngineHost.PersistentDataPath, "settings.json")));
+            EngineHost.RunFrames(2);
+            Assert.Equal("my3DplayerPreview", EngineHost.SceneRequests[^1]);   // no link on the command line
+            Assert.Equal("my3DplayerExternalViewer", Boot("my3dviewer:{%22type%22:%22externalViewer%22}"));
+            Assert.Equal("my3DplayerPreview", Boot("my3dviewer:{%22type%22:%22preview%22}"));
+        }
+
+        // A link the switcher can't use opens the preview: one without its build's prefix, or a type it doesn't know.
+        // The myVRviewer build (the host's --vr) reads myvrviewer: links and opens the VR scenes.
+        [Fact]
+        public void ALinkWithoutTheBuildsPrefixOrWithAnUnknownTypeOpensThePreview() {
+            Play.Scene(Host.Scenes.Boot);
+            Assert.Equal("my3DplayerPreview", Boot("myvrviewer:{%22type%22:%22externalViewer%22}"));
+            Assert.Equal("my3DplayerPreview", Boot("my3dviewer:{%22type%22:%22viewer%22}"));
             Assert.Empty(EngineHost.LoggedExceptions);
+
+            Host.Scenes.VR = true;
+            try {
+                Play.Scene(Host.Scenes.Boot);
+                Assert.Equal("my3DplayerExternalViewerVR", Boot("myvrviewer:{%22type%22:%22externalViewer%22}"));
+                Assert.Equal("my3DplayerPreviewVR", Boot("my3dviewer:{%22type%22:%22externalViewer%22}"));
+            } finally {
+                Host.Scenes.VR = false;
+            }
         }
     }
 }

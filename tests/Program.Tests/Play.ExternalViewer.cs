@@ -16,13 +16,18 @@ namespace Program.Tests {
 
         // The global page's "open in the external viewer" (ControlerGlobal.ForceOpenCurrentModelInExternal) with a
         // publication id, logged in as the seed user or not; true once the model and its UI are loaded.
-        public static bool Viewer(bool logIn = false, string id = SampleDocument) {
+        // nextStart: the program's next start (the settings the run before kept).
+        public static bool Viewer(bool logIn = false, string id = SampleDocument, bool nextStart = false) {
             // The model list a previous test left in the project's statics (a new process starts without; in the program the model's OnDestroy clears it).
             ModelScene3D.Reset3DScene(true);
-            if (logIn) LogIn();
-            else { Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
+            if (logIn) LogIn(nextStart: nextStart);
+            else { if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
             ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(id);
-            return Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
+            bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
+            // The first page's opening goes on after the loading screen (its animations played, the camera moved to the page's view).
+            Vector3 last = Vector3.positiveInfinity;
+            if (loaded) Until(() => { Vector3 p = Camera.main.transform.position; bool still = p == last; last = p; return still; }, 300);
+            return loaded;
         }
 
         // The seed's cube as the document server's converter writes models, in millimetres (the viewer's unit: its near clip
@@ -49,6 +54,16 @@ namespace Program.Tests {
             using var http = new HttpClient();
             string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
             return JsonNode.Parse(info)["id"].GetValue<string>();
+        }
+
+        // The options popup (header's options button) with "display the viewer management panel" checked and applied:
+        // the settings menu and the minimal menu of the pages and cameras.
+        public static void ShowManagementPanel() {
+            Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
+            var options = Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            options.OnClickDisplayViewerManagementPanel(true);
+            options.OnClickApplyButton();
+            EngineHost.RunFrames(2);
         }
 
         // A part of the viewer's UI that ViewExternalViewer instantiated (_settingsMenuExternalView, _instantBarExternalViewer ...).

@@ -33,6 +33,17 @@ public partial class ControlerPreview
         VRManager.Instance.UpdateVRFromPlayer3DState();
     }
 
+    // Another step chosen: the POI zone goes under its camera, and with the "forced teleport" option the avatar is taken there
+    private void UpdateVRAfterPoiChange()
+    {
+        if (!_isVR || !VRManager.Instance.IsInit || CurrentPlayerState != GlobalPlayerState.Scene3D)
+        {
+            return;
+        }
+        VRManager.Instance.UpdatePoiZonePosition();
+        VRManager.Instance.SetAvatarPositionOnCameraPoi();
+    }
+
     public new ComponentSelectionPreviewVRModule.SelectionVRState GetSelectionVRStateForHand(AbstractVRController.HandType hand)
     {
         ComponentSelectionPreviewVRModule module = (hand == AbstractVRController.HandType.PrimaryHand ? _componentSelectionModule : _componentSelectionSecondaryModule) as ComponentSelectionPreviewVRModule;

@@ -173,6 +173,7 @@ public partial class ControlerPreview : AbstractControler
     {
         base.InitEvents();
         Messenger.AddListener("_MODEL_LOADED_", ModelLoaded);
+        Messenger.AddListener("_ON_CAMERA_END_MOUVEMENT_", OnCameraEndMouvement);
         Messenger.AddListener<string>("_ON_SHOW_LOADING_SCREEN_", ShowLoadingScreen);
         Messenger.AddListener("_ON_HIDE_LOADING_SCREEN_", HideLoadingScreen);
 
@@ -201,6 +202,7 @@ public partial class ControlerPreview : AbstractControler
     {
         base.DestroyEvents();
         Messenger.RemoveListener("_MODEL_LOADED_", ModelLoaded);
+        Messenger.RemoveListener("_ON_CAMERA_END_MOUVEMENT_", OnCameraEndMouvement);
         Messenger.RemoveListener<string>("_ON_SHOW_LOADING_SCREEN_", ShowLoadingScreen);
         Messenger.RemoveListener("_ON_HIDE_LOADING_SCREEN_", HideLoadingScreen);
 
@@ -308,19 +310,31 @@ public partial class ControlerPreview : AbstractControler
     #endregion
 
     #region 3D player UI
+    // A step's animations start once the camera has reached its view (in VR, VRManager starts them once the avatar is there)
+    private void OnCameraEndMouvement()
+    {
+        if (!_isVR && _modelPreview.Scene != null && _modelPreview.Scene.IsScene3D())
+        {
+            _modelPreview.PlayAnimationIfNotAllreadyPlayed();
+        }
+    }
+
     private void OnClickPoi(string poiId)
     {
         _modelPreview.ChangePOIWithId(poiId, false, null);
+        UpdateVRAfterPoiChange();
     }
 
     private void OnClickPreviousPoi()
     {
         _modelPreview.ChangePOIWithAdding(-1);
+        UpdateVRAfterPoiChange();
     }
 
     private void OnClickNextPoi()
     {
         _modelPreview.ChangePOIWithAdding(1);
+        UpdateVRAfterPoiChange();
     }
 
     private void OnClickPauseAnimation()

@@ -66,7 +66,6 @@ public class InternalLangManager : MonoBehaviour
     {
         if (PlayerPrefs.HasKey("InternLang") == false)
         {
-            PlayerPrefs.SetInt("UpdateLangStoreDone", 1);   // a new store is in the current language order: nothing to remap later
             if (Application.systemLanguage == SystemLanguage.French)
             {
                 m_nCurrentLanguage = 0;

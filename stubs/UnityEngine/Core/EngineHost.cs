@@ -273,7 +273,15 @@ namespace UnityEngine {
             return condition();
         }
 
+        // Whether a frame is running (else the host, or a test, acts between two frames).
+        internal static bool InFrame { get; private set; }
+
         public static void RunFrame() {
+            InFrame = true;
+            try { RunFrameNow(); } finally { InFrame = false; }
+        }
+
+        static void RunFrameNow() {
             if (s_pendingLoad.HasValue) {
                 var (name, mode, op) = s_pendingLoad.Value;
                 if (op == null || op.allowSceneActivation) {

@@ -34,6 +34,7 @@ namespace UnityEngine.Networking {
         volatile bool m_aborted;
         int m_sentFrame;
         bool m_waited;
+        bool m_sentBetweenFrames;
         string m_method = kHttpVerbGET;
 
         public UnityWebRequest() { }
@@ -106,7 +107,8 @@ namespace UnityEngine.Networking {
             if (m_disposed) throw new ObjectDisposedException(nameof(UnityWebRequest));
             if (m_task != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
             m_operation = new UnityWebRequestAsyncOperation(this);
-            m_sentFrame = Time.frameCount;
+            m_sentFrame = EngineHost.InFrame ? Time.frameCount : Time.frameCount - 1;   // sent between frames: as in the last one
+            m_sentBetweenFrames = !EngineHost.InFrame;
             m_cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             HttpRequestMessage message;
             try {
@@ -175,11 +177,12 @@ namespace UnityEngine.Networking {
         // frame than the send waits (once, up to EngineHost.WebRequestWaitMs) for the response: a request takes one frame.
         void Poll() {
             if (m_done || m_task == null) return;
+            if (m_sentBetweenFrames && !EngineHost.InFrame && Time.frameCount == m_sentFrame + 1) return;   // nor before the next frame runs: never inside the call that sent it
             if (!m_task.IsCompleted && !m_waited && Time.frameCount > m_sentFrame && EngineHost.WebRequestWaitMs > 0) {
                 m_waited = true;
                 try { m_task.Wait(EngineHost.WebRequestWaitMs); } catch (AggregateException) { }
             }
-            if (!m_task.IsCompleted) return;
+            if (!m_task.IsCompleted || Time.frameCount <= m_sentFrame) return;   // never in the frame of the send, however fast the answer
             Response r = m_task.Result;
             m_done = true;
             m_responseCode = r.code;

@@ -127,9 +127,10 @@ namespace UnityEngine {
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) {
             int w = (int)source.width, h = (int)source.height;
-            for (int j = 0; j < h; j++)
-                for (int i = 0; i < w; i++)
-                    SetPixel(destX + i, destY + j, new Color(0f, 0f, 0f, 1f));
+            Color black = Store(new Color(0f, 0f, 0f, 1f));
+            int x0 = Math.Max(destX, 0), x1 = Math.Min(destX + w, m_width);
+            for (int y = Math.Max(destY, 0); y < Math.Min(destY + h, m_height); y++)
+                if (x1 > x0) Array.Fill(Pixels, black, y * m_width + x0, x1 - x0);
         }
 
         // PNG/JPG (and the other formats stb reads); Unity's rows go bottom-up, the file's top-down.

@@ -8,10 +8,9 @@ namespace Program.Tests.Editor {
     public class AnimationTabTests {
         static T Tab<T>(AnimationPanelViewEditor p, string field) => Play.Get<T>(p, field);
 
-        // Drags the gizmo's X handle of the cube 450 pixels to the right in three moves, as a user would with the mouse.
-        static void DragGizmoX() {
+        // Drags the gizmo's X handle standing at the pivot 450 pixels to the right in three moves, as a user would with the mouse.
+        static void DragGizmoX(Vector3 pivot) {
             Camera cam = Camera.main;
-            Vector3 pivot = Play.Cube.transform.position;
             float length = Mathf.Abs(Vector3.Dot(pivot - cam.transform.position, cam.transform.forward)) * 0.2f;
             Vector3 handle = cam.WorldToScreenPoint(pivot + Vector3.right * length * 0.6f);
             var from = new Vector2(handle.x, handle.y);
@@ -29,7 +28,7 @@ namespace Program.Tests.Editor {
             Assert.True(Play.OpenStepEditor(), Play.Problems());
             var panel = Play.AnimateCube(AnimationType.Translation);
             float x0 = Play.Cube.transform.position.x;
-            DragGizmoX();
+            DragGizmoX(Play.Cube.transform.position);
             Assert.Equal(ModelScene3DEditorAxe.TranslationMode.XGLOBAL, panel.CurrentGroup.m_editorsAxe.m_transMode);
             Assert.True(panel.CurrentGroup.m_editorsAxe.m_distance > 0, "dragged " + panel.CurrentGroup.m_editorsAxe.m_distance);
 
@@ -62,6 +61,34 @@ namespace Program.Tests.Editor {
         }
 
         [Fact]
+        public void APersonalisedRotationAxisIsPickedOnThePartsFace() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            var panel = Play.AnimateCube(AnimationType.Rotation);
+            var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
+            tab.OnClickTogglePersonalizedAxis();
+            Vector3 at = Camera.main.WorldToScreenPoint(Play.Cube.transform.TransformPoint(new Vector3(0.03f, 0f, 0f)));   // on the face seen, off its centre
+            Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(at), out RaycastHit onFace));
+            EngineHost.SetMousePosition(new Vector2(at.x, at.y));
+            EngineHost.RunFrames(2);                                       // the temporary axis follows the mouse
+            Assert.NotNull(GameObject.Find("SceneObjects/0/Cube/DynamicCircle"));
+            EngineHost.PressMouseButton(0);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseMouseButton(0);
+            EngineHost.RunFrames(2);
+            Assert.Equal(ModelScene3DEditorAxe.TranslationMode.LOCALAXE, panel.CurrentGroup.m_editorsAxe.m_transMode);
+            Assert.Equal(0f, Vector3.Cross(panel.CurrentGroup.m_editorsAxe.m_AxisOrientation, onFace.normal).magnitude, 3);   // along the face's normal
+
+            tab.OnValueChangRotationAngle("90");
+            EngineHost.RunFrames(3);
+            Vector3 centre = Play.Cube.transform.position;                 // turned a quarter around the picked line, not around its own centre
+            float radius = new Vector2(onFace.point.x, onFace.point.y).magnitude;
+            Assert.Equal(radius * Mathf.Sqrt(2), centre.magnitude, 3);
+            Assert.Equal(radius, Vector2.Distance(new Vector2(centre.x, centre.y), new Vector2(onFace.point.x, onFace.point.y)), 3);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
         public void AlphaBlinkExplodedAndCrossSectionGroupsKeepTheirValues() {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
@@ -75,9 +102,13 @@ namespace Program.Tests.Editor {
             panel.OnClickMode((int)AnimationType.BlinkColor);
             var blink = Tab<BlinkAnimationTabViewEditor>(panel, "BlinkTabViewEditor");
             blink.OnClickColorBlinkButton();
-            Play.Get<UIColorPanel>(blink, "ColorPanel").OnClickColorPresetButton(Color.red);
+            var rgb = Play.Get<GameObject>(Play.Get<UIColorPanel>(blink, "ColorPanel"), "RVBTab").GetComponent<UIRVBTab>();
+            Play.Type(rgb, "RougeInputField", "255");             // red, green and blue typed in the RGB tab
+            Play.Type(rgb, "VertInputField", "0");
+            Play.Type(rgb, "BleuInputField", "128");
+            rgb.SetRGBA();
             blink.OnClickValidateColorBlink();
-            Assert.Equal(Color.red, panel.CurrentGroup.m_color);
+            Assert.Equal(new Vector4(255, 0, 128, 255) / 256f, (Vector4)panel.CurrentGroup.m_color);   // the fields count in 256ths
 
             panel.AddGroup();
             panel.OnClickMode((int)AnimationType.Exploded);
@@ -98,6 +129,64 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        // A click where the screen point is (the mouse moved there first, as a user's hand does).
+        static void ClickAt(Vector3 screen) {
+            EngineHost.SetMousePosition(new Vector2(screen.x, screen.y));
+            EngineHost.RunFrames(1);
+            EngineHost.PressMouseButton(0);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseMouseButton(0);
+            EngineHost.RunFrames(2);
+        }
+
+        [Fact]
+        public void ARulerIsPickedBetweenTwoPointsOfThePartThenShiftedWithTheMouse() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Ruler);
+            var tab = Tab<RulerAnimationTabViewEditor>(panel, "RulerTabViewEditor");
+            tab.OnClickButtonPickLine(true);
+            Vector3 centre = Camera.main.WorldToScreenPoint(Play.Cube.GetComponent<Renderer>().bounds.center);
+            ClickAt(centre + new Vector3(-20, 0, 0));
+            ClickAt(centre + new Vector3(20, 0, 0));
+            Assert.Equal(RulerPreview.RulerType.BetweenPoints, panel.CurrentGroup.m_infos.m_rulerType);
+            Assert.Equal("0/Cube", panel.CurrentGroup.m_editorsAxe.m_gameObjectLinked);
+            Assert.NotNull(Object.FindObjectOfType<RulerPreview>());      // the ruler follows the mouse until the third click
+            ClickAt(centre + new Vector3(0, 120, 0));
+            Assert.False(tab.IsLocked3DSelection);
+            Assert.True(panel.CurrentGroup.m_infos.m_lineEndPoint.Value.magnitude > 0);
+            Play.Validate();
+            string xml = Play.ServerScene3D();
+            Assert.Contains("<_animationType>Ruler</_animationType>", xml);
+            Assert.Contains("BetweenPoints", xml);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void ACrossSectionOnAPersonalisedPlaneFollowsTheGizmo() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.CrossSection);
+            var cut = Tab<CrossSectionAnimationViewEditor>(panel, "CrossSectionTabViewEditor");
+            Play.Get<Toggle>(cut, "PersonalizedAxis").isOn = true;      // the toggle clicked, then its handler
+            cut.OnClickOnPersoAxis();
+            GameObject plane = GameObject.Find("persoPointAndAxisGameObject");
+            Assert.NotNull(plane);
+            float x0 = panel.CurrentGroup.m_editorsAxe.m_LocalPosition.x;
+            DragGizmoX(plane.transform.position);
+            Assert.True(plane.transform.position.x > x0 + 0.01f, "plane at " + plane.transform.position.x);
+            Assert.True(plane.transform.position.x <= 0.05f + 1e-4f);  // kept inside the model's bounds
+            Assert.Equal(plane.transform.position, panel.CurrentGroup.m_editorsAxe.m_LocalPosition);
+            Assert.False(panel.CurrentGroup.m_editorsAxe.m_isLocalAxis);
+            Play.Validate();
+            Assert.Contains("<_animationType>CrossSection</_animationType>", Play.ServerScene3D());
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
         [Fact]
         public void AnAnnotationIsCreatedOnTheServerAndKeepsItsText() {
             using var s = new Servers();
@@ -105,7 +194,7 @@ namespace Program.Tests.Editor {
             Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             var panel = Play.Properties.AnimationPanel;
             panel.OnClickMode((int)AnimationType.Annotation);
-            Assert.True(Play.Until(() => Play.Settled && panel.CurrentGroup.m_infos.m_message != ""), Play.Problems());
+            Assert.True(Play.UntilSettled(() => panel.CurrentGroup.m_infos.m_message != ""), Play.Problems());
             var tab = Tab<AnnotationAnimationTabViewEditor>(panel, "AnnotationTabViewEditor");
             tab.OnChangeTextMessage("Handle with care");
 
@@ -126,6 +215,37 @@ namespace Program.Tests.Editor {
             var annotations = Play.ServerSequence()["steps"][0]["annotations"];
             Assert.Contains(annotations, a => a.ToString().Contains("Handle with care") && a.ToString().Contains("Part number : CUBE-001"));
             Assert.Contains("<m_lineEndPoint><x>", Play.ServerScene3D());
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void AnAnnotationGetsABackgroundColourAndAMediaOfItsStep() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Media);
+            EngineHost.SetFileDialogAnswer(System.IO.Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/thumbnail.png"));
+            Play.Get<MediaPanelViewEditor>(Play.Properties, "_MediaPanel").OnClickAddNewMedia();
+            Assert.True(Play.UntilSettled(() => ModelEditor.Instance.Scene.CurrentPOI._medias.Count == 1), Play.Problems());
+            string media = ModelEditor.Instance.Scene.CurrentPOI._medias[0]._id;
+
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Annotation);
+            Assert.True(Play.UntilSettled(() => panel.CurrentGroup.m_infos.m_message != ""), Play.Problems());
+            var tab = Tab<AnnotationAnimationTabViewEditor>(panel, "AnnotationTabViewEditor");
+            tab.OnClickColorAnnotationBackground();
+            Play.Get<UIColorPanel>(tab, "ColorPanel").OnClickColorPresetButton(Color.green);
+            Assert.Equal(new Color(0f, 1f, 0f, 0.8f), panel.CurrentGroup.m_infos.m_backgroundColor);   // shown see-through while choosing
+            tab.OnClickValidateColorBackground();
+            Assert.Equal(Color.green, panel.CurrentGroup.m_infos.m_backgroundColor);
+
+            tab.OnClickOpenMediaAttached();                        // the step's medias to choose from
+            var chooser = Play.Get<MediaChooserAnnotationPanelViewEditor>(tab, "MediaChooserPanel");
+            Play.Get<System.Collections.Generic.List<MediaElementAnnotation>>(chooser, "_mediaElements").Single().OnClickOnMedia();
+            tab.OnClickValidateMediaChosser();
+            Assert.Equal(new[] { media }, panel.CurrentGroup.m_infos.m_linkedMedias);
+            Play.Validate();
+            Assert.Contains("<m_linkedMedias><string>" + media + "</string></m_linkedMedias>", Play.ServerScene3D());
             Assert.Empty(EngineHost.LoggedExceptions);
         }
     }

@@ -15,13 +15,25 @@ namespace Program.Tests.Editor {
             Assert.Equal("Discover the cube", title.text);
             title.text = "Cube tour";
             Header.OnEndEditTitle(title.text);
-            Assert.True(Play.Until(() => Play.Settled && (string)Play.ServerSequence()["name"] == "Cube tour"));
+            Assert.True(Play.UntilSettled(() => (string)Play.ServerSequence()["name"] == "Cube tour"));
 
             title.text = "";
             Header.OnEndEditTitle("");
             Assert.Equal("INTERNALM3PSYSAZA_NotEmptyErrorMessage", Play.ShownPopupMessageId());
             Assert.Equal("Cube tour", title.text);
             Assert.Equal("Cube tour", (string)Play.ServerSequence()["name"]);
+        }
+
+        [Fact]
+        public void ThePlayerIsRenamedFromTheModelViewersHeader() {
+            using var s = new Servers();
+            Assert.True(Play.OpenModelViewer(), Play.Problems());
+            var title = Play.Get<TMPro.TMP_InputField>(Header, "_title");
+            Assert.Equal("Sample cube", title.text);
+            string player = GlobalModelManager.Instance.ProjectId;
+            title.text = "Cube, second edition";
+            Header.OnEndEditTitle(title.text);
+            Assert.True(Play.UntilSettled(() => Play.Server("players/")["players"].Any(p => (string)p["id"] == player && (string)p["name"] == "Cube, second edition")), Play.Problems());
         }
 
         [Fact]
@@ -53,7 +65,7 @@ namespace Program.Tests.Editor {
             Assert.True(panel.gameObject.activeSelf);
             Assert.False(Play.Properties.IsOpen);
             panel.OnClickScreenShoot();
-            Assert.True(Play.Until(() => Play.Settled && Play.ServerSequence()["thumbnail"] != null), Play.Problems());
+            Assert.True(Play.UntilSettled(() => Play.ServerSequence()["thumbnail"] != null), Play.Problems());
             Assert.NotEmpty((string)Play.ServerSequence()["thumbnail"]["storageId"]);
             panel.OnClickClosePanel();
             Assert.False(panel.gameObject.activeSelf);

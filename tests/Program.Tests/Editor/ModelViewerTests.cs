@@ -47,14 +47,44 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        static MaterialIconViewEditor Tile(UIColorPanel panel, string name) =>
+            panel.GetComponentsInChildren<MaterialIconViewEditor>().First(t => Play.Get<MaterialElement>(t, "_matElement")?._name == name);
+
+        [Fact]
+        public void AMaterialPresetFromItsFolderAndItsTilingAreValidatedIntoTheDefaultState() {
+            using var s = new Servers();
+            Assert.True(Play.OpenModelViewer(), Play.Problems());
+            Play.ClickNode(Play.Cube);
+            var colour = Play.Get<UIColorPanel>(Settings, "ColorPanel");
+            Tile(colour, "Metal").OnClick();                       // the folder of MaterialsToJson, then its material
+            EngineHost.RunFrames(1);
+            Tile(colour, "Metal\\Steel").OnClick();
+            Assert.Equal(new Color(0.6f, 0.6f, 0.62f, 1f), Play.Cube.GetComponent<Renderer>().material.color);
+            var tiling = Play.Get<TMPro.TMP_InputField>(colour, "InputTilingScale");
+            Assert.Equal("1", tiling.text);
+            colour.OnClickChangeValueOfTiling(10);
+            Assert.Equal("2", tiling.text);
+
+            string player = GlobalModelManager.Instance.ProjectId;
+            Footer.OnValidateClick();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerGlobal"), Play.Problems());
+            string state = ServerDefaultState(player);
+            Assert.Contains("<MatFullName>Metal\\Steel</MatFullName><TS>2</TS>", state);
+            Assert.Contains("<AC><r>0.6</r><g>0.6</g><b>0.62</b><a>1</a></AC>", state);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
         [Fact]
         public void ANewPlayerIsCreatedWithASequenceAndOpensTheStepEditorAndItsStartPopup() {
             using var s = new Servers();
             Assert.True(NewPlayer("Crate"), Play.Problems());
+            var header = Play.Ed<HeaderViewEditor>("_headerViewEditor");
+            Assert.Equal("Crate", Play.Get<TMPro.TMP_InputField>(header, "_title").text);
+            header.OnEndEditTitle("Blue crate");                  // renamed in the header before it exists
             Footer.OnValidateClick();
             Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerStepsEditor" && Play.EditorLoaded, 3000), Play.Problems());
             EngineHost.RunFrames(3);
-            var player = Play.Server("players/")["players"].First(p => (string)p["name"] == "Crate");
+            var player = Play.Server("players/")["players"].First(p => (string)p["name"] == "Blue crate");
             Assert.Single(player["sequences"]);
             Assert.Equal(1, ModelEditor.Instance.GetPOICount());
             Assert.Equal("INTERNALM3PSYSAZA_StartEditorMessage", Play.ShownPopupMessageId());

@@ -19,7 +19,7 @@ namespace Program.Tests {
             EngineHost.LoggedExceptions.Clear();
             EngineHost.LoggedErrors.Clear();
             row.OnClickOnEditSequence();
-            bool loaded = Until(() => EditorLoaded, 2000);
+            bool loaded = UntilSettled(() => EditorLoaded, 2000);
             EngineHost.RunFrames(3);   // the first step's coroutine ends a frame later
             s_sequencePath = "players/" + GlobalModelManager.Instance.ProjectId + "/sequences/" + GlobalModelManager.Instance.SequenceId;
             return loaded;
@@ -33,7 +33,7 @@ namespace Program.Tests {
             EngineHost.LoggedExceptions.Clear();
             EngineHost.LoggedErrors.Clear();
             Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickOnEditPlayerPlayer();
-            bool loaded = Until(() => EditorLoaded, 2000);
+            bool loaded = UntilSettled(() => EditorLoaded, 2000);
             EngineHost.RunFrames(3);
             return loaded;
         }
@@ -43,6 +43,16 @@ namespace Program.Tests {
             && ModelEditor.Instance.Scene != null && Settled;
         public static bool Settled => !AbstractView.AbstractInstance.IsLoadingScreen && EngineHost.PendingWebRequests == 0
             && !(Get<GameObject>(AbstractView.AbstractInstance, "_lightLoadingScreen") is GameObject light && light != null && light.activeSelf);
+
+        // Runs frames until the editor is settled and the condition holds, two frames in a row: an answered request stops
+        // counting as pending before the next frame takes its answer over and runs its callback.
+        public static bool UntilSettled(System.Func<bool> condition = null, int maxFrames = 600) {
+            int inRow = 0;
+            return Until(() => {
+                inRow = Settled && (condition == null || condition()) ? inRow + 1 : 0;
+                return inRow >= 2;
+            }, maxFrames);
+        }
 
         // A part ViewEditor instantiated (_StepFooterViewEditor, _PropertyManagerViewEditor, _headerViewEditor ...).
         public static T Ed<T>(string field) => Get<T>(ViewEditor.Instance, field);
@@ -96,7 +106,7 @@ namespace Program.Tests {
 
         public static void Validate() {
             Ed<ValidateButtonEditor>("_ValidateButtonEditor").OnClickValidateStep();
-            Until(() => Settled);
+            UntilSettled();
         }
 
         // The first step's editor data as the server holds it (the Scene3D XML).

@@ -22,6 +22,7 @@ namespace Program.Tests.Editor {
             Assert.Equal("Overview", CurrentStep);
             Assert.Equal("Overview", Play.Get<TMPro.TMP_InputField>(Description, "TitleStepInputField").text);
             Assert.NotNull(GameObject.Find("SceneObjects/0"));
+            Assert.Equal(MeasureUnit.mm, ControlerEditor.Instance.GetCurrentUnitMeasure());   // from the player's default state
             Assert.Equal(PropertyManagerViewEditor.Panel.Description, Properties.CurrentPanelOpen);
             Assert.Empty(EngineHost.LoggedExceptions);
         }
@@ -31,20 +32,20 @@ namespace Program.Tests.Editor {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
             Steps[1].OnAddStepElement();                       // "+" after the second step
-            Assert.True(Play.Until(() => Play.Settled && Steps.Count == 3), Play.Problems());
+            Assert.True(Play.UntilSettled(() => Steps.Count == 3), Play.Problems());
             Assert.Equal(3, ServerSteps().Count);
             Assert.Equal(2, ModelEditor.Instance.GetCurrentPOIindex());
 
             Description.OnValueChangeTitle("Back side");
             Assert.True(Play.Ed<ValidateButtonEditor>("_ValidateButtonEditor").gameObject.activeSelf);
             Play.Ed<ValidateButtonEditor>("_ValidateButtonEditor").OnClickValidateStep();
-            Assert.True(Play.Until(() => Play.Settled));
+            Assert.True(Play.UntilSettled());
             Assert.Equal(new[] { "Overview", "Detail", "Back side" }, ServerSteps());
             Assert.Equal("Back side", Steps[2].name);
 
             Steps[0].OnDeleteStepElement();
             Assert.True(Play.AnswerPopup(true));
-            Assert.True(Play.Until(() => Play.Settled && Steps.Count == 2));
+            Assert.True(Play.UntilSettled(() => Steps.Count == 2));
             Assert.Equal(new[] { "Detail", "Back side" }, ServerSteps());
             Assert.Empty(EngineHost.LoggedExceptions);
         }
@@ -56,14 +57,14 @@ namespace Program.Tests.Editor {
             Description.OnValueChangeTitle("Renamed");
             Steps[1].OnClickStepElement();
             Assert.True(Play.AnswerPopup(false));              // cancel the modifications
-            Assert.True(Play.Until(() => Play.Settled && CurrentStep == "Detail"));
+            Assert.True(Play.UntilSettled(() => CurrentStep == "Detail"));
             Assert.Equal("Overview", ModelEditor.Instance.Scene.m_poisModel[0]._name);
             Assert.Equal(new[] { "Overview", "Detail" }, ServerSteps());
 
             Description.OnValueChangeTitle("Closer");
             Steps[0].OnClickStepElement();
             Assert.True(Play.AnswerPopup(true));               // save them
-            Assert.True(Play.Until(() => Play.Settled && CurrentStep == "Overview"));
+            Assert.True(Play.UntilSettled(() => CurrentStep == "Overview"));
             Assert.Equal(new[] { "Overview", "Closer" }, ServerSteps());
         }
     
@@ -76,7 +77,7 @@ namespace Program.Tests.Editor {
             string png = System.IO.Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/thumbnail.png");
             EngineHost.SetFileDialogAnswer(png);
             media.OnClickAddNewMedia();
-            Assert.True(Play.Until(() => Play.Settled && ServerMedias().Count == 1), Play.Problems());
+            Assert.True(Play.UntilSettled(() => ServerMedias().Count == 1), Play.Problems());
             Assert.Equal("thumbnail.png", ServerMedias()[0]);
             var rows = Play.Get<List<MediaViewElement>>(media, "_mediaElements");
             Assert.Single(rows);
@@ -84,7 +85,7 @@ namespace Program.Tests.Editor {
 
             rows[0].OnClickOnDeleteMedia();
             Play.Ed<ValidateButtonEditor>("_ValidateButtonEditor").OnClickValidateStep();
-            Assert.True(Play.Until(() => Play.Settled && ServerMedias().Count == 0), Play.Problems());
+            Assert.True(Play.UntilSettled(() => ServerMedias().Count == 0), Play.Problems());
             Assert.Empty(Play.Get<List<MediaViewElement>>(media, "_mediaElements"));
         }
 
@@ -99,7 +100,7 @@ namespace Program.Tests.Editor {
             Description.OnValueChangeDescription("Seen from the left");
             Assert.True(Properties.HasAPanelModifiedByUser());
             Play.Ed<ValidateButtonEditor>("_ValidateButtonEditor").OnClickValidateStep();
-            Assert.True(Play.Until(() => Play.Settled));
+            Assert.True(Play.UntilSettled());
             var step = Play.ServerSequence()["steps"][0];
             Assert.Equal("Seen from the left", (string)step["complementaryInformation"]);
             Assert.DoesNotContain("<Position>", before);
@@ -113,10 +114,10 @@ namespace Program.Tests.Editor {
             Assert.True(Play.OpenStepEditor(), Play.Problems());
             Steps[1].OnDeleteStepElement();
             Assert.True(Play.AnswerPopup(true));
-            Assert.True(Play.Until(() => Play.Settled && Steps.Count == 1));
+            Assert.True(Play.UntilSettled(() => Steps.Count == 1));
             Steps[0].OnDeleteStepElement();
             Assert.True(Play.AnswerPopup(true));
-            Assert.True(Play.Until(() => Play.Settled && ServerSteps().Count == 1 && ServerSteps()[0] != "Overview"), Play.Problems());
+            Assert.True(Play.UntilSettled(() => ServerSteps().Count == 1 && ServerSteps()[0] != "Overview"), Play.Problems());
             Assert.Equal(1, ModelEditor.Instance.GetPOICount());
             Assert.Equal(ServerSteps()[0], CurrentStep);
         }

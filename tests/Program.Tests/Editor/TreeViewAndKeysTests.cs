@@ -49,7 +49,6 @@ namespace Program.Tests.Editor {
             var description = Play.Get<DescriptionPanelViewEditor>(Play.Properties, "_DescriptionPanel");
             var title = Play.Get<TMPro.TMP_InputField>(description, "TitleStepInputField");
             var text = Play.Get<TMPro.TMP_InputField>(description, "DescriptionStepInputField");
-            text.transform.position = title.transform.position + Vector3.down * 60;   // the panel's layout: the description under the title
             Play.Properties.OnPointerEnter(null);                                       // the mouse in the property manager
             EventSystem.current.SetSelectedGameObject(title.gameObject);
             EngineHost.PressKey(KeyCode.Tab);

@@ -23,13 +23,12 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Camera.main.orthographic);
             Assert.Equal(4, QualitySettings.antiAliasing);
 
-            Play.Restart("my3DplayerGlobal");
-            EngineHost.RunFrames(2);
-            ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(Play.SampleDocument);
-            Assert.True(Play.Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded));
+            Assert.True(Play.Viewer(nextStart: true));
+            EngineHost.RunFrames(30);
             Assert.Equal(DisplayStyling.EdgeOnly, My3DplayerManager.Instance.DisplayStyling);
             Assert.False(Cube.enabled);
-            Assert.True(Camera.main.orthographic);
+            Assert.False(My3DplayerManager.Instance.Perspective);   // the page's camera sets the projection on load
+            Assert.Equal(4, QualitySettings.antiAliasing);
 
             Header.OnClickOnShadedTOggle();
             Assert.True(Cube.enabled);
@@ -51,6 +50,7 @@ namespace Program.Tests.ExternalViewer {
             string file = Path.Combine(EngineHost.PersistentDataPath, "mine.png");
             File.WriteAllBytes(file, new Texture2D(4, 4).EncodeToPNG());
             EngineHost.SetFileDialogAnswer(file);
+            Play.ShowManagementPanel();
             Play.Get<UIPrintScreenExternalViewerPanel>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), "_printScreenPanel").OnClickOpenImage();
             using var http = new HttpClient();
             byte[] Stored() => http.GetByteArrayAsync(_s.Url + "datakit/documents/sample-cube/files/thumbnail.png").GetAwaiter().GetResult();

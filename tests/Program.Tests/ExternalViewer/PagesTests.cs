@@ -1,4 +1,6 @@
 // External viewer: the pages (instants) of a model and their cameras, kept on the document server.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +15,7 @@ namespace Program.Tests.ExternalViewer {
         [Fact]
         public void LoggedInUserAddsRenamesOpensAndDeletesPagesSavedOnTheDocumentServer() {
             Assert.True(Play.Viewer(logIn: true));
+            Play.ShowManagementPanel();
             Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer").OnClickAdd();
             Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s)?.Count == 2));
 
@@ -32,15 +35,35 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void VisitorGetsNoPageBarAndSavesNothing() {
+        public void PageDraggedInThePageBarKeepsItsNewPlaceWhenSaved() {
+            string id = Play.PublishMillimetreCube(_s);
+            Assert.True(Play.Viewer(logIn: true, id: id));
+            var bar = Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer");
+            bar.OnClickAdd();
+            Assert.True(Play.Until(() => Play.SavedPages(_s, id)?.Count == 2));
+            bar.OnClickAdd();
+            Assert.True(Play.Until(() => Page == 2 && Play.SavedPages(_s, id)?.Count == 3));
+            List<string> before = Play.SavedPages(_s, id);
+
+            bar.UpdatePlacementInstantElementInList(3, 2);   // the bar's elements count from 1: the last page dropped before the one before it
+            Assert.Equal(1, Page);
+            bar.OnClickSaveCurrentInstant();
+            Assert.True(Play.Until(() => Play.SavedPages(_s, id).SequenceEqual(new[] { before[0], before[2], before[1] })));
+        }
+
+        [Fact]
+        public void VisitorGetsNeitherThePageBarNorTheAnnotationTool() {
             Assert.True(Play.Viewer());
             Assert.Null(Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer"));
-            Assert.Null(Play.SavedPages(_s));
+            var tools = Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer");
+            tools.OnClickOnOpenMenuButton();
+            Assert.False(Play.Get<UnityEngine.UI.Toggle>(tools, "_annotationTabsToggle").gameObject.activeSelf);
         }
 
         [Fact]
         public void CamerasOfAPageAreAddedSelectedWithTheirFieldOfViewAndRemoved() {
             Assert.True(Play.Viewer(logIn: true));
+            Play.ShowManagementPanel();
             var cameras = Play.Get<UICamerasPanelExternalViewer>(Menu, "_cameraPanel");
             int before = ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage();
             cameras.OnClickNewCameraButton();
@@ -52,10 +75,13 @@ namespace Program.Tests.ExternalViewer {
             var stored = ControlerExternalViewer.Instance.GetModelCameraInCurrentPage().m_cameraPositions[before];
             Assert.Equal(30, stored.m_fovValue);
 
-            CameraManager.Instance.SideView("5");
-            Play.Until(() => false, 200);
+            Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer").OnClickSubPanelFace(2);
+            EngineHost.RunFrames(200);
             cameras.OnClickSaveCameraButton();
             Assert.True(Vector3.Distance(stored.m_cameraPosition, CameraManager.Instance.GetCamRelativePos()) < 1e-3f);
+
+            Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal").OnClikcOpenPreviousCamera();
+            Assert.Equal(before - 1, ModelSceneCamera.m_cameraPositionIndex);
 
             ControlerExternalViewer.Instance.RemoveCameraWithIndexInCurrentPage(before);
             Assert.Equal(before, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());

@@ -1,4 +1,5 @@
 // External viewer: selection, isolation, camera navigation and the 3D tools on the sample cube (published in millimetres: 100 wide, at the origin).
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -34,9 +35,9 @@ namespace Program.Tests.ExternalViewer {
             Assert.False(ControlerExternalViewer.Instance.IsActiveIsolation());
 
             ControlerExternalViewer.Instance.InverseMaskedComponents();
-            Assert.True(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(Cube).IsMasked());
+            Assert.False(Cube.GetComponent<MeshRenderer>().enabled);
             Play.Key(KeyCode.R);
-            Assert.False(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(Cube).IsMasked());
+            Assert.True(Cube.GetComponent<MeshRenderer>().enabled);
         }
 
         [Fact]
@@ -45,7 +46,7 @@ namespace Program.Tests.ExternalViewer {
             Vector3 p = Camera.main.WorldToScreenPoint(Vector3.zero);
             EngineHost.SetMousePosition(new Vector2(p.x, p.y));
             float before = Vector3.Distance(Camera.main.transform.position, Vector3.zero);
-            EngineHost.ScrollMouse(3);
+            EngineHost.ScrollMouse(-3);   // towards the user zooms in (SolidWorks controls, the default)
             EngineHost.RunFrames(30);
             Assert.True(Vector3.Distance(Camera.main.transform.position, Vector3.zero) < before);
 
@@ -60,14 +61,17 @@ namespace Program.Tests.ExternalViewer {
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnMeasureTab();
             Assert.True(ControlerExternalViewer.Instance.IsRulerModuleActive());
+            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
+            panel.OnClickFaceFilterToggle(true);
+            Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer").OnClickSubPanelFace(1);   // the front and left faces in view
+            EngineHost.RunFrames(300);
             Play.ClickOn(new Vector3(10, 10, -50));
             Play.ClickOn(new Vector3(-50, 10, -10));
-            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
             Assert.Contains("90", Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField").text);
         }
 
         [Fact]
-        public void CrossSectionOnAnAxisPlaneClipsTheModelAndResetClearsIt() {
+        public void CrossSectionOnAnAxisPlaneClipsTheModelAndClosingTheToolsClearsItForAVisitor() {
             Assert.True(Open());
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnCuttingTab();
@@ -76,9 +80,10 @@ namespace Program.Tests.ExternalViewer {
             EngineHost.RunFrames(60);
             Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
             Assert.True(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.CrossSection));
-            panel.OnClickOnResetCrossSection();
+            Tools.OnCLickOnCloseMenuButton();
             EngineHost.RunFrames(10);
             Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));
+            Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.CrossSection));
         }
 
         [Fact]
@@ -87,13 +92,45 @@ namespace Program.Tests.ExternalViewer {
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnExplodeTab();
             var panel = Play.Get<ExplodedToolPanelViewExternalViewer>(Tools, "_explodedToolPanelViewExternalViewer");
-            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 2f;
+            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 0.5f;
             panel.UpdateExplodedView();
             EngineHost.RunFrames(60);
             var anim = (ModelScene3DExplodedViewAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Exploded)[0];
-            Assert.Equal(2f, anim.m_distance);
+            Assert.Equal(0.5f, anim.m_distance);
             panel.ResetExplodedViewUI();
             Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
+        }
+
+        [Fact]
+        public void MoveComponentFieldTranslatesTheSelectedPartAndKeyRPutsItBack() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMoveComponentTab();
+            var panel = Play.Get<MoveComponentToolPanelViewExternalViewer>(Tools, "_moveComponentToolPanelViewExternalViewer");
+            panel.OnClickTrihedron();
+            Play.ClickOn(Vector3.zero);
+            Play.Get<TMPro.TMP_InputField>(panel, "_translationX").text = "20";
+            panel.OnTranslationXValueChanged();
+            EngineHost.RunFrames(30);
+            Assert.True(Cube.transform.position.x > 1f);
+            Play.Key(KeyCode.R);
+            Assert.Equal(0f, Cube.transform.position.x, 3);
+        }
+
+        [Fact]
+        public void AnnotationWithItsTextIsAnchoredOnTheClickedPart() {
+            Assert.True(Play.Viewer(logIn: true, id: Play.PublishMillimetreCube(_s)));
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnAnnotationTab();
+            var panel = Play.Get<AnnotationToolPanelViewExternalViewer>(Tools, "_annotationToolPanelViewExternalViewer");
+            Play.Get<TMPro.TMP_InputField>(panel, "_annotationMessageInputField").text = "Check this face";
+            panel.OnEndEditingMessageAnnotation();
+            panel.OnClickPositionAnnotationButton(true);
+            Play.ClickOn(new Vector3(10, 10, -50));   // the anchor on the front face
+            Play.ClickOn(new Vector3(80, 80, -50));   // the end of its line, beside the part
+            EngineHost.RunFrames(10);
+            var anim = (ModelScene3DAnnotationAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Annotation).Single();
+            Assert.Equal("Check this face", anim.m_message);
         }
     }
 }

@@ -1,5 +1,6 @@
-// Issue 10, jobs 3-4 (and issue 9 jobs 4-5 in the generate modes): the premium pages of my3DplayerGlobal — the players page
-// (several deleted at once, the list paged again from the server, a sample duplicated) and the viewer's publication page.
+// Issue 10, jobs 3-4: the premium pages of my3DplayerGlobal in the generate modes — the players page (several deleted at once,
+// a sample duplicated), the viewer's publication page (title, description, password, days, code, mail, delete, the external viewer,
+// a player generated from the viewer) and its header's logo back to the players page.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -15,16 +16,20 @@ namespace Program.Tests.Global {
         static List<PlayerViewGlobal> Tiles => Play.Get<List<PlayerViewGlobal>>(PlayersPage, "_players");
         static PublicationPageViewGeneratePremium Publication => Play.Page<PublicationPageViewGeneratePremium>("_publicationPageViewGeneratePremium");
 
-        static string NewViewer(Servers s, string name) =>
-            JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "players/", "{\"name\":\"" + name + "\",\"documentId\":\"sample-cube\"}")).RootElement.GetProperty("id").ToString();
+        static JsonElement Stored(Servers s, string id) => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + id)).RootElement;
 
-        static int StoredPlayers(Servers s) => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/")).RootElement.GetProperty("players").GetArrayLength();
+        // Logged in on Generate3D, the viewer's tile clicked: true once its publication page is shown.
+        static bool OpenViewer(string id) {
+            if (!Play.LogIn(mode: UserMode.Generate3D)) return false;
+            Tiles.Single(t => t.Id == id).OnClickOnPlayer();
+            return Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication));
+        }
 
         [Fact]
         public void PremiumPlayersPageDeletesSeveralAfterConfirmationAndDuplicatesASample() {
             using var s = new Servers();
-            NewViewer(s, "Viewer A");
-            NewViewer(s, "Viewer B");
+            Play.NewViewer(s, "Viewer A");
+            Play.NewViewer(s, "Viewer B");
             Assert.True(Play.LogIn(mode: UserMode.Generate3D), Dbg.Dump());
             Assert.True(Play.Until(() => Tiles.Count == 3), Dbg.Dump());
 
@@ -34,40 +39,42 @@ namespace Program.Tests.Global {
             PlayersPage.OnClickDeleteButton();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
             Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Dbg.Dump());
-            Assert.Equal(1, StoredPlayers(s));
+            Assert.Equal(1, Play.StoredPlayers(s));
 
             PlayersPage.OnClickAddSamplePlayers();
             Assert.True(Play.Get<GameObject>(PlayersPage, "_samplePlayersPopup").activeSelf);
-            Play.Get<GameObject>(PlayersPage, "_samplePlayersPopupContainer").GetComponentInChildren<PlayerViewGeneratePremium>().OnClickOnPlayer();
+            var sample = Play.Get<GameObject>(PlayersPage, "_samplePlayersPopupContainer").GetComponentInChildren<PlayerViewGeneratePremium>();
+            sample.OnClickOnPlayer();
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Dbg.Dump());
-            Assert.Equal(2, StoredPlayers(s));
-            Assert.NotEqual("SAMPLE01", GlobalModelManager.Instance.CurrentProject.publication.pubCode);
+            Assert.Equal(2, Play.StoredPlayers(s));
+            Assert.NotEqual(sample.Id, GlobalModelManager.Instance.CurrentProject.id.ToString());   // the page of the user's copy
+            Assert.Equal("Sample cube", GlobalModelManager.Instance.CurrentProject.name);
         }
 
         [Fact]
         public void ViewersPublicationPageEditsSharesAndOpensTheViewer() {
             using var s = new Servers();
-            string viewer = NewViewer(s, "Viewer A");
-            Play.Api(s, HttpMethod.Post, "publications/" + viewer, "{}");
-            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Dbg.Dump());
-            Tiles.Single(t => t.Id == viewer).OnClickOnPlayer();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Dbg.Dump());
-            JsonElement Stored() => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + viewer)).RootElement;
+            string viewer = Play.NewViewer(s, "Viewer A", published: true);
+            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.Equal("Viewer A", Play.Get<TMP_InputField>(Publication, "_viewerName").text);
 
             Publication.OnEndEditTitle("Viewer of the cube");
-            Assert.True(Play.Until(() => Stored().GetProperty("name").GetString() == "Viewer of the cube"), Dbg.Dump());
+            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("name").GetString() == "Viewer of the cube"), Dbg.Dump());
+            Publication.OnEndEditDescription("The cube for the customer");
+            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("description").GetString() == "The cube for the customer"), Dbg.Dump());
             Publication.OnClickYesPassword();
             Play.Type(Publication, "_passwordInputField", "secret");
             Publication.OnEndEditYesInputField();
             Assert.True(Play.Until(() => !string.IsNullOrEmpty(GlobalModelManager.Instance.CurrentProject.publication.cryptedPassword)), Dbg.Dump());
-            Assert.False(string.IsNullOrEmpty(Stored().GetProperty("publication").GetProperty("cryptedPassword").GetString()));
+            Assert.False(string.IsNullOrEmpty(Stored(s, viewer).GetProperty("publication").GetProperty("cryptedPassword").GetString()));
 
             string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
             Publication.OnClickRegenerateCode();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
             Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentProject.publication.pubCode != code), Dbg.Dump());
             code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
-            Assert.Equal(code, Stored().GetProperty("publication").GetProperty("pubCode").GetString());
+            Assert.Equal(code, Stored(s, viewer).GetProperty("publication").GetProperty("pubCode").GetString());
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + code + "?viewer", Play.Get<TMP_InputField>(Publication, "_publicationViewerLinkTmp").text);
 
             Play.Type(Publication, "_emailInputField", "friend@example.com");
             Play.Type(Publication, "_emailTitleInputField", "A viewer for you");
@@ -77,6 +84,62 @@ namespace Program.Tests.Global {
             Publication.OnClickOpenLinkPlayerBrowser();
             Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerExternalViewer"), Dbg.Dump());
             Assert.Equal(code, My3DplayerManager.Instance.PublicationId);
+        }
+
+        // Licence: a free organisation's publication ends after 4 days whatever the choice; a premium one keeps the days chosen.
+        [Fact]
+        public void DaysChosenOnlyForAPremiumOrganisationTheFreeOneKeepsFour() {
+            using var s = new Servers();
+            string viewer = Play.NewViewer(s, "Viewer A", published: true);
+            string Timeout() => Stored(s, viewer).GetProperty("publication").GetProperty("timeout").GetString();
+            long Saved() => Stored(s, viewer).GetProperty("publication").GetProperty("lastUpdated").GetInt64();
+            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            long published = Saved();
+            Publication.OnClickDaysButton(30);
+            Assert.True(Play.Until(() => Saved() != published), Dbg.Dump());
+            Assert.Equal((4L * 24 * 3600 * 1000).ToString(), Timeout());
+
+            Play.Api(s, HttpMethod.Put, "organisation/rights", "{\"canUseEditorFatClient\": true}");
+            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Publication.OnClickDaysButton(30);
+            Assert.True(Play.Until(() => Timeout() == (30L * 24 * 3600 * 1000).ToString()), Timeout());
+        }
+
+        // The header's logo (live on the publication page) returns to the players page; a viewer deleted from its page leaves the list.
+        [Fact]
+        public void HeaderLogoReturnsToThePlayersPageAndAViewerIsDeletedFromItsPage() {
+            using var s = new Servers();
+            string a = Play.NewViewer(s, "Viewer A", published: true);
+            string b = Play.NewViewer(s, "Viewer B", published: true);
+            Assert.True(OpenViewer(a), Dbg.Dump());
+            var header = Play.Get<HeaderViewGenerate>(Publication, "_headerViewGenerateScript");
+            Assert.True(Play.Until(() => Play.Get<GameObject>(header, "_parentLogo").GetComponent<Button>().interactable), Dbg.Dump());
+            header.OnClickOnLogo();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.Null(GlobalModelManager.Instance.CurrentProject);
+
+            Tiles.Single(t => t.Id == b).OnClickOnPlayer();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Dbg.Dump());
+            Publication.OnClickOnDeletePlayer();
+            Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.True(Play.Until(() => Tiles.Count(t => t.gameObject.activeSelf) == 2), Dbg.Dump());
+            Assert.DoesNotContain(Tiles.Where(t => t.gameObject.activeSelf), t => t.Id == b);
+            Assert.Equal(2, Play.StoredPlayers(s));
+        }
+
+        // A viewer (no default state) offers to generate a player: the model viewer opens on its document, back to Generate3D after.
+        [Fact]
+        public void APlayerIsGeneratedFromTheViewerInTheModelViewer() {
+            using var s = new Servers();
+            string viewer = Play.NewViewer(s, "Viewer A", published: true);
+            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.True(Play.Get<GameObject>(Publication, "_buttonOnGeneratePlayerFromViewer").activeSelf);
+            Publication.OnClickGeneratePlayerFromViewer();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.Equal(UserMode.ModelViewer, AbstractControler.Mode);
+            Assert.Equal(UserMode.Generate3D, My3DplayerManager.Instance.PreviousMode);
+            Assert.Equal("sample-cube", My3DplayerManager.Instance.GetNewPlayerModelId());
         }
     }
 }

@@ -1,6 +1,5 @@
 // Issue 10: the generate pages (myGenerate) — the page with its products and form, share (player created from the uploaded model,
 // published, mailed, its publication page), the premium page, and the new viewer that reloads the scene.
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
@@ -11,37 +10,30 @@ using Xunit;
 
 namespace Program.Tests.Global {
     public class GenerateTests {
-        static MainPrefabViewGenerate Main => ViewGenerate.Instance.mainPrefabViewGenerate;
-        static FormViewGenerate Form => Play.Get<FormViewGenerate>(Main, "_formViewGenerate");
+        static MainPrefabViewGenerate Main => Play.GenerateMain;
+        static FormViewGenerate Form => Play.GenerateForm;
+        static PublicationPageViewGenerate Publication => Play.Get<PublicationPageViewGenerate>(Main, "_publicationPageViewGenerate");
 
-        // The seed user logged in on a generate mode, then the generate page as the web page opens it.
-        static bool OpenGenerate() {
-            if (!Play.LogIn(mode: UserMode.Generate3D)) return false;
-            My3DplayerManager.Instance.OpenGenerate3DVRScene();
-            return Play.Until(() => EngineHost.SceneRequests.Last() == "myGenerate" && GameObject.Find("View")?.GetComponent<ViewGenerate>() != null
-                && Main != null && Play.Get<Transform>(Play.Get<CarrouselViewGenerate>(Main, "_carrouselViewGenerate"), "_carrouselContent").childCount > 0);
-        }
+        static string[] ProductTitles() => Play.Get<ProductsList>(Main, "_productsList").products.Select(p => p.title).ToArray();
 
-        // The web page uploads the model to the document server, then tells the app its id and name.
-        static void UploadModelAsTheWebPageDoes() {
-            using var http = new HttpClient();
-            var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(EngineHost.RepoRoot, "stubs", "Backend", "seed", "files", "cube.glb"))), "file", "cube.glb");
-            string id = JsonDocument.Parse(http.PostAsync(EditorConfigConst.DATAKITURL + "documents", form).Result.Content.ReadAsStringAsync().Result).RootElement.GetProperty("id").GetString();
-            ExternDialControler.Instance.SetGlobalDataKitInfoUploaded(id + "|cube.glb");
-        }
+        static JsonElement[] Mails(Servers s) => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "test/mails")).RootElement.EnumerateArray().ToArray();
 
         [Fact]
         public void GeneratePageShowsBackgroundProductsWithLogosAndTheForm() {
             using var s = new Servers();
-            Assert.True(OpenGenerate(), Dbg.Dump());
+            Assert.True(Play.OpenGenerate(), Dbg.Dump());
             var carrousel = Play.Get<CarrouselViewGenerate>(Main, "_carrouselViewGenerate");
             RawImage[] logos = Play.Get<Transform>(carrousel, "_carrouselContent").GetComponentsInChildren<RawImage>(true).Where(r => r.name == "ProductLogo").ToArray();
-            Assert.DoesNotContain(logos, l => l.transform.parent.Find("ProductDescriptionText").GetComponent<TextMeshProUGUI>().text.Contains("3D models"));   // my3Dviewer is this page
+            Assert.DoesNotContain("my3Dviewer", ProductTitles());   // this page is my3Dviewer
+            Assert.Contains("myVRviewer", ProductTitles());   // the other products, each with its logo
             Assert.True(logos.Length > 0);
             Assert.True(Play.Until(() => logos.All(l => l.texture != null && l.texture.width > 2)), Dbg.Dump());
             Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Dbg.Dump());
             Assert.Equal(Play.DemoMail, Play.Get<TextMeshProUGUI>(Form, "_senderTMP").text);
+            Assert.False(Play.Get<Button>(Form, "_viewButton").gameObject.activeSelf);
+            var header = Play.Get<GameObject>(Main, "_header").GetComponent<HeaderViewGenerate>();
+            Assert.True(Play.Until(() => Play.Get<TextMeshProUGUI>(header, "_titleTMP").text == "Demo User"), Dbg.Dump());
+            Assert.False(Play.Get<GameObject>(header, "_parentLogo").GetComponent<Button>().interactable);   // no way home from this page
 
             Main.OnClickDiscoverPremiumOffer();
             var premium = Play.Get<GameObject>(Main, "_premiumPage");
@@ -53,30 +45,75 @@ namespace Program.Tests.Global {
         [Fact]
         public void ShareCreatesPublishesAndMailsTheViewerThenAskingANewOneReloadsThePage() {
             using var s = new Servers();
-            Assert.True(OpenGenerate(), Dbg.Dump());
-            UploadModelAsTheWebPageDoes();
+            Assert.True(Play.OpenGenerate(), Dbg.Dump());
+            Play.UploadModelAsTheWebPageDoes();
             Assert.Equal("cube", Play.Get<TextMeshProUGUI>(Form, "_convertedObjectNameTMP").text);
 
-            Form.OnTitleInputFieldChange("Our cube");
-            Form.OnRecipientsInputFieldChange("friend@example.com; not-an-address");
-            Form.OnEndEditCheckValidEmail("friend@example.com; not-an-address");
-            Assert.True(Play.Get<GameObject>(Form, "_invalidEmailAddress").activeSelf);
-            Form.OnRecipientsInputFieldChange("friend@example.com");
-            Assert.True(Play.Get<Button>(Form, "_shareButton").interactable);
-
-            Form.OnClickShare();
-            var publication = Play.Get<PublicationPageViewGenerate>(Main, "_publicationPageViewGenerate");
+            Play.Enter(Form, "_titleTMPInputField", "Our cube");
+            Play.Enter(Form, "_recipient3DInputField", "friend@example.com");
+            Play.Press(Form, "_shareButton");
             Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
             string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
-            Assert.Equal(code, Play.Get<TextMeshProUGUI>(publication, "_PC3DCodeTMP").text);
-            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + code, Play.Get<TextMeshProUGUI>(publication, "_urlTMP").text);
-            Assert.True(Play.Get<RawImage>(publication, "_qrCodeImage").texture.width >= 21);
+            Assert.Equal(code, Play.Get<TextMeshProUGUI>(Publication, "_PC3DCodeTMP").text);
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + code, Play.Get<TextMeshProUGUI>(Publication, "_urlTMP").text);
+            Assert.True(Play.Get<RawImage>(Publication, "_qrCodeImage").texture.width >= 21);
             Assert.Equal("cube", GlobalModelManager.Instance.CurrentProject.name);
-            Assert.True(Play.Until(() => Play.Api(s, HttpMethod.Get, "test/mails").Contains("friend@example.com")), Dbg.Dump());
-            Assert.Contains(code, Play.Api(s, HttpMethod.Get, "test/mails"));
+            Assert.True(Play.Until(() => Mails(s).Length == 1), Dbg.Dump());
+            JsonElement mail = Mails(s)[0];
+            Assert.Equal("Our cube", mail.GetProperty("title").GetString());
+            Assert.Equal(code, mail.GetProperty("pubCode").GetString());
+            Assert.Equal("VIEWER", mail.GetProperty("type").GetString());
+            Assert.Equal("friend@example.com," + Play.DemoMail, mail.GetProperty("recipients").GetString());
 
-            publication.OnClickCreateNewViewer();
+            Publication.OnClickCreateNewViewer();
             Assert.True(Play.Until(() => EngineHost.SceneRequests.Count(n => n == "myGenerate") == 2 && Main != null && !Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
+        }
+
+        // Share waits for the converted model, a title and recipients that are all e-mail addresses.
+        [Fact]
+        public void ShareStaysOffWithoutModelTitleOrValidRecipients() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Dbg.Dump());
+            var share = Play.Get<Button>(Form, "_shareButton");
+            Play.Enter(Form, "_recipient3DInputField", "friend@example.com");
+            Assert.False(share.interactable);   // no model yet
+            Play.UploadModelAsTheWebPageDoes();
+            Assert.Equal(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_EmailDefaultTitle") + " cube", Play.Get<TMP_InputField>(Form, "_titleTMPInputField").text);
+            Assert.True(share.interactable);
+
+            Play.Enter(Form, "_recipient3DInputField", "friend@example.com; not-an-address");
+            Assert.False(share.interactable);
+            Assert.True(Play.Get<GameObject>(Form, "_invalidEmailAddress").activeSelf);
+            Play.Enter(Form, "_recipient3DInputField", "friend@example.com; other@example.com");
+            Assert.True(share.interactable);
+            Assert.False(Play.Get<GameObject>(Form, "_invalidEmailAddress").activeSelf);
+            Play.Enter(Form, "_titleTMPInputField", "");
+            Assert.False(share.interactable);
+        }
+
+        // In VR the viewer can be viewed alone (the mail goes to the sender only) until valid recipients turn "view" into "share".
+        [Fact]
+        public void InVRTheViewerIsViewedWithoutRecipientsAndItsPcCodeShown() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Dbg.Dump());
+            Assert.DoesNotContain("myVRviewer", ProductTitles());
+            Assert.Contains("my3Dviewer", ProductTitles());
+            var share = Play.Get<Button>(Form, "_shareButton");
+            var view = Play.Get<Button>(Form, "_viewButton");
+            Play.UploadModelAsTheWebPageDoes();
+            Play.Enter(Form, "_recipientVRInputField", "friend@example.com");
+            Assert.True(share.gameObject.activeSelf && share.interactable && !view.gameObject.activeSelf);
+            Play.Enter(Form, "_recipientVRInputField", "");
+            Assert.True(view.gameObject.activeSelf && view.interactable && !share.gameObject.activeSelf);
+
+            Play.Press(Form, "_viewButton");
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
+            string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
+            Assert.Equal(code, Play.Get<TextMeshProUGUI>(Publication, "_PCVRCodeTMP").text);
+            Assert.True(Play.Get<GameObject>(Publication, "_contentVR").activeSelf && !Play.Get<GameObject>(Publication, "_content3D").activeSelf);
+            Assert.True(Play.Until(() => Mails(s).Length == 1), Dbg.Dump());
+            Assert.Equal("VR", Mails(s)[0].GetProperty("type").GetString());
+            Assert.Equal("," + Play.DemoMail, Mails(s)[0].GetProperty("recipients").GetString());
         }
     }
 }

@@ -19,13 +19,20 @@ namespace Program.Tests.Global {
         }
 
         [Fact]
-        public void StayConnectedWithReturnLogsInAgainAtTheNextStart() {
+        public void TabThenReturnWithStayConnectedLogsInAgainAtTheNextStart() {
             using var s = new Servers();
             Play.GlobalScene();
             Play.Until(() => Play.Idle);
             var login = Play.Page<LoginPageViewGlobal>("_loginPageView");
             login.OnStayConnectedClick(true);
+            var mail = Play.Get<TMP_InputField>(login, "_mailInputField");
+            mail.ActivateInputField();
+            Play.Until(() => mail.isFocused, 5);
             Play.Type(login, "_mailInputField", Play.DemoMail);
+            EngineHost.PressKey(KeyCode.Tab);
+            login.OnUpdateSelected(null);
+            EngineHost.ReleaseKey(KeyCode.Tab);
+            Assert.True(Play.Until(() => Play.Get<TMP_InputField>(login, "_passwordInputField").isFocused, 5));
             Play.Type(login, "_passwordInputField", Play.DemoPassword);
             EngineHost.PressKey(KeyCode.Return);
             login.OnUpdateSelected(null);

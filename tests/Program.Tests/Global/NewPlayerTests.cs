@@ -1,5 +1,6 @@
 // Job 7 of my3DplayerGlobal: a new player from a model file (the file dialog, the upload and conversion through GltfCommunicator,
-// the model viewer opened with the converted document), updating a player's assembly, and a file that can't be converted.
+// the model viewer opened with the converted document), a file the model refers to sent, ignored or left, updating a player's assembly,
+// an empty name and a file that can't be converted.
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -15,8 +16,11 @@ namespace Program.Tests.Global {
 
         static string DocumentStatus(Servers s, string id) {
             using var http = new HttpClient();
-            return JsonDocument.Parse(http.GetStringAsync(EditorConfigConst.DATAKITURL + "documents/" + id).Result).RootElement.GetProperty("status").GetString();
+            var answer = http.GetAsync(EditorConfigConst.DATAKITURL + "documents/" + id).Result;
+            return answer.IsSuccessStatusCode ? JsonDocument.Parse(answer.Content.ReadAsStringAsync().Result).RootElement.GetProperty("status").GetString() : "deleted";
         }
+
+        static GameObject MissingPart => Play.Get<GameObject>(NewPage, "_missingPartPage");
 
         [Fact]
         public void ModelFileIsConvertedThenOpensTheModelViewerAsANewPlayer() {
@@ -29,6 +33,49 @@ namespace Program.Tests.Global {
             Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
             Assert.Equal("cube", My3DplayerManager.Instance.GetNewPlayerName());
             Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
+        }
+
+        // Logs in, opens the new player page, types the name (if any) and gives it a model whose texture file is elsewhere: true once the page lists the file missing.
+        static bool NewPlayerMissingATexture(string name = null) {
+            if (!Play.LogIn()) return false;
+            Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
+            if (name != null) {
+                Play.Type(NewPage, "_playerNameInputField", name);
+                NewPage.OnSetTitle(name);
+            }
+            EngineHost.SetFileDialogAnswer(Play.ModelReferringToAnImage("crate.glb", "steel.png"));
+            NewPage.OnModelDownloadButtonClick();
+            return Play.Until(() => MissingPart.activeInHierarchy) && Play.Get<TMPro.TextMeshProUGUI>(NewPage, "_missingPartText").text == "steel.png";
+        }
+
+        [Fact]
+        public void TypedNameAndTheMissingTextureChosenInTheDialogMakeTheNewPlayer() {
+            using var s = new Servers();
+            Assert.True(NewPlayerMissingATexture("Crate"), Dbg.Dump());
+            EngineHost.SetFileDialogAnswer(Path.Combine(EngineHost.PersistentDataPath, "steel.png"));
+            NewPage.OnModelDownloadButtonClick();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.Equal("Crate", My3DplayerManager.Instance.GetNewPlayerName());
+            Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
+        }
+
+        [Fact]
+        public void AMissingTextureIgnoredIsConvertedWithout() {
+            using var s = new Servers();
+            Assert.True(NewPlayerMissingATexture(), Dbg.Dump());
+            NewPage.OnIgnoreMissingPart();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
+        }
+
+        [Fact]
+        public void LeavingThePageWhileATextureIsMissingDeletesTheDocument() {
+            using var s = new Servers();
+            Assert.True(NewPlayerMissingATexture(), Dbg.Dump());
+            string left = Play.Get<string>(ResourcesManager.GLFTCommunicator, "_conversionId");
+            Play.Page<HeaderViewGlobal>("_headerView").OnHomeButtonClick();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.True(Play.Until(() => DocumentStatus(s, left) == "deleted", 60), Dbg.Dump());
         }
 
         [Fact]
@@ -48,15 +95,34 @@ namespace Program.Tests.Global {
         }
 
         [Fact]
-        public void AFileThatCantBeConvertedShowsTheErrorAndReturnsHome() {
+        public void ACopyOfASampleKeepsItsAssembly() {
+            using var s = new Servers();
+            string sample = JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/sample")).RootElement[0].GetProperty("id").ToString();
+            Play.Api(s, HttpMethod.Post, "players/" + sample + "/duplicate/tittlesuffix/%20copy", "{}");
+            Assert.True(Play.OpenPlayer("Sample cube copy"), Dbg.Dump());
+            Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickChangeCAOFile();
+            Assert.True(Object.FindObjectOfType<MessagePopupView>().gameObject.activeSelf);
+            Assert.True(Play.On(ViewGlobal.GlobalPageView.PlayerSequences));
+        }
+
+        [Fact]
+        public void AnEmptyNameIsRefusedAndAFileThatCantBeConvertedShowsTheErrorAndReturnsHome() {
             using var s = new Servers();
             Assert.True(Play.LogIn(), Dbg.Dump());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
+            var name = Play.Get<TMPro.TMP_InputField>(NewPage, "_playerNameInputField");
+            string proposed = name.text;
+            name.text = "";
+            NewPage.OnSetTitle("");   // an empty name is refused: the proposed one comes back
+            var popup = Object.FindObjectOfType<MessagePopupView>(true);
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.Equal(proposed, name.text);
+            popup.OnClickValidatePopup();
+
             string step = Path.Combine(EngineHost.PersistentDataPath, "part.step");
             File.WriteAllText(step, "ISO-10303-21;");
             EngineHost.SetFileDialogAnswer(step);
             NewPage.OnModelDownloadButtonClick();
-            var popup = Object.FindObjectOfType<MessagePopupView>(true);
             Assert.True(Play.Until(() => popup.gameObject.activeSelf), Dbg.Dump());
             popup.OnClickValidatePopup();
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());

@@ -28,6 +28,9 @@ namespace Program.Tests.Global {
             PlayerPage.OnClickOnLanguage(InternalLangManager.Instance.GetLangNames().IndexOf("EN"));
             Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.language == "EN" && Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Dbg.Dump());
             Assert.Equal("EN", Stored(s).GetProperty("language").GetString());
+            PlayerPage._projectName.text = "";
+            PlayerPage.OnPlayerNameEndEdit("");   // an empty title is refused: the page shows the saved one again
+            Assert.Equal("Cube v2", PlayerPage._projectName.text);
 
             EngineHost.SetFileDialogAnswer(Png);
             PlayerPage.OnThumbnailButtonClick();
@@ -67,13 +70,19 @@ namespace Program.Tests.Global {
         static bool Asked(string scene) => Play.Until(() => EngineHost.SceneRequests.LastOrDefault() == scene);
 
         [Fact]
-        public void PlayerPageOpensThePreviewTheStepEditorInvertedAndTheModelViewer() {
+        public void PlayerPageOpensThePreviewTheStepEditorStraightOrInvertedAndTheModelViewer() {
             using var s = new Servers();
             Assert.True(Play.OpenPlayer(), Dbg.Dump());
             string sequence = Sequences[0].Id;
             Sequences[0].OnClickOnPreview();
             Assert.True(Asked("my3DplayerPreview"), Dbg.Dump());
             Assert.Equal(sequence, GlobalModelManager.Instance.SequenceId);
+
+            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            Sequences[0].OnClickOnEditSequence();
+            Assert.True(Asked("my3DplayerStepsEditor"), Dbg.Dump());
+            Assert.Equal(sequence, GlobalModelManager.Instance.SequenceId);
+            Assert.False(My3DplayerManager.Instance.InverseCurrentSequence);
 
             Assert.True(Play.OpenPlayer(), Dbg.Dump());
             Sequences[0].OnClickOnInverseSequence();

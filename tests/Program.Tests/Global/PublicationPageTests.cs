@@ -46,9 +46,11 @@ namespace Program.Tests.Global {
             Assert.Equal((4L * 24 * 3600 * 1000).ToString(), Stored(s).GetProperty("publication").GetProperty("timeout").GetString());
             Assert.Equal(Publication.cryptedPassword, Stored(s).GetProperty("publication").GetProperty("cryptedPassword").GetString());
 
+            string republished = Publication.pubCode;   // republishing made a new publication
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + republished, Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
             Page.OnRegenerateCodeButtonClick();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => !Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text.EndsWith("SAMPLE01")), Dbg.Dump());
+            Assert.True(Play.Until(() => !Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text.EndsWith(republished)), Dbg.Dump());
             Assert.EndsWith(Stored(s).GetProperty("publication").GetProperty("pubCode").GetString(), Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
         }
 

@@ -35,15 +35,36 @@ namespace Program.Tests {
             return http.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
-        // The sample player's publication gets a new code from the servers, as the publication page's "change code" does.
-        public static string NewPublicationCode(Servers s) {
-            string id = JsonDocument.Parse(Api(s, HttpMethod.Get, "players/sample")).RootElement[0].GetProperty("id").ToString();
-            return JsonDocument.Parse(Api(s, HttpMethod.Put, "publications/" + id + "/changePubCode")).RootElement.GetProperty("pubCode").GetString();
+        public static string SampleId(Servers s) {
+            return JsonDocument.Parse(Api(s, HttpMethod.Get, "players/sample")).RootElement[0].GetProperty("id").ToString();
         }
 
-        // The players list once shown (after the local projects are read).
+        // The sample player's sequence duplicated (as the player page's copy button does): the ids of the first and of its copy.
+        public static (string first, string second) CopySampleSequence(Servers s) {
+            string player = SampleId(s);
+            string first = JsonDocument.Parse(Api(s, HttpMethod.Get, "players/" + player)).RootElement.GetProperty("sequences")[0].GetProperty("id").ToString();
+            string second = JsonDocument.Parse(Api(s, HttpMethod.Post, "players/" + player + "/sequences/" + first + "/duplicate/-2")).RootElement.GetProperty("id").ToString();
+            return (first, second);
+        }
+
+        // A sequence on screen, its model loaded.
+        public static bool Playing() { return ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && Loaded(); }
+
+        // The sample player's publication gets a new code from the servers, as the publication page's "change code" does.
+        public static string NewPublicationCode(Servers s) {
+            return JsonDocument.Parse(Api(s, HttpMethod.Put, "publications/" + SampleId(s) + "/changePubCode")).RootElement.GetProperty("pubCode").GetString();
+        }
+
+        // A copy of the sample player (its name ending with the suffix), published: its publication code.
+        public static string PublishCopy(Servers s, string suffix) {
+            string copy = JsonDocument.Parse(Api(s, HttpMethod.Post, "players/" + SampleId(s) + "/duplicate/tittlesuffix/" + suffix)).RootElement.GetProperty("id").ToString();
+            return JsonDocument.Parse(Api(s, HttpMethod.Post, "publications/" + copy)).RootElement.GetProperty("pubCode").GetString();
+        }
+
+        // The players list once shown: the local projects read and the list built (its cards, or the first-time popup when empty).
         public static PlayersSelectionViewPreview PlayersList() {
-            Until(() => Find<PlayersSelectionViewPreview>() != null && LocalProjectsManager.Instance.IsInit && !AbstractView.AbstractInstance.IsLoadingScreen);
+            Until(() => Find<PlayersSelectionViewPreview>() is PlayersSelectionViewPreview l && LocalProjectsManager.Instance.IsInit && Loaded()
+                && Field<GameObject>(l, "_firstTimePopup").activeSelf != Field<GameObject>(l, "_playersPanelGO").activeSelf);
             return Find<PlayersSelectionViewPreview>();
         }
 
@@ -51,13 +72,19 @@ namespace Program.Tests {
             return Field<GameObject>(list, "_playersContainer").GetComponentsInChildren<PlayerViewPreview>().Where(c => c.gameObject.activeSelf).ToArray();
         }
 
-        // Types the code in the add panel and validates it; runs frames until the list shows the downloaded player.
-        public static PlayerViewPreview AddByCode(PlayersSelectionViewPreview list, string code) {
+        // The add panel opened, the code typed in its field, the field left and the validation button clicked.
+        public static void TypeCode(PlayersSelectionViewPreview list, string code) {
             list.OnClickAddPlayerMenu();
-            list.OnPublicationCodeFieldChanged(code);
-            list.OnEndEditPublicationNumber(code);
-            list.OnValidatePublicationNumber();
-            Until(() => !AbstractView.AbstractInstance.IsLoadingScreen && Cards(list).Any(c => c.projectModel.pubCode == code), 3000);
+            var field = Field<TMP_InputField>(list, "_InputFieldWithoutPlayerVR");
+            field.text = code;
+            field.onEndEdit.Invoke(field.text);
+            Field<Button>(list, "_addPlayerCodeValidationButton").onClick.Invoke();
+        }
+
+        // The code typed and validated: the card of the downloaded player once the list shows it.
+        public static PlayerViewPreview AddByCode(PlayersSelectionViewPreview list, string code) {
+            TypeCode(list, code);
+            Until(() => Loaded() && Cards(list).Any(c => c.projectModel.pubCode == code && !string.IsNullOrEmpty(c.projectModel.GetId())), 3000);
             return Cards(list).FirstOrDefault(c => c.projectModel.pubCode == code);
         }
 
@@ -76,6 +103,32 @@ namespace Program.Tests {
             Find<SequenceViewPreview>().OnClickOnSequence();
             Until(() => ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && StepTitle() != "" && Loaded(), 2000);
             return ModelPreview.Instance.Scene;
+        }
+
+        // Logs in, then the player page's "preview" button (or its first sequence's, when sequence is set): true once the preview shows it.
+        public static bool PreviewFromGlobal(bool sequence) {
+            DropToken();
+            if (!OpenPlayer()) return false;
+            if (sequence) Object.FindObjectsOfType<SequenceViewGlobal>().First().OnClickOnPreview();
+            else Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickOnPreviewPlayer();
+            return Until(() => EngineHost.SceneRequests[^1] == "my3DplayerPreview" && ModelPreview.Instance.Scene != null && Loaded()
+                && (sequence ? StepTitle() != "" : Find<SequenceViewPreview>() != null), 2000);
+        }
+
+        // The footer's next button up to the last step and once more: the end-of-sequence popup.
+        public static EndPlayerSequencePopupViewEditor EndPopup() {
+            while (!ViewPreview.Instance.IsOpenPublicatePlayerPopup()) {
+                int step = ModelPreview.Instance.Scene.GetCurrentPOIindex();
+                Find<Footer3DViewPreview>().OnClickNextButton();
+                if (!Until(() => ViewPreview.Instance.IsOpenPublicatePlayerPopup() || ModelPreview.Instance.Scene.GetCurrentPOIindex() != step)) return null;
+            }
+            return Find<EndPlayerSequencePopupViewEditor>();
+        }
+
+        // The id of the sequence on screen, as its header's title names it ("STex" + id).
+        public static string SequenceOnScreen() {
+            var header = Find<Header3DViewPreview>();
+            return header == null ? "" : Field<LanguageText>(header, "_title").LanguageID.Replace("STex", "");
         }
 
         // The current step's title in the footer.

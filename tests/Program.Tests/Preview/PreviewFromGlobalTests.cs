@@ -1,4 +1,4 @@
-// The preview player opened from the Global pages (logged in): the player's page actions, the end popup's buttons, the recording.
+// The preview player opened from the Global pages (logged in): the sequences page's actions on the player, the end popup's buttons, the recording.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -6,33 +6,98 @@ using Xunit;
 
 namespace Program.Tests.Preview {
     public class PreviewFromGlobalTests {
-        // Logs in, then the player page's "preview" button (or a sequence's, when sequence is set): true once the preview shows it.
-        static bool PreviewFromGlobal(bool sequence) {
-            Play.DropToken();
-            if (!Play.OpenPlayer()) return false;
-            if (sequence) Object.FindObjectsOfType<SequenceViewGlobal>().First().OnClickOnPreview();
-            else Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickOnPreviewPlayer();
-            return Play.Until(() => EngineHost.SceneRequests[^1] == "my3DplayerPreview" && ModelPreview.Instance.Scene != null && Play.Loaded()
-                && (sequence ? Play.StepTitle() != "" : Play.Find<SequenceViewPreview>() != null), 2000);
-        }
+        static bool Asked(string scene) => Play.Until(() => EngineHost.SceneRequests.LastOrDefault() == scene, 60);
 
         [Fact]
-        public void PlayerPageIsConsultedOpensTheModelViewerAndDeletesThePlayerAfterConfirmation() {
+        public void SequencesPageIsConsultedAndOpensThePlayerSettingsInTheModelViewer() {
             using var s = new Servers();
-            Assert.True(PreviewFromGlobal(false));
+            Assert.True(Play.PreviewFromGlobal(false));
             string id = GlobalModelManager.Instance.CurrentProject.id.ToString();
             var page = Play.Find<SequencesSelectionViewPreview>();
             page.OnClickConsultPlayer();
             Assert.EndsWith("SAMPLE01?player", EngineHost.OpenedURLs.Concat(EngineHost.ExternalCalls.SelectMany(c => c.args.Select(a => a + ""))).Last());
 
+            page.OnClickGeneralSettingPlayer();
+            Assert.True(Asked("my3DplayerModelViewer"));
+            Assert.Equal(id, GlobalModelManager.Instance.CurrentPlayer.id.ToString());
+        }
+
+        [Fact]
+        public void PlayerIsDeletedFromTheSequencesPageOnlyAfterConfirmation() {
+            using var s = new Servers();
+            Assert.True(Play.PreviewFromGlobal(false));
+            string id = GlobalModelManager.Instance.CurrentProject.id.ToString();
+            var page = Play.Find<SequencesSelectionViewPreview>();
             page.OnClickDeletePlayerFromViewer();
             Assert.True(Play.AnswerPopup(false));
+            EngineHost.RunFrames(10);
             Assert.DoesNotContain("not found", Play.ServerText("players/" + id));
+
             page.OnClickDeletePlayerFromViewer();
             Assert.True(Play.AnswerPopup(true));
-            Assert.True(Play.Until(() => Play.ServerText("players/" + id).Contains("not found") || EngineHost.SceneRequests[^1] != "my3DplayerPreview"));
+            Assert.True(Play.Until(() => Play.ServerText("players/" + id).Contains("not found")));
+        }
 
-            Assert.True(PreviewFromGlobal(false));
+        [Fact]
+        public void EndOfSequencePopupLeadsToTheStepEditorAndToThePublicationPage() {
+            using var s = new Servers();
+            Assert.True(Play.PreviewFromGlobal(true));
+            var end = Play.EndPopup();
+            Assert.True(Play.Field<GameObject>(end, "_GlobalContainer").activeSelf);
+            Assert.False(Play.Field<GameObject>(end, "_PreviewContainer").activeSelf);
+            end.OnClickOnOpenStepEditor();
+            Assert.True(Asked("my3DplayerStepsEditor"));
+
+            Assert.True(Play.PreviewFromGlobal(true));
+            Play.EndPopup().OnClickOnPublicatePlayer();
+            Assert.True(Asked("my3DplayerGlobal"));
+            Assert.True(My3DplayerManager.Instance.OpenPublicationPage);
+        }
+
+        // The recorder popup of the player page's first sequence: the sequence plays in the minimal UI and is filmed into the folder chosen.
+        [Fact]
+        public void SequenceIsRecordedToAVideoFileInTheMinimalUIUntilEscapeStopsIt() {
+            using var s = new Servers();
+            Play.DropToken();
+            Assert.True(Play.OpenPlayer());
+            Object.FindObjectsOfType<SequenceViewGlobal>().First().OnClickOnLauchRecorder();
+            var recorder = Play.Find<RecorderSettingsPopupViewGlobal>();
+            string folder = Path.Combine(EngineHost.PersistentDataPath, "records");
+            EngineHost.SetFileDialogAnswer(folder);
+            recorder.SelectPath();
+            Play.Type(recorder, "resolutionWidthText", "320");
+            Play.Type(recorder, "resolutionHeightText", "240");
+            recorder.LauchRecord();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests[^1] == "my3DplayerPreview" && Play.Find<FooterHeaderMinimalViewPreview>() is FooterHeaderMinimalViewPreview m
+                && m.gameObject.activeInHierarchy && Play.Loaded(), 2000));
+            Assert.Null(Play.Find<Footer3DViewPreview>());   // the classic footer hidden
+            Assert.True(Play.Until(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.avi").Length == 1));
+            string video = Directory.GetFiles(folder, "*.avi")[0];
+            Assert.Equal("Sample cube_Discover the cube.avi", Path.GetFileName(video));
+
+            // A step of the minimal bar
+            var steps = Play.Field<Transform>(Play.Find<FooterHeaderMinimalViewPreview>(), "_stepsContainer").GetComponentsInChildren<UnityEngine.UI.Button>();
+            steps.Last().onClick.Invoke();
+            Assert.True(Play.Until(() => ModelPreview.Instance.Scene.GetCurrentPOIindex() == 1));
+
+            // Escape asks first; cancelled, the recording goes on
+            long size = new FileInfo(video).Length;
+            Press(KeyCode.Escape);
+            Assert.True(Play.AnswerPopup(false));
+            EngineHost.RunFrames(30);
+            Assert.True(My3DplayerManager.Instance.RecordCurrentSequence);
+            Assert.True(new FileInfo(video).Length > size);
+            // confirmed, it stops and the video is dropped
+            Press(KeyCode.Escape);
+            Assert.True(Play.AnswerPopup(true));
+            Assert.True(Play.Until(() => !My3DplayerManager.Instance.RecordCurrentSequence && !File.Exists(video)));
+        }
+
+        static void Press(KeyCode key) {
+            EngineHost.PressKey(key);
+            EngineHost.RunFrames(1);
+            EngineHost.ReleaseKey(key);
+            EngineHost.RunFrames(1);
         }
     }
 }

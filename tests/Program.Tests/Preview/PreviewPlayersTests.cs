@@ -11,7 +11,7 @@ namespace Program.Tests.Preview {
         static GameObject Go(object page, string field) => Play.Field<GameObject>(page, field);
 
         [Fact]
-        public void PlayersListShowsFirstTimePopupThenCardsThatFilterSearchPageAndRefresh() {
+        public void PlayersListShowsFirstTimePopupThenTheAddedCardsAndTheirStateAfterARefresh() {
             using var s = new Servers();
             Play.Preview();
             var list = Play.PlayersList();
@@ -22,21 +22,7 @@ namespace Program.Tests.Preview {
             Assert.False(Go(list, "_firstTimePopup").activeSelf);
             Assert.Equal("Sample cube", card.Name);
             Assert.NotNull(Play.Field<Image>(card, "_imagePlayer").sprite);
-
-            // The pagination bar's calls: filter, search, page
-            int shown = -1;
-            My3DplayerManager.Instance.FilterPaginationFatclient = "MANUALS";
-            list.ApplyPaginationToPlayers(1, null, n => shown = n);
-            Assert.Equal(0, shown);
-            Assert.False(card.gameObject.activeSelf);
-            My3DplayerManager.Instance.FilterPaginationFatclient = "PLAYER";
-            list.ApplyPaginationToPlayers(1, "cube", n => shown = n);
-            Assert.Equal(1, shown);
-            Assert.True(card.gameObject.activeSelf);
-            list.ApplyPaginationToPlayers(1, "manual", n => shown = n);
-            Assert.Equal(0, shown);
-            list.ApplyPaginationToPlayers(2, null, n => shown = n);
-            Assert.False(card.gameObject.activeSelf);
+            Assert.False(Go(card, "_expired").activeSelf);
 
             // The publication ends on the server: the refresh button marks the card expired
             Play.Api(s, HttpMethod.Delete, "publications/" + card.projectModel.GetId() + "/delete");
@@ -44,30 +30,71 @@ namespace Program.Tests.Preview {
             Assert.True(Play.Until(() => Play.Cards(list).Length == 1 && Go(Play.Cards(list)[0], "_expired").activeSelf));
         }
 
+        // The pagination bar's calls (PaginationSystemGenerate): filter, search, sort and page of the cards.
         [Fact]
-        public void PlayerAddedByPastedCodeIsDownloadedAndListed() {
+        public void PaginationFiltersSearchesSortsAndPagesTheCards() {
             using var s = new Servers();
             Play.Preview();
             var list = Play.PlayersList();
-            string code = Play.NewPublicationCode(s);
-            GUIUtility.systemCopyBuffer = code;
-            list.OnClickAddPlayerMenu();
-            list.OnPastePublicationNumber();
-            Assert.Equal(code, Play.Field<TMPro.TMP_InputField>(list, "_InputFieldWithoutPlayerVR").text);
-            Play.Field<TMPro.TMP_InputField>(list, "_InputFieldWithoutPlayerVR").onEndEdit.Invoke(code);
-            Play.Field<Button>(list, "_addPlayerCodeValidationButton").onClick.Invoke();
-            Assert.True(Play.Until(() => Play.Cards(list).Any(c => c.projectModel.pubCode == code), 3000));
+            Play.AddByCode(list, Play.NewPublicationCode(s));
+            Play.AddByCode(list, Play.PublishCopy(s, "-2"));
+            var cards = Play.Cards(list);
+            Assert.Equal(2, cards.Length);
+            string[] Shown(int page = 1, string search = null) {
+                int count = -1;
+                list.ApplyPaginationToPlayers(page, search, n => count = n);
+                var shown = cards.Where(c => c.gameObject.activeSelf).OrderBy(c => c.transform.GetSiblingIndex()).Select(c => c.Name).ToArray();
+                Assert.True(count >= shown.Length);
+                return shown;
+            }
 
-            string id = Play.Cards(list)[0].projectModel.GetId();
-            string data = EngineHost.PersistentDataPath;
-            Assert.Contains(code, File.ReadAllText(Path.Combine(data, "PROJECT_SELECTION", "ProjectList.json")));
-            Assert.Contains("DefaultProjectPage", File.ReadAllText(Path.Combine(data, id, "XMLs", "SequenceSelection.xml")));
-            Assert.True(File.Exists(Path.Combine(data, id, "Models3D", "Assembly.zip")));
-            Assert.Contains("Sample cube", File.ReadAllText(Path.Combine(data, id, id + "_texts.csv")));
+            My3DplayerManager.Instance.FilterPaginationFatclient = "MANUALS";
+            Assert.Empty(Shown());
+            My3DplayerManager.Instance.FilterPaginationFatclient = "PLAYER";
+            Assert.Equal(2, Shown(1, "cube").Length);
+            Assert.Equal(new[] { "Sample cube-2" }, Shown(1, "-2"));
+            Assert.Empty(Shown(1, "manual"));
+
+            My3DplayerManager.Instance.SortByPaginationFatclient = "name";
+            My3DplayerManager.Instance.OrderPaginationFatclient = "DESC";
+            Assert.Equal(new[] { "Sample cube-2", "Sample cube" }, Shown());
+            My3DplayerManager.Instance.OrderPaginationFatclient = "ASC";
+            Assert.Equal(new[] { "Sample cube", "Sample cube-2" }, Shown());
+
+            My3DplayerManager.Instance.LimitPerPagePaginationFatclient = 1;
+            Assert.Equal(new[] { "Sample cube-2" }, Shown(2));
+            Assert.Empty(Shown(3));
         }
 
         [Fact]
-        public void CodeOfWrongLengthIsRefusedAndUnknownCodeShowsAnError() {
+        public void PlayerAddedByTypedOrPastedCodeIsDownloadedAndListed() {
+            using var s = new Servers();
+            Play.Preview();
+            var list = Play.PlayersList();
+            var card = Play.AddByCode(list, Play.NewPublicationCode(s));
+            string id = card.projectModel.GetId();
+            string data = EngineHost.PersistentDataPath;
+            Assert.Contains(card.projectModel.pubCode, File.ReadAllText(Path.Combine(data, "PROJECT_SELECTION", "ProjectList.json")));
+            Assert.Contains("Sample cube", File.ReadAllText(Path.Combine(data, id, id + "_texts.csv")));
+            Assert.True(File.Exists(Path.Combine(data, id, "XMLs", "SequenceSelection.xml")));
+            Assert.True(File.Exists(Path.Combine(data, id, "Models3D", "Assembly.zip")));
+
+            // Pasted from the clipboard into both code fields, then validated
+            string code = Play.PublishCopy(s, "-2");
+            GUIUtility.systemCopyBuffer = code;
+            list.OnClickAddPlayerMenu();
+            list.OnPastePublicationNumber();
+            var field = Play.Field<TMPro.TMP_InputField>(list, "_InputFieldWithoutPlayerVR");
+            Assert.Equal(code, field.text);
+            Assert.Equal(code, Play.Field<TMPro.TMP_InputField>(list, "_InputFieldWithPlayerVR").text);
+            field.onEndEdit.Invoke(field.text);
+            Play.Field<Button>(list, "_addPlayerCodeValidationButton").onClick.Invoke();
+            Assert.True(Play.Until(() => Play.Loaded() && Play.Cards(list).Any(c => c.Name == "Sample cube-2"), 3000));
+            Assert.Equal(2, Play.Cards(list).Length);
+        }
+
+        [Fact]
+        public void ShortCodeCannotBeValidatedTextIsNotPastedAndAnUnknownCodeIsRefused() {
             using var s = new Servers();
             Play.Preview();
             var list = Play.PlayersList();
@@ -76,12 +103,16 @@ namespace Program.Tests.Preview {
             list.OnClickAddPlayerMenu();
             field.text = "12345678";
             Assert.False(validate.interactable);
-            field.text = "999999999";
+            GUIUtility.systemCopyBuffer = "SAMPLE01X";
+            list.OnPastePublicationNumber();
+            Assert.Equal("12345678", field.text);
+
+            Play.TypeCode(list, "999999999");
             Assert.True(validate.interactable);
-            field.onEndEdit.Invoke(field.text);
-            validate.onClick.Invoke();
-            Assert.True(Play.Until(() => Play.Find<MessagePopupView>() != null && !AbstractView.AbstractInstance.IsLoadingScreen, 3000));
-            Assert.Empty(Play.Cards(list));
+            Assert.True(Play.Until(() => Play.Find<MessagePopupView>() is MessagePopupView p && p.gameObject.activeInHierarchy && Play.Loaded(), 3000));
+            Assert.True(Go(list, "_firstTimePopup").activeSelf);
+            Assert.False(Go(list, "_playersPanelGO").activeSelf);
+            Assert.Empty(LocalProjectsManager.Instance.GetMergedList().m_Projects);
             Assert.DoesNotContain("999999999", File.ReadAllText(Path.Combine(EngineHost.PersistentDataPath, "PROJECT_SELECTION", "ProjectList.json")));
         }
 

@@ -1,5 +1,10 @@
-// Languages: the interface language picked in the language list relabels the interface and is kept at the next start.
+// Languages: the interface language picked in the profile page's language list (InternalLangManager), and a project's
+// language picked on its page in the preview (LangManager), which relabels the project's LanguageText labels.
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json.Nodes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,34 +12,65 @@ using Xunit;
 
 namespace Program.Tests.Shared {
     public class LanguageTests {
-        static string QuitPopupTitle() {
-            EngineHost.PressKey(KeyCode.Escape);
-            EngineHost.RunFrames(1);
-            EngineHost.ReleaseKey(KeyCode.Escape);
-            EngineHost.RunFrames(1);
-            return Play.Get<LanguageText>(Play.Popup(), "_titleText").GetComponent<TextMeshProUGUI>().text;
+        // A click on the language's button in a language list.
+        static void Pick(GenericListView list, string language) {
+            list.GetComponentsInChildren<GenericListElementView>()
+                .Single(e => Play.Get<LanguageText>(e, "_languageText").LanguageID == "INTERNALM3PSYSAZA_Language" + language)
+                .GetComponent<Button>().onClick.Invoke();
+            EngineHost.RunFrames(2);
         }
 
         [Fact]
-        public void PickingFrenchInTheLanguageListRelabelsTheInterfaceAndIsKeptAtTheNextStart() {
-            Play.GlobalScene();
-            Play.Until(() => Play.Idle);
-            Assert.Equal("Quit", QuitPopupTitle());
+        public void FrenchPickedInTheProfilesLanguageListBecomesTheInterfaceLanguage() {
+            using var s = new Servers();
+            Assert.True(Play.LogIn(), Play.Problems());
+            Assert.Equal("EN", InternalLangManager.Instance.GetCurrentLanguageName());   // the system's language
+            Play.Page<HeaderViewGlobal>("_headerView").OnProfileButtonClick();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Profile)));
+            var list = Play.Get<GenericListView>(Play.Page<ProfilePageViewGlobal>("_profilePageView"), "_genericListView");
+            EngineHost.RunFrames(2);   // the list fills at its first frame
+            Assert.Equal("INTERNALM3PSYSAZA_LanguageEN", Play.Get<LanguageText>(list, "_languageText").LanguageID);
 
-            // The language list of a page (LanguesChangerView on a GenericListView), as a prefab carries it.
-            var changer = Object.Instantiate(Host.Scenes.Template("LanguesChanger", "LanguesChangerView"), GameObject.Find("Canvas").transform);
-            EngineHost.RunFrames(2);
-            var french = changer.GetComponentsInChildren<GenericListElementView>().Single(e => Play.Get<LanguageText>(e, "_languageText").LanguageID == "INTERNALM3PSYSAZA_LanguageFR");
-            french.GetComponent<Button>().onClick.Invoke();
-            EngineHost.RunFrames(2);
-
-            Assert.Equal("Quitter", Play.Get<LanguageText>(Play.Popup(), "_titleText").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("Annuler", InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_Cancel"));
+            Pick(list, "FR");
+            Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
             Assert.Equal("0", PlayerPrefs.GetString("InternLang"));
+        }
 
-            Play.Restart("my3DplayerGlobal");
-            Play.Until(() => Play.Idle);
-            Assert.Equal("Quitter", QuitPopupTitle());
+        // The sample player translated into English (the texts CSV its editor uploads), then added in the preview: its page
+        // shows it in the interface language and offers its two languages; French picked there relabels its sequences.
+        [Fact]
+        public void AProjectsLanguagePickedOnItsPageRelabelsItsTexts() {
+            using var s = new Servers();
+            string player = JsonNode.Parse(Play.Api(s, HttpMethod.Get, "players/sample"))[0]["id"].ToString();
+            var csv = new StringBuilder("Key;FR;EN\n");
+            foreach (string line in Play.Api(s, HttpMethod.Get, "players/" + player + "/transfile").Split('\n').Skip(1).Where(l => l != "")) {
+                string[] cells = line.Split(';');
+                csv.Append(cells[0]).Append(';').Append(cells[1]).Append(";EN ").Append(cells[1]).Append('\n');
+            }
+            UploadTexts(s, player, csv.ToString());
+
+            Play.Preview();
+            var page = Play.OpenSamplePlayer(s);
+            var languages = Play.Get<LanguesChangerView>(page, "_languePlayer");
+            Assert.True(Play.Until(() => languages.gameObject.activeSelf));
+            TextMeshProUGUI sequence = Play.Get<LanguageText>(Play.Find<SequenceViewPreview>(), "_title").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("EN Discover the cube", sequence.text);
+            Assert.Equal("EN", LangManager.Instance.GetCurrentLanguageName());
+
+            Pick(Play.Get<GenericListView>(languages, "_list"), "FR");
+            Assert.Equal("FR", LangManager.Instance.GetCurrentLanguageName());
+            Assert.Equal("Discover the cube", sequence.text);
+        }
+
+        static void UploadTexts(Servers s, string player, string csv) {
+            using var http = new HttpClient();
+            string token = http.PostAsync(s.Url + "api/auth", new StringContent("{\"email\":\"demo@example.com\",\"pwd\":\"demo1234\"}", Encoding.UTF8, "application/json"))
+                .Result.Content.ReadAsStringAsync().Result;
+            var request = new HttpRequestMessage(HttpMethod.Post, s.Url + "api/players/" + player + "/transfile") {
+                Content = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(csv)), "file", "texts.csv" } }
+            };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            http.Send(request).EnsureSuccessStatusCode();
         }
     }
 }

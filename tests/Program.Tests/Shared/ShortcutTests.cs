@@ -1,5 +1,4 @@
-// Keyboard shortcuts (AbstractControler.Update / ParsShortcutKey): Escape's quit popup, F11, and C, F, E, Tab, Shift+Tab on the viewer's selection.
-using System.Linq;
+// Keyboard shortcuts (AbstractControler.Update / ParsShortcutKey): Escape's quit popup, F11, and C, F, E, Tab, Shift+Tab on the selection.
 using UnityEngine;
 using Xunit;
 
@@ -32,37 +31,35 @@ namespace Program.Tests.Shared {
             Play.Popup().OnClickValidatePopup();
             Assert.True(EngineHost.QuitRequested);
         }
-        // In the viewer, on the selected part: C centres on it, F frames the model, E cycles the display style, Tab hides it and Shift+Tab shows it.
+        // In the step editor, on the part selected in the tree: C centres on it, F frames the model, E shows or hides the edges,
+        // Tab hides the part and Shift+Tab shows it again.
         [Fact]
-        public void ViewerShortcutsActOnTheSelection() {
+        public void EditorShortcutsActOnTheSelection() {
             using var s = new Servers();
-            Assert.True(Play.Viewer(), Play.Problems());
-            EngineHost.RunFrames(120);   // the page's camera move ends
-            var cube = GameObject.Find("SceneObjects").GetComponentsInChildren<MeshRenderer>().Single();
-            AbstractControler.AbstractInstance.SetSelectedObject(ModelExternalViewer.Instance.GetObject3DList().GetModelOf(cube.gameObject));   // as the tree view's click does
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.ClickNode(Play.Cube);
+            var shown = Play.Cube.GetComponent<Renderer>();
             var camera = CameraManager.Instance;
             float Distance() => Vector3.Distance(camera.GetCamPos(), camera.GetTgtPos());
             float centred = 0.1f * 0.8f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad);   // the cube is 0.1 wide
 
             Press(KeyCode.C);
-            EngineHost.RunFrames(60);
+            EngineHost.RunFrames(40);
             Assert.Equal(centred, Distance(), 3);
-            Assert.Equal(cube.bounds.center, camera.GetTgtPos());
+            Assert.Equal(Play.Cube.GetComponent<Renderer>().bounds.center, camera.GetTgtPos());
 
             Press(KeyCode.F);
-            EngineHost.RunFrames(60);
-            System.Console.WriteLine("after F: d=" + Distance());
+            EngineHost.RunFrames(40);
             Assert.NotEqual(centred, Distance(), 3);
 
-            DisplayStyling style = ViewExternalViewer.Instance.GetCurrentDisplayStyling();
+            bool edges = My3DplayerManager.Instance.ShowEdge;
             Press(KeyCode.E);
-            System.Console.WriteLine("style " + style + " -> " + ViewExternalViewer.Instance.GetCurrentDisplayStyling());
-            Assert.NotEqual(style, ViewExternalViewer.Instance.GetCurrentDisplayStyling());
+            Assert.Equal(!edges, My3DplayerManager.Instance.ShowEdge);
 
             Press(KeyCode.Tab);
-            System.Console.WriteLine("after tab: active=" + cube.gameObject.activeInHierarchy + " enabled=" + cube.enabled);
+            Assert.False(shown.enabled);
             Press(KeyCode.Tab, KeyCode.LeftShift);
-            System.Console.WriteLine("after shift tab: active=" + cube.gameObject.activeInHierarchy + " enabled=" + cube.enabled);
+            Assert.True(shown.enabled);
         }
     }
 }

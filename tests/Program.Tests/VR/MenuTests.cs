@@ -23,6 +23,25 @@ namespace Program.Tests.VR {
             Assert.NotNull(Play.Find<SequenceViewPreview>());
         }
 
+        // A model opened from its card's viewer button: the external viewer's menu, its pages and cameras (one page here), home.
+        [Fact]
+        public void ModelFromItsCardHasThePagesAndCamerasMenuAndHomeReloadsTheViewer() {
+            Play.VRScene();
+            Play.VRViewerModel();
+            Assert.True(AbstractControler.IsPreviewSandBoxVRMode);   // the parts can be grabbed at once
+            Assert.Null(Play.Find<CurrentPOIVR>());
+            Play.Radial(5);   // pages and cameras
+            CurrentPageAndCameraVR panel = Play.Find<CurrentPageAndCameraVR>();
+            string first = InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_Page") + " 1 - " + InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_Camera") + " 1";
+            Assert.Equal(first, Play.Field<TMPro.TextMeshProUGUI>(panel, "_text").text);
+            Play.Radial(4);   // next page: there is none
+            Assert.Equal(first, Play.Field<TMPro.TextMeshProUGUI>(panel, "_text").text);
+            Play.Radial(7);   // back to the viewer's menu
+            Play.Radial(7);   // home: the scene again, in the external viewer mode
+            Assert.Equal("my3DplayerPreviewVR", EngineHost.SceneRequests[^1]);
+            Assert.Equal(UserMode.ExternalViewer, My3DplayerManager.Instance.PreviousMode);
+        }
+
         [Fact]
         public void RadialMenuOpensTheStepsMediasAndOptionsPanels() {
             Play.VRScene();

@@ -32,9 +32,46 @@ namespace Program.Tests.VR {
             Assert.Equal(1, PlayerPrefs.GetInt("LaserModeVR"));
         }
 
+        // The default laser: an arc from the hand; where it meets the POI zone, the avatar lands on the zone's spot, not on the arc's end.
+        [Fact]
+        public void LaserParabolaOnThePoiZoneTeleportsOntoTheZone() {
+            Play.VRScene();
+            Play.VRSequence3D();
+            VRZonePoi zone = Play.Find<VRZonePoi>();
+            VRManager.Instance.Teleport(zone.transform.position - zone.transform.forward * 1000, zone.transform.eulerAngles);
+            PointHand(new Vector3(0, 1.2f, 0), new Vector3(45, 0, 0));   // towards the zone, 1 m ahead
+            Play.Hands.Hold(Button.IndexTrigger);
+            EngineHost.RunFrames(3);
+            Play.Hands.Release(Button.IndexTrigger);
+            EngineHost.RunFrames(40);
+            Assert.Equal(zone.transform.position, VRManager.Instance.transform.position);
+        }
+
+        // The model has colliders in the sandbox: with the collision option the ray stops on it, without it goes through to the floor.
+        [Fact]
+        public void CollisionOptionLandsOnTheModelInsteadOfTheFloorUnderIt() {
+            Play.VRScene();
+            Play.VRSequence3D();
+            Play.Radial(0);   // the sandbox
+            UI3DVR menu = Play.Find<UI3DVR>();
+            Play.Field<Toggle>(menu, "_rayLaserToggle").isOn = true;
+            Bounds model = ModelPreview.Instance.Scene.GetCurrentModelLimits().GetBoundsLimits();
+            foreach (bool collide in new[] { true, false }) {
+                Play.Field<Toggle>(menu, "_collideToggle").isOn = collide;
+                Transform hand = Play.Hands.GetPrimaryHand().transform;
+                hand.position = model.center + Vector3.up;
+                hand.rotation = Quaternion.LookRotation(Vector3.down);
+                Play.Hands.Hold(Button.IndexTrigger);
+                EngineHost.RunFrames(3);
+                Play.Hands.Release(Button.IndexTrigger);
+                EngineHost.RunFrames(40);
+                Assert.Equal(collide ? model.max.y : Play.Find<VREnvironment>().FloorY, VRManager.Instance.transform.position.y, 4);
+            }
+        }
+
         [Fact]
         public void ButtonBTeleportsToThePoiZone() {
-            Play.VRScene(HeadsetType.OculusRift);
+            Play.VRScene();
             Play.VRSequence3D();
             VRManager.Instance.Teleport(new Vector3(2000, 0, 2000), Vector3.zero);
             VRZonePoi zone = Play.Find<VRZonePoi>();
@@ -74,7 +111,7 @@ namespace Program.Tests.VR {
 
         [Fact]
         public void ElevatorRaisesAvatarAndRoomAndTheFloorTurnsTransparent() {
-            Play.VRScene(HeadsetType.OculusRift);
+            Play.VRScene();
             Play.VRSequence3D();
             VREnvironment env = Play.Find<VREnvironment>();
             float avatarY = VRManager.Instance.transform.position.y, floorY = env.FloorY;
@@ -91,6 +128,30 @@ namespace Program.Tests.VR {
             Play.Hands.Release(Button.ButtonA);
             EngineHost.RunFrames(2);
             Assert.Equal(HandState.Mover, Play.Field<HandState>(Play.Find<PrimaryHandInputVR>(), "_currentHandState"));
+        }
+
+        // On by default: choosing another step takes the avatar onto that step's POI zone; off, the avatar stays where it is.
+        [Fact]
+        public void ForcedTeleportTakesTheAvatarToTheZoneOfTheChosenStep() {
+            Play.VRScene();
+            Play.VRSequence3D();
+            Transform avatar = VRManager.Instance.transform;
+            Vector3 away = new Vector3(2000, 0, 2000);
+            VRManager.Instance.Teleport(away, Vector3.zero);
+            Play.Radial(5);   // next step
+            EngineHost.RunFrames(40);
+            Assert.Equal(Play.Find<VRZonePoi>().transform.position, avatar.position);
+
+            Play.Radial(4);   // the options
+            Toggle force = Play.Field<Toggle>(Play.Find<UI3DVR>(), "_forceTeleportToggle");
+            Assert.True(force.isOn);
+            force.isOn = false;
+            Play.Press(Button.ButtonA, AbstractVRController.HandType.SecondaryHand);   // back
+            VRManager.Instance.Teleport(away, Vector3.zero);
+            Play.Radial(1);   // previous step
+            EngineHost.RunFrames(40);
+            Assert.Equal(away, avatar.position);
+            Assert.Equal(0, PlayerPrefs.GetInt("ForceTeleportVR"));
         }
 
         [Fact]

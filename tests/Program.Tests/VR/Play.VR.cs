@@ -1,14 +1,12 @@
 // The VR tests' helpers: the headset's controllers played by the test (on the emulator avatar), the VR preview scene started and a sequence opened in 3D.
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 
 namespace Program.Tests {
     // The emulator avatar's controller with the buttons and thumbsticks the test holds. A press-down or press-up holds for one
-    // frame, the same for every caller; the headset type is the device the test plays (Emulated binds no button in the project).
+    // frame, the same for every caller. It plays an Oculus Rift: with the emulator's own type the project binds no button.
     public class TestHands : EmulatorController {
-        public static HeadsetType Headset = HeadsetType.OculusRift;
         readonly HashSet<(ButtonTypes, ControllerHand)> _wanted = new HashSet<(ButtonTypes, ControllerHand)>();
         HashSet<(ButtonTypes, ControllerHand)> _now = new HashSet<(ButtonTypes, ControllerHand)>();
         HashSet<(ButtonTypes, ControllerHand)> _before = new HashSet<(ButtonTypes, ControllerHand)>();
@@ -34,39 +32,36 @@ namespace Program.Tests {
             return pressType == ButtonPressTypes.Press ? now : pressType == ButtonPressTypes.PressDown ? now && !before : !now && before;
         }
 
-        public override HeadsetType GetCurrentHeadsetType() { return Headset; }
+        public override HeadsetType GetCurrentHeadsetType() { return HeadsetType.OculusRift; }
     }
 
     public static partial class Play {
         public static TestHands Hands { get { return (TestHands)VRManager.Instance.VrController; } }
 
         // The VR preview scene, its emulator avatar carrying the test's controller.
-        public static void VRScene(HeadsetType headset = HeadsetType.OculusRift) {
+        public static void VRScene() {
+            ModelScene3D.Reset3DScene(true);   // the model list an earlier test left in the project's statics
             EngineHost.Reset();
             Messenger.Cleanup();
-            // a fresh start: no session token left by an earlier test (a static of BackendCommunicator)
-            typeof(BackendCommunicator).GetField("_token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, string.Empty);
+            DropToken();
             string data = Path.Combine(Path.GetTempPath(), "m3p-tests", Path.GetRandomFileName());
             Directory.CreateDirectory(data);
             EngineHost.PersistentDataPath = data;
             Host.Scenes.RegisterAll();
-            TestHands.Headset = headset;
             GameObject avatar = Field<GameObject>(Resources.Load<GameObject>("Interface/Prefabs/VR/VRCompleteAvatar").GetComponent<VRManager>(), "_emulatorAvatarPrefab");
             EmulatorController emulator = avatar.GetComponent<EmulatorController>();
             TestHands hands = avatar.AddComponent<TestHands>();
             foreach (string f in new[] { "_leftHand", "_rightHand", "_base", "_head", "_fadeSpriteRenderer" })
                 EngineHost.SetField(hands, f, EngineHost.GetField(emulator, f));
             Object.DestroyImmediate(emulator);
-            TempHostPatch1();
             EngineHost.LoadFirstScene("my3DplayerPreviewVR");
-            TempHostPatch2();
             Until(() => VRManager.Instance.IsInit);
         }
 
-        // The radial menu of the secondary hand: the thumbstick pushed towards a sector (0-7 clockwise from bottom-left; the
-        // cross-section page has 5), the validate button (the secondary index on a Rift), then the thumbstick let go.
-        public static void Radial(int sector, bool crossSection = false) {
-            float[] centers = crossSection ? new[] { -110f, -155f, 155f, 110f, 0f } : new[] { -45f, -90f, -135f, 180f, 135f, 90f, 45f, 0f };
+        // The radial menu of the secondary hand: the thumbstick pushed towards a sector (0-7 clockwise from bottom-left, on
+        // every page), the validate button (the secondary index on a Rift), then the thumbstick let go.
+        public static void Radial(int sector) {
+            float[] centers = { -45f, -90f, -135f, 180f, 135f, 90f, 45f, 0f };
             Vector2 stick = Vector2.zero;
             for (int a = 0; a < 360 && stick == Vector2.zero; a++) {
                 var v = new Vector2(Mathf.Sin(a * Mathf.Deg2Rad), Mathf.Cos(a * Mathf.Deg2Rad));
@@ -87,38 +82,30 @@ namespace Program.Tests {
             EngineHost.RunFrames(1);
         }
 
-        // TEMP (until the host's VR builder may be edited)
-        static void TempHostPatch1() {
-            var laser = Resources.Load<GameObject>("Interface/Prefabs/VR/Laser").GetComponent<LaserPointerMy3dPlayer>();
-            EngineHost.SetField(laser, "_layerMaskIncludeThrough", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment"));
-            EngineHost.SetField(laser, "_layerMaskIncludeCollide", (LayerMask)LayerMask.GetMask("VRTP", "VRZonePoi", "VREnvironment", "Default"));
-            EngineHost.SetField(laser, "_layerMaskObject3DOnly", (LayerMask)LayerMask.GetMask("Default"));
-        }
-        static void TempHostPatch2() {
-            var ui = Field<GameObject>(ViewPreview.Instance, "_UI3DVRPrefab").GetComponent<UI3DVR>();
-            EngineHost.SetField(ui, "_poiPrefab", Host.Scenes.Template("UI3DVR._poiPrefab", "PoiElementViewPreview"));
-            EngineHost.SetField(ui, "_mediaPrefab", Host.Scenes.Template("UI3DVR._mediaPrefab", "MediaViewElement", "Button"));
-            var toggles = new List<UnityEngine.UI.Toggle>();
-            for (int i = 0; i < 3; i++) {
-                var go = new GameObject("MoveMode" + i, typeof(RectTransform));
-                go.transform.SetParent(ui.transform, false);
-                toggles.Add(go.AddComponent<UnityEngine.UI.Toggle>());
-            }
-            EngineHost.SetField(ui, "_moveModeToggles", toggles);
-        }
-
-        // The sample player downloaded by its code, opened from its card (then its side panel), its first sequence played in 3D.
-        public static void VRSequence3D() {
+        // The sample player downloaded by its code (as the add panel's field and button send it): its card.
+        static PlayerViewPreview SampleCard() {
             PlayersList();
             Messenger.Broadcast<string>("_ON_END_EDIT_PLAYER_INFO_", "SAMPLE01");
             Messenger.Broadcast("_ON_CLICK_DOWNLOAD_PLAYER_");
-            Until(() => Find<PlayersSelectionViewPreview>() != null && Cards(Find<PlayersSelectionViewPreview>()).Length > 0 && !AbstractView.AbstractInstance.IsLoadingScreen, 2000);
-            PlayerViewPreview card = Cards(Find<PlayersSelectionViewPreview>())[0];
+            Until(() => Find<PlayersSelectionViewPreview>() != null && Cards(Find<PlayersSelectionViewPreview>()).Length > 0 && Loaded(), 2000);
+            return Cards(Find<PlayersSelectionViewPreview>())[0];
+        }
+
+        // The sample's card opened (the side panel, then its launch) and its first sequence played in 3D.
+        public static void VRSequence3D() {
+            PlayerViewPreview card = SampleCard();
             card.OnClickOnPlayer();
             card.OnClickOnPlayer();
-            Until(() => Find<SequenceViewPreview>() != null && !AbstractView.AbstractInstance.IsLoadingScreen);
+            Until(() => Find<SequenceViewPreview>() != null && Loaded());
             Find<SequenceViewPreview>().OnClickOnSequence();
-            Until(() => ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
+            Until(() => ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && Loaded(), 1500);
+            EngineHost.RunFrames(30);
+        }
+
+        // The sample's model opened from its card's viewer button: in VR, inside this scene.
+        public static void VRViewerModel() {
+            SampleCard().OnClickOnViewer();
+            Until(() => ModelPreview.Instance.Scene != null && ModelPreview.Instance.Scene.IsScene3D() && AbstractControler.IsPreviewSandBoxVRMode && Loaded(), 1500);
             EngineHost.RunFrames(30);
         }
     }

@@ -48,6 +48,7 @@ namespace Program.Tests.VR {
             Assert.True(panel.gameObject.activeInHierarchy);
             Assert.Equal(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_Step") + " 1/" + ModelPreview.Instance.GetPOICount(),
                 Play.Field<TMPro.TextMeshProUGUI>(panel, "_stepText").text);
+            Assert.Equal(1f, Play.Field<UnityEngine.UI.Image>(panel, "_progressBar").fillAmount);   // the step played to its end
 
             Messenger.Broadcast("_ON_CLICK_HOME_BUTTON_VIEW_PREVIEW_PAGE");   // back to the sequences list
             Play.Until(() => AbstractControler.CurrentPlayerState == GlobalPlayerState.Menu && !AbstractView.AbstractInstance.IsLoadingScreen);

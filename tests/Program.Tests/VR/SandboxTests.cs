@@ -1,5 +1,4 @@
-// The VR sandbox on a sequence's 3D scene, from the secondary hand's radial menu: grab a part, cross-section, exploded view, ruler, resets.
-using System.Linq;
+// The VR sandbox on a sequence's 3D scene, from the secondary hand's radial menu: grab a part, exploded view, cross-section, ruler, resets.
 using UnityEngine;
 using Xunit;
 using Button = AbstractVRController.ButtonTypes;
@@ -13,14 +12,16 @@ namespace Program.Tests.VR {
             Play.Radial(0);
             Assert.True(AbstractControler.IsPreviewSandBoxVRMode);
             Transform hand = Play.Hands.GetPrimaryHand().transform;
-            Vector3 center = ModelPreview.Instance.Scene.GetCurrentModelLimits().GetBoundsLimits().center;
-            hand.position = center - new Vector3(0.5f, 0, 0);
+            hand.position = Center - new Vector3(0.5f, 0, 0);
             hand.rotation = Quaternion.LookRotation(Vector3.right);
             return hand;
         }
 
+        static Vector3 Center => ModelPreview.Instance.Scene.GetCurrentModelLimits().GetBoundsLimits().center;
+
+        // The sample's one part is taken off the model's centre by hand, so that the explosion pushes it further.
         [Fact]
-        public void GrabbedPartFollowsTheHandAndResetPutsItBack() {
+        public void GrabbedPartFollowsTheHandTheThumbstickExplodesItAndResetPutsItBack() {
             Transform hand = StartSandbox();
             Assert.Null(Play.Find<CurrentPOIVR>());   // no step panel in the sandbox
             Assert.True(Physics.Raycast(hand.position, hand.forward, out RaycastHit hit));
@@ -32,20 +33,30 @@ namespace Program.Tests.VR {
             hand.position += new Vector3(0, 0.2f, 0);
             EngineHost.RunFrames(1);
             Play.Press(Button.MediusTrigger);   // let go
-            Assert.Equal(start + new Vector3(0, 0.2f, 0), part.position);
-            Assert.NotEqual(Play.Hands.GetPrimaryHand().transform, part.parent.parent);
+            Assert.True(Vector3.Distance(start + new Vector3(0, 0.2f, 0), part.position) < 1e-4f, "at " + part.position);
+            Assert.False(part.IsChildOf(hand));
+
+            Play.Radial(3);   // exploded view: the thumbstick pushes the part away from the model's centre
+            Assert.True(ControlerPreview.Instance.IsExplodedViewModuleActive());
+            Play.Hands.Stick(Vector2.right);
+            EngineHost.RunFrames(10);
+            Play.Hands.Stick(Vector2.zero);
+            Assert.True(part.position.y > start.y + 0.3f, "at " + part.position);
+            Assert.True(Play.Find<VREnvironment>().IsFloorTransparent);
+            Play.Press(Button.IndexTrigger, AbstractVRController.HandType.SecondaryHand);   // validate: leave the exploded view
+            Assert.False(ControlerPreview.Instance.IsExplodedViewModuleActive());
 
             Play.Radial(6);   // reset the assembly
-            Assert.Equal(start, part.position);
+            Assert.True(Vector3.Distance(start, part.position) < 1e-4f, "at " + part.position);
         }
 
         [Fact]
-        public void CrossSectionFollowsTheAxisTheThumbstickAndInverse() {
+        public void CrossSectionFollowsTheAxisTheThumbstickAndInverseUntilReset() {
             StartSandbox();
             Play.Radial(2);   // the cross-section page, cut along X
             Assert.True(ControlerPreview.Instance.IsCrossSectionModuleActive());
             Assert.Equal(new Vector4(1, 0, 0, 0), Shader.GetGlobalVector("_SectionPlane"));
-            Play.Radial(2, crossSection: true);   // Y
+            Play.Radial(2);   // Y
             Assert.Equal(new Vector4(0, 1, 0, 0), Shader.GetGlobalVector("_SectionPlane"));
             float y = Shader.GetGlobalVector("_SectionPoint").y;
             Play.Hands.Stick(Vector2.right);   // the primary thumbstick moves the cut
@@ -53,25 +64,34 @@ namespace Program.Tests.VR {
             Play.Hands.Stick(Vector2.zero);
             EngineHost.RunFrames(1);
             Assert.True(Shader.GetGlobalVector("_SectionPoint").y > y);
-            Play.Radial(4, crossSection: true);   // inverse
+            Play.Radial(4);   // inverse
             Assert.Equal(new Vector4(0, -1, 0, 0), Shader.GetGlobalVector("_SectionPlane"));
+            Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
+            Play.Radial(5);   // reset: no cut
+            Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));
         }
 
+        // The index trigger picks the points where the ray meets the part; the ruler stays until "reset rulers".
         [Fact]
-        public void ThumbstickExplodesTheModelAndResetAssemblesIt() {
-            StartSandbox();
-            Transform[] parts = ModelScene3D.SceneObjects.GetComponentsInChildren<MeshCollider>().Select(c => c.transform).ToArray();
-            Vector3[] start = parts.Select(p => p.position).ToArray();
-            Play.Radial(3);   // exploded view
-            Play.Hands.Stick(Vector2.right);
-            EngineHost.RunFrames(10);
-            Play.Hands.Stick(Vector2.zero);
-            Assert.Contains(parts, p => Vector3.Distance(p.position, start[System.Array.IndexOf(parts, p)]) > 0.001f);
-            Assert.True(Play.Find<VREnvironment>().IsFloorTransparent);
-            Play.Press(Button.IndexTrigger, AbstractVRController.HandType.SecondaryHand);   // validate: leave the exploded view
-            Assert.False(ControlerPreview.Instance.IsExplodedViewModuleActive());
-            Play.Radial(6);   // reset the assembly
-            Assert.Equal(start, parts.Select(p => p.position).ToArray());
+        public void RulerMeasuresBetweenTwoPointsAndResetRulersRemovesIt() {
+            Transform hand = StartSandbox();
+            Vector3 avatar = VRManager.Instance.transform.position;
+            Play.Radial(1);   // the ruler
+            hand.position = Center - new Vector3(0.5f, 0.03f, 0);
+            EngineHost.RunFrames(2);
+            Play.Press(Button.IndexTrigger);
+            hand.position = Center - new Vector3(0.5f, -0.03f, 0);
+            EngineHost.RunFrames(2);
+            Play.Press(Button.IndexTrigger);
+            RulerPreview ruler = Play.Find<RulerPreview>();
+            Assert.Equal(0.06f, ruler.Distance, 4);
+            Assert.Equal(avatar, VRManager.Instance.transform.position);   // the trigger measures, it does not teleport
+
+            Play.Press(Button.IndexTrigger, AbstractVRController.HandType.SecondaryHand);   // validate: leave the ruler
+            Assert.False(ControlerPreview.Instance.IsRulerModuleActive());
+            Assert.NotNull(Play.Find<RulerPreview>());
+            Play.Radial(0);   // reset the rulers
+            Assert.Null(Play.Find<RulerPreview>());
         }
     }
 }

@@ -37,9 +37,9 @@ public class RightClickPopup : MonoBehaviour
             ClosePopUp();
             return;
         }
+        gameObject.SetActive(true);   // first: the panel looks up its buttons' labels, which an inactive popup would hide
         if (_popupSelectionPanel != null && _popupSelectionPanel.SetPopUp(AbstractControler.AbstractInstance.SelectedObjects, this))
         {
-            gameObject.SetActive(true);
             transform.SetAsLastSibling();
             _draggablePopup.SetPositionPopupOnMousePosition();
         }

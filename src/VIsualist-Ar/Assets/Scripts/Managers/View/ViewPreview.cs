@@ -426,7 +426,13 @@ public class ViewPreview : AbstractView
         InitHeader(showHomeButton, sequenceId, pois);
         SetCurrentPoiEndPlayerSequencePopup(showHomeButton, sequenceId);
         if (_UI3DVR != null) InitUI3DVRListPois(pois);
-        if (_secondaryHandMenuVR != null) _secondaryHandMenuVR.SetUISecondaryHandForPreview();
+        if (_secondaryHandMenuVR != null)
+        {
+            if (ControlerPreview.Instance.IsOpeningExternalViewer)
+                _secondaryHandMenuVR.SetUISecondaryHandForExternalViewer();
+            else
+                _secondaryHandMenuVR.SetUISecondaryHandForPreview();
+        }
     }
 
     public void InitScene3DUIExternalViewer()
