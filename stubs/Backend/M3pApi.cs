@@ -194,7 +194,7 @@ namespace Backend {
                 Func<Player, object> key = p => p.lastUpdated;
                 if (sortBy == "name") key = p => (p.name ?? "").ToLowerInvariant();
                 else if (sortBy == "created") key = p => p.created;
-                if (!string.IsNullOrEmpty(sortBy)) list = desc ? list.OrderByDescending(key) : list.OrderBy(key);
+                if (!string.IsNullOrEmpty(sortBy)) list = desc ? list.OrderByDescending(key).ThenByDescending(p => p.id) : list.OrderBy(key).ThenBy(p => p.id);   // same dates: in order of creation
                 return Page(list, c.Request, (r, l) => r.players = l);
             });
             api.MapGet("/players/manuals/page", (HttpContext c) => Page(OrgManuels(U(c)).Where(m => m.ownerId == U(c).id.ToString()), c.Request, (r, l) => r.manuels = l));

@@ -26,7 +26,8 @@ namespace Program.Tests {
             bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
             // The first page's opening goes on after the loading screen (its animations played, the camera moved to the page's view).
             Vector3 last = Vector3.positiveInfinity;
-            if (loaded) Until(() => { Vector3 p = Camera.main.transform.position; bool still = p == last; last = p; return still; }, 300);
+            int still = 0;
+            if (loaded) Until(() => { Vector3 p = Camera.main.transform.position; still = p == last ? still + 1 : 0; last = p; return still == 30; }, 500);
             return loaded;
         }
 

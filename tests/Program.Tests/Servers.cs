@@ -11,7 +11,7 @@ namespace Program.Tests {
         public string Url { get; }
 
         public Servers() {
-            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--hostBuilder:reloadConfigOnChange=false" });
             _app.StartAsync().GetAwaiter().GetResult();
             Url = _app.Urls.First() + "/";
             EditorConfigConst.Server = Url;
@@ -19,6 +19,7 @@ namespace Program.Tests {
 
         public void Dispose() {
             _app.StopAsync().GetAwaiter().GetResult();
+            _app.DisposeAsync().AsTask().GetAwaiter().GetResult();   // its file watchers too
         }
     }
 }

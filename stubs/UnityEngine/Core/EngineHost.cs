@@ -337,8 +337,13 @@ namespace UnityEngine {
         }
 
         // ---- tests ----
-        // Forgets everything: objects (destroyed without callbacks), scenes, builders, prefabs, time and records.
+        // Forgets everything: objects (unloaded with their OnDisable/OnDestroy, then dropped), scenes, builders, prefabs, time and records.
         public static void Reset() {
+            // the scene unloaded first, as a scene change does: its scripts' OnDisable and OnDestroy (their unsubscriptions)
+            foreach (MonoBehaviour mb in s_all.ToList().SelectMany(go => go.m_components.OfType<MonoBehaviour>().ToList())) {
+                if (mb.m_enableCalled) { mb.m_enableCalled = false; Call(mb, "OnDisable"); }
+                if (mb.m_awoken) { mb.m_awoken = false; Call(mb, "OnDestroy"); }
+            }
             foreach (GameObject go in s_all.ToList()) {
                 foreach (Component c in go.m_components) Kill(c);
                 go.OnDestroyedByEngine();

@@ -66,6 +66,10 @@ namespace Program.Tests.Editor {
             Assert.True(Play.AnswerPopup(true));               // save them
             Assert.True(Play.UntilSettled(() => CurrentStep == "Overview"));
             Assert.Equal(new[] { "Overview", "Closer" }, ServerSteps());
+
+            Steps[1].OnClickStepElement();                     // nothing modified: no question
+            Assert.Null(Play.ShownPopupMessageId());
+            Assert.True(Play.UntilSettled(() => CurrentStep == "Closer"));
         }
     
         [Fact]

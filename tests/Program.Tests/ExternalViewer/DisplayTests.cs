@@ -24,10 +24,9 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(4, QualitySettings.antiAliasing);
 
             Assert.True(Play.Viewer(nextStart: true));
-            EngineHost.RunFrames(30);
             Assert.Equal(DisplayStyling.EdgeOnly, My3DplayerManager.Instance.DisplayStyling);
             Assert.False(Cube.enabled);
-            Assert.False(My3DplayerManager.Instance.Perspective);   // the page's camera sets the projection on load
+            Assert.False(My3DplayerManager.Instance.Perspective);   // kept; the page's camera (its ModelSceneProjection) sets the projection on load
             Assert.Equal(4, QualitySettings.antiAliasing);
 
             Header.OnClickOnShadedTOggle();

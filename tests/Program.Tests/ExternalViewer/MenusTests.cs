@@ -32,6 +32,7 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(minimal.gameObject.activeSelf);
             Assert.False(full.gameObject.activeSelf);
 
+            minimal.OnClickOpenNextCamera();   // fills the full menu's camera list too: opening the full menu scrolls it
             Header.OnClickSwitchMinimalToGlobal();
             Assert.True(full.gameObject.activeSelf);
             Assert.False(minimal.gameObject.activeSelf);

@@ -40,7 +40,8 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Play.Viewer(logIn: true, id: id));
             var bar = Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer");
             bar.OnClickAdd();
-            Assert.True(Play.Until(() => Play.SavedPages(_s, id)?.Count == 2));
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s, id)?.Count == 2));
+            EngineHost.RunFrames(10);   // the add button comes back after a few frames
             bar.OnClickAdd();
             Assert.True(Play.Until(() => Page == 2 && Play.SavedPages(_s, id)?.Count == 3));
             List<string> before = Play.SavedPages(_s, id);
@@ -49,6 +50,24 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(1, Page);
             bar.OnClickSaveCurrentInstant();
             Assert.True(Play.Until(() => Play.SavedPages(_s, id).SequenceEqual(new[] { before[0], before[2], before[1] })));
+        }
+
+        [Fact]
+        public void ReloadConfirmedInThePopupDropsTheUnsavedNameOfThePage() {
+            string id = Play.PublishMillimetreCube(_s);
+            Assert.True(Play.Viewer(logIn: true, id: id));
+            Play.ShowManagementPanel();
+            Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer").OnClickAdd();
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s, id)?.Count == 2));
+            var info = Play.Get<UIInformationsPanelExternalViewer>(Menu, "_informationPanel");
+            info.OnClickSavePageButton();   // the state a reload goes back to
+            string saved = ControlerExternalViewer.Instance.GetAllPagesNames()[1];
+
+            info.EditTextInputField("Draft");
+            Assert.Equal("Draft", ControlerExternalViewer.Instance.GetAllPagesNames()[1]);
+            info.OnClickReloadPage();
+            Play.Get<MessagePopupView>(AbstractView.AbstractInstance, "_messagePopupView").OnClickValidatePopup();
+            Assert.True(Play.Until(() => ControlerExternalViewer.Instance.GetAllPagesNames()[1] == saved));
         }
 
         [Fact]

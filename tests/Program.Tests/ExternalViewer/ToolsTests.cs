@@ -41,14 +41,19 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void WheelZoomsTowardsTheModelAndTopViewLooksDown() {
+        public void WheelZoomsOutAndBackInAndTopViewLooksDown() {
             Assert.True(Open());
             Vector3 p = Camera.main.WorldToScreenPoint(Vector3.zero);
             EngineHost.SetMousePosition(new Vector2(p.x, p.y));
-            float before = Vector3.Distance(Camera.main.transform.position, Vector3.zero);
-            EngineHost.ScrollMouse(-3);   // towards the user zooms in (SolidWorks controls, the default)
+            float Distance() => Vector3.Distance(Camera.main.transform.position, Vector3.zero);
+            float first = Distance();
+            EngineHost.ScrollMouse(3);   // away from the user zooms out (SolidWorks controls, the default)
             EngineHost.RunFrames(30);
-            Assert.True(Vector3.Distance(Camera.main.transform.position, Vector3.zero) < before);
+            float zoomedOut = Distance();
+            Assert.True(zoomedOut > first);
+            EngineHost.ScrollMouse(-3);   // zooming in needs the whole model on screen, as it is now
+            EngineHost.RunFrames(30);
+            Assert.True(Distance() < zoomedOut);
 
             Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer").OnClickSubPanelFace(2);
             EngineHost.RunFrames(300);
@@ -56,7 +61,7 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void MeasureOfTwoFacesGivesTheirAngle() {
+        public void MeasureOfTwoFacesGivesTheirAngleCopiedAndReset() {
             Assert.True(Open());
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnMeasureTab();
@@ -67,7 +72,13 @@ namespace Program.Tests.ExternalViewer {
             EngineHost.RunFrames(300);
             Play.ClickOn(new Vector3(10, 10, -50));
             Play.ClickOn(new Vector3(-50, 10, -10));
-            Assert.Contains("90", Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField").text);
+            var results = Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField");
+            Assert.Contains("90", results.text);
+            panel.OnClickCopyResults();
+            Assert.Equal(results.text, GUIUtility.systemCopyBuffer);
+            panel.OnClickReset();
+            EngineHost.RunFrames(5);
+            Assert.Equal("", results.text);
         }
 
         [Fact]

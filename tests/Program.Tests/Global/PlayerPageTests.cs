@@ -50,6 +50,7 @@ namespace Program.Tests.Global {
             Assert.True(Play.Until(() => Sequences.Length == 2), Dbg.Dump());
             SequenceViewGlobal added = Sequences[1];
             added.OnSequenceNameEndEdit("Intro");
+            Assert.True(Play.Until(() => StoredSequences(s).Contains("Intro|")), Dbg.Dump());   // saved before the user types the description
             added.OnSequenceDescriptionEndEdit("First look");
             Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.sequences[1].description == "First look"), Dbg.Dump());
             Assert.Contains("Intro|First look", StoredSequences(s));
