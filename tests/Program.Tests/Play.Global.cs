@@ -22,9 +22,8 @@ namespace Program.Tests {
         // my3DplayerGlobal as a fresh program opens it, or in the mode a generate scene left (AbstractControler keeps it across scenes).
         // nextStart: the same persistent folder (PlayerPrefs) as the run before.
         public static void GlobalScene(UserMode mode = UserMode.Global, bool nextStart = false) {
-            AbstractControler.Mode = mode;
             typeof(ControlerGlobal).GetField("_newsPopupShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal");
+            if (nextStart) Restart("my3DplayerGlobal", mode); else Scene("my3DplayerGlobal", mode);
         }
 
         // Opens my3DplayerGlobal, types the e-mail and password and clicks connect; true once the players page is shown.
@@ -54,10 +53,9 @@ namespace Program.Tests {
         }
 
         // The program's next start: a fresh engine and scene, the same persistent folder (PlayerPrefs).
-        public static void Restart(string name) {
+        public static void Restart(string name, UserMode mode = default) {
             string data = EngineHost.PersistentDataPath;
-            EngineHost.Reset();
-            Messenger.Cleanup();
+            Fresh(mode);
             EngineHost.PersistentDataPath = data;
             Host.Scenes.RegisterAll();
             EngineHost.LoadFirstScene(name);

@@ -4,14 +4,22 @@ using UnityEngine;
 
 namespace Program.Tests {
     public static partial class Play {
-        public static void Scene(string name) {
-            EngineHost.Reset();
-            Messenger.Cleanup();
+        // mode: the mode the scene is opened in (a generate page opens my3DplayerGlobal in its own); a new program has none.
+        public static void Scene(string name, UserMode mode = default) {
+            Fresh(mode);
             string data = Path.Combine(Path.GetTempPath(), "m3p-tests", Path.GetRandomFileName());
             Directory.CreateDirectory(data);
             EngineHost.PersistentDataPath = data;
             Host.Scenes.RegisterAll();
             EngineHost.LoadFirstScene(name);
+        }
+
+        // A new program: the engine, the event bus, the controllers' mode and the model list as a new process has them.
+        static void Fresh(UserMode mode) {
+            ModelScene3D.Reset3DScene(true);
+            EngineHost.Reset();
+            Messenger.Cleanup();
+            AbstractControler.Mode = mode;
         }
 
         // Runs frames until the condition holds, letting the servers' answers arrive.

@@ -70,7 +70,14 @@ namespace UnityEngine {
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
-        internal static void RaiseDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
+        // Each listener called in turn; what one throws is logged, as the engine does for its callbacks.
+        internal static void RaiseDeepLink(string url) {
+            absoluteURL = url;
+            if (deepLinkActivated == null) return;
+            foreach (Action<string> listener in deepLinkActivated.GetInvocationList()) {
+                try { listener(url); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
         internal static void ClearEvents() { deepLinkActivated = null; logMessageReceived = null; quitting = null; }
     }
 }

@@ -18,12 +18,12 @@ namespace Program.Tests {
                 File.Copy(f, to);
             }
             foreach (var (file, content) in files) File.WriteAllText(Path.Combine(site, file), content);
-            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--site", site });
+            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--site", site, "--hostBuilder:reloadConfigOnChange=false" });
             _app.StartAsync().GetAwaiter().GetResult();
             EditorConfigConst.Server = _app.Urls.First() + "/";
         }
 
-        public void Dispose() { _app.StopAsync().GetAwaiter().GetResult(); }
+        public void Dispose() { _app.StopAsync().GetAwaiter().GetResult(); _app.DisposeAsync().AsTask().GetAwaiter().GetResult(); }
     }
 
     public static partial class Play {

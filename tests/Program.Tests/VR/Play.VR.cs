@@ -40,9 +40,7 @@ namespace Program.Tests {
 
         // The VR preview scene, its emulator avatar carrying the test's controller.
         public static void VRScene() {
-            ModelScene3D.Reset3DScene(true);   // the model list an earlier test left in the project's statics
-            EngineHost.Reset();
-            Messenger.Cleanup();
+            Fresh(default);
             DropToken();
             string data = Path.Combine(Path.GetTempPath(), "m3p-tests", Path.GetRandomFileName());
             Directory.CreateDirectory(data);
