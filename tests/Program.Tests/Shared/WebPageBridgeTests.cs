@@ -69,5 +69,16 @@ namespace Program.Tests.Shared {
             bridge.OpenTab("https://example.com/help");
             Assert.Equal("openUrlInNewTab(https://example.com/help)", LastCall());
         }
+
+        // The page asks the viewer for its thumbnail: the screenshot goes to the document server and the page is told it is sent.
+        [Fact]
+        public void ThePagesScreenshotCallSendsTheViewersThumbnail() {
+            using var s = new Servers();
+            Assert.True(Play.Viewer(logIn: true));
+            ExternDialControler.Instance.TakeScreenShot();   // the page's call, once the bridge object exists
+            Assert.True(Play.Until(() => EngineHost.ExternalCalls.Any(c => c.function == "UnitySendScreenShotDone")), Play.Problems());
+            using var http = new System.Net.Http.HttpClient();
+            Assert.NotEmpty(http.GetByteArrayAsync(s.Url + "datakit/documents/" + Play.SampleDocument + "/files/thumbnail.png").GetAwaiter().GetResult());
+        }
     }
 }

@@ -310,6 +310,7 @@ public class ControlerExternalViewer : AbstractControler
         Messenger.AddListener("_MODEL_LOADED_", ModelLoaded);
         Messenger.AddListener<string>("_ON_SHOW_LOADING_SCREEN_", ShowLoadingScreen);
         Messenger.AddListener("_ON_HIDE_LOADING_SCREEN_", HideLoadingScreen);
+        Messenger.AddListener("_M3P_TAKE_SCREENSHOT_", TakeScreenShotForConverterServerWebglExternDial);
     }
 
     protected override void DestroyEvents()
@@ -321,6 +322,7 @@ public class ControlerExternalViewer : AbstractControler
         }
         Messenger.RemoveListener<string>("_ON_SHOW_LOADING_SCREEN_", ShowLoadingScreen);
         Messenger.RemoveListener("_ON_HIDE_LOADING_SCREEN_", HideLoadingScreen);
+        Messenger.RemoveListener("_M3P_TAKE_SCREENSHOT_", TakeScreenShotForConverterServerWebglExternDial);
         Messenger.Cleanup();
         UnsubscribeRulerClickCallback();
     }
