@@ -49,7 +49,7 @@ namespace Host {
             ["PrimaryHandInputVR._arrowPrefab"] = new[] { "TeleporterUpShadow" },
             ["SequencesSelectionViewPreview._sequencePrefab"] = new[] { "SequenceViewPreview" },
             ["StepFooterViewEditor._prefabStepFooterViewElement"] = new[] { "StepFooterViewElement" },
-            ["TooltipOnTarget._tooltipPointedGameObjectPrefab"] = new[] { "TooltipView" },
+            ["AbstractView._tooltipPointedGameObjectPrefab"] = new[] { "TooltipView" },
             ["TreeView._prefabNodeWithChildren"] = new[] { "TreeViewNode" },
             ["TreeView._prefabNodeNoChildren"] = new[] { "TreeViewNode" },
             ["TreeView._prefabNodeWithChildrenHidden"] = new[] { "TreeViewNode" },
@@ -296,7 +296,7 @@ namespace Host {
 
         // Children that the code reads by index or name, made before the blank ones so that they come first.
         static readonly Dictionary<string, Action<GameObject>> s_tweaks = new Dictionary<string, Action<GameObject>> {
-            ["TooltipOnTarget._tooltipPointedGameObjectPrefab"] = go => {
+            ["AbstractView._tooltipPointedGameObjectPrefab"] = go => {
                 if (go.transform.childCount > 0) Child(go.transform.GetChild(0).gameObject, "Container");   // GetChild(0).Find("Container")
             },
             ["UIPagesSelectionPanelMinimalExternalView._prefabGameObjectPageButton"] = go => {
@@ -392,6 +392,40 @@ namespace Host {
                     EngineHost.SetField(menu, panel, b.GetComponent(type));
                 }
             },
+            ["FooterControlsViewExternalViewer._cameraTransformGizmoPrefab"] = go => {   // the axis gizmo its camera renders into the corner image
+                Child(go, "Axes", "GizmoOrthonormalCoordinateSystemExternalViewer");
+            },
+            ["CrossSectionPanel._crossSectionGizmoPrefab"] = go => {   // the plane's gizmo: its pivot turned so that local down is the cut's normal, the handles
+                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15) in a scaled child on the kept side, points A-B and the fixed point along local up
+                if (gizmo == null) return;
+                GameObject pivot = Child(go, "Gizmo");
+                GameObject scaled = Child(pivot, "Handles");
+                GameObject Handle(string name, Vector3 at, Vector3 size) {
+                    GameObject h = Child(scaled, name, "MeshRenderer", "BoxCollider");
+                    h.layer = 15;
+                    h.transform.localPosition = at;
+                    ((BoxCollider)h.GetComponent("BoxCollider")).size = size;
+                    ((Renderer)h.GetComponent("MeshRenderer")).sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "YellowGizmo");   // the cut's collider update knows the gizmo by it
+                    return h;
+                }
+                GameObject Point(string name, Vector3 at) { GameObject p = Child(pivot, name); p.transform.localPosition = at; return p; }
+                EngineHost.SetField(gizmo, "_gizmoTransform", pivot.transform);
+                EngineHost.SetField(gizmo, "_gizmoParentTransform", scaled.transform);
+                EngineHost.SetField(gizmo, "_semiTransparentBackgroundPlane", Child(scaled, "Plane", "MeshRenderer").transform);
+                EngineHost.SetField(gizmo, "_arrowGameObject", Handle("Arrow", new Vector3(0, 1.5f, 0), new Vector3(0.3f, 1.5f, 0.3f)));
+                EngineHost.SetField(gizmo, "_arcXGameObject", Handle("ArcX", new Vector3(1.5f, 0.3f, 0), new Vector3(0.3f, 0.3f, 0.3f)));
+                EngineHost.SetField(gizmo, "_arcYGameObject", Handle("ArcY", new Vector3(0, 0.3f, 1.5f), new Vector3(0.3f, 0.3f, 0.3f)));
+                EngineHost.SetField(gizmo, "_fixPointToGetNormal", Point("FixPoint", Vector3.up).transform);
+                EngineHost.SetField(gizmo, "_pointA", Point("PointA", Vector3.zero));
+                EngineHost.SetField(gizmo, "_pointB", Point("PointB", Vector3.up));
+            },
+            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = go => {   // the editor's options: the viewer's background colour picker kept hidden
+                Component options = Add(go, "OptionsPopupView");
+                if (options == null) return;
+                GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
+                picker.SetActive(false);
+                EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+            },
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
                 Child(go, "ProductLogo", "RawImage");
@@ -437,12 +471,25 @@ namespace Host {
                 Component changer = go.GetComponent("ToggleColorChanger");
                 if (((Color)EngineHost.GetField(changer, "_isOnColor")).a == 0) EngineHost.SetField(changer, "_isOnColor", new Color(0.28f, 0.59f, 0.8f));
             },
-            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields
+            ["ColorPickerEnvironment"] = go => {   // the colour images with their outlines; the palette image a colour is picked from, 256 wide
+                Component picker = go.GetComponent("ColorPickerEnvironment");
+                if (EngineHost.GetField(picker, "_colorPalette") is GameObject set && set != null) return;
+                foreach (string image in new[] { "_mainGradientImage", "_secondaryGradientImage" })
+                    EngineHost.SetField(picker, image, Child(go, image, "Image", "CustomOutline").GetComponent("Image"));
+                GameObject palette = Child(go, "_colorPalette", "Image");
+                palette.GetComponent<RectTransform>().sizeDelta = new Vector2(256, 256);
+                ((UnityEngine.UI.Image)palette.GetComponent("Image")).sprite = Palette();
+                EngineHost.SetField(picker, "_colorPalette", palette);
+            },
+            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from
                 Component panel = go.GetComponent("UIColorPanel");
                 if (EngineHost.GetField(panel, "RVBTab") is GameObject set && set != null) return;
                 GameObject rvb = Child(go, "RVBTab");
                 EngineHost.FillUnsetReferences(Add(rvb, "UIRVBTab"));
                 EngineHost.SetField(panel, "RVBTab", rvb);
+                GameObject palette = Child(go, "textu", "Image");
+                ((UnityEngine.UI.Image)palette.GetComponent("Image")).sprite = Palette();
+                EngineHost.SetField(panel, "textu", palette);
             },
         };
 
@@ -453,6 +500,17 @@ namespace Host {
             ["MoveComponentToolPanelViewExternalViewer"] = new[] { "_rotationX", "_rotationY", "_rotationZ", "_translationX", "_translationY", "_translationZ" },
             ["UIRVBTab"] = new[] { "BleuInputField", "LuminositeInputField", "RGBAlphaInputField", "RougeInputField", "SaturationInputField", "TSLAlphaInputField", "TeinteInputField", "VertInputField" },
         };
+
+        // The colour palette's art: 256 x 256 pixels, the hue across, the saturation upwards, full brightness.
+        static Sprite Palette() {
+            if (s_palette != null) return s_palette;
+            var texture = new Texture2D(256, 256, TextureFormat.RGBA32, false);
+            for (int y = 0; y < 256; y++)
+                for (int x = 0; x < 256; x++) texture.SetPixel(x, y, Color.HSVToRGB(x / 256f, y / 255f, 1f));
+            texture.Apply();
+            return s_palette = Sprite.Create(texture, new Rect(0, 0, 256, 256), new Vector2(0.5f, 0.5f));
+        }
+        static Sprite s_palette;
 
         static GameObject Child(GameObject parent, string name, params string[] types) {
             var go = new GameObject(name, typeof(RectTransform));

@@ -147,6 +147,7 @@ namespace Backend {
         }
         public class SeedDocument {
             public string id, name, glb, assembly, thumbnail;
+            public Dictionary<string, string> definitions;   // the converted definitions (sd, md, hd) when not all from glb
         }
 
         public SeedFile Load(string dataDir) {

@@ -57,6 +57,82 @@ namespace Program.Tests {
             return JsonNode.Parse(info)["id"].GetValue<string>();
         }
 
+        // An assembly of three parts side by side along X (the seed's cube, in millimetres, 150 apart: Base at 0, Wheel, Axle),
+        // each a component of the Assembly.xml, published as a new document; returns its id.
+        public static string PublishThreeParts(Servers s) {
+            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
+            byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
+            int jsonLength = BitConverter.ToInt32(glb, 12);
+            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+            XDocument xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            XElement components = xml.Root.Element("Component").Element("Components");
+            XElement cube = components.Element("Component");
+            cube.Remove();
+            var nodes = new JsonArray();
+            var roots = new JsonArray();
+            string[] names = { "Base", "Wheel", "Axle" };
+            for (int i = 0; i < names.Length; i++) {
+                nodes.Add(new JsonObject { ["name"] = names[i], ["mesh"] = 0, ["scale"] = new JsonArray(1000, 1000, 1000), ["translation"] = new JsonArray(i * 150, 0, 0) });
+                roots.Add(i);
+                var part = new XElement(cube);
+                part.Element("Name").Value = names[i];
+                part.Element("ID").Value = (i + 1).ToString();
+                part.Element("MeshId").Value = i.ToString();
+                components.Add(part);
+            }
+            gltf["nodes"] = nodes;
+            gltf["scenes"][0]["nodes"] = roots;
+            string text = gltf.ToJsonString();
+            byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
+            using var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(glb, 0, 8);
+            w.Write(20 + json.Length + glb.Length - 20 - jsonLength);
+            w.Write(json.Length);
+            w.Write(glb, 16, 4);
+            w.Write(json);
+            w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
+            using var form = new MultipartFormDataContent {
+                { new ByteArrayContent(ms.ToArray()), "file", "parts.glb" },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
+            };
+            using var http = new HttpClient();
+            string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            return JsonNode.Parse(info)["id"].GetValue<string>();
+        }
+
+        // The millimetre cube (as PublishMillimetreCube) whose front face has two circle edges in its Assembly.xml, 10 in radius,
+        // centred 20 left and right of the face's middle (as holes drawn on it); published as a new document, returns its id.
+        public static string PublishMillimetreCubeWithTwoCircles(Servers s) {
+            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
+            byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
+            int jsonLength = BitConverter.ToInt32(glb, 12);
+            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
+            string text = gltf.ToJsonString();
+            byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
+            XDocument xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            XElement edges = xml.Descendants("Edges").First();
+            foreach (string x in new[] { "0.02", "-0.02" })   // glTF space: the front face is at z = +0.05
+                edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;0.05"), new XElement("XDir", "1;0;0"),
+                    new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "0.01"))));
+            using var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(glb, 0, 8);
+            w.Write(20 + json.Length + glb.Length - 20 - jsonLength);
+            w.Write(json.Length);
+            w.Write(glb, 16, 4);
+            w.Write(json);
+            w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
+            using var form = new MultipartFormDataContent {
+                { new ByteArrayContent(ms.ToArray()), "file", "cube.glb" },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
+            };
+            using var http = new HttpClient();
+            string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            return JsonNode.Parse(info)["id"].GetValue<string>();
+        }
+
         // The options popup (header's options button) with "display the viewer management panel" checked and applied:
         // the settings menu and the minimal menu of the pages and cameras.
         public static void ShowManagementPanel() {
@@ -84,6 +160,23 @@ namespace Program.Tests {
             EngineHost.RunFrames(1);
         }
 
+        // A mouse drag between two screen points (a button pressed, the mouse moved a few pixels a frame, released), keys held meanwhile.
+        public static void Drag(Vector2 from, Vector2 to, int button = 0, params KeyCode[] held) {
+            EngineHost.SetMousePosition(from);
+            foreach (KeyCode k in held) EngineHost.PressKey(k);
+            EngineHost.RunFrames(2);
+            EngineHost.PressMouseButton(button);
+            EngineHost.RunFrames(1);
+            for (int i = 1; i <= 20; i++) {
+                EngineHost.SetMousePosition(Vector2.Lerp(from, to, i / 20f));
+                EngineHost.RunFrames(1);
+            }
+            EngineHost.ReleaseMouseButton(button);
+            EngineHost.RunFrames(2);
+            foreach (KeyCode k in held) EngineHost.ReleaseKey(k);
+            EngineHost.RunFrames(1);
+        }
+
         // A key pressed for a frame.
         public static void Key(KeyCode key) {
             EngineHost.PressKey(key);
@@ -96,6 +189,14 @@ namespace Program.Tests {
         public static string ShownPopupMessageId() {
             var popup = UnityEngine.Object.FindObjectOfType<MessagePopupView>();
             return popup != null && popup.gameObject.activeInHierarchy ? Get<LanguageText>(popup, "_messageText").LanguageID : null;
+        }
+
+        // The pages (POI elements of the scene XML) saved on the document server for a document, or null when none is saved.
+        public static List<XElement> SavedPageElements(Servers s, string id = SampleDocument) {
+            using var http = new HttpClient();
+            string json = http.GetStringAsync(s.Url + "datakit/documents/" + id + "/datas").GetAwaiter().GetResult();
+            string xml = JsonDocument.Parse(json).RootElement.GetProperty("value").GetString();
+            return xml == null ? null : XDocument.Parse(xml).Root.Element("POIs").Elements("POI").ToList();
         }
 
         // The names of the pages saved on the document server for a document (its scene XML), or null when none is saved.

@@ -1,8 +1,9 @@
-// External viewer: render styles kept in the settings, screenshots and the viewer's thumbnail.
+// External viewer: render styles and the background colour kept in the settings, screenshots and the viewer's thumbnail.
 using System;
 using System.IO;
 using System.Net.Http;
 using UnityEngine;
+using UnityEngine.Rendering;
 using Xunit;
 
 namespace Program.Tests.ExternalViewer {
@@ -13,24 +14,65 @@ namespace Program.Tests.ExternalViewer {
         static HeaderMenuExternalViewer Header => Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer");
         static MeshRenderer Cube => GameObject.Find("Cube").GetComponent<MeshRenderer>();
 
+        // The header's style toggles; the render panel's reflection and ground buttons (UIButtonRenderHeaderMenuExternalViewer)
+        // call the view's handlers, the options popup the anti-aliasing level.
         [Fact]
-        public void WiredOrthographicStyleIsAppliedAndKeptForTheNextStart() {
+        public void RenderStylesAreAppliedAndKeptForTheNextStart() {
             Assert.True(Play.Viewer());
             Header.OnClickOnWiredToggle();
             Header.OnClickOnPerspectiveToggle(false);
             ControlerExternalViewer.Instance.ChangeAntiAliasingLevel(4);
+            Header.OnClickOnAmbientOcclusionToggle(true);
             Assert.False(Cube.enabled);
             Assert.True(Camera.main.orthographic);
             Assert.Equal(4, QualitySettings.antiAliasing);
+            Assert.Equal(ShadowCastingMode.On, Cube.shadowCastingMode);
+
+            ViewExternalViewer.Instance.ReflectionProbeHandler(ReflectionProbeStyling.ReflectionProbeTwo);
+            Assert.Equal(ReflectionProbeStyling.ReflectionProbeTwo, My3DplayerManager.Instance.ReflectionProbeStyling);
+            ViewExternalViewer.Instance.GroundHandler(GroundStyling.GroundVisible);
+            Assert.Equal(Camera.main.farClipPlane, QualitySettings.shadowDistance);   // shadows on the ground as far as the view goes
+            ViewExternalViewer.Instance.GroundHandler(GroundStyling.NoGround);
+            Vector3 size = Cube.bounds.size;
+            Assert.Equal(Mathf.Max(size.x, size.y, size.z) * 3, QualitySettings.shadowDistance, 3);
 
             Assert.True(Play.Viewer(nextStart: true));
             Assert.Equal(DisplayStyling.EdgeOnly, My3DplayerManager.Instance.DisplayStyling);
             Assert.False(Cube.enabled);
             Assert.False(My3DplayerManager.Instance.Perspective);   // kept; the page's camera (its ModelSceneProjection) sets the projection on load
             Assert.Equal(4, QualitySettings.antiAliasing);
+            Assert.Equal(ShadowCastingMode.On, Cube.shadowCastingMode);
 
+            Header.OnClickOnShadedWithEdgeToggle();
+            Assert.True(Cube.enabled);
+            Assert.True(My3DplayerManager.Instance.ShowEdge);
             Header.OnClickOnShadedTOggle();
             Assert.True(Cube.enabled);
+            Assert.False(My3DplayerManager.Instance.ShowEdge);
+            Header.OnClickOnAmbientOcclusionToggle(false);
+            Assert.Equal(ShadowCastingMode.Off, Cube.shadowCastingMode);
+        }
+
+        // The bottom colour of the background image (a gradient texture) behind the model.
+        static Color Background() => ((Texture2D)GameObject.Find("ImageBackground").GetComponent<UnityEngine.UI.Image>().material.mainTexture).GetPixel(0, 0);
+
+        [Fact]
+        public void BackgroundColourPickedInTheOptionsPopupIsShownAndKeptForTheNextStart() {
+            Assert.True(Play.Viewer());
+            Play.Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
+            var options = Play.Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            var picker = Play.Get<ColorPickerEnvironment>(options, "_colorPickerEnvironment");
+            EngineHost.RunFrames(2);
+            var palette = Play.Get<GameObject>(picker, "_colorPalette").GetComponent<UnityEngine.UI.Image>();
+            Color picked = palette.sprite.texture.GetPixel(40, 200);   // a yellow
+            Assert.NotEqual(picked, Background());
+            EngineHost.SetMousePosition((Vector2)palette.transform.position + new Vector2(40, 200));
+            picker.OnClickPaletteButton();
+            options.OnClickApplyButton();
+            Assert.Equal(picked, Background());
+
+            Assert.True(Play.Viewer(nextStart: true));
+            Assert.Equal(picked, Background());
         }
 
         [Fact]

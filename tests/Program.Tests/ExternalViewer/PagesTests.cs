@@ -71,6 +71,47 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
+        public void PageDuplicatedWithItsAnimationIsSavedAndResetConfirmedInThePopupEmptiesIt() {
+            string id = Play.PublishMillimetreCube(_s);
+            Assert.True(Play.Viewer(logIn: true, id: id));
+            Play.ShowManagementPanel();
+            var pages = Play.Get<UIPageManagementPanelExternalViewer>(Menu, "_pageManagementPanel");
+            pages.OnClickNewPageButton();
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s, id)?.Count == 2));
+
+            var tools = Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer");
+            tools.OnClickOnOpenMenuButton();
+            tools.OnClickOnExplodeTab();
+            var exploded = Play.Get<ExplodedToolPanelViewExternalViewer>(tools, "_explodedToolPanelViewExternalViewer");
+            Play.Get<UnityEngine.UI.Slider>(exploded, "_explodedViewSlider").value = 0.5f;
+            exploded.UpdateExplodedView();
+            EngineHost.RunFrames(60);
+            Play.Get<UIInformationsPanelExternalViewer>(Menu, "_informationPanel").OnClickSavePageButton();
+
+            pages.OnClickDuplicateButton();
+            Assert.True(Play.Until(() => Page == 2 && Play.SavedPages(_s, id)?.Count == 3));
+            Assert.True(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
+            var names = ControlerExternalViewer.Instance.GetAllPagesNames();
+            Assert.NotEqual(names[1], names[2]);
+
+            Play.Get<UIInformationsPanelExternalViewer>(Menu, "_informationPanel").OnClickResetPageButton();
+            Assert.True(Play.AnswerPopup(true));
+            EngineHost.RunFrames(10);
+            Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
+        }
+
+        [Fact]
+        public void PageAddedInThePageBarGetsAThumbnailOfTheViewSavedWithIt() {
+            string id = Play.PublishMillimetreCube(_s);
+            Assert.True(Play.Viewer(logIn: true, id: id));
+            Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer").OnClickAdd();
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s, id)?.Count == 2));
+            Assert.NotNull(ControlerExternalViewer.Instance.GetThumbnailCurrentPOI());
+            string saved = (string)Play.SavedPageElements(_s, id)[1].Descendants("Thumbnail").Single();
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.Convert.FromBase64String(saved)[..4]);
+        }
+
+        [Fact]
         public void VisitorGetsNeitherThePageBarNorTheAnnotationTool() {
             Assert.True(Play.Viewer());
             Assert.Null(Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer"));

@@ -1,4 +1,5 @@
 // External viewer: selection, isolation, camera navigation and the 3D tools on the sample cube (published in millimetres: 100 wide, at the origin).
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -81,16 +82,43 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal("", results.text);
         }
 
-        [Fact]
-        public void CrossSectionOnAnAxisPlaneClipsTheModelAndClosingTheToolsClearsItForAVisitor() {
-            Assert.True(Open());
+        static CrossSectionPanel OpenCrossSection() {
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnCuttingTab();
-            var panel = Play.Get<CrossSectionPanel>(Tools, "_crossSectionPanel");
-            panel.OnSelectAxisCrossSectionValue(1);
+            return Play.Get<CrossSectionPanel>(Tools, "_crossSectionPanel");
+        }
+        static ModelScene3DCrossSectionAnimation CrossSection => (ModelScene3DCrossSectionAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.CrossSection).Single();
+        static Vector3 SectionPlane => Shader.GetGlobalVector("_SectionPlane");
+        static Vector3 SectionPoint => Shader.GetGlobalVector("_SectionPoint");
+        static void Along(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Angle(expected, actual) < 0.1f, expected + " expected, " + actual);
+        // A field typed in and left (its end-edit event).
+        static void TypeIn(Component panel, string field, string text, System.Action endEdit) {
+            Play.Get<TMPro.TMP_InputField>(panel, field).text = text;
+            endEdit();
+            EngineHost.RunFrames(60);
+        }
+        // A toggle clicked (its value-changed event).
+        static void Tick(Component panel, string field, bool on, System.Action<bool> changed) {
+            Play.Get<UnityEngine.UI.Toggle>(panel, field).isOn = on;
+            changed(on);
+            EngineHost.RunFrames(60);
+        }
+
+        [Fact]
+        public void CrossSectionOnAnAxisPlaneTurnedAndInvertedClipsTheModelAndClosingTheToolsClearsItForAVisitor() {
+            Assert.True(Open());
+            var panel = OpenCrossSection();
+            panel.OnSelectAxisCrossSectionValue(1);   // the horizontal plane through the middle
             EngineHost.RunFrames(60);
             Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
-            Assert.True(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.CrossSection));
+            Along(Vector3.up, SectionPlane);
+            TypeIn(panel, "_inputFieldOrientationX", "390", panel.OnEndEditInputFieldCrossSectionOrientationX);   // a whole turn more than 30 degrees
+            Assert.Equal("30", Play.Get<TMPro.TMP_InputField>(panel, "_inputFieldOrientationX").text);
+            Assert.Equal(30f, CrossSection.m_orientationX);
+            Assert.Equal(30f, Vector3.Angle(Vector3.up, SectionPlane), 1);
+            Tick(panel, "_inverseCrossSectionToggle", true, _ => panel.OnClickOnInverseCrossSection());
+            Assert.True(CrossSection.m_isInversed);
+
             Tools.OnCLickOnCloseMenuButton();
             EngineHost.RunFrames(10);
             Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));
@@ -98,7 +126,62 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void ExplodedViewFactorIsPlayedInThePage() {
+        public void CrossSectionPlaneIsDraggedByItsGizmoArrowOrPickedOnAFace() {
+            Assert.True(Open());
+            var panel = OpenCrossSection();
+            panel.OnSelectAxisCrossSectionValue(1);
+            EngineHost.RunFrames(60);
+            Vector3 a = Camera.main.WorldToScreenPoint(GameObject.Find("Arrow").transform.position);   // the arrow above the plane, dragged up
+            Play.Drag(new Vector2(a.x, a.y), new Vector2(a.x, a.y + 50));
+            EngineHost.RunFrames(30);
+            Assert.True(SectionPoint.y > 1f);
+            Assert.Equal(-SectionPoint.y, float.Parse(Play.Get<TMPro.TMP_InputField>(panel, "_InputFieldMoveSection").text), 2);
+
+            panel.OnClickSelectPlan1Button();
+            Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));   // no cut while the face is being chosen
+            Play.ClickOn(new Vector3(10, 10, -50));   // the front face
+            EngineHost.RunFrames(30);
+            Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
+            Along(Vector3.back, SectionPlane);
+            Assert.Equal(10f, SectionPoint.x, 2);
+            Assert.Equal(10f, SectionPoint.y, 2);
+        }
+
+        [Fact]
+        public void CrossSectionSecondPlaneRefusedWhenParallelSliceOnlyColourValidateAndReset() {
+            Assert.True(Open());
+            var panel = OpenCrossSection();
+            panel.OnSelectAxisCrossSectionValue(1);
+            EngineHost.RunFrames(60);
+            Tick(panel, "_secondCuttingToggle", true, panel.OnClickSecondCrossSection);
+            panel.OnSelectAxisCrossSection2Value(2);   // the vertical plane across the first
+            EngineHost.RunFrames(60);
+            Assert.True(Shader.IsKeywordEnabled("CLIP_TWO_PLANES"));
+            Along(Vector3.left, Shader.GetGlobalVector("_SectionPlane2"));
+            panel.OnSelectAxisCrossSection2Value(1);   // parallel to the first: refused
+            EngineHost.RunFrames(5);
+            Assert.Equal("INTERNALM3PSYSAZA_ImpossibleToCutOn2ParallelPlanes", Play.ShownPopupMessageId());
+            Assert.Equal(2, CrossSection.m_selectedPlan2);
+
+            Tick(panel, "_secondCuttingToggle", false, panel.OnClickSecondCrossSection);
+            Tick(panel, "_sliceOnlyToggle", true, _ => panel.OnClickShowSliceOnlyCrossSection());
+            Assert.True(Shader.IsKeywordEnabled("CLIP_TWO_PLANES") && CrossSection.m_sectionOnly && !CrossSection.m_secondAxis);
+            Tick(panel, "_sliceOnlyToggle", false, _ => panel.OnClickShowSliceOnlyCrossSection());
+            Tick(panel, "_useColorCrossSectionSliceToggle", true, _ => panel.OnClickUseColorCrossSection());
+            Assert.True(CrossSection.m_sectionColorEnable);
+            Assert.Equal(Color.red, CrossSection.m_sectionColor);
+
+            panel.OnClickValidateOrModifyCrossSection();
+            Assert.Null(GameObject.Find("Arrow"));   // the gizmo put away
+            panel.OnClickOnResetCrossSection();   // back to the first plane through the middle, without colour
+            EngineHost.RunFrames(30);
+            Assert.False(Shader.IsKeywordEnabled("CLIP_TWO_PLANES"));
+            Along(Vector3.forward, SectionPlane);
+            Assert.False(CrossSection.m_sectionColorEnable);
+        }
+
+        [Fact]
+        public void ExplodedViewFactorAndChildLevelArePlayedInThePage() {
             Assert.True(Open());
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnExplodeTab();
@@ -106,8 +189,16 @@ namespace Program.Tests.ExternalViewer {
             Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 0.5f;
             panel.UpdateExplodedView();
             EngineHost.RunFrames(60);
-            var anim = (ModelScene3DExplodedViewAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Exploded)[0];
-            Assert.Equal(0.5f, anim.m_distance);
+            ModelScene3DExplodedViewAnimation Exploded() => (ModelScene3DExplodedViewAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Exploded).Single();
+            Assert.Equal(0.5f, Exploded().m_distance);
+            Assert.Equal("1", Play.Get<TMPro.TextMeshProUGUI>(panel, "_explodedViewLevelMaxText").text);   // the part is one level below the model
+            Assert.Equal(1, Exploded().m_levelImpacted);
+            Assert.Same(Cube, Exploded().m_gameObjects.Single());
+            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewLevelSlider").value = 0;   // the model's own level: no part moves
+            panel.UpdateExplodedView();
+            EngineHost.RunFrames(60);
+            Assert.Equal(0, Exploded().m_levelImpacted);
+            Assert.Empty(Exploded().m_gameObjects);
             panel.ResetExplodedViewUI();
             Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
         }
@@ -128,20 +219,146 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(0f, Cube.transform.position.x, 3);
         }
 
+        // The entries of one of the settings menu's lists (_positionManagementgPanel, _mesureManagementgPanel, _annotationManagementgPanel).
+        static List<BasicElementListSettingMenuExternalView> Entries(string panel) {
+            var list = Play.Get<DynamicListSettingMenuExternalView>(Play.Get<Component>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), panel), "_genericListExternalView");
+            return list == null ? new List<BasicElementListSettingMenuExternalView>() : list.ListOfBasicElement;
+        }
+        static void RemoveEntry(string panel, int index) {
+            Play.Get<UnityEngine.UI.Button>(Entries(panel)[index], "_buttonRemove").onClick.Invoke();
+            EngineHost.RunFrames(2);
+        }
+        static int Count(AnimationType type) => ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(type).Count;
+
         [Fact]
-        public void AnnotationWithItsTextIsAnchoredOnTheClickedPart() {
+        public void AnnotationWithItsTextAndColourIsAnchoredOnTheClickedPartListedRemovedAndReset() {
             Assert.True(Play.Viewer(logIn: true, id: Play.PublishMillimetreCube(_s)));
+            Play.ShowManagementPanel();
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnAnnotationTab();
             var panel = Play.Get<AnnotationToolPanelViewExternalViewer>(Tools, "_annotationToolPanelViewExternalViewer");
             Play.Get<TMPro.TMP_InputField>(panel, "_annotationMessageInputField").text = "Check this face";
             panel.OnEndEditingMessageAnnotation();
+            panel.OnClickOnColorAnnotationButton();
+            Play.Get<UIColorPanel>(panel, "_colorPanel").OnClickColorPresetButton(Color.blue);
+            panel.OnClickValidateColor();
             panel.OnClickPositionAnnotationButton(true);
             Play.ClickOn(new Vector3(10, 10, -50));   // the anchor on the front face
             Play.ClickOn(new Vector3(80, 80, -50));   // the end of its line, beside the part
             EngineHost.RunFrames(10);
             var anim = (ModelScene3DAnnotationAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Annotation).Single();
             Assert.Equal("Check this face", anim.m_message);
+            Assert.Equal(Color.blue, anim.m_backgroundColor);
+            Assert.Equal("Cube - Check this face", Play.Get<TMPro.TextMeshProUGUI>(Entries("_annotationManagementgPanel").Single(), "_textContent").text);
+            RemoveEntry("_annotationManagementgPanel", 0);
+            Assert.Equal(0, Count(AnimationType.Annotation));
+            Assert.Empty(Entries("_annotationManagementgPanel"));
+
+            panel.OnClickReset();   // the message and colour back to their defaults
+            Assert.Equal("", Play.Get<TMPro.TMP_InputField>(panel, "_annotationMessageInputField").text);
+            Assert.Equal(Color.white, Play.Get<UnityEngine.UI.Button>(panel, "_annotationColorButton").targetGraphic.color);
+            Assert.False(Play.Get<UnityEngine.UI.Toggle>(panel, "_positionAnnotationToggle").interactable);
+        }
+
+        // A click on an entry of a drop-down list (the units).
+        static void Choose(Component panel, string list, int entry) =>
+            Play.Get<List<GenericListElementView>>(Play.Get<GenericListView>(panel, list), "_elements")[entry].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+        [Fact]
+        public void MoveComponentByTheTrihedronGizmoAndRotationFieldIsListedInThePositionPanelAndRemovedThere() {
+            Assert.True(Play.Viewer(logIn: true, id: Play.PublishMillimetreCube(_s)));
+            Play.ShowManagementPanel();
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMoveComponentTab();
+            var panel = Play.Get<MoveComponentToolPanelViewExternalViewer>(Tools, "_moveComponentToolPanelViewExternalViewer");
+            panel.OnClickTrihedron();
+            Play.ClickOn(Vector3.zero);
+            Choose(panel, "_rotationGenericListView", 1);   // radians
+            Play.Get<TMPro.TMP_InputField>(panel, "_rotationY").text = "1.5707964";
+            panel.OnRotationYValueChanged();
+            EngineHost.RunFrames(5);
+            Assert.Equal(90f, Cube.transform.eulerAngles.y, 2);
+
+            // The end of a gizmo move is reported only from the tab's second opening: the first subscribes before the view
+            // has found the gizmo (ViewExternalViewer.SwitchToTransformMode before EnableGizmo), a bug of the project.
+            Tools.OnClickOnExplodeTab();
+            Tools.OnClickOnMoveComponentTab();
+            panel.OnClickTrihedron();
+            float length = Vector3.Dot(Cube.transform.position - Camera.main.transform.position, Camera.main.transform.forward) * 0.2f;
+            Vector3 h = Camera.main.WorldToScreenPoint(Cube.transform.position + Vector3.right * length * 0.7f);   // on the X handle, dragged along it
+            Vector3 end = Camera.main.WorldToScreenPoint(Cube.transform.position + Vector3.right * length * 1.2f);
+            Play.Drag(new Vector2(h.x, h.y), new Vector2(end.x, end.y));
+            EngineHost.RunFrames(5);
+            Assert.True(Cube.transform.position.x > 10f);
+            Assert.Equal(0f, Cube.transform.position.y, 3);
+            Assert.Equal("Cube", Play.Get<TMPro.TextMeshProUGUI>(Entries("_positionManagementgPanel").Single(), "_textContent").text);
+
+            RemoveEntry("_positionManagementgPanel", 0);
+            Assert.Empty(Entries("_positionManagementgPanel"));
+            Assert.Equal(Vector3.zero, Cube.transform.position);   // the part put back
+            Assert.Equal(0f, Cube.transform.eulerAngles.y, 2);
+        }
+
+        [Fact]
+        public void MeasureOfEdgesAndVerticesFollowsTheFiltersUnitsAndDecimals() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMeasureTab();
+            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
+            var results = Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField");
+            panel.OnClickEdgeFilterButton(true);
+            Play.ClickOn(new Vector3(0, 49, -50));   // the top edge of the front face
+            Play.ClickOn(new Vector3(0, -49, -50));   // its bottom edge
+            Assert.Contains("Distance: 100mm\nDelta X: 0mm\nDelta Y: 100mm\nDelta Z: 0mm", results.text);   // two edges: their distance on the three axes
+            Choose(panel, "_lengthGenericListView", 4);   // inches
+            Assert.Contains("Distance: 3.94in", results.text);
+            panel.OnClickOnAddDecimalToDecimalNumber();
+            Assert.Contains("Distance: 3.937in", results.text);
+            Assert.Equal("3", Play.Get<TMPro.TextMeshProUGUI>(panel, "_decimalsTMP").text);
+
+            panel.OnClickReset();
+            EngineHost.RunFrames(5);
+            panel.OnClickEdgeFilterButton(false);
+            panel.OnClickVertexFilterToggle(true);   // vertices only: an edge's end point
+            Play.ClickOn(new Vector3(-49, 49, -50));
+            Assert.StartsWith("Vertex position\nX: ", results.text);
+            Play.ClickOn(new Vector3(49, -49, -50));
+            Assert.StartsWith("Distance two vertice\n3.937in\nDelta X: 3.937in", results.text);   // between two points, on the three axes
+        }
+
+        [Fact]
+        public void MeasureOfTwoCirclesFromCentreToCentreMinimumOrMaximum() {
+            Assert.True(Play.Viewer(id: Play.PublishMillimetreCubeWithTwoCircles(_s)));
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMeasureTab();
+            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
+            var results = Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField");
+            panel.OnClickEdgeFilterButton(true);
+            Play.ClickOn(new Vector3(30, 0, -50));   // on the right circle
+            Assert.Equal("Circle diameter\n20mm\nCenter position\nX: 20mm\nY: 0mm\nZ: -50mm", results.text);
+            Play.ClickOn(new Vector3(-30, 0, -50));   // on the left one
+            Assert.Equal("Distance :\n40mm\nDelta X: 40mm\nDelta Y: 0mm\nDelta Z: 0mm", results.text);   // from centre to centre
+            Choose(panel, "_measureArcCircleGenericListView", 1);
+            Assert.Equal("Minimum distance :\n20mm", results.text);
+            Choose(panel, "_measureArcCircleGenericListView", 2);
+            Assert.Equal("Maximum distance :\n60mm", results.text);
+        }
+
+        [Fact]
+        public void MeasureOfALoggedInUserIsListedInTheMeasurePanelAndRemovedThere() {
+            Assert.True(Play.Viewer(logIn: true, id: Play.PublishMillimetreCube(_s)));
+            Play.ShowManagementPanel();
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMeasureTab();
+            var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
+            panel.OnClickEdgeFilterButton(true);
+            Play.ClickOn(new Vector3(0, 49, -50));   // the top edge of the front face
+            Play.ClickOn(new Vector3(0, 80, -50));   // its dimension line above it
+            Assert.Equal(1, Count(AnimationType.Ruler));   // kept in the page
+            Assert.Single(Entries("_mesureManagementgPanel"));
+            RemoveEntry("_mesureManagementgPanel", 0);
+            Assert.Equal(0, Count(AnimationType.Ruler));
+            Assert.Empty(Entries("_mesureManagementgPanel"));
         }
     }
 }
