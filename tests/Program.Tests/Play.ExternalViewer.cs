@@ -39,7 +39,14 @@ namespace Program.Tests {
             int jsonLength = BitConverter.ToInt32(glb, 12);
             JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
             gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            byte[] json = Encoding.UTF8.GetBytes(gltf.ToJsonString().PadRight((gltf.ToJsonString().Length + 3) / 4 * 4));
+            return Publish(s, glb, gltf, XDocument.Load(Path.Combine(seed, "Assembly.xml")), "cube.glb");
+        }
+
+        // The seed's cube.glb with its JSON chunk replaced, and the Assembly.xml, posted to the document server; returns the new id.
+        static string Publish(Servers s, byte[] glb, JsonNode gltf, XDocument xml, string name) {
+            int jsonLength = BitConverter.ToInt32(glb, 12);
+            string text = gltf.ToJsonString();
+            byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
             using var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
             w.Write(glb, 0, 8);
@@ -49,8 +56,8 @@ namespace Program.Tests {
             w.Write(json);
             w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
             using var form = new MultipartFormDataContent {
-                { new ByteArrayContent(ms.ToArray()), "file", "cube.glb" },
-                { new ByteArrayContent(File.ReadAllBytes(Path.Combine(seed, "Assembly.xml"))), "file", "Assembly.xml" }
+                { new ByteArrayContent(ms.ToArray()), "file", name },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
             };
             using var http = new HttpClient();
             string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -82,23 +89,7 @@ namespace Program.Tests {
             }
             gltf["nodes"] = nodes;
             gltf["scenes"][0]["nodes"] = roots;
-            string text = gltf.ToJsonString();
-            byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
-            using var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            w.Write(glb, 0, 8);
-            w.Write(20 + json.Length + glb.Length - 20 - jsonLength);
-            w.Write(json.Length);
-            w.Write(glb, 16, 4);
-            w.Write(json);
-            w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
-            using var form = new MultipartFormDataContent {
-                { new ByteArrayContent(ms.ToArray()), "file", "parts.glb" },
-                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
-            };
-            using var http = new HttpClient();
-            string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            return JsonNode.Parse(info)["id"].GetValue<string>();
+            return Publish(s, glb, gltf, xml, "parts.glb");
         }
 
         // The millimetre cube (as PublishMillimetreCube) whose front face has two circle edges in its Assembly.xml, 10 in radius,
@@ -109,28 +100,12 @@ namespace Program.Tests {
             int jsonLength = BitConverter.ToInt32(glb, 12);
             JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
             gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            string text = gltf.ToJsonString();
-            byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
             XDocument xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
             XElement edges = xml.Descendants("Edges").First();
             foreach (string x in new[] { "0.02", "-0.02" })   // glTF space: the front face is at z = +0.05
                 edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;0.05"), new XElement("XDir", "1;0;0"),
                     new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "0.01"))));
-            using var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            w.Write(glb, 0, 8);
-            w.Write(20 + json.Length + glb.Length - 20 - jsonLength);
-            w.Write(json.Length);
-            w.Write(glb, 16, 4);
-            w.Write(json);
-            w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
-            using var form = new MultipartFormDataContent {
-                { new ByteArrayContent(ms.ToArray()), "file", "cube.glb" },
-                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
-            };
-            using var http = new HttpClient();
-            string info = http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            return JsonNode.Parse(info)["id"].GetValue<string>();
+            return Publish(s, glb, gltf, xml, "cube.glb");
         }
 
         // The options popup (header's options button) with "display the viewer management panel" checked and applied:
