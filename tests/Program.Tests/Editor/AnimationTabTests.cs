@@ -164,6 +164,72 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        // Edges are picked on models in millimetres (as converted ones are): the step editor opened on a new player of the cube so
+        // published, with the edge filter the external viewer's measure panel keeps in PlayerPrefs (the editor has none: without it
+        // an edge under the mouse gives no direction) and the model's edges shown (key E).
+        static bool OpenOnACubeInMillimetresWithItsEdges(Servers s) {
+            if (!Play.OpenStepEditor(Play.PublishCubeMeshInMillimetres(s))) return false;
+            My3DplayerManager.Instance.RulerFilter |= RulerFilter.Edge;
+            Play.Key(KeyCode.E);
+            return Play.UntilSettled(() => ControlerEditor.Instance.IsShowEgde());
+        }
+
+        // Where the vertical edge of the part nearest the camera (its middle, in the world) shows, just inside it on a face; the mouse
+        // comes there from the face's middle, as a hand moves (the face's hit is what the tabs keep for the part and the orientation).
+        static Vector3 OverTheNearestVerticalEdge(GameObject part, out Vector3 edge) {
+            Vector3 centre = part.transform.position;
+            edge = new[] { new Vector3(1, 0, 1), new Vector3(1, 0, -1), new Vector3(-1, 0, 1), new Vector3(-1, 0, -1) }
+                .Select(c => part.transform.TransformPoint(c * 50))
+                .OrderBy(p => Vector3.Distance(p, Camera.main.transform.position)).First();
+            Vector3 middle = Camera.main.WorldToScreenPoint(centre);
+            EngineHost.SetMousePosition(new Vector2(middle.x, middle.y));
+            EngineHost.RunFrames(2);
+            return Camera.main.WorldToScreenPoint(Vector3.Lerp(edge, centre, 0.002f));
+        }
+
+        [Fact]
+        public void APersonalisedRotationAxisIsPickedOnAnEdgeOfAPartInMillimetres() {
+            using var s = new Servers();
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            var panel = Play.AnimateCube(AnimationType.Rotation);
+            var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
+            tab.OnClickTogglePersonalizedAxis();
+            ClickAt(OverTheNearestVerticalEdge(Play.Cube, out Vector3 edge));
+            Assert.Equal(ModelScene3DEditorAxe.TranslationMode.LOCALAXE, panel.CurrentGroup.m_editorsAxe.m_transMode);
+            Assert.Equal(0f, Vector3.Cross(panel.CurrentGroup.m_editorsAxe.m_AxisOrientation, Vector3.up).magnitude, 3);   // along the edge
+
+            tab.OnValueChangRotationAngle("180");
+            EngineHost.RunFrames(3);
+            Vector3 centre = Play.Cube.transform.position;                 // turned half around the edge: its centre mirrored across it
+            Assert.Equal(2 * edge.x, centre.x, 1);
+            Assert.Equal(2 * edge.z, centre.z, 1);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void ARulerIsPickedOnAnEdgeOfAPartInMillimetresThenShiftedWithTheMouse() {
+            using var s = new Servers();
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Ruler);
+            var tab = Tab<RulerAnimationTabViewEditor>(panel, "RulerTabViewEditor");
+            tab.OnClickButtonPickLine(true);
+            ClickAt(OverTheNearestVerticalEdge(Play.Cube, out Vector3 edge));
+            Assert.Equal(RulerPreview.RulerType.LineEdge, panel.CurrentGroup.m_infos.m_rulerType);   // the edge's length
+            Assert.Equal(100f, Vector3.Distance(panel.CurrentGroup.m_infos.m_lineStartPoint.Value, panel.CurrentGroup.m_infos.m_secondLineStartPoint.Value), 2);
+            Assert.NotNull(Object.FindObjectOfType<RulerPreview>());      // the ruler follows the mouse until the next click
+            Vector3 outside = edge + edge.x * 0.8f * Vector3.right;
+            ClickAt(Camera.main.WorldToScreenPoint(outside));
+            Assert.False(tab.IsLocked3DSelection);
+            Vector3 shift = panel.CurrentGroup.m_infos.m_lineEndPoint.Value;  // across the edge, in the face's plane
+            Assert.Equal(outside.x - edge.x, shift.x, 0);
+            Assert.Equal(0f, new Vector2(shift.y, shift.z).magnitude, 1);
+            Play.Validate();
+            Assert.Contains("<m_rulerType>LineEdge</m_rulerType>", Play.ServerScene3D());
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
         [Fact]
         public void ACrossSectionOnAPersonalisedPlaneFollowsTheGizmo() {
             using var s = new Servers();

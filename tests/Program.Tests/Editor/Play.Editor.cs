@@ -9,10 +9,11 @@ namespace Program.Tests {
     public static partial class Play {
         public static string SamplePlayerId => GlobalModelManager.Instance.CurrentUserPlayers.players.First(p => p.name == "Sample cube").id.ToString();
 
-        // Logs in, opens the sample player's sequences page and clicks "edit" on its sequence; true once the editor has loaded the model.
-        public static bool OpenStepEditor() {
+        // Logs in, opens the sample player's sequences page (or, given a document, that of a new player made on it) and clicks "edit"
+        // on its sequence; true once the editor has loaded the model.
+        public static bool OpenStepEditor(string documentId = null) {
             if (!LogIn()) return false;
-            ControlerGlobal.Instance.OpenSequencesPageForPlayerId(SamplePlayerId);
+            ControlerGlobal.Instance.OpenSequencesPageForPlayerId(documentId == null ? SamplePlayerId : NewPlayerWithSequence(documentId));
             Until(() => Idle && ViewGlobal.Instance.GetCurrentPage() == ViewGlobal.GlobalPageView.PlayerSequences);
             var row = Object.FindObjectsOfType<SequenceViewGlobal>().FirstOrDefault();
             if (row == null) return false;
@@ -23,6 +24,38 @@ namespace Program.Tests {
             EngineHost.RunFrames(3);   // the first step's coroutine ends a frame later
             s_sequencePath = "players/" + GlobalModelManager.Instance.ProjectId + "/sequences/" + GlobalModelManager.Instance.SequenceId;
             return loaded;
+        }
+
+        // The seed's cube with its vertices and edges in millimetres (100 wide, as a converted model is), published as a new
+        // document; returns its id. (PublishMillimetreCube scales its node instead: the edges' pick then reads metres.)
+        public static string PublishCubeMeshInMillimetres(Servers s) {
+            string seed = System.IO.Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
+            byte[] glb = System.IO.File.ReadAllBytes(System.IO.Path.Combine(seed, "cube.glb"));
+            int jsonLength = System.BitConverter.ToInt32(glb, 12);
+            var gltf = System.Text.Json.Nodes.JsonNode.Parse(System.Text.Encoding.UTF8.GetString(glb, 20, jsonLength));
+            int positions = 20 + jsonLength + 8;                   // accessor 0 (POSITION): the first 24 VEC3 of the binary chunk
+            for (int i = 0; i < 72; i++)
+                System.BitConverter.TryWriteBytes(new System.Span<byte>(glb, positions + 4 * i, 4), System.BitConverter.ToSingle(glb, positions + 4 * i) * 1000);
+            gltf["accessors"][0]["min"] = new System.Text.Json.Nodes.JsonArray(-50, -50, -50);
+            gltf["accessors"][0]["max"] = new System.Text.Json.Nodes.JsonArray(50, 50, 50);
+            var xml = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(seed, "Assembly.xml"));
+            foreach (var pnt in xml.Descendants("Pnt")) pnt.Value = pnt.Value.Replace("0.05", "50");
+            return Publish(s, glb, gltf, xml, "cube.glb");
+        }
+
+        // A player on the document (a copy of the sample cube's) with its first sequence, created as the model viewer's validate
+        // does: the player, its default state (the sample's, same parts), the sequence; returns its id.
+        static string NewPlayerWithSequence(string documentId) {
+            bool created = false;
+            string defaultState = ServerText("players/" + SamplePlayerId + "/defaultstate");
+            GlobalModelManager.Instance.CreateNewPlayer("Millimetre cube", documentId, null, player => {
+                GlobalModelManager.Instance.CurrentUserPlayers.players.Add(player);
+                GlobalModelManager.Instance.SetPlayerId(player.id);
+                GlobalModelManager.Instance.UpdateDefaultStateForCurrentPlayer(defaultState, _ =>
+                    GlobalModelManager.Instance.CreateSequenceForCurrentPlayer("Sequence #1", "", sequence => created = true));
+            });
+            Until(() => created);
+            return GlobalModelManager.Instance.ProjectId;
         }
 
         // Logs in, opens the sample player's page and clicks "edit the player" (the model viewer); true once its model is loaded.

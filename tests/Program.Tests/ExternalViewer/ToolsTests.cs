@@ -219,6 +219,22 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(0f, Cube.transform.position.x, 3);
         }
 
+        // The double-click reset is not reachable: the release of a click on a selected part adds its translation in a frame where
+        // the model is hidden (AnimationExternalViewerManager.GenerateAndPlayTranslateObjectAnimation: CameraManager.FreezeCamRender
+        // deactivates SceneObjects, then ModelLimits.RecalculateLimits finds no collider), the limits drop to zero and the camera's
+        // clip planes become NaN, so no later click hits the part; a bug of the project.
+        [Fact]
+        public void MoveComponentFreeGrabDragsThePartPressedOnWithTheMouse() {
+            Assert.True(Open());
+            Tools.OnClickOnOpenMenuButton();
+            Tools.OnClickOnMoveComponentTab();   // free grab, the tab's default
+            Vector3 p = Camera.main.WorldToScreenPoint(Vector3.zero);
+            Play.Drag(new Vector2(p.x, p.y), new Vector2(p.x + 150, p.y));
+            Assert.Same(Cube, ControlerExternalViewer.Instance.GetSelectionList().Single().GetGameObject());   // selected by the press
+            Assert.True(Vector3.Dot(Cube.transform.position, Camera.main.transform.right) > 5f);   // moved to the right of the view
+            Assert.Equal(0f, Cube.transform.position.y, 3);
+        }
+
         // The entries of one of the settings menu's lists (_positionManagementgPanel, _mesureManagementgPanel, _annotationManagementgPanel).
         static List<BasicElementListSettingMenuExternalView> Entries(string panel) {
             var list = Play.Get<DynamicListSettingMenuExternalView>(Play.Get<Component>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), panel), "_genericListExternalView");
