@@ -30,6 +30,7 @@ namespace Program.Tests.ExternalViewer {
 
             ViewExternalViewer.Instance.ReflectionProbeHandler(ReflectionProbeStyling.ReflectionProbeTwo);
             Assert.Equal(ReflectionProbeStyling.ReflectionProbeTwo, My3DplayerManager.Instance.ReflectionProbeStyling);
+            Assert.True(Play.Until(() => RenderSettings.skybox != null && RenderSettings.skybox.GetTexture("_Tex")?.name == "env12"));   // its cube map from the download site
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.GroundVisible);
             Assert.Equal(Camera.main.farClipPlane, QualitySettings.shadowDistance);   // shadows on the ground as far as the view goes
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.NoGround);
