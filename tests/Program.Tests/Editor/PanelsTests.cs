@@ -1,4 +1,4 @@
-// Issue 13, jobs 5-8: the rotation's pivot picked on the part, the duration of a group by its arrows, the colour panel's
+// Issue 13, jobs 5-8: the rotation's pivot picked on the part (common or each part's own), the duration of a group by its arrows, the colour panel's
 // HSB tab and palette, the header's options, the model viewer's settings on the selection.
 using System.Globalization;
 using System.Linq;
@@ -54,6 +54,43 @@ namespace Program.Tests.Editor {
             var saved = System.Text.RegularExpressions.Regex.Match(xml, "<PivotPoint><x>([^<]*)</x><y>([^<]*)</y>");
             Assert.Equal(axe.m_distancePivotLocal.x, float.Parse(saved.Groups[1].Value, CultureInfo.InvariantCulture), 4);
             Assert.Equal(axe.m_distancePivotLocal.y, float.Parse(saved.Groups[2].Value, CultureInfo.InvariantCulture), 4);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void WithMultiPivotEachPartOfTheGroupTurnsAroundItsOwnPivot() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s)), Play.Problems());
+            GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Rotation);
+            Play.ClickOn(wheel);
+            Play.ClickOn(axle, ctrl: true);
+            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
+            var tab = Play.Get<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
+            var toggle = Play.Get<Toggle>(tab, "RotationMultiLocalPivotToggle");
+            Assert.Equal(2, panel.CurrentGroup.m_editorsElements.Count);
+            Assert.True(toggle.transform.parent.gameObject.activeSelf);   // shown for two parts or more
+
+            Vector3 w0 = wheel.transform.position, a0 = axle.transform.position;
+            float apart = Vector3.Distance(w0, a0);
+            tab.OnClickTogglePersonalizedAxis();                   // the axis and pivot: a point of the wheel's face seen, off its centre
+            ClickAt(Camera.main.WorldToScreenPoint(wheel.transform.TransformPoint(new Vector3(0.03f, 0f, 0f))));
+            Assert.EndsWith("Wheel", panel.CurrentGroup.m_editorsAxe.m_gameObjectLinked);
+            tab.OnValueChangRotationAngle("90");
+            EngineHost.RunFrames(3);
+            Vector3 moved = wheel.transform.position - w0;
+            Assert.True(moved.magnitude > apart * 0.1f, "moved " + moved);
+            Assert.True(Vector3.Distance(a0 + moved, axle.transform.position) > apart * 0.5f);   // off: the axle turns around the wheel's pivot
+
+            toggle.isOn = true;                                    // the toggle clicked, then its handler
+            tab.OnClickToggleMultiLocalPivotRotation(true);
+            EngineHost.RunFrames(3);
+            Assert.Equal(0f, Vector3.Distance(moved, wheel.transform.position - w0) / apart, 4);   // the wheel as before,
+            Assert.Equal(0f, Vector3.Distance(a0 + moved, axle.transform.position) / apart, 4);    // the axle around the same point of itself
+            Play.Validate();
+            Assert.Contains("<MultiLocalPivot>true</MultiLocalPivot>", Play.ServerScene3D());
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 

@@ -20,10 +20,10 @@ namespace Program.Tests.Global {
             using var s = new Servers();
             Assert.True(Play.OpenPlayer(), Dbg.Dump());
             PlayerPage.OnPlayerNameEndEdit("Cube v2");
+            Assert.True(Play.Until(() => Stored(s).GetProperty("name").GetString() == "Cube v2"), Dbg.Dump());   // saved before the user types the description
             PlayerPage.OnPlayerDescriptionEndEdit("A renamed cube");
-            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.description == "A renamed cube"), Dbg.Dump());
+            Assert.True(Play.Until(() => Stored(s).GetProperty("description").GetString() == "A renamed cube"), Dbg.Dump());
             Assert.Equal("Cube v2", Stored(s).GetProperty("name").GetString());
-            Assert.Equal("A renamed cube", Stored(s).GetProperty("description").GetString());
 
             PlayerPage.OnClickOnLanguage(InternalLangManager.Instance.GetLangNames().IndexOf("EN"));
             Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentPlayer.language == "EN" && Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Dbg.Dump());
