@@ -22,6 +22,16 @@ namespace Program.Tests {
             AbstractControler.Mode = mode;
         }
 
+        // What the engine logged (exceptions, errors), the scenes asked for and the global page shown: a failed assertion's message.
+        public static string Problems() {
+            var sb = new System.Text.StringBuilder();
+            foreach (var e in EngineHost.LoggedExceptions) sb.AppendLine("EXC " + e);
+            foreach (var e in EngineHost.LoggedErrors) sb.AppendLine("ERR " + e);
+            sb.AppendLine("scenes " + string.Join(",", EngineHost.SceneRequests));
+            if (GameObject.Find("View")?.GetComponent<ViewGlobal>() != null) sb.AppendLine("page " + ViewGlobal.Instance.GetCurrentPage() + " loading " + ViewGlobal.Instance.IsLoadingScreen);
+            return sb.ToString();
+        }
+
         // Runs frames until the condition holds, letting the servers' answers arrive.
         public static bool Until(System.Func<bool> condition, int maxFrames = 600) {
             return EngineHost.RunFramesUntil(condition, maxFrames);

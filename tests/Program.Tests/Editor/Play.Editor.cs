@@ -153,13 +153,5 @@ namespace Program.Tests {
         }
 
         public static GameObject Cube => GameObject.Find("SceneObjects/0/Cube");
-
-        public static string Problems() {
-            var sb = new System.Text.StringBuilder();
-            foreach (var e in EngineHost.LoggedExceptions) sb.AppendLine("EXC " + e);
-            foreach (var e in EngineHost.LoggedErrors) sb.AppendLine("ERR " + e);
-            sb.AppendLine("scenes " + string.Join(",", EngineHost.SceneRequests));
-            return sb.ToString();
-        }
     }
 }

@@ -30,22 +30,22 @@ namespace Program.Tests.Global {
             using var s = new Servers();
             Play.NewViewer(s, "Viewer A");
             Play.NewViewer(s, "Viewer B");
-            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Dbg.Dump());
-            Assert.True(Play.Until(() => Tiles.Count == 3), Dbg.Dump());
+            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Play.Problems());
+            Assert.True(Play.Until(() => Tiles.Count == 3), Play.Problems());
 
             foreach (PlayerViewGeneratePremium tile in Tiles.Where(t => Play.Get<TextMeshProUGUI>(t, "_titlePlayer").text.StartsWith("Viewer")).Cast<PlayerViewGeneratePremium>().ToList())
                 tile.OnValueChangedDeleteToggle(true);
             Assert.True(Play.Get<Button>(PlayersPage, "_deleteButton").interactable);
             PlayersPage.OnClickDeleteButton();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Play.Problems());
             Assert.Equal(1, Play.StoredPlayers(s));
 
             PlayersPage.OnClickAddSamplePlayers();
             Assert.True(Play.Get<GameObject>(PlayersPage, "_samplePlayersPopup").activeSelf);
             var sample = Play.Get<GameObject>(PlayersPage, "_samplePlayersPopupContainer").GetComponentInChildren<PlayerViewGeneratePremium>();
             sample.OnClickOnPlayer();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Play.Problems());
             Assert.Equal(2, Play.StoredPlayers(s));
             Assert.NotEqual(sample.Id, GlobalModelManager.Instance.CurrentProject.id.ToString());   // the page of the user's copy
             Assert.Equal("Sample cube", GlobalModelManager.Instance.CurrentProject.name);
@@ -55,23 +55,23 @@ namespace Program.Tests.Global {
         public void ViewersPublicationPageEditsSharesAndOpensTheViewer() {
             using var s = new Servers();
             string viewer = Play.NewViewer(s, "Viewer A", published: true);
-            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.True(OpenViewer(viewer), Play.Problems());
             Assert.Equal("Viewer A", Play.Get<TMP_InputField>(Publication, "_viewerName").text);
 
             Publication.OnEndEditTitle("Viewer of the cube");
-            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("name").GetString() == "Viewer of the cube"), Dbg.Dump());
+            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("name").GetString() == "Viewer of the cube"), Play.Problems());
             Publication.OnEndEditDescription("The cube for the customer");
-            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("description").GetString() == "The cube for the customer"), Dbg.Dump());
+            Assert.True(Play.Until(() => Stored(s, viewer).GetProperty("description").GetString() == "The cube for the customer"), Play.Problems());
             Publication.OnClickYesPassword();
             Play.Type(Publication, "_passwordInputField", "secret");
             Publication.OnEndEditYesInputField();
-            Assert.True(Play.Until(() => !string.IsNullOrEmpty(GlobalModelManager.Instance.CurrentProject.publication.cryptedPassword)), Dbg.Dump());
+            Assert.True(Play.Until(() => !string.IsNullOrEmpty(GlobalModelManager.Instance.CurrentProject.publication.cryptedPassword)), Play.Problems());
             Assert.False(string.IsNullOrEmpty(Stored(s, viewer).GetProperty("publication").GetProperty("cryptedPassword").GetString()));
 
             string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
             Publication.OnClickRegenerateCode();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentProject.publication.pubCode != code), Dbg.Dump());
+            Assert.True(Play.Until(() => GlobalModelManager.Instance.CurrentProject.publication.pubCode != code), Play.Problems());
             code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
             Assert.Equal(code, Stored(s, viewer).GetProperty("publication").GetProperty("pubCode").GetString());
             Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + code + "?viewer", Play.Get<TMP_InputField>(Publication, "_publicationViewerLinkTmp").text);
@@ -79,10 +79,10 @@ namespace Program.Tests.Global {
             Play.Type(Publication, "_emailInputField", "friend@example.com");
             Play.Type(Publication, "_emailTitleInputField", "A viewer for you");
             Publication.OnClickOnSendMail();
-            Assert.True(Play.Until(() => Play.Api(s, HttpMethod.Get, "test/mails").Contains("A viewer for you")), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Api(s, HttpMethod.Get, "test/mails").Contains("A viewer for you")), Play.Problems());
 
             Publication.OnClickOpenLinkPlayerBrowser();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerExternalViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerExternalViewer"), Play.Problems());
             Assert.Equal(code, My3DplayerManager.Instance.PublicationId);
         }
 
@@ -93,14 +93,14 @@ namespace Program.Tests.Global {
             string viewer = Play.NewViewer(s, "Viewer A", published: true);
             string Timeout() => Stored(s, viewer).GetProperty("publication").GetProperty("timeout").GetString();
             long Saved() => Stored(s, viewer).GetProperty("publication").GetProperty("lastUpdated").GetInt64();
-            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.True(OpenViewer(viewer), Play.Problems());
             long published = Saved();
             Publication.OnClickDaysButton(30);
-            Assert.True(Play.Until(() => Saved() != published), Dbg.Dump());
+            Assert.True(Play.Until(() => Saved() != published), Play.Problems());
             Assert.Equal((4L * 24 * 3600 * 1000).ToString(), Timeout());
 
             Play.Api(s, HttpMethod.Put, "organisation/rights", "{\"canUseEditorFatClient\": true}");
-            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.True(OpenViewer(viewer), Play.Problems());
             Publication.OnClickDaysButton(30);
             Assert.True(Play.Until(() => Timeout() == (30L * 24 * 3600 * 1000).ToString()), Timeout());
         }
@@ -111,19 +111,19 @@ namespace Program.Tests.Global {
             using var s = new Servers();
             string a = Play.NewViewer(s, "Viewer A", published: true);
             string b = Play.NewViewer(s, "Viewer B", published: true);
-            Assert.True(OpenViewer(a), Dbg.Dump());
+            Assert.True(OpenViewer(a), Play.Problems());
             var header = Play.Get<HeaderViewGenerate>(Publication, "_headerViewGenerateScript");
-            Assert.True(Play.Until(() => Play.Get<GameObject>(header, "_parentLogo").GetComponent<Button>().interactable), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Get<GameObject>(header, "_parentLogo").GetComponent<Button>().interactable), Play.Problems());
             header.OnClickOnLogo();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
             Assert.Null(GlobalModelManager.Instance.CurrentProject);
 
             Tiles.Single(t => t.Id == b).OnClickOnPlayer();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Publication)), Play.Problems());
             Publication.OnClickOnDeletePlayer();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
-            Assert.True(Play.Until(() => Tiles.Count(t => t.gameObject.activeSelf) == 2), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
+            Assert.True(Play.Until(() => Tiles.Count(t => t.gameObject.activeSelf) == 2), Play.Problems());
             Assert.DoesNotContain(Tiles.Where(t => t.gameObject.activeSelf), t => t.Id == b);
             Assert.Equal(2, Play.StoredPlayers(s));
         }
@@ -133,10 +133,10 @@ namespace Program.Tests.Global {
         public void APlayerIsGeneratedFromTheViewerInTheModelViewer() {
             using var s = new Servers();
             string viewer = Play.NewViewer(s, "Viewer A", published: true);
-            Assert.True(OpenViewer(viewer), Dbg.Dump());
+            Assert.True(OpenViewer(viewer), Play.Problems());
             Assert.True(Play.Get<GameObject>(Publication, "_buttonOnGeneratePlayerFromViewer").activeSelf);
             Publication.OnClickGeneratePlayerFromViewer();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             Assert.Equal(UserMode.ModelViewer, AbstractControler.Mode);
             Assert.Equal(UserMode.Generate3D, My3DplayerManager.Instance.PreviousMode);
             Assert.Equal("sample-cube", My3DplayerManager.Instance.GetNewPlayerModelId());

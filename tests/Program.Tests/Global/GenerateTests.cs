@@ -21,18 +21,18 @@ namespace Program.Tests.Global {
         [Fact]
         public void GeneratePageShowsBackgroundProductsWithLogosAndTheForm() {
             using var s = new Servers();
-            Assert.True(Play.OpenGenerate(), Dbg.Dump());
+            Assert.True(Play.OpenGenerate(), Play.Problems());
             var carrousel = Play.Get<CarrouselViewGenerate>(Main, "_carrouselViewGenerate");
             RawImage[] logos = Play.Get<Transform>(carrousel, "_carrouselContent").GetComponentsInChildren<RawImage>(true).Where(r => r.name == "ProductLogo").ToArray();
             Assert.DoesNotContain("my3Dviewer", ProductTitles());   // this page is my3Dviewer
             Assert.Contains("myVRviewer", ProductTitles());   // the other products, each with its logo
             Assert.True(logos.Length > 0);
-            Assert.True(Play.Until(() => logos.All(l => l.texture != null && l.texture.width > 2)), Dbg.Dump());
-            Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Dbg.Dump());
+            Assert.True(Play.Until(() => logos.All(l => l.texture != null && l.texture.width > 2)), Play.Problems());
+            Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Play.Problems());
             Assert.Equal(Play.DemoMail, Play.Get<TextMeshProUGUI>(Form, "_senderTMP").text);
             Assert.False(Play.Get<Button>(Form, "_viewButton").gameObject.activeSelf);
             var header = Play.Get<GameObject>(Main, "_header").GetComponent<HeaderViewGenerate>();
-            Assert.True(Play.Until(() => Play.Get<TextMeshProUGUI>(header, "_titleTMP").text == "Demo User"), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Get<TextMeshProUGUI>(header, "_titleTMP").text == "Demo User"), Play.Problems());
             Assert.False(Play.Get<GameObject>(header, "_parentLogo").GetComponent<Button>().interactable);   // no way home from this page
 
             Main.OnClickDiscoverPremiumOffer();
@@ -45,20 +45,20 @@ namespace Program.Tests.Global {
         [Fact]
         public void ShareCreatesPublishesAndMailsTheViewerThenAskingANewOneReloadsThePage() {
             using var s = new Servers();
-            Assert.True(Play.OpenGenerate(), Dbg.Dump());
+            Assert.True(Play.OpenGenerate(), Play.Problems());
             Play.UploadModelAsTheWebPageDoes();
             Assert.Equal("cube", Play.Get<TextMeshProUGUI>(Form, "_convertedObjectNameTMP").text);
 
             Play.Enter(Form, "_titleTMPInputField", "Our cube");
             Play.Enter(Form, "_recipient3DInputField", "friend@example.com");
             Play.Press(Form, "_shareButton");
-            Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Play.Problems());
             string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
             Assert.Equal(code, Play.Get<TextMeshProUGUI>(Publication, "_PC3DCodeTMP").text);
             Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + code, Play.Get<TextMeshProUGUI>(Publication, "_urlTMP").text);
             Assert.True(Play.Get<RawImage>(Publication, "_qrCodeImage").texture.width >= 21);
             Assert.Equal("cube", GlobalModelManager.Instance.CurrentProject.name);
-            Assert.True(Play.Until(() => Mails(s).Length == 1), Dbg.Dump());
+            Assert.True(Play.Until(() => Mails(s).Length == 1), Play.Problems());
             JsonElement mail = Mails(s)[0];
             Assert.Equal("Our cube", mail.GetProperty("title").GetString());
             Assert.Equal(code, mail.GetProperty("pubCode").GetString());
@@ -66,14 +66,14 @@ namespace Program.Tests.Global {
             Assert.Equal("friend@example.com," + Play.DemoMail, mail.GetProperty("recipients").GetString());
 
             Publication.OnClickCreateNewViewer();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Count(n => n == "myGenerate") == 2 && Main != null && !Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Count(n => n == "myGenerate") == 2 && Main != null && !Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Play.Problems());
         }
 
         // Share waits for the converted model, a title and recipients that are all e-mail addresses.
         [Fact]
         public void ShareStaysOffWithoutModelTitleOrValidRecipients() {
             using var s = new Servers();
-            Assert.True(Play.OpenGenerate(), Dbg.Dump());
+            Assert.True(Play.OpenGenerate(), Play.Problems());
             var share = Play.Get<Button>(Form, "_shareButton");
             Play.Enter(Form, "_recipient3DInputField", "friend@example.com");
             Assert.False(share.interactable);   // no model yet
@@ -95,7 +95,7 @@ namespace Program.Tests.Global {
         [Fact]
         public void InVRTheViewerIsViewedWithoutRecipientsAndItsPcCodeShown() {
             using var s = new Servers();
-            Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Dbg.Dump());
+            Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Play.Problems());
             Assert.DoesNotContain("myVRviewer", ProductTitles());
             Assert.Contains("my3Dviewer", ProductTitles());
             var share = Play.Get<Button>(Form, "_shareButton");
@@ -107,11 +107,11 @@ namespace Program.Tests.Global {
             Assert.True(view.gameObject.activeSelf && view.interactable && !share.gameObject.activeSelf);
 
             Play.Press(Form, "_viewButton");
-            Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Main, "_publicationPage").activeSelf), Play.Problems());
             string code = GlobalModelManager.Instance.CurrentProject.publication.pubCode;
             Assert.Equal(code, Play.Get<TextMeshProUGUI>(Publication, "_PCVRCodeTMP").text);
             Assert.True(Play.Get<GameObject>(Publication, "_contentVR").activeSelf && !Play.Get<GameObject>(Publication, "_content3D").activeSelf);
-            Assert.True(Play.Until(() => Mails(s).Length == 1), Dbg.Dump());
+            Assert.True(Play.Until(() => Mails(s).Length == 1), Play.Problems());
             Assert.Equal("VR", Mails(s)[0].GetProperty("type").GetString());
             Assert.Equal("," + Play.DemoMail, Mails(s)[0].GetProperty("recipients").GetString());
         }

@@ -17,12 +17,12 @@ namespace Program.Tests.Global {
         public void HeaderOpensProfileHomeOptionsAndThePcEditorPopup() {
             using var s = new Servers();
             Play.Api(s, HttpMethod.Put, "organisation/rights", "{\"canUseEditorFatClient\": true, \"provisioningType\": \"STANDALONE10\"}");
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Header.OnProfileButtonClick();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Profile) && Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text != ""), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Profile) && Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text != ""), Play.Problems());
             Assert.Equal("Premium", Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text);
             Header.OnHomeButtonClick();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
 
             Header.OnClickOnOptionsButtonGlobal();
             Assert.True(ViewGlobal.Instance.IsOpenOptionsPopupGlobal());
@@ -37,9 +37,9 @@ namespace Program.Tests.Global {
         [Fact]
         public void ProfileShowsTheOrganisationAndItsLoadingImageIsReplacedThenReset() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Header.OnProfileButtonClick();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Profile) && Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text != ""), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Profile) && Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text != ""), Play.Problems());
             Assert.Equal("Demo", Play.Get<TextMeshProUGUI>(Profile, "_profilFirstname").text);
             Assert.Equal("Demo Industries", Play.Get<TextMeshProUGUI>(Profile, "_profilOrganisation").text);
             Assert.Equal("Standard", Play.Get<TextMeshProUGUI>(Profile, "_contractOrganisation").text);
@@ -47,13 +47,13 @@ namespace Program.Tests.Global {
 
             EngineHost.SetFileDialogAnswer(Path.Combine(EngineHost.RepoRoot, "stubs", "Backend", "seed", "files", "thumbnail.png"));
             Profile.OnImageLoadingButtonClick();
-            Assert.True(Play.Until(() => Play.Get<GameObject>(Profile, "_resetLoadingImage").activeSelf), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Get<GameObject>(Profile, "_resetLoadingImage").activeSelf), Play.Problems());
             JsonElement Organisation() => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "profile/" + Play.DemoMail)).RootElement.GetProperty("organisation");
-            Assert.True(Play.Until(() => Organisation().TryGetProperty("image", out JsonElement i) && i.ValueKind == JsonValueKind.Object), Dbg.Dump());
+            Assert.True(Play.Until(() => Organisation().TryGetProperty("image", out JsonElement i) && i.ValueKind == JsonValueKind.Object), Play.Problems());
 
             Profile.OnResetLoadingImageClick();
             Assert.False(Play.Get<GameObject>(Profile, "_resetLoadingImage").activeSelf);
-            Assert.True(Play.Until(() => !Organisation().TryGetProperty("image", out JsonElement i) || i.ValueKind == JsonValueKind.Null), Dbg.Dump());
+            Assert.True(Play.Until(() => !Organisation().TryGetProperty("image", out JsonElement i) || i.ValueKind == JsonValueKind.Null), Play.Problems());
         }
     }
 }

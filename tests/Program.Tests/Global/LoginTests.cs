@@ -11,7 +11,7 @@ namespace Program.Tests.Global {
         [Fact]
         public void LogInShowsTheUsersPlayersAndHisName() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Assert.Equal("demo@example.com", GlobalModelManager.Instance.CurrentUser.email);
             Assert.Equal("Demo User", Play.Get<TextMeshProUGUI>(Play.Page<HeaderViewGlobal>("_headerView"), "_nameProfile").text);
             Assert.Contains(GlobalModelManager.Instance.CurrentUserPlayers.players, p => p.name == "Sample cube");
@@ -37,10 +37,10 @@ namespace Program.Tests.Global {
             EngineHost.PressKey(KeyCode.Return);
             login.OnUpdateSelected(null);
             EngineHost.ReleaseKey(KeyCode.Return);
-            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Players), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Players), Play.Problems());
 
             Play.Restart("my3DplayerGlobal");
-            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Players), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Players), Play.Problems());
             Assert.Equal("demo@example.com", GlobalModelManager.Instance.CurrentUser.email);
         }
 
@@ -60,9 +60,9 @@ namespace Program.Tests.Global {
         [Fact]
         public void LogOutFromTheHeaderReturnsToTheLoginPage() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<HeaderViewGlobal>("_headerView").OnDeconnectButtonClick();
-            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Login), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Login), Play.Problems());
             Assert.Equal(2, EngineHost.SceneRequests.Count(n => n == "my3DplayerGlobal"));
             Assert.False(GlobalModelManager.Instance.IsUserLog());
         }
@@ -70,10 +70,10 @@ namespace Program.Tests.Global {
         [Fact]
         public void ASessionRefusedWith401ReturnsToTheLoginPage() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             ResourcesManager.backendCommunicator.SetToken("expired");
             Play.Page<HeaderViewGlobal>("_headerView").OnProfileButtonClick();
-            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Login), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Current == ViewGlobal.GlobalPageView.Login), Play.Problems());
             Assert.False(GlobalModelManager.Instance.IsUserLog());
         }
     }

@@ -25,12 +25,12 @@ namespace Program.Tests.Global {
         [Fact]
         public void ModelFileIsConvertedThenOpensTheModelViewerAsANewPlayer() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer));
             EngineHost.SetFileDialogAnswer(Cube);
             NewPage.OnModelDownloadButtonClick();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             Assert.Equal("cube", My3DplayerManager.Instance.GetNewPlayerName());
             Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
         }
@@ -51,10 +51,10 @@ namespace Program.Tests.Global {
         [Fact]
         public void TypedNameAndTheMissingTextureChosenInTheDialogMakeTheNewPlayer() {
             using var s = new Servers();
-            Assert.True(NewPlayerMissingATexture("Crate"), Dbg.Dump());
+            Assert.True(NewPlayerMissingATexture("Crate"), Play.Problems());
             EngineHost.SetFileDialogAnswer(Path.Combine(EngineHost.PersistentDataPath, "steel.png"));
             NewPage.OnModelDownloadButtonClick();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             Assert.Equal("Crate", My3DplayerManager.Instance.GetNewPlayerName());
             Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
         }
@@ -62,33 +62,33 @@ namespace Program.Tests.Global {
         [Fact]
         public void AMissingTextureIgnoredIsConvertedWithout() {
             using var s = new Servers();
-            Assert.True(NewPlayerMissingATexture(), Dbg.Dump());
+            Assert.True(NewPlayerMissingATexture(), Play.Problems());
             NewPage.OnIgnoreMissingPart();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
         }
 
         [Fact]
         public void LeavingThePageWhileATextureIsMissingDeletesTheDocument() {
             using var s = new Servers();
-            Assert.True(NewPlayerMissingATexture(), Dbg.Dump());
+            Assert.True(NewPlayerMissingATexture(), Play.Problems());
             string left = Play.Get<string>(ResourcesManager.GLFTCommunicator, "_conversionId");
             Play.Page<HeaderViewGlobal>("_headerView").OnHomeButtonClick();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
-            Assert.True(Play.Until(() => DocumentStatus(s, left) == "deleted", 60), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
+            Assert.True(Play.Until(() => DocumentStatus(s, left) == "deleted", 60), Play.Problems());
         }
 
         [Fact]
         public void PlayersAssemblyIsReplacedByANewModelFile() {
             using var s = new Servers();
-            Assert.True(Play.OpenPlayer(), Dbg.Dump());
+            Assert.True(Play.OpenPlayer(), Play.Problems());
             string before = GlobalModelManager.Instance.CurrentPlayer.documentId;
             Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickChangeCAOFile();
             Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer));
             Assert.False(Play.Get<TMPro.TMP_InputField>(NewPage, "_playerNameInputField").interactable);
             EngineHost.SetFileDialogAnswer(Cube);
             NewPage.OnModelDownloadButtonClick();
-            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Dbg.Dump());
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             string stored = JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/sample")).RootElement[0].GetProperty("documentId").GetString();
             Assert.NotEqual(before, stored);
             Assert.Equal("done", DocumentStatus(s, stored));
@@ -99,7 +99,7 @@ namespace Program.Tests.Global {
             using var s = new Servers();
             string sample = JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/sample")).RootElement[0].GetProperty("id").ToString();
             Play.Api(s, HttpMethod.Post, "players/" + sample + "/duplicate/tittlesuffix/%20copy", "{}");
-            Assert.True(Play.OpenPlayer("Sample cube copy"), Dbg.Dump());
+            Assert.True(Play.OpenPlayer("Sample cube copy"), Play.Problems());
             Play.Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickChangeCAOFile();
             Assert.True(Object.FindObjectOfType<MessagePopupView>().gameObject.activeSelf);
             Assert.True(Play.On(ViewGlobal.GlobalPageView.PlayerSequences));
@@ -108,7 +108,7 @@ namespace Program.Tests.Global {
         [Fact]
         public void AnEmptyNameIsRefusedAndAFileThatCantBeConvertedShowsTheErrorAndReturnsHome() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             var name = Play.Get<TMPro.TMP_InputField>(NewPage, "_playerNameInputField");
             string proposed = name.text;
@@ -123,9 +123,9 @@ namespace Program.Tests.Global {
             File.WriteAllText(step, "ISO-10303-21;");
             EngineHost.SetFileDialogAnswer(step);
             NewPage.OnModelDownloadButtonClick();
-            Assert.True(Play.Until(() => popup.gameObject.activeSelf), Dbg.Dump());
+            Assert.True(Play.Until(() => popup.gameObject.activeSelf), Play.Problems());
             popup.OnClickValidatePopup();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
             Assert.DoesNotContain("my3DplayerModelViewer", EngineHost.SceneRequests);
         }
     }

@@ -19,16 +19,16 @@ namespace Program.Tests.Global {
         [Fact]
         public void PlayersPageFilterIsKeptForTheNextStartAndAPlayerOpens() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.ClickFilter(Play.Page<PlayersPageViewGlobal>("_playersPageView"), PlayersPageViewGlobal.FilterPlayer.Unpublished);
             Assert.False(Cube.gameObject.activeSelf);
 
-            Assert.True(Play.LogIn(nextStart: true), Dbg.Dump());
+            Assert.True(Play.LogIn(nextStart: true), Play.Problems());
             Assert.False(Cube.gameObject.activeSelf);
             Play.ClickFilter(Play.Page<PlayersPageViewGlobal>("_playersPageView"), PlayersPageViewGlobal.FilterPlayer.Published);
             Assert.True(Cube.gameObject.activeSelf);
             Cube.OnClickOnPlayer();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Play.Problems());
             Assert.Equal("Sample cube", GlobalModelManager.Instance.CurrentPlayer.name);
         }
 
@@ -36,7 +36,7 @@ namespace Program.Tests.Global {
         public void NewPlayerIsRefusedWithThePremiumPopupWhenTheOrganisationIsFull() {
             using var s = new Servers();
             Play.Api(s, HttpMethod.Put, "organisation/rights", "{\"playerMaxAllowed\": 0}");
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             Assert.Equal(ViewGlobal.GlobalPageView.Players, ViewGlobal.Instance.GetCurrentPage());
             var popup = Object.FindObjectOfType<MessagePopupView>();
@@ -45,7 +45,7 @@ namespace Program.Tests.Global {
             Assert.Equal("https://premium.example/", EngineHost.OpenedURLs.Last());
 
             Play.Api(s, HttpMethod.Put, "organisation/rights", "{\"playerMaxAllowed\": 3}");
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer));
         }
@@ -53,13 +53,13 @@ namespace Program.Tests.Global {
         [Fact]
         public void ASampleIsDuplicatedForACoworkerAndOpensAsHisPlayer() {
             using var s = new Servers();
-            Assert.True(Play.LogIn("preview@example.com", "preview1234"), Dbg.Dump());
+            Assert.True(Play.LogIn("preview@example.com", "preview1234"), Play.Problems());
             var page = Play.Page<PlayersPageViewGlobal>("_playersPageView");
             Play.ClickFilter(page, PlayersPageViewGlobal.FilterPlayer.PlayersExample);
             Assert.True(Play.Get<GameObject>(page, "_panelPlayersExemple").activeInHierarchy);
             PlayerViewGlobal sample = Play.Get<GameObject>(page, "_samplePlayersContainer").GetComponentInChildren<PlayerViewGlobal>();
             sample.OnClickOnPlayer();
-            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences)), Play.Problems());
             ModelBackEndPlayer copy = GlobalModelManager.Instance.CurrentPlayer;
             Assert.Equal("Sample cube", copy.name);
             Assert.NotEqual(sample.Id, copy.id.ToString());
@@ -77,7 +77,7 @@ namespace Program.Tests.Global {
         public void PremiumListIsPagedSearchedAndAskedAgainAfterADeletion() {
             using var s = new Servers();
             for (int i = 1; i <= 9; i++) NewViewer(s, "Viewer " + i);
-            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Dbg.Dump());
+            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Play.Problems());
             var page = Play.Page<PlayersPageViewGlobal>("_playersPageView");
             var bar = Play.Get<GameObject>(page, "_paginationSytemContainer").GetComponent<PaginationSystemGenerate>();
             PlayerViewGlobal[] shown = Tiles.Where(t => t.gameObject.activeSelf).ToArray();
@@ -85,7 +85,7 @@ namespace Program.Tests.Global {
             Assert.Equal("Viewer 9", Title(shown[0]));
             var navigation = Play.Get<UINavigationButton>(bar, "_navigationButtonPageViewer");
             Button next = Play.Get<Button>(navigation, "_nextButton"), previous = Play.Get<Button>(navigation, "_previousButton");
-            Assert.True(Play.Until(() => next.interactable && !previous.interactable), Dbg.Dump());
+            Assert.True(Play.Until(() => next.interactable && !previous.interactable), Play.Problems());
             next.onClick.Invoke();
             Assert.True(previous.interactable);
             Assert.False(next.interactable);
@@ -104,7 +104,7 @@ namespace Program.Tests.Global {
             Assert.Equal(10, StoredPlayers(s));
             viewer5.OnClickDeleteButton();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Dbg.Dump());
+            Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Play.Problems());
             Assert.Equal("Viewer 1", Title(Tiles.Single(t => t.gameObject.activeSelf)));
             Assert.Equal(9, StoredPlayers(s));
             Assert.EndsWith("1 - 1/1", Play.Get<TextMeshProUGUI>(bar, "_containerTextNavigation").text);
@@ -115,14 +115,14 @@ namespace Program.Tests.Global {
         [Fact]
         public void NewsPopUpUntilDoNotShowAgainAndOpenFromThePanel() {
             using var s = new Servers();
-            Assert.True(Play.LogIn(), Dbg.Dump());
+            Assert.True(Play.LogIn(), Play.Problems());
             Assert.True(Play.Until(() => NewsPopups.Length == 1));
             NewsViewGlobal popup = NewsPopups.Single();
             Assert.Equal("New version", Play.Get<TextMeshProUGUI>(popup, "_title").text);
             popup.OnClickOnDoNotShowAgain(true);
             popup.OnCloseNews();
 
-            Assert.True(Play.LogIn(nextStart: true), Dbg.Dump());
+            Assert.True(Play.LogIn(nextStart: true), Play.Problems());
             var panel = Play.Get<NewsPanelViewGlobal>(Play.Page<PlayersPageViewGlobal>("_playersPageView"), "_newsPanel");
             Transform items = Play.Get<Transform>(panel, "_newsContainer");
             Assert.True(Play.Until(() => items.childCount == 2));
