@@ -180,6 +180,7 @@ namespace Host {
                 foreach (Component c in todo) {
                     if (c == null || !(c is MonoBehaviour)) continue;
                     SetPrefabFields(c);
+                    LabelLanguageTexts(c);
                     EngineHost.FillUnsetReferences(c, 1);
                     UnfillRuntimeFields(c);
                     FillAbstractReferences(c);
@@ -187,6 +188,16 @@ namespace Host {
                     SetNumericInputs(c);
                 }
             }
+        }
+
+        // A serialized LanguageText: a child with its label first, as in the scenes (LanguageText reads the label from its Awake).
+        static void LabelLanguageTexts(Component c) {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (f.FieldType != typeof(LanguageText) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (f.GetValue(c) is LanguageText set && set != null) continue;
+                    f.SetValue(c, Add(Child(c.gameObject, f.Name, "TextMeshProUGUI"), "LanguageText"));
+                }
         }
 
         static void SetPrefabFields(Component c) {
