@@ -6,12 +6,15 @@ using System.Linq;
 using Microsoft.AspNetCore.Builder;
 
 namespace Program.Tests {
-    public sealed class Servers : IDisposable {
+    public class Servers : IDisposable {
         readonly WebApplication _app;
         public string Url { get; }
 
-        public Servers() {
-            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--hostBuilder:reloadConfigOnChange=false" });
+        public Servers() : this(new string[0]) { }
+
+        // args: more of the replacement's command line (--site FOLDER ...).
+        protected Servers(params string[] args) {
+            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--hostBuilder:reloadConfigOnChange=false" }.Concat(args).ToArray());
             _app.StartAsync().GetAwaiter().GetResult();
             Url = _app.Urls.First() + "/";
             EditorConfigConst.Server = Url;

@@ -2,15 +2,14 @@
 using System;
 using System.IO;
 using System.Linq;
-using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 
 namespace Program.Tests {
     // The servers' replacement with a copy of its download site where some files are rewritten (service status, version files).
-    public sealed class SiteServers : IDisposable {
-        readonly WebApplication _app;
+    public sealed class SiteServers : Servers {
+        public SiteServers(params (string file, string content)[] files) : base("--site", CopySite(files)) { }
 
-        public SiteServers(params (string file, string content)[] files) {
+        static string CopySite((string file, string content)[] files) {
             string site = Path.Combine(Path.GetTempPath(), "m3p-tests", "site-" + Path.GetRandomFileName());
             foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "site"), "*", SearchOption.AllDirectories)) {
                 string to = Path.Combine(site, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "site"), f));
@@ -18,12 +17,8 @@ namespace Program.Tests {
                 File.Copy(f, to);
             }
             foreach (var (file, content) in files) File.WriteAllText(Path.Combine(site, file), content);
-            _app = Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--site", site, "--hostBuilder:reloadConfigOnChange=false" });
-            _app.StartAsync().GetAwaiter().GetResult();
-            EditorConfigConst.Server = _app.Urls.First() + "/";
+            return site;
         }
-
-        public void Dispose() { _app.StopAsync().GetAwaiter().GetResult(); _app.DisposeAsync().AsTask().GetAwaiter().GetResult(); }
     }
 
     public static partial class Play {
