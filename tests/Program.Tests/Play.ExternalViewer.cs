@@ -118,6 +118,15 @@ namespace Program.Tests {
             EngineHost.RunFrames(2);
         }
 
+        // True when every part of the model shows: between the camera's clip planes and inside the window.
+        public static bool ModelInView() {
+            var parts = ModelScene3D.SceneObjects.GetComponentsInChildren<MeshRenderer>();
+            return parts.Length > 0 && parts.All(r => {
+                Vector3 p = Camera.main.WorldToScreenPoint(r.bounds.center);
+                return p.z > Camera.main.nearClipPlane && p.z < Camera.main.farClipPlane && p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
+            });
+        }
+
         // A part of the viewer's UI that ViewExternalViewer instantiated (_settingsMenuExternalView, _instantBarExternalViewer ...).
         public static T Ui<T>(string field) => Get<T>(ViewExternalViewer.Instance, field);
 

@@ -141,7 +141,8 @@ namespace UnityEngine {
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-        public Bounds bounds => WorldBounds();
+        // Empty for a disabled collider or an inactive object, as in Unity.
+        public Bounds bounds => enabled && gameObject.activeInHierarchy ? WorldBounds() : new Bounds();
         internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
         internal virtual bool RaycastLocal(Vector3 origin, Vector3 dir, float maxDistance, out RaycastHit hit) { hit = default; return false; }
         internal virtual bool OverlapsBox(Obb box) => false;

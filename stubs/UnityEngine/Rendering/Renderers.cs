@@ -50,7 +50,8 @@ namespace UnityEngine {
             set { sharedMaterials = value; }
         }
 
-        public Bounds bounds => ComputeWorldBounds();
+        // Empty for a disabled renderer or an inactive object, as in Unity.
+        public Bounds bounds => enabled && gameObject.activeInHierarchy ? ComputeWorldBounds() : new Bounds();
 
         internal virtual Bounds ComputeLocalBounds() => new Bounds();
         internal virtual Bounds ComputeWorldBounds() => TransformBounds(transform, ComputeLocalBounds());

@@ -34,7 +34,7 @@ namespace Program.Tests.ExternalViewer {
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.GroundVisible);
             Assert.Equal(Camera.main.farClipPlane, QualitySettings.shadowDistance);   // shadows on the ground as far as the view goes
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.NoGround);
-            Vector3 size = Cube.bounds.size;
+            Vector3 size = Cube.GetComponent<Collider>().bounds.size;   // the renderer is off in the wired style
             Assert.Equal(Mathf.Max(size.x, size.y, size.z) * 3, QualitySettings.shadowDistance, 3);
 
             Assert.True(Play.Viewer(nextStart: true));

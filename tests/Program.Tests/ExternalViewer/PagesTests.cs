@@ -12,26 +12,36 @@ namespace Program.Tests.ExternalViewer {
         static SettingsMenuExternalView Menu => Play.Ui<SettingsMenuExternalView>("_settingsMenu");
         static int Page => ControlerExternalViewer.Instance.GetCurrentPageIndex();
 
+        // The page bar's element of a page, and one of its buttons.
+        static UnityEngine.UI.Button BarButton(int page, string button) =>
+            Play.Get<UnityEngine.UI.Button>(Play.Get<List<BasicInstantElementExternalViewer>>(Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer"), "_listBasicInstantElement")[page], button);
+
         [Fact]
         public void LoggedInUserAddsRenamesOpensAndDeletesPagesSavedOnTheDocumentServer() {
-            Assert.True(Play.Viewer(logIn: true));
-            Play.ShowManagementPanel();
-            Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer").OnClickAdd();
-            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s)?.Count == 2));
+            string id = Play.PublishThreeParts(_s);
+            Assert.True(Play.Viewer(logIn: true, id: id));
+            var bar = Play.Ui<InstantBarViewExternalViewer>("_instanceBarViewExternalViewer");
+            bar.OnClickAdd();
+            Assert.True(Play.Until(() => Page == 1 && Play.SavedPages(_s, id)?.Count == 2));
+            EngineHost.RunFrames(60);   // the new page's opening ends
 
+            bar.OnPointerEnter(null);   // the pointer in the page bar
+            BarButton(0, "_mainButton").onClick.Invoke();
+            Assert.True(Play.Until(() => Page == 0));
+            EngineHost.RunFrames(30);
+            Assert.True(Play.ModelInView());
+            BarButton(1, "_mainButton").onClick.Invoke();
+            Assert.True(Play.Until(() => Page == 1));
+
+            Play.ShowManagementPanel();
             var info = Play.Get<UIInformationsPanelExternalViewer>(Menu, "_informationPanel");
             info.EditTextInputField("Front view");
             info.OnClickSavePageButton();
-            Assert.True(Play.Until(() => Play.SavedPages(_s)[1] == "Front view"));
+            Assert.True(Play.Until(() => Play.SavedPages(_s, id)[1] == "Front view"));
 
-            var minimal = Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal");
-            minimal.OnClikcOpenPreviousPage();
-            Assert.True(Play.Until(() => Page == 0));
-            minimal.OnClickOpenNextPage();
-            Assert.True(Play.Until(() => Page == 1));
-
-            ControlerExternalViewer.Instance.DeletePageIndex(1);
-            Assert.True(Play.Until(() => Page == 0 && Play.SavedPages(_s)?.Count == 1));
+            BarButton(1, "_buttonRemove").onClick.Invoke();
+            Assert.True(Play.AnswerPopup(true));
+            Assert.True(Play.Until(() => Page == 0 && Play.SavedPages(_s, id)?.Count == 1));
         }
 
         [Fact]

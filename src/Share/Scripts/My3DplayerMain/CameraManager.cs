@@ -2162,10 +2162,6 @@ public class CameraManager : MonoBehaviour
             AbstractView.AbstractInstance.FreezeForTexture();
             Camera.main.clearFlags = CameraClearFlags.Nothing;
             Camera.main.cullingMask = 0;
-            if (AbstractControler.IsExternalViewerMode && ControlerExternalViewer.Instance.IsModelLoaded)
-            {
-                AbstractControler.AbstractInstance.HideSceneObjects();
-            }
         }
     }
 
