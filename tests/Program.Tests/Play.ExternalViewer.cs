@@ -127,6 +127,11 @@ namespace Program.Tests {
             });
         }
 
+        // The rows of a list panel of the settings menu (pages, cameras ...), and the names they show.
+        public static List<BasicElementListSettingMenuExternalView> Rows(AbstractUIPanelExternalViewer panel) =>
+            Get<DynamicListSettingMenuExternalView>(panel, "_genericListExternalView")?.ListOfBasicElement ?? new List<BasicElementListSettingMenuExternalView>();
+        public static string[] RowNames(AbstractUIPanelExternalViewer panel) => Rows(panel).Select(r => Get<TMPro.TextMeshProUGUI>(r, "_textContent").text).ToArray();
+
         // A part of the viewer's UI that ViewExternalViewer instantiated (_settingsMenuExternalView, _instantBarExternalViewer ...).
         public static T Ui<T>(string field) => Get<T>(ViewExternalViewer.Instance, field);
 

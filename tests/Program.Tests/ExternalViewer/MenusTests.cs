@@ -39,7 +39,6 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(minimal.gameObject.activeSelf);
             Assert.False(full.gameObject.activeSelf);
 
-            minimal.OnClickOpenNextCamera();   // fills the full menu's camera list too: opening the full menu scrolls it
             Header.OnClickSwitchMinimalToGlobal();
             Assert.True(full.gameObject.activeSelf);
             Assert.False(minimal.gameObject.activeSelf);
@@ -50,11 +49,27 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
+        public void ManagementPanelListsThePagesAndCamerasAndItsMinimalMenuAddsACamera() {
+            Assert.True(Play.Viewer());
+            Play.ShowManagementPanel();
+            var minimal = Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal");
+            Assert.Equal("1", Play.Get<TMPro.TextMeshProUGUI>(minimal, "_currentPage").text);
+            Assert.Equal("1", Play.Get<TMPro.TextMeshProUGUI>(minimal, "_currentCamera").text);
+            Assert.Equal(ControlerExternalViewer.Instance.GetAllPagesNames(), Play.RowNames(Play.Get<UIPageManagementPanelExternalViewer>(Full, "_pageManagementPanel")));
+
+            Header.OnClickSwitchMinimalToGlobal();
+            Full.OnClickSwitchGlobalToMinimalPanel();
+            minimal.OnClickAddCamera();
+            Assert.Equal(2, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
+            Assert.Equal(2, Play.Rows(Play.Get<UICamerasPanelExternalViewer>(Full, "_cameraPanel")).Count);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
         public void FullMenuSubPanelsColourMoveAndLightThePageSavedOnTheDocumentServer() {
             string id = Play.PublishMillimetreCube(_s);
             Assert.True(Play.Viewer(logIn: true, id: id));
             Play.ShowManagementPanel();
-            Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal").OnClickOpenNextCamera();   // the camera list built: opening the full menu scrolls it
             Header.OnClickSwitchMinimalToGlobal();
 
             Play.ClickOn(Vector3.zero);   // the selection opens its appearance panel

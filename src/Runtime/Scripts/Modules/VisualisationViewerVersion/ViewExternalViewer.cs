@@ -461,6 +461,8 @@ public class ViewExternalViewer : AbstractView
     {
         UpdateInstantBarPanel();
 
+        UpdateSettingsMenuPagePanel();
+
         UpdateSettingsMenuCamerasPanel();
 
         UpdateSettingsMenuRulersPanel();
@@ -1016,6 +1018,7 @@ public class ViewExternalViewer : AbstractView
         {
             _settingsMenuMinimal.gameObject.SetActive(true);
         }
+        UpdateAllSettingsPanels();
     }
 
     public void DeactiveAdvancedMode()
