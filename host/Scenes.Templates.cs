@@ -35,7 +35,7 @@ namespace Host {
             ["FooterControlsViewExternalViewer._cameraTransformGizmoPrefab"] = new[] { "Camera", "TransformGizmo" },
             ["FooterControlsViewExternalViewer._rawImageGizmoPrefab"] = new[] { "RawImage" },
             ["GenericListView._genericButtonPrefab"] = new[] { "GenericListElementView" },
-            ["InstantBarViewExternalViewer._prefabInstantElement"] = new[] { "BasicInstantElementExternalViewer" },
+            ["InstantBarViewExternalViewer._prefabInstantElement"] = new[] { "BasicInstantElementExternalViewer", "DraggableInstant" },
             ["ManuelSequencesPageViewGlobal._sequencePrefab"] = new[] { "SequenceViewGlobal" },
             ["ManuelSequencesPageViewGlobal._sequencesAddPrefab"] = new[] { "ManuelSequenceAddViewGlobal" },
             ["MediaChooserAnnotationPanelViewEditor.MediaPrefab"] = new[] { "MediaElementAnnotation" },
@@ -226,7 +226,6 @@ namespace Host {
             ["HeaderMenuExternalViewer._zoomCustomToggle"] = new[] { "SwapGameObject" },
             ["HeaderMenuExternalViewer._zoomSelectionCustomToggle"] = new[] { "SwapGameObject" },
             ["HelpPageView._languageText"] = new[] { "TMPro.TextMeshProUGUI" },
-            ["InstantBarViewExternalViewer._parentContainerInstantElement"] = new[] { "HorizontalLayoutGroup" },
             ["LoadingScreenViewer._customLoadingImage"] = new[] { "AspectRatioFitter" },
             ["MainPrefabViewGenerate._header"] = new[] { "HeaderViewGenerate" },
             ["MainPrefabViewGenerate._premiumPage"] = new[] { "PremiumPageViewGenerate" },
@@ -299,6 +298,8 @@ namespace Host {
             ["AbstractView._tooltipPointedGameObjectPrefab"] = go => {
                 if (go.transform.childCount > 0) Child(go.transform.GetChild(0).gameObject, "Container");   // GetChild(0).Find("Container")
             },
+            ["InstantBarViewExternalViewer._prefabInstantElement"] = go =>   // dragged by itself: its sibling index in the bar's row
+                EngineHost.SetField(go.GetComponent("BasicInstantElementExternalViewer"), "_draggableInstant", go.GetComponent("DraggableInstant")),
             ["UIPagesSelectionPanelMinimalExternalView._prefabGameObjectPageButton"] = go => {
                 Add(go, "Button");
                 Add(go, "CursorChanger");
@@ -466,6 +467,13 @@ namespace Host {
                 if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
             },
             ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
+            ["InstantBarViewExternalViewer"] = go => {   // the row of the pages starts with the add button (the code counts the pages' places from 1)
+                Component bar = go.GetComponent("InstantBarViewExternalViewer");
+                if (EngineHost.GetField(bar, "_parentContainerInstantElement") is GameObject set && set != null) return;
+                GameObject row = Child(go, "_parentContainerInstantElement", "HorizontalLayoutGroup");
+                EngineHost.SetField(bar, "_parentContainerInstantElement", row);
+                EngineHost.SetField(bar, "_addNewInstantButtonGameObjectParent", Child(row, "_addNewInstantButtonGameObjectParent"));
+            },
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
             ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
                 Component changer = go.GetComponent("ToggleColorChanger");

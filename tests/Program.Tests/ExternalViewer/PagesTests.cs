@@ -56,7 +56,12 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Play.Until(() => Page == 2 && Play.SavedPages(_s, id)?.Count == 3));
             List<string> before = Play.SavedPages(_s, id);
 
-            bar.UpdatePlacementInstantElementInList(3, 2);   // the bar's elements count from 1: the last page dropped before the one before it
+            Assert.True(Play.Until(() => Play.Get<List<BasicInstantElementExternalViewer>>(bar, "_listBasicInstantElement").Count == 3));
+            var dragged = Play.Get<DraggableInstant>(Play.Get<List<BasicInstantElementExternalViewer>>(bar, "_listBasicInstantElement")[2], "_draggableInstant");
+            var pointer = new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(-1, 0) };   // left of the page before it
+            dragged.OnBeginDrag(pointer);
+            dragged.OnDrag(pointer);
+            dragged.OnEndDrag(pointer);
             Assert.Equal(1, Page);
             bar.OnClickSaveCurrentInstant();
             Assert.True(Play.Until(() => Play.SavedPages(_s, id).SequenceEqual(new[] { before[0], before[2], before[1] })));
