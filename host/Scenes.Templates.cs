@@ -76,7 +76,7 @@ namespace Host {
             ["ViewExternalViewer._SettingsMenuMinimalPrefab"] = new[] { "SettingsMenuMinimalExternalView" },
             ["ViewExternalViewer._SettingsMenuPrefab"] = new[] { "SettingsMenuExternalView" },
             ["ViewExternalViewer._animationPanelExternalPrefab"] = new[] { "AnimationPanelExternalViewer" },
-            ["ViewExternalViewer._flatCylinderGroundPrefab"] = new string[0],
+            ["ViewExternalViewer._flatCylinderGroundPrefab"] = new[] { "MeshFilter", "MeshRenderer" },   // the flat cylinder drawn under the model
             ["ViewExternalViewer._instanceBarExternalViewerPrefab"] = new[] { "InstantBarViewExternalViewer" },
             ["ViewExternalViewer._mobileWelcomePopupPrefab"] = new[] { "MobileWelcomePopupViewExternalViewer" },
             ["ViewExternalViewer._toolsMenuExternalViewerPrefab"] = new[] { "ToolsMenuViewExternalViewer" },

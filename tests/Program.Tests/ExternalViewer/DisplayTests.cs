@@ -13,6 +13,7 @@ namespace Program.Tests.ExternalViewer {
 
         static HeaderMenuExternalViewer Header => Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer");
         static MeshRenderer Cube => GameObject.Find("Cube").GetComponent<MeshRenderer>();
+        static MeshRenderer Ground() => Play.Get<GameObject>(ViewExternalViewer.Instance, "_flatCylinderGroundInstance").GetComponent<MeshRenderer>();
 
         // The header's style toggles; the render panel's reflection and ground buttons (UIButtonRenderHeaderMenuExternalViewer)
         // call the view's handlers, the options popup the anti-aliasing level.
@@ -21,19 +22,26 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Play.Viewer());
             Header.OnClickOnWiredToggle();
             Header.OnClickOnPerspectiveToggle(false);
-            ControlerExternalViewer.Instance.ChangeAntiAliasingLevel(4);
+            ControlerExternalViewer.Instance.ChangeAntiAliasingLevel(8);
             Header.OnClickOnAmbientOcclusionToggle(true);
             Assert.False(Cube.enabled);
             Assert.True(Camera.main.orthographic);
-            Assert.Equal(4, QualitySettings.antiAliasing);
+            Assert.Equal(8, QualitySettings.antiAliasing);
             Assert.Equal(ShadowCastingMode.On, Cube.shadowCastingMode);
 
             ViewExternalViewer.Instance.ReflectionProbeHandler(ReflectionProbeStyling.ReflectionProbeTwo);
             Assert.Equal(ReflectionProbeStyling.ReflectionProbeTwo, My3DplayerManager.Instance.ReflectionProbeStyling);
             Assert.True(Play.Until(() => RenderSettings.skybox != null && RenderSettings.skybox.GetTexture("_Tex")?.name == "env12"));   // its cube map from the download site
+            ViewExternalViewer.Instance.ReflectionProbeHandler(ReflectionProbeStyling.ReflectionProbeNone);
+            Assert.Null(RenderSettings.skybox);   // no cube map reflected
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.GroundVisible);
             Assert.Equal(Camera.main.farClipPlane, QualitySettings.shadowDistance);   // shadows on the ground as far as the view goes
+            Assert.True(Ground().isVisible);
+            Assert.True(Ground().bounds.max.y <= Cube.GetComponent<Collider>().bounds.min.y);   // under the model
+            ViewExternalViewer.Instance.GroundHandler(GroundStyling.GroundInvisible);
+            Assert.False(Ground().isVisible);
             ViewExternalViewer.Instance.GroundHandler(GroundStyling.NoGround);
+            Assert.False(Ground().gameObject.activeSelf);
             Vector3 size = Cube.GetComponent<Collider>().bounds.size;   // the renderer is off in the wired style
             Assert.Equal(Mathf.Max(size.x, size.y, size.z) * 3, QualitySettings.shadowDistance, 3);
 
@@ -41,7 +49,7 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(DisplayStyling.EdgeOnly, My3DplayerManager.Instance.DisplayStyling);
             Assert.False(Cube.enabled);
             Assert.False(My3DplayerManager.Instance.Perspective);   // kept; the page's camera (its ModelSceneProjection) sets the projection on load
-            Assert.Equal(4, QualitySettings.antiAliasing);
+            Assert.Equal(8, QualitySettings.antiAliasing);
             Assert.Equal(ShadowCastingMode.On, Cube.shadowCastingMode);
 
             Header.OnClickOnShadedWithEdgeToggle();

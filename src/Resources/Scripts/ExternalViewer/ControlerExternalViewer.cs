@@ -126,6 +126,7 @@ public class ControlerExternalViewer : AbstractControler
 
         SwitchOrthoPerpective(My3DplayerManager.Instance.Perspective);
         ShadowHandler(My3DplayerManager.Instance.ShadowStyling);
+        InitAntiAliasingLevel();
     }
 
     private IEnumerator EndAwakeControlerVRCoroutine()
@@ -213,6 +214,7 @@ public class ControlerExternalViewer : AbstractControler
 
         // Instanciate tree view
         ViewExternalViewer.Instance.InstantiateAndUpdateUIWithObjects3D(_modelExternalViewer.GetObject3DList());
+        ViewExternalViewer.Instance.InstantiateFlatCylinderGround();
 
         InitReflectionProb();
 
@@ -1189,6 +1191,7 @@ public class ControlerExternalViewer : AbstractControler
                 ResourcesManager.Instance.LoadCubeMap("env10", UtilsRenderLight.SetCubeMapToRenderSettingSkyBox);
                 break;
             case ReflectionProbeStyling.ReflectionProbeNone:
+                UtilsRenderLight.NoRenderProbeWithSkybox();
                 break;
         }
         My3DplayerManager.Instance.ReflectionProbeStyling = reflectionProbeStyling;

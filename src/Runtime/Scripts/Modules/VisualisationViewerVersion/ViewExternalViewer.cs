@@ -847,9 +847,10 @@ public class ViewExternalViewer : AbstractView
         switch (groundStyling)
         {
             case GroundStyling.GroundVisible:
+                _flatCylinderGroundInstance.GetComponent<Renderer>().enabled = true;
                 break;
             case GroundStyling.GroundInvisible:
-
+                _flatCylinderGroundInstance.GetComponent<Renderer>().enabled = false;
                 break;
             case GroundStyling.NoGround:
 
