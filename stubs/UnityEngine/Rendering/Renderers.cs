@@ -93,8 +93,8 @@ namespace UnityEngine {
     }
 
     public partial class LineRenderer : Renderer {
-        Vector3[] m_positions = new Vector3[0];
-        Vector3[] Positions => m_positions ??= new Vector3[0];
+        Vector3[] m_positions = new Vector3[2];   // Unity's LineRenderer starts with two positions
+        Vector3[] Positions => m_positions ??= new Vector3[2];
         AnimationCurve m_widthCurve;
 
         public int positionCount {
