@@ -115,14 +115,12 @@ namespace UnityEngine {
         public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) => ComponentsInChildren(type, includeInactive).ToArray();
 
-        // As Unity: the object itself is searched whatever its active state; without includeInactive an inactive
-        // child is skipped with its subtree.
+        // As Unity: the object itself is searched whatever its active state; without includeInactive the children inactive in the
+        // hierarchy (all of them when the object is) are skipped.
         IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive) {
-            if (m_destroyed) yield break;
-            foreach (Component c in GetComponents(type)) yield return c;
-            foreach (Transform child in m_transform.m_children.ToArray()) {
-                if (!includeInactive && !child.m_gameObject.m_activeSelf) continue;
-                foreach (Component c in child.m_gameObject.ComponentsInChildren(type, includeInactive)) yield return c;
+            foreach (Transform t in m_transform.SelfAndDescendants()) {
+                if (!includeInactive && t != m_transform && !t.m_gameObject.ActiveIgnoringTemplate) continue;
+                foreach (Component c in t.m_gameObject.GetComponents(type)) yield return c;
             }
         }
 
