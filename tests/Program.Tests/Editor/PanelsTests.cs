@@ -137,13 +137,14 @@ namespace Program.Tests.Editor {
             return Play.ServerText("players/" + player + "/defaultstate");
         }
 
-        // One colour change per part: a second one on the same part throws in ModelScene3DMaterialAnimation.RewindMaterial.
+        // The part's second colour: the first one's rewind meets the selected part's outline materials.
         [Fact]
         public void AColourTypedInTheHsbFieldsIsShownInRgbAndValidated() {
             using var s = new Servers();
             Assert.True(Play.OpenModelViewer(), Play.Problems());
             Play.ClickNode(Play.Cube);
             var colour = Play.Get<UIColorPanel>(Settings, "ColorPanel");
+            colour.OnClickColorPresetButton(Color.red);
             colour.OnClickColorTab();
             colour.OnCLickSwitchTab(1);
             var tab = Play.Get<GameObject>(colour, "RVBTab").GetComponent<UIRVBTab>();

@@ -136,6 +136,7 @@ public class ModelScene3DMaterialAnimation : ModelScene3DAnimation
                     List<Material> ListMat = new List<Material>();
                     foreach (string str in ms.m_backMaterial)
                     {
+                        if (str == null) continue;   // the outline's materials have no string
                         ListMat.Add(ModelEditorMaterial.CreateMaterial(new ModelEditorMaterial(str)));
                     }
 
