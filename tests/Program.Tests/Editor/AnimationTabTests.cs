@@ -91,8 +91,14 @@ namespace Program.Tests.Editor {
         [Fact]
         public void AlphaBlinkExplodedAndCrossSectionGroupsKeepTheirValues() {
             using var s = new Servers();
-            Assert.True(Play.OpenStepEditor(), Play.Problems());
-            var panel = Play.AnimateCube(AnimationType.Alpha);
+            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s)), Play.Problems());
+            GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Alpha);
+            Play.ClickOn(wheel);
+            Play.ClickOn(axle, ctrl: true);
+            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
             var alpha = Tab<AlphaAnimationTabViewEditor>(panel, "AlphaTabViewEditor");
             alpha.OnValidateAlphaValue("35");
             alpha.OnClickArrowAlphaValue(5);
@@ -102,8 +108,10 @@ namespace Program.Tests.Editor {
             panel.OnClickMode((int)AnimationType.BlinkColor);
             var blink = Tab<BlinkAnimationTabViewEditor>(panel, "BlinkTabViewEditor");
             blink.OnClickColorBlinkButton();
-            var rgb = Play.Get<GameObject>(Play.Get<UIColorPanel>(blink, "ColorPanel"), "RVBTab").GetComponent<UIRVBTab>();
-            Play.Type(rgb, "RougeInputField", "255");             // red, green and blue typed in the RGB tab
+            var colour = Play.Get<UIColorPanel>(blink, "ColorPanel");
+            colour.OnCLickSwitchTab(1);                            // the RGB tab clicked, red, green and blue typed in
+            var rgb = Play.Get<GameObject>(colour, "RVBTab").GetComponent<UIRVBTab>();
+            Play.Type(rgb, "RougeInputField", "255");
             Play.Type(rgb, "VertInputField", "0");
             Play.Type(rgb, "BleuInputField", "128");
             rgb.SetRGBA();
@@ -112,8 +120,15 @@ namespace Program.Tests.Editor {
 
             panel.AddGroup();
             panel.OnClickMode((int)AnimationType.Exploded);
-            Tab<ExplodedViewAnimationViewEditor>(panel, "ExplodedTabViewEditor").OnChangeMainValue(2.5f);
+            panel.OnClickDeleteAllSelectedObject();               // the parts the new group took over removed, the assembly added
+            Play.ClickNode(GameObject.Find("SceneObjects/0"));
+            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
+            var exploded = Tab<ExplodedViewAnimationViewEditor>(panel, "ExplodedTabViewEditor");
+            Vector3 a0 = axle.transform.position;
+            exploded.OnChangeMainValue(2.5f);
             Assert.Equal(2.5f, panel.CurrentGroup.m_editorsAxe.m_distance);
+            EngineHost.RunFrames(3);
+            Assert.True(Vector3.Distance(a0, axle.transform.position) > 1f, "axle at " + axle.transform.position);   // the parts move apart
 
             panel.AddGroup();
             panel.OnClickMode((int)AnimationType.CrossSection);
@@ -121,7 +136,10 @@ namespace Program.Tests.Editor {
             Play.Get<Toggle>(cut, "YAxis").isOn = true;     // the toggle clicked, then its handler
             cut.OnClickYAxis();
             cut.SetSliderValue(0.25f);
+            EngineHost.RunFrames(3);
             Assert.Equal(Vector3.up, panel.CurrentGroup.m_editorsAxe.m_LocalOrientation);
+            Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));                  // the model is cut
+            Assert.True(Vector3.Angle(Vector3.up, Shader.GetGlobalVector("_SectionPlane")) < 0.1f, "plane " + Shader.GetGlobalVector("_SectionPlane"));
             Play.Validate();
             string xml = Play.ServerScene3D();
             foreach (string type in new[] { "Alpha", "BlinkColor", "Exploded", "CrossSection" })

@@ -198,6 +198,7 @@ public class UIColorPanel : MonoBehaviour
     public void SetPanel(Color color, bool alphaSetByUser = false)
     {
         _isColorOnlyPanel = true;
+        _rectTransform = this.transform.GetComponent<RectTransform>();
         SetActualColorUI(color, alphaSetByUser);
     }
 
