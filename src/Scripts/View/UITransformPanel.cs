@@ -380,7 +380,6 @@ public class UITransformPanel : MonoBehaviour
         _rootTransform.localRotation = _initRotation;
         _rootTransform.localScale = _initScale;
         SetUIWithRootTransformValues();
-        UpdateTransform();
         _valueIsChanging = false;
     }
 
@@ -390,7 +389,6 @@ public class UITransformPanel : MonoBehaviour
         _rootTransform.localRotation = Quaternion.identity;
         _rootTransform.localScale = Vector3.one;
         SetUIWithRootTransformValues();
-        UpdateTransform();
     }
 
     private void InstantiateFloor() 

@@ -47,6 +47,22 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        [Fact]
+        public void CancelInTheTransformPanelPutsTheAssemblyBack() {
+            using var s = new Servers();
+            Assert.True(Play.OpenModelViewer(), Play.Problems());
+            Settings.ShowGlobalPanel(SettingsMenuViewEditor.GlobalSettingsPanel.Transform);
+            EngineHost.RunFrames(2);
+            var panel = Play.Get<UITransformPanel>(Settings, "TransformPanel");
+            Transform assembly = GameObject.Find("SceneObjects/0").transform;
+            panel.OnPositionYArrow(2);
+            panel.OnCancelClick();
+            EngineHost.RunFrames(2);
+            Assert.Equal("0", Play.Get<TMPro.TMP_InputField>(panel, "_yPosition").text);
+            Settings.ShowGlobalPanel(SettingsMenuViewEditor.GlobalSettingsPanel.Transform);   // closed: its fields applied
+            Assert.Equal(0f, assembly.localPosition.y, 3);
+        }
+
         static MaterialIconViewEditor Tile(UIColorPanel panel, string name) =>
             panel.GetComponentsInChildren<MaterialIconViewEditor>().First(t => Play.Get<MaterialElement>(t, "_matElement")?._name == name);
 
