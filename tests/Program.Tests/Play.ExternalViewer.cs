@@ -42,8 +42,8 @@ namespace Program.Tests {
             return Publish(s, glb, gltf, XDocument.Load(Path.Combine(seed, "Assembly.xml")), "cube.glb");
         }
 
-        // The seed's cube.glb with its JSON chunk replaced, and the Assembly.xml, posted to the document server; returns the new id.
-        static string Publish(Servers s, byte[] glb, JsonNode gltf, XDocument xml, string name) {
+        // The seed's cube.glb with its JSON chunk replaced.
+        static byte[] Glb(byte[] glb, JsonNode gltf) {
             int jsonLength = BitConverter.ToInt32(glb, 12);
             string text = gltf.ToJsonString();
             byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
@@ -55,8 +55,22 @@ namespace Program.Tests {
             w.Write(glb, 16, 4);
             w.Write(json);
             w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
+            return ms.ToArray();
+        }
+
+        // The model (as Glb) and its Assembly.xml as a user's files, in a folder of their own; returns the model's path.
+        public static string ModelFile(byte[] glb, JsonNode gltf, XDocument xml, string name) {
+            string folder = Path.Combine(Path.GetTempPath(), "m3p-tests", "model-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            xml.Save(Path.Combine(folder, "Assembly.xml"));
+            File.WriteAllBytes(Path.Combine(folder, name), Glb(glb, gltf));
+            return Path.Combine(folder, name);
+        }
+
+        // The model (as Glb) and the Assembly.xml, posted to the document server; returns the new id.
+        static string Publish(Servers s, byte[] glb, JsonNode gltf, XDocument xml, string name) {
             using var form = new MultipartFormDataContent {
-                { new ByteArrayContent(ms.ToArray()), "file", name },
+                { new ByteArrayContent(Glb(glb, gltf)), "file", name },
                 { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
             };
             using var http = new HttpClient();
@@ -65,8 +79,8 @@ namespace Program.Tests {
         }
 
         // An assembly of three parts side by side along X (the seed's cube, in millimetres, 150 apart: Base at 0, Wheel, Axle),
-        // each a component of the Assembly.xml, published as a new document; returns its id.
-        public static string PublishThreeParts(Servers s) {
+        // each a component of the Assembly.xml, published as a new document; returns its id. (asFile: as a user's model file, its path.)
+        public static string PublishThreeParts(Servers s, bool asFile = false) {
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
             int jsonLength = BitConverter.ToInt32(glb, 12);
@@ -89,7 +103,7 @@ namespace Program.Tests {
             }
             gltf["nodes"] = nodes;
             gltf["scenes"][0]["nodes"] = roots;
-            return Publish(s, glb, gltf, xml, "parts.glb");
+            return asFile ? ModelFile(glb, gltf, xml, "parts.glb") : Publish(s, glb, gltf, xml, "parts.glb");
         }
 
         // The millimetre cube (as PublishMillimetreCube) whose front face has two circle edges in its Assembly.xml, 10 in radius,

@@ -37,9 +37,9 @@ namespace Program.Tests {
             return Until(() => On(ViewGlobal.GlobalPageView.Players));
         }
 
-        // Logs in and clicks the tile of that player: true once its page is shown.
-        public static bool OpenPlayer(string name = "Sample cube") {
-            if (!LogIn()) return false;
+        // Logs in and clicks the tile of that player: true once its page is shown. nextStart: as LogIn.
+        public static bool OpenPlayer(string name = "Sample cube", bool nextStart = false) {
+            if (!LogIn(nextStart: nextStart)) return false;
             var tiles = Get<System.Collections.Generic.List<PlayerViewGlobal>>(Page<PlayersPageViewGlobal>("_playersPageView"), "_players");
             tiles.Find(t => Get<TextMeshProUGUI>(t, "_titlePlayer").text == name).OnClickOnPlayer();
             return Until(() => On(ViewGlobal.GlobalPageView.PlayerSequences));

@@ -91,7 +91,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void AlphaBlinkExplodedAndCrossSectionGroupsKeepTheirValues() {
             using var s = new Servers();
-            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s)), Play.Problems());
+            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s, asFile: true)), Play.Problems());
             GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
             Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             var panel = Play.Properties.AnimationPanel;
@@ -182,12 +182,16 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
-        // Edges are picked on models in millimetres (as converted ones are): the step editor opened on a new player of the cube so
-        // published, with the edge filter the external viewer's measure panel keeps in PlayerPrefs (the editor has none: without it
-        // an edge under the mouse gives no direction) and the model's edges shown (key E).
-        static bool OpenOnACubeInMillimetresWithItsEdges(Servers s) {
-            if (!Play.OpenStepEditor(Play.PublishCubeMeshInMillimetres(s))) return false;
-            My3DplayerManager.Instance.RulerFilter |= RulerFilter.Edge;
+        // Edges are picked on models in millimetres (as converted ones are): the edge filter ticked in the external viewer's measure
+        // panel, which keeps it in PlayerPrefs (the editor has none: without it an edge under the mouse gives no direction), then at
+        // the next start the step editor on a new player of the cube so made, the model's edges shown (key E).
+        static bool OpenOnACubeInMillimetresWithItsEdges() {
+            if (!Play.Viewer()) return false;
+            var tools = Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer");
+            tools.OnClickOnOpenMenuButton();
+            tools.OnClickOnMeasureTab();
+            Play.Get<MeasureToolPanelViewExternalViewer>(tools, "_measureToolPanelViewExternalViewer").OnClickEdgeFilterButton(true);
+            if (!Play.OpenStepEditor(Play.CubeMeshInMillimetres(), nextStart: true)) return false;
             Play.Key(KeyCode.E);
             return Play.UntilSettled(() => ControlerEditor.Instance.IsShowEgde());
         }
@@ -208,7 +212,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void APersonalisedRotationAxisIsPickedOnAnEdgeOfAPartInMillimetres() {
             using var s = new Servers();
-            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(), Play.Problems());
             var panel = Play.AnimateCube(AnimationType.Rotation);
             var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             tab.OnClickTogglePersonalizedAxis();
@@ -227,7 +231,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void ARulerIsPickedOnAnEdgeOfAPartInMillimetresThenShiftedWithTheMouse() {
             using var s = new Servers();
-            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(), Play.Problems());
             Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             var panel = Play.Properties.AnimationPanel;
             panel.OnClickMode((int)AnimationType.Ruler);

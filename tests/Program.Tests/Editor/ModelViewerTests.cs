@@ -11,15 +11,7 @@ namespace Program.Tests.Editor {
         static FooterModelViewerViewEditor Footer => Play.Ed<FooterModelViewerViewEditor>("_footerModelViewerViewEditor");
         static string ServerDefaultState(string player) => Play.ServerText("players/" + player + "/defaultstate");
 
-        static bool NewPlayer(string name) {
-            if (!Play.LogIn()) return false;
-            EngineHost.LoggedExceptions.Clear();
-            EngineHost.LoggedErrors.Clear();
-            ControlerGlobal.Instance.CreateNewPlayer(name, Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/cube.glb"), false);   // the new player page's call
-            bool loaded = Play.Until(() => Play.EditorLoaded, 3000);
-            EngineHost.RunFrames(3);
-            return loaded && My3DplayerManager.Instance.IsNewPlayer;
-        }
+        static bool NewPlayer(string name) => Play.NewPlayer(name, Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/cube.glb"));
 
         [Fact]
         public void AColourAndAnAssemblyMoveAreValidatedIntoThePlayersDefaultState() {

@@ -60,7 +60,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void WithMultiPivotEachPartOfTheGroupTurnsAroundItsOwnPivot() {
             using var s = new Servers();
-            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s)), Play.Problems());
+            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s, asFile: true)), Play.Problems());
             GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
             Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             var panel = Play.Properties.AnimationPanel;

@@ -9,26 +9,50 @@ namespace Program.Tests {
     public static partial class Play {
         public static string SamplePlayerId => GlobalModelManager.Instance.CurrentUserPlayers.players.First(p => p.name == "Sample cube").id.ToString();
 
-        // Logs in, opens the sample player's sequences page (or, given a document, that of a new player made on it) and clicks "edit"
-        // on its sequence; true once the editor has loaded the model.
-        public static bool OpenStepEditor(string documentId = null) {
-            if (!LogIn()) return false;
-            ControlerGlobal.Instance.OpenSequencesPageForPlayerId(documentId == null ? SamplePlayerId : NewPlayerWithSequence(documentId));
-            Until(() => Idle && ViewGlobal.Instance.GetCurrentPage() == ViewGlobal.GlobalPageView.PlayerSequences);
-            var row = Object.FindObjectsOfType<SequenceViewGlobal>().FirstOrDefault();
-            if (row == null) return false;
-            EngineHost.LoggedExceptions.Clear();
-            EngineHost.LoggedErrors.Clear();
-            row.OnClickOnEditSequence();
-            bool loaded = UntilSettled(() => EditorLoaded, 2000);
+        // Logs in, clicks the sample player's tile and "edit" on its sequence, or, given a model file, makes a new player of it (the new
+        // player page, the model viewer's validate) and closes the editor's start message; true once the editor has loaded the model.
+        // nextStart: as LogIn.
+        public static bool OpenStepEditor(string modelFile = null, bool nextStart = false) {
+            bool loaded;
+            if (modelFile != null) {
+                if (!NewPlayer("Parts", modelFile, nextStart)) return false;
+                Ed<FooterModelViewerViewEditor>("_footerModelViewerViewEditor").OnValidateClick();
+                loaded = Until(() => EngineHost.SceneRequests.Last() == "my3DplayerStepsEditor" && EditorLoaded, 3000) && UntilSettled();
+                AnswerPopup(false);
+            } else {
+                if (!OpenPlayer(nextStart: nextStart)) return false;
+                var row = Object.FindObjectsOfType<SequenceViewGlobal>().FirstOrDefault();
+                if (row == null) return false;
+                EngineHost.LoggedExceptions.Clear();
+                EngineHost.LoggedErrors.Clear();
+                row.OnClickOnEditSequence();
+                loaded = UntilSettled(() => EditorLoaded, 2000);
+            }
             EngineHost.RunFrames(3);   // the first step's coroutine ends a frame later
             s_sequencePath = "players/" + GlobalModelManager.Instance.ProjectId + "/sequences/" + GlobalModelManager.Instance.SequenceId;
             return loaded;
         }
 
-        // The seed's cube with its vertices and edges in millimetres (100 wide, as a converted model is), published as a new
-        // document; returns its id. (PublishMillimetreCube scales its node instead: the edges' pick then reads metres.)
-        public static string PublishCubeMeshInMillimetres(Servers s) {
+        // Logs in, clicks "new player", types its name and picks the model file in the file dialog; true once the model viewer has
+        // loaded it as a new player. nextStart: as LogIn.
+        public static bool NewPlayer(string name, string modelFile, bool nextStart = false) {
+            if (!LogIn(nextStart: nextStart)) return false;
+            Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
+            var page = Page<NewPlayerPageViewGlobal>("_newPlayerPageView");
+            Type(page, "_playerNameInputField", name);
+            page.OnSetTitle(name);
+            EngineHost.LoggedExceptions.Clear();
+            EngineHost.LoggedErrors.Clear();
+            EngineHost.SetFileDialogAnswer(modelFile);
+            page.OnModelDownloadButtonClick();
+            bool loaded = Until(() => EditorLoaded, 3000);
+            EngineHost.RunFrames(3);
+            return loaded && My3DplayerManager.Instance.IsNewPlayer;
+        }
+
+        // The seed's cube with its vertices and edges in millimetres (100 wide, as a converted model is), as a user's model file;
+        // returns its path. (PublishMillimetreCube scales its node instead: the edges' pick then reads metres.)
+        public static string CubeMeshInMillimetres() {
             string seed = System.IO.Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             byte[] glb = System.IO.File.ReadAllBytes(System.IO.Path.Combine(seed, "cube.glb"));
             int jsonLength = System.BitConverter.ToInt32(glb, 12);
@@ -40,29 +64,12 @@ namespace Program.Tests {
             gltf["accessors"][0]["max"] = new System.Text.Json.Nodes.JsonArray(50, 50, 50);
             var xml = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(seed, "Assembly.xml"));
             foreach (var pnt in xml.Descendants("Pnt")) pnt.Value = pnt.Value.Replace("0.05", "50");
-            return Publish(s, glb, gltf, xml, "cube.glb");
+            return ModelFile(glb, gltf, xml, "cube.glb");
         }
 
-        // A player on the document (a copy of the sample cube's) with its first sequence, created as the model viewer's validate
-        // does: the player, its default state (the sample's, same parts), the sequence; returns its id.
-        static string NewPlayerWithSequence(string documentId) {
-            bool created = false;
-            string defaultState = ServerText("players/" + SamplePlayerId + "/defaultstate");
-            GlobalModelManager.Instance.CreateNewPlayer("Millimetre cube", documentId, null, player => {
-                GlobalModelManager.Instance.CurrentUserPlayers.players.Add(player);
-                GlobalModelManager.Instance.SetPlayerId(player.id);
-                GlobalModelManager.Instance.UpdateDefaultStateForCurrentPlayer(defaultState, _ =>
-                    GlobalModelManager.Instance.CreateSequenceForCurrentPlayer("Sequence #1", "", sequence => created = true));
-            });
-            Until(() => created);
-            return GlobalModelManager.Instance.ProjectId;
-        }
-
-        // Logs in, opens the sample player's page and clicks "edit the player" (the model viewer); true once its model is loaded.
+        // Logs in, clicks the sample player's tile and "edit the player" (the model viewer); true once its model is loaded.
         public static bool OpenModelViewer() {
-            if (!LogIn()) return false;
-            ControlerGlobal.Instance.OpenSequencesPageForPlayerId(SamplePlayerId);
-            Until(() => Idle && ViewGlobal.Instance.GetCurrentPage() == ViewGlobal.GlobalPageView.PlayerSequences);
+            if (!OpenPlayer()) return false;
             EngineHost.LoggedExceptions.Clear();
             EngineHost.LoggedErrors.Clear();
             Page<PlayerSequencesPageViewGlobal>("_playerSequencesPageView").OnClickOnEditPlayerPlayer();
