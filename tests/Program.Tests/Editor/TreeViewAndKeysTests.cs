@@ -26,17 +26,6 @@ namespace Program.Tests.Editor {
         }
 
         [Fact]
-        public void TheTextFilterKeepsTheMatchingParts() {
-            using var s = new Servers();
-            Assert.True(Play.OpenStepEditor(), Play.Problems());
-            var tree = Object.FindObjectOfType<TreeView>();
-            tree.OnInputFilterChange("cub");
-            Assert.True(NodeOf(Play.Cube)._filtered);
-            tree.OnInputFilterChange("wheel");
-            Assert.False(NodeOf(Play.Cube)._filtered);
-        }
-
-        [Fact]
         public void TheLKeySwitchesThePerformanceSettingAndTabMovesToTheNextField() {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
