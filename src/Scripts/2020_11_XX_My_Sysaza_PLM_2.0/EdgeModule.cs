@@ -8,7 +8,7 @@ using System;
 public class EdgeModule : MonoBehaviour
 {
     private List<EdgeDataGltf> _edgesCollection;
-    bool _isShowEdge = My3DplayerManager.Instance.ShowEdge;
+    bool _isShowEdge = false;
     static Material mat;
     static Material matHighlight;
     List<MeshRenderer> _edgesMeshRenderers;

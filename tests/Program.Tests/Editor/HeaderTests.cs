@@ -57,6 +57,18 @@ namespace Program.Tests.Editor {
         }
 
         [Fact]
+        public void EdgesShownFromTheOptionsAreDrawnAtTheNextStart() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Header.OnClickOnOptionsButton();
+            var options = Object.FindObjectsOfType<OptionsPopupView>().First(o => o.gameObject.activeInHierarchy);
+            Play.Get<UnityEngine.UI.Toggle>(options, "_showEdgeToggle").isOn = true;   // the toggle clicked, then its handler
+            options.OnClickShowHideEdges(true);
+            Assert.True(Play.OpenStepEditor(nextStart: true), Play.Problems());
+            Assert.Contains(Object.FindObjectsOfType<MeshRenderer>(), r => r.CompareTag("Edge") && r.enabled && r.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void AScreenshotBecomesTheSequencesThumbnail() {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
