@@ -40,7 +40,7 @@ namespace Host {
             ["ManuelSequencesPageViewGlobal._sequencesAddPrefab"] = new[] { "ManuelSequenceAddViewGlobal" },
             ["MediaChooserAnnotationPanelViewEditor.MediaPrefab"] = new[] { "MediaElementAnnotation" },
             ["MediaPanelViewEditor._mediaPrefab"] = new[] { "MediaViewElement" },
-            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = new[] { "Image" },
+            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = new string[0],
             ["NewsPanelViewGlobal._newsPrefab"] = new[] { "NewsViewGlobal" },
             ["PlayerSequencesPageViewGlobal._sequencePrefab"] = new[] { "SequenceViewGlobal" },
             ["PlayersPageViewGlobal._playerPrefab"] = new[] { "PlayerViewGeneratePremium", "PlayerViewGlobal" },
@@ -425,6 +425,11 @@ namespace Host {
                 GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
                 picker.SetActive(false);
                 EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+            },
+            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = go => {   // a row: the stripe shown on every other row, its title and value
+                Child(go, "Stripe", "Image");
+                Child(go, "Title", "TextMeshProUGUI", "LayoutElement");
+                Child(go, "Value", "TextMeshProUGUI", "LayoutElement");
             },
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");

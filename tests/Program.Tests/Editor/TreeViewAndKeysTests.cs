@@ -26,6 +26,22 @@ namespace Program.Tests.Editor {
         }
 
         [Fact]
+        public void ARightClickOnAPartShowsItsMetadataFromTheMenu() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.ClickOn(Play.Cube, button: 1);                   // not selected before
+            var menu = Play.Get<PopupSelectionPanel>(Play.Get<RightClickPopup>(ViewEditor.Instance, "_rightClickPopup"), "_popupSelectionPanel");
+            Assert.True(menu.gameObject.activeInHierarchy);
+            Assert.True(Play.Get<GameObject>(menu, "MetadataButton").activeSelf);
+            menu.OnClickShowMetadata();
+            var popup = Object.FindObjectsOfType<MetadataPopupViewEditor>().Single();
+            var texts = popup.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+            Assert.Contains("Part number", texts);                 // the cube's metadata from Assembly.xml
+            Assert.Contains("CUBE-001", texts);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
         public void TheLKeySwitchesThePerformanceSettingAndTabMovesToTheNextField() {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());

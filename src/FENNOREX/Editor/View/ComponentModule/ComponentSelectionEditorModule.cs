@@ -76,6 +76,7 @@ public class ComponentSelectionEditorModule : AbstractComponentSelectionModule
             {
                 Deselect(true);
                 SetSelected(gameObject);
+                ReloadVirtualSelectedObject();
                 ViewEditor.Instance.UpdateClickPopup();
             }
             else

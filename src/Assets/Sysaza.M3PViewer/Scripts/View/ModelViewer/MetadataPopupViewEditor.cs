@@ -59,9 +59,9 @@ public class MetadataPopupViewEditor : MonoBehaviour
     private void InstantiateMetadata(string type, string title, string value, bool showImage)
     {
         GameObject txGameObject = Instantiate(_metadataPropertyPrefab, _metadataPropertyContainer.transform);
-        TextMeshProUGUI[] meta = txGameObject.GetComponentsInChildren<TextMeshProUGUI>();
+        TextMeshProUGUI[] meta = txGameObject.GetComponentsInChildren<TextMeshProUGUI>(true);
 
-        GameObject showImageElement = txGameObject.GetComponentInChildren<Image>().gameObject;
+        GameObject showImageElement = txGameObject.GetComponentInChildren<Image>(true).gameObject;
         showImageElement.SetActive(showImage);
 
         showImageElement.GetComponent<RectTransform>().sizeDelta = new Vector2(_metadataPropertyContainer.rect.width, _metadataPropertyPrefab.GetComponent<RectTransform>().rect.height);
