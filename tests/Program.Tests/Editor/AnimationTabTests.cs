@@ -8,11 +8,16 @@ namespace Program.Tests.Editor {
     public class AnimationTabTests {
         static T Tab<T>(AnimationPanelViewEditor p, string field) => Play.Get<T>(p, field);
 
-        // Drags the gizmo's X handle standing at the pivot 450 pixels to the right in three moves, as a user would with the mouse.
-        static void DragGizmoX(Vector3 pivot) {
+        // Where the gizmo's handle along the axis, standing at the pivot, shows (at 0.6 of its length).
+        static Vector3 GizmoHandle(Vector3 pivot, Vector3 axis) {
             Camera cam = Camera.main;
             float length = Mathf.Abs(Vector3.Dot(pivot - cam.transform.position, cam.transform.forward)) * 0.2f;
-            Vector3 handle = cam.WorldToScreenPoint(pivot + Vector3.right * length * 0.6f);
+            return cam.WorldToScreenPoint(pivot + axis * length * 0.6f);
+        }
+
+        // Drags the gizmo's X handle standing at the pivot 450 pixels to the right in three moves, as a user would with the mouse.
+        static void DragGizmoX(Vector3 pivot) {
+            Vector3 handle = GizmoHandle(pivot, Vector3.right);
             var from = new Vector2(handle.x, handle.y);
             EngineHost.SetMousePosition(from);
             EngineHost.PressMouseButton(0);
@@ -49,13 +54,15 @@ namespace Program.Tests.Editor {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
             var panel = Play.AnimateCube(AnimationType.Rotation);
-            panel.OnSelectAxisUI(ModelScene3DEditorAxe.TranslationMode.YGLOBAL);
+            Quaternion r0 = Play.Cube.transform.rotation;
+            ClickAt(GizmoHandle(Play.Cube.transform.position, Vector3.up));   // the gizmo's Y handle
+            Assert.Equal(ModelScene3DEditorAxe.TranslationMode.YGLOBAL, panel.CurrentGroup.m_editorsAxe.m_transMode);
             var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             tab.OnValueChangRotationAngle("80");
             tab.OnClickArrowRotationAngle(10);
             Assert.Equal(90f, panel.CurrentGroup.m_editorsAxe.m_distance);
             EngineHost.RunFrames(3);
-            Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, Play.Cube.transform.rotation), 1);
+            Assert.Equal(0f, Quaternion.Angle(Quaternion.AngleAxis(90, Vector3.up) * r0, Play.Cube.transform.rotation), 1);   // a quarter turn about Y
             Play.Validate();
             Assert.Contains("<_animationType>Rotation</_animationType>", Play.ServerScene3D());
         }

@@ -901,6 +901,8 @@ public class AnimationPanelViewEditor : AbstractPanelViewEditor
 				&& CurrentGroup.m_editorsElements.Count > 0)
 			{
 				CurrentGroup.m_editorsAxe.m_gameObjectLinked = CurrentGroup.m_editorsElements[0].m_ElementGOName;
+				Vector3 axis = tm == ModelScene3DEditorAxe.TranslationMode.XGLOBAL || tm == ModelScene3DEditorAxe.TranslationMode.XLOCAL ? Vector3.right : tm == ModelScene3DEditorAxe.TranslationMode.YGLOBAL || tm == ModelScene3DEditorAxe.TranslationMode.YLOCAL ? Vector3.up : Vector3.forward;
+				CurrentGroup.m_editorsAxe.m_Axis = Quaternion.LookRotation(tm >= ModelScene3DEditorAxe.TranslationMode.XLOCAL ? axis : CurrentGroup.m_editorsElements[0].GoRef.transform.InverseTransformDirection(axis)).eulerAngles;
 			}
 			CurrentTab.UpdateUI();
 		}
