@@ -298,6 +298,9 @@ namespace Program.Tests.Editor {
             Play.ClickOn(Play.Cube);
             Vector3 label = Camera.main.WorldToScreenPoint(Play.Cube.transform.position) + new Vector3(200, 150, 0);
             EngineHost.SetMousePosition(new Vector2(label.x, label.y));
+            EngineHost.RunFrames(1);                               // the line drawn from the point to the mouse
+            Vector3 end = Camera.main.WorldToScreenPoint(Play.Cube.GetComponentInChildren<LineRenderer>().GetPosition(1));
+            Assert.True(Vector2.Distance(label, end) < 1, "line's end at " + end);
             EngineHost.PressMouseButton(0);
             EngineHost.RunFrames(1);
             EngineHost.ReleaseMouseButton(0);
