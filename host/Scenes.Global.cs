@@ -27,6 +27,10 @@ namespace Host {
                 GameObject button = Child(Child(bar, f + "Group"), f + "Button");
                 text.transform.SetParent(button.transform, false);
             }
+            // a tile's delete toggle
+            var tile = ((GameObject)EngineHost.GetField(players, "_playerPrefab")).GetComponent<PlayerViewGeneratePremium>();
+            var tick = (UnityEngine.UI.Toggle)EngineHost.GetField(tile, "_deleteToggle");
+            if (tick.onValueChanged.GetPersistentEventCount() == 0) tick.onValueChanged.AddPersistentListener(tile.OnValueChangedDeleteToggle);
             // the filter list's six buttons (All ... Manuel)
             var filters = (Component)EngineHost.GetField(players, "_playersFilters");
             var container = (Transform)EngineHost.GetField(filters, "_container");

@@ -289,9 +289,11 @@ namespace Host {
             ["UIColorPanel.textu"] = new[] { "Image" },
         };
 
-        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand).
+        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand),
+        // or that the scene leaves empty (the players page's pagination bar has no local players list: it asks the server).
         static readonly HashSet<string> s_runtimeFields = new HashSet<string> {
             "ViewGenerate.mainPrefabViewGenerate", "TreeViewNode._nodeParent", "TreeViewNode.button",
+            "PaginationSystemGenerate._playersSelectionViewPreview",
         };
 
         // Children that the code reads by index or name, made before the blank ones so that they come first.

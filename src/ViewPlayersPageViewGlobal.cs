@@ -414,6 +414,7 @@ public class PlayersPageViewGlobal : AbstractPageViewGlobal
                 PlayerViewGlobal player = GameObject.Instantiate(_playerPrefab, isSample ? _samplePlayersContainer.transform : _playersContainer.transform).GetComponent<PlayerViewGlobal>();
                 
                 player.SetProject(playerModel, isSample);
+                player.SetPlayersPageViewGlobal(this);
 
                 if (!isSample)
                 {

@@ -1391,7 +1391,7 @@ public class GlobalModelManager : MonoBehaviour
             Debug.LogWarning("Warning : a callback for ModelBackEndPlayers is already set ... check your computing order");
         }
         _callbackPlayers = callback;
-        ResourcesManager.backendCommunicator.GetPaginationForCurrentUser(ListModelBackEndPaginationReceived, currentPage, My3DplayerManager.Instance.LimitPerPagePaginationViewer * multiplication, My3DplayerManager.Instance.FilterPaginationViewer, My3DplayerManager.Instance.SortByPaginationViewer, My3DplayerManager.Instance.OrderPaginationViewer, currentSearch, isPublsih);
+        ResourcesManager.backendCommunicator.GetPaginationForCurrentUser(ListModelBackEndPaginationReceived, currentPage, My3DplayerManager.Instance.LimitPerPagePaginationFatclient * multiplication, My3DplayerManager.Instance.FilterPaginationFatclient, My3DplayerManager.Instance.SortByPaginationFatclient, My3DplayerManager.Instance.OrderPaginationFatclient, currentSearch, isPublsih);
     }
     public void GetPaginationInfoManualsForCurrentUser(Callback<ModelBackEndPlayers> callback = null, int currentPage = 1)
     {

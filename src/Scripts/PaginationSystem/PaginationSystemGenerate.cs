@@ -156,7 +156,7 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
 
     private void InitSortingPagination()
     {
-        switch (My3DplayerManager.Instance.SortByPaginationViewer)
+        switch (My3DplayerManager.Instance.SortByPaginationFatclient)
         {
             case "name":
                 _arrowName.SetActive(true);
@@ -426,10 +426,10 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
     
     public void UpdateCurrentVariablePagiation()
     {
-        _currentLimitPerPagePaginationViewer = My3DplayerManager.Instance.LimitPerPagePaginationViewer;
-        _currentFilterPaginationViewer = My3DplayerManager.Instance.FilterPaginationViewer;
-        _currentSortByPaginationViewer = My3DplayerManager.Instance.SortByPaginationViewer;
-        _currentOrderPaginationViewer = My3DplayerManager.Instance.OrderPaginationViewer;
+        _currentLimitPerPagePaginationViewer = My3DplayerManager.Instance.LimitPerPagePaginationFatclient;
+        _currentFilterPaginationViewer = My3DplayerManager.Instance.FilterPaginationFatclient;
+        _currentSortByPaginationViewer = My3DplayerManager.Instance.SortByPaginationFatclient;
+        _currentOrderPaginationViewer = My3DplayerManager.Instance.OrderPaginationFatclient;
 
         _numberItemsMaxInFunctionOfFilterApply = GlobalModelManager.Instance.NumberMaxItems;
 
@@ -580,7 +580,8 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
             return; 
         }
 
-        _currentPageOfPagination = 1;
+        if (_isRequestFromBackEnd) _currentPageOfPagination = 1;
+        _isRequestFromBackEnd = true;
 
         UpdateCurrentVariablePagiation();
 
@@ -695,6 +696,8 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
 
     private void RequestFunctionWanted(FunctionWanted functionWanted, int currentPage = 1, string currentSearch = null)
     {
+        _currentPageOfPagination = currentPage;
+        _isRequestFromBackEnd = false;
         switch (functionWanted)
         {   
             case FunctionWanted.GetPaginationInfoForCurrentUserBackend:
@@ -718,7 +721,7 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
                 break;
             
             case FunctionWanted.GetPaginationInfoForCurrentUserLocal:
-
+                if (_playersSelectionViewPreview == null) goto case FunctionWanted.GetPaginationInfoForCurrentUserBackend;
                 _playersSelectionViewPreview.ApplyPaginationToPlayers(currentPage, currentSearch, CallbackGetNumberPlayers);
                 break;
         }

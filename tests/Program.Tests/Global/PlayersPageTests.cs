@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Text.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,48 +65,65 @@ namespace Program.Tests.Global {
             Assert.Equal(GlobalModelManager.Instance.UserId, copy.ownerId);
         }
 
-        static string NewViewer(Servers s, string name) =>
-            JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "players/", "{\"name\":\"" + name + "\",\"documentId\":\"sample-cube\"}")).RootElement.GetProperty("id").ToString();
+        static string[] Shown => Tiles.Where(t => t.gameObject.activeSelf).Select(Title).ToArray();
 
-        static int StoredPlayers(Servers s) => JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/")).RootElement.GetProperty("players").GetArrayLength();
+        // Global mode: a player ticked on its tile is deleted once confirmed; the page shows the others.
+        [Fact]
+        public void ATickedPlayerIsDeletedOnceConfirmed() {
+            using var s = new Servers();
+            Play.Api(s, HttpMethod.Post, "players/", "{\"name\":\"Second\",\"documentId\":\"sample-cube\",\"defaultState\":\"state\"}");
+            int stored = Play.StoredPlayers(s);
+            Assert.True(Play.LogIn(), Play.Problems());
+            var page = Play.Page<PlayersPageViewGlobal>("_playersPageView");
+            Play.Get<Toggle>(Tiles.Single(t => Title(t) == "Second"), "_deleteToggle").isOn = true;
+            Assert.True(Play.Get<Button>(page, "_deleteButton").interactable, Play.Problems());
+            page.OnClickDeleteButton();
+            Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players) && Shown.SequenceEqual(new[] { "Sample cube" })), Play.Problems());
+            Assert.Equal(stored - 1, Play.StoredPlayers(s));
+        }
 
-        // Job 5: the premium list comes from the server a page at a time (8, newest first); the bar moves through the pages;
-        // the search typed in the bar and the page shown are asked again of the server once a viewer is deleted (after its confirmation).
+        // Job 5: the premium list comes from the server a page at a time (8); the bar's pages, sort, per-page limit and search
+        // ask the server again and the page shown stays the one chosen; after a deletion (once confirmed) the search and page are asked again.
         [Fact]
         public void PremiumListIsPagedSearchedAndAskedAgainAfterADeletion() {
             using var s = new Servers();
-            for (int i = 1; i <= 9; i++) NewViewer(s, "Viewer " + i);
+            for (int i = 9; i >= 1; i--) Play.NewViewer(s, "Viewer " + i);
             Assert.True(Play.LogIn(mode: UserMode.Generate3D), Play.Problems());
             var page = Play.Page<PlayersPageViewGlobal>("_playersPageView");
             var bar = Play.Get<GameObject>(page, "_paginationSytemContainer").GetComponent<PaginationSystemGenerate>();
-            PlayerViewGlobal[] shown = Tiles.Where(t => t.gameObject.activeSelf).ToArray();
-            Assert.Equal(8, shown.Length);
-            Assert.Equal("Viewer 9", Title(shown[0]));
+            Assert.Equal(new[] { "Sample cube", "Viewer 9", "Viewer 8", "Viewer 7", "Viewer 6", "Viewer 5", "Viewer 4", "Viewer 3" }, Shown);
             var navigation = Play.Get<UINavigationButton>(bar, "_navigationButtonPageViewer");
             Button next = Play.Get<Button>(navigation, "_nextButton"), previous = Play.Get<Button>(navigation, "_previousButton");
             Assert.True(Play.Until(() => next.interactable && !previous.interactable), Play.Problems());
             next.onClick.Invoke();
+            Assert.True(Play.Until(() => Shown.SequenceEqual(new[] { "Viewer 2", "Viewer 1" })), Play.Problems());
+            Assert.True(previous.interactable && !next.interactable);
+            bar.OnClickSorterBy(0);
+            Assert.True(Play.Until(() => Shown.SequenceEqual(new[] { "Viewer 8", "Viewer 9" })), Play.Problems());
             Assert.True(previous.interactable);
-            Assert.False(next.interactable);
-            bar.OnClickFirstNumberPage();
-            Assert.True(next.interactable);
+            bar.OnClickChangeNumberPlayerViewerMaxPerPageShowOnList(16);
+            Assert.True(Play.Until(() => Shown.Length == 10), Play.Problems());
+            Assert.False(previous.interactable || next.interactable);
 
-            bar.OnEndEditResearchText("Viewer 1");
+            bar.OnEndEditResearchText("Viewer");
             EngineHost.PressKey(KeyCode.Return);
             bar.OnUpdateSelected(null);
             EngineHost.ReleaseKey(KeyCode.Return);
+            Assert.True(Play.Until(() => Shown.Length == 9 && Shown[0] == "Viewer 1"), Play.Problems());
 
             var viewer5 = (PlayerViewGeneratePremium)Tiles.Single(t => Title(t) == "Viewer 5");
             viewer5.OnClickDeleteButton();
             Object.FindObjectOfType<MessagePopupView>().OnClickCancelPopup();
             Play.Until(() => false, 10);
-            Assert.Equal(10, StoredPlayers(s));
+            Assert.Equal(10, Play.StoredPlayers(s));
             viewer5.OnClickDeleteButton();
             Object.FindObjectOfType<MessagePopupView>().OnClickValidatePopup();
-            Assert.True(Play.Until(() => Play.Idle && Tiles.Count(t => t.gameObject.activeSelf) == 1), Play.Problems());
-            Assert.Equal("Viewer 1", Title(Tiles.Single(t => t.gameObject.activeSelf)));
-            Assert.Equal(9, StoredPlayers(s));
-            Assert.EndsWith("1 - 1/1", Play.Get<TextMeshProUGUI>(bar, "_containerTextNavigation").text);
+            Assert.True(Play.Until(() => Play.Idle && Shown.Length == 8), Play.Problems());
+            Assert.DoesNotContain("Viewer 5", Shown);
+            Assert.DoesNotContain("Sample cube", Shown);
+            Assert.Equal(9, Play.StoredPlayers(s));
+            Assert.EndsWith("1 - 8/8", Play.Get<TextMeshProUGUI>(bar, "_containerTextNavigation").text);
         }
 
         static NewsViewGlobal[] NewsPopups => Object.FindObjectsOfType<NewsViewGlobal>().Where(n => n.transform.parent.name == "Canvas").ToArray();
