@@ -69,13 +69,19 @@ namespace Program.Tests.Global {
         }
 
         [Fact]
-        public void LeavingThePageWhileATextureIsMissingDeletesTheDocument() {
+        public void LeavingThePageWhileATextureIsMissingDeletesTheDocumentAndAnotherModelIsConvertedOnReturn() {
             using var s = new Servers();
             Assert.True(NewPlayerMissingATexture(), Play.Problems());
             string left = Play.Get<string>(ResourcesManager.GLFTCommunicator, "_conversionId");
             Play.Page<HeaderViewGlobal>("_headerView").OnHomeButtonClick();
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
             Assert.True(Play.Until(() => DocumentStatus(s, left) == "deleted", 60), Play.Problems());
+
+            Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
+            EngineHost.SetFileDialogAnswer(Cube);
+            NewPage.OnModelDownloadButtonClick();
+            Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
+            Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
         }
 
         [Fact]

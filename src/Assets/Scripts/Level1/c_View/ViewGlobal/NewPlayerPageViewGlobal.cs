@@ -32,6 +32,7 @@ public class NewPlayerPageViewGlobal : AbstractPageViewGlobal {
         _loadingBar.fillAmount = 0;
         _assemblyPage.SetActive(true);
         _loadingAndMissingPartContainer.SetActive(false);
+        _missingPartPage.SetActive(false);
         _playerNameInputField.SetTextWithoutNotify(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_Player") + " #" + (GlobalModelManager.Instance.CurrentUserPlayers.players.Count + 1));
         //my3Dplayer
         _moreInfoText.SetText(Utils.ReplaceLinkWithUrl(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_MoreInfoHere"), My3DplayerManager.Instance.my3DplayerDocumentation, "", "#0645AD"));
