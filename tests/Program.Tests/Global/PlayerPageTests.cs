@@ -143,14 +143,20 @@ namespace Program.Tests.Global {
             recorder.LauchRecord();
             Assert.True(Object.FindObjectOfType<MessagePopupView>().gameObject.activeSelf);   // an odd width is refused
             Assert.False(My3DplayerManager.Instance.RecordCurrentSequence);
+            Play.Type(recorder, "resolutionWidthText", "64");
+            Play.Type(recorder, "resolutionHeightText", "48");
+            recorder.LauchRecord();
+            Assert.False(My3DplayerManager.Instance.RecordCurrentSequence);   // under 100 is refused
 
             Play.Type(recorder, "resolutionWidthText", "1280");
+            Play.Type(recorder, "resolutionHeightText", "720");
             recorder.SelectFPS(1);
             recorder.LauchRecord();
             Assert.True(Asked("my3DplayerPreview"), Play.Problems());
             Assert.True(My3DplayerManager.Instance.RecordCurrentSequence);
             Assert.Equal("\\\\tmp\\\\records", My3DplayerManager.Instance.PathChoose);
             Assert.Equal(1280, My3DplayerManager.Instance.ResolutionChooseWidth);
+            Assert.Equal(720, My3DplayerManager.Instance.ResolutionChooseHeight);
             Assert.Equal(30, My3DplayerManager.Instance.ResolutionChooseFPS);
         }
     }

@@ -46,7 +46,7 @@ public class RecorderSettingsPopupViewGlobal : AbstractWindowView
 
 	public void LauchRecord()
 	{
-		if (_path != null && _resolutionWidth > 99 && _resolutionHeight > 99 && _resolutionFPS > 0 && CheckInputField() && _resolutionWidth < 10000 && _resolutionHeight < 10000)
+		if (_path != null && CheckInputField() && _resolutionWidth > 99 && _resolutionHeight > 99 && _resolutionFPS > 0 && _resolutionWidth < 10000 && _resolutionHeight < 10000)
 		{
 			My3DplayerManager.Instance.RecordCurrentSequence = true;
 			ControlerGlobal.Instance.OpenPreviewSceneForCurrentPlayerAndSequence(_sequenceToLaunch);
