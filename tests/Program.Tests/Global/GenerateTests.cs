@@ -98,6 +98,7 @@ namespace Program.Tests.Global {
             Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Play.Problems());
             Assert.DoesNotContain("myVRviewer", ProductTitles());
             Assert.Contains("my3Dviewer", ProductTitles());
+            Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Play.Problems());
             var share = Play.Get<Button>(Form, "_shareButton");
             var view = Play.Get<Button>(Form, "_viewButton");
             Play.UploadModelAsTheWebPageDoes();
