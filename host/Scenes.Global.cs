@@ -59,9 +59,12 @@ namespace Host {
             Controller("ControllerGenerate", "ControllerGenerate", "Generate3D");
             GameObject canvas = Canvas();
             Component view = View("ViewGenerate", v => EngineHost.SetField(v, "_canvas", canvas.transform));
-            // the premium page animates
+            // the premium page animates; its closing clip ends with an event that hides it
             Component main = ((GameObject)EngineHost.GetField(view, "_generateMainPrefab")).GetComponent<MainPrefabViewGenerate>();
-            Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            var closing = new AnimationClip { name = "Closing" };
+            closing.AddEvent(new AnimationEvent { functionName = "OnClosingAnimationEnd", time = 0.25f });
+            var animator = (Animator)Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            animator.runtimeAnimatorController = EngineHost.NewAnimatorController(new AnimationClip { name = "Opening" }, closing);
             FormCalls((FormViewGenerate)EngineHost.GetField(main, "_formViewGenerate"));
             MainCamera();
             Light();

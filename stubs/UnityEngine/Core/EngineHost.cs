@@ -305,6 +305,7 @@ namespace UnityEngine {
             Each(all, "Update");
             RunCoroutines(false);
             foreach (MonoBehaviour mb in AllBehaviours()) if (mb.m_invokes.Count > 0 && !mb.m_destroyed && mb.m_gameObject.activeInHierarchy) mb.RunInvokes();
+            foreach (Animator a in SceneObjects().SelectMany(go => go.m_components).OfType<Animator>().ToList()) if (a.isActiveAndEnabled) a.Advance(Time.deltaTime);
             Each(AllBehaviours(), "LateUpdate");
             RunCoroutines(true);
             foreach (var d in s_pendingDestroys.ToList()) {

@@ -1,12 +1,34 @@
 // Stand-in for Unity's Animator: parameters, triggers and the played state are kept (no controller runs), StringToHash is CRC32 as in Unity.
+// A played state whose clip (of the same name) has events raises them as its time passes them, as Unity's animation events do.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine {
 
     public partial class RuntimeAnimatorController : Object {
         protected RuntimeAnimatorController() { }
+        internal RuntimeAnimatorController(AnimationClip[] clips) { animationClips = clips; }
+        public AnimationClip[] animationClips { get; } = new AnimationClip[0];
+    }
+
+    // A clip without curves: it lasts until its last event.
+    public sealed partial class AnimationClip : Object {
+        readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        public AnimationEvent[] events => m_events.ToArray();
+        public float length => m_events.Count == 0 ? 0f : m_events.Max(e => e.time);
+        public void AddEvent(AnimationEvent evt) { m_events.Add(evt); }
+    }
+
+    public sealed partial class AnimationEvent {
+        public string functionName { get; set; }
+        public float time { get; set; }
+    }
+
+    public static partial class EngineHost {
+        // The animator controller a scene file would reference: one state per clip, named after it.
+        public static RuntimeAnimatorController NewAnimatorController(params AnimationClip[] clips) => new RuntimeAnimatorController(clips);
     }
 
     public partial struct AnimatorStateInfo {
@@ -43,6 +65,22 @@ namespace UnityEngine {
         public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime) {
             m_states[layer < 0 ? 0 : layer] = (stateName, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
+            m_elapsed[layer < 0 ? 0 : layer] = (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime) * (Clip(stateName)?.length ?? 0f);
+        }
+
+        // The frame's animation update: each state's time moves on; its clip's events passed meanwhile are sent to the object.
+        readonly Dictionary<int, float> m_elapsed = new Dictionary<int, float>();
+        AnimationClip Clip(string state) => runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && c.name == state);
+        internal void Advance(float deltaTime) {
+            foreach (int layer in m_states.Keys.ToList()) {
+                AnimationClip clip = Clip(m_states[layer].state);
+                if (clip == null || clip.length <= 0f) continue;
+                float before = m_elapsed.TryGetValue(layer, out float e) ? e : 0f, after = before + deltaTime * speed;
+                m_elapsed[layer] = after;
+                m_states[layer] = (m_states[layer].state, after / clip.length);
+                foreach (AnimationEvent evt in clip.events)
+                    if (evt.time > before && evt.time <= after && isActiveAndEnabled) gameObject.SendMessage(evt.functionName);
+            }
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

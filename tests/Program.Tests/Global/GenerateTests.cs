@@ -40,6 +40,7 @@ namespace Program.Tests.Global {
             Assert.True(premium.activeSelf && premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Opening"));
             Main.OnClickClosePremiumPage();
             Assert.True(premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Closing"));
+            Assert.True(Play.Until(() => !premium.activeSelf, 60), Play.Problems());
         }
 
         [Fact]
