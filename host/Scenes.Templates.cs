@@ -85,6 +85,7 @@ namespace Host {
             ["ViewGlobal._LoginPagePrefab"] = new[] { "LoginPageViewGlobal" },
             ["ViewGlobal._ManuelSequencesPagePrefab"] = new[] { "ManuelSequencesPageViewGlobal" },
             ["ViewGlobal._NewPlayerPagePrefab"] = new[] { "NewPlayerPageViewGlobal" },
+            ["ViewGlobal._NewGeneratePlayerPagePrefab"] = new[] { "NewAssemblyPageViewGeneratePremium" },
             ["ViewGlobal._OptionsPopupGlobalPrefab"] = new[] { "OptionsPopupGlobal" },
             ["ViewGlobal._PlayerSequencesPagePrefab"] = new[] { "PlayerSequencesPageViewGlobal" },
             ["ViewGlobal._ProfilePagePrefab"] = new[] { "ProfilePageViewGlobal" },

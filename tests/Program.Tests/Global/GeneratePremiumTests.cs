@@ -51,6 +51,20 @@ namespace Program.Tests.Global {
             Assert.Equal("Sample cube", GlobalModelManager.Instance.CurrentProject.name);
         }
 
+        // The new-viewer button opens the generate modes' new viewer page: its wallpaper, and the web page asked for the model.
+        [Fact]
+        public void NewViewerButtonOpensTheGenerateNewViewerPage() {
+            using var s = new Servers();
+            Assert.True(Play.LogIn(mode: UserMode.Generate3D), Play.Problems());
+            PlayersPage.OnClickNewPlayerButton();
+            Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer), Play.Problems());
+            var page = Play.Page<NewAssemblyPageViewGeneratePremium>("_newAssemblyPageViewGeneratePremium");
+            Assert.True(page.gameObject.activeInHierarchy && !PlayersPage.gameObject.activeSelf);
+            Assert.Null(Play.Page<NewPlayerPageViewGlobal>("_newPlayerPageView"));
+            var wallpaper = Play.Get<GameObject>(page, "_welcomePageWallpaperGO").GetComponent<RawImage>();
+            Assert.True(Play.Until(() => wallpaper.texture != null && EngineHost.ExternalCalls.Any(c => c.function == "UnityAskForAddNewMedia")), Play.Problems());
+        }
+
         [Fact]
         public void ViewersPublicationPageEditsSharesAndOpensTheViewer() {
             using var s = new Servers();

@@ -30,6 +30,7 @@ public class ViewGlobal : AbstractView
 
     private LoginPageViewGlobal _loginPageView = null;
     private NewPlayerPageViewGlobal _newPlayerPageView = null;
+    private NewAssemblyPageViewGeneratePremium _newAssemblyPageViewGeneratePremium = null;
     private PlayersPageViewGlobal _playersPageView = null;
     private ProfilePageViewGlobal _profilePageView = null;
     private PlayerSequencesPageViewGlobal _playerSequencesPageView = null;
@@ -155,6 +156,16 @@ public class ViewGlobal : AbstractView
                 _playersPageView.gameObject.SetActive(show);
                 break;
             case GlobalPageView.NewPlayer:
+                if (AbstractControler.Mode == UserMode.Generate3D || AbstractControler.Mode == UserMode.GenerateVR)
+                {
+                    if (_newAssemblyPageViewGeneratePremium == null)
+                    {
+                        _newAssemblyPageViewGeneratePremium = Instantiate(_NewGeneratePlayerPagePrefab, _canvasTransform).GetComponent<NewAssemblyPageViewGeneratePremium>();
+                        _newAssemblyPageViewGeneratePremium.gameObject.transform.SetSiblingIndex(0);
+                    }
+                    _newAssemblyPageViewGeneratePremium.gameObject.SetActive(show);
+                    break;
+                }
                 if (_newPlayerPageView == null)
                 {
                     _newPlayerPageView = Instantiate(_NewPlayerPagePrefab, _canvasTransform).GetComponent<NewPlayerPageViewGlobal>();
