@@ -15,7 +15,13 @@ public partial class ControlerGlobal : AbstractControler {
     public static ControlerGlobal Instance {
         get {
             if (instance == null) {
-                instance = GameObject.Find("ControlerGlobal").GetComponent<ControlerGlobal>();
+                GameObject controler = GameObject.Find("ControlerGlobal");
+                if (controler == null) {   // myGenerate has none: its header's account menu calls one that never runs and opens the pages in my3DplayerGlobal
+                    controler = new GameObject("ControlerGlobal");
+                    controler.SetActive(false);
+                    controler.AddComponent<ControlerGlobal>();
+                }
+                instance = controler.GetComponent<ControlerGlobal>();
             }
             return instance;
         }
@@ -44,6 +50,9 @@ public partial class ControlerGlobal : AbstractControler {
 
     private const string FORGETPASSWORDURLM3P = "https://m3p.product.example/forgot-password";
     private const string FORGETPASSWORDURLPORTAL = "https://portal.product.example/forgot-password";
+
+    // A page asked from myGenerate, opened once my3DplayerGlobal has reloaded the user's data.
+    private static Action<ControlerGlobal> _openAfterSceneChange = null;
 
     // The news popup shows once per run.
     private static bool _newsPopupShown = false;
@@ -183,6 +192,13 @@ public partial class ControlerGlobal : AbstractControler {
     }
 
     private void OpenPageForCurrentProject() {
+        if (_openAfterSceneChange != null) {
+            Action<ControlerGlobal> open = _openAfterSceneChange;
+            _openAfterSceneChange = null;
+            View.HideLoadingScreen();
+            open(this);
+            return;
+        }
         bool openPublication = My3DplayerManager.Instance.OpenPublicationPage;
         My3DplayerManager.Instance.OpenPublicationPage = false;
 
@@ -299,7 +315,16 @@ public partial class ControlerGlobal : AbstractControler {
         PlayerPrefs.Save();
     }
 
+    // From myGenerate: the page is opened in my3DplayerGlobal.
+    private bool OpenInGlobalScene(Action<ControlerGlobal> open) {
+        if (!Utils.IsOnSceneWanted(ScenesNames.myGenerate)) return false;
+        _openAfterSceneChange = open;
+        My3DplayerManager.Instance.OpenGlobalScene();
+        return true;
+    }
+
     public void OpenProfilePage() {
+        if (OpenInGlobalScene(c => c.OpenProfilePage())) return;
         View.OpenPage(ViewGlobal.GlobalPageView.Profile);
         Model.GetOrganisationRightsForCurrentUser((ModelBackEndOrganisationRights rights) => {
             View.UpdateProfile(Model.CurrentUser, rights);
@@ -307,6 +332,7 @@ public partial class ControlerGlobal : AbstractControler {
     }
 
     public void OpenOptionsPopupGlobal() {
+        if (OpenInGlobalScene(c => c.OpenOptionsPopupGlobal())) return;
         View.ShowOptionsPopupGlobal();
     }
 

@@ -43,6 +43,36 @@ namespace Program.Tests.Global {
             Assert.True(Play.Until(() => !premium.activeSelf, 60), Play.Problems());
         }
 
+        // The header's account menu in myGenerate: the asked page or popup once my3DplayerGlobal is shown.
+        static HeaderViewGenerate Header => Play.Get<GameObject>(Main, "_header").GetComponent<HeaderViewGenerate>();
+        static bool InGlobal(System.Func<bool> shown) => GameObject.Find("View")?.GetComponent<ViewGlobal>() != null && shown();
+
+        [Fact]
+        public void AccountMenuOpensTheProfile() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickOnProfile();
+            Assert.True(Play.Until(() => InGlobal(() => Play.On(ViewGlobal.GlobalPageView.Profile)
+                && Play.Get<TextMeshProUGUI>(Play.Page<ProfilePageViewGlobal>("_profilePageView"), "_profilFirstname").text == "Demo")), Play.Problems());
+        }
+
+        [Fact]
+        public void AccountMenuOpensTheOptions() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickOnOptions();
+            Assert.True(Play.Until(() => InGlobal(() => Play.Idle && ViewGlobal.Instance.IsOpenOptionsPopupGlobal())), Play.Problems());
+        }
+
+        [Fact]
+        public void AccountMenuLogsOutToTheLoginPage() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickDeconnect();
+            Assert.True(Play.Until(() => InGlobal(() => Play.On(ViewGlobal.GlobalPageView.Login))), Play.Problems());
+            Assert.False(GlobalModelManager.Instance.IsUserLog());
+        }
+
         [Fact]
         public void ShareCreatesPublishesAndMailsTheViewerThenAskingANewOneReloadsThePage() {
             using var s = new Servers();
