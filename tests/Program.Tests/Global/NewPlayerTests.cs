@@ -22,17 +22,22 @@ namespace Program.Tests.Global {
 
         static GameObject MissingPart => Play.Get<GameObject>(NewPage, "_missingPartPage");
 
+        // A plain .glb (no Assembly.xml beside it): converted, then shown in the model viewer with its part.
         [Fact]
         public void ModelFileIsConvertedThenOpensTheModelViewerAsANewPlayer() {
             using var s = new Servers();
             Assert.True(Play.LogIn(), Play.Problems());
             Play.Page<PlayersPageViewGlobal>("_playersPageView").OnClickNewPlayerButton();
             Assert.True(Play.On(ViewGlobal.GlobalPageView.NewPlayer));
-            EngineHost.SetFileDialogAnswer(Cube);
+            string plain = Path.Combine(EngineHost.PersistentDataPath, "plain", "cube.glb");
+            Directory.CreateDirectory(Path.GetDirectoryName(plain));
+            File.Copy(Cube, plain);
+            EngineHost.SetFileDialogAnswer(plain);
             NewPage.OnModelDownloadButtonClick();
             Assert.True(Play.Until(() => EngineHost.SceneRequests.Last() == "my3DplayerModelViewer"), Play.Problems());
             Assert.Equal("cube", My3DplayerManager.Instance.GetNewPlayerName());
             Assert.Equal("done", DocumentStatus(s, My3DplayerManager.Instance.GetNewPlayerModelId()));
+            Assert.True(Play.Until(() => Play.EditorLoaded && Play.Cube != null, 3000), Play.Problems());
         }
 
         // Logs in, opens the new player page, types the name (if any) and gives it a model whose texture file is elsewhere: true once the page lists the file missing.
