@@ -27,6 +27,11 @@ namespace Program.Tests.VR {
             VRZonePoi zone = Play.Find<VRZonePoi>();
             Assert.True(zone.gameObject.activeInHierarchy);
             Assert.Equal(env.FloorY, zone.transform.position.y);
+            // under the step's view (the sample's steps have no camera: the default state's), where the player's camera goes, facing the model
+            CameraManager player = Play.Find<CameraManager>();
+            Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+            Assert.True(Play.Until(() => Vector3.Distance(Flat(player.GetCamPos()), Flat(zone.transform.position)) < 1e-4f), "zone at " + zone.transform.position + ", camera at " + player.GetCamPos());
+            Assert.True(Vector3.Angle(zone.transform.forward, Flat(center - zone.transform.position)) < 1f, "facing " + zone.transform.forward);
         }
 
         [Fact]

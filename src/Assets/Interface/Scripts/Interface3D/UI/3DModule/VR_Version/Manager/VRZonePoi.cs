@@ -62,6 +62,9 @@ public class VRZonePoi : MonoBehaviour
         if (ModelPreview.Instance.Scene == null || ModelPreview.Instance.Scene.CurrentPOI == null)
             return false;
         ModelSceneCamera camera = ModelPreview.Instance.Scene.CurrentPOI.m_sceneCameraModel;
+        // a step without a camera of its own keeps the default state's view (CameraManager.SetModelSceneCamera)
+        if (camera == null || camera.m_cameraPositions == null || camera.m_cameraPositions.Count == 0)
+            camera = ModelPreview.Instance.Scene.m_defaultStateModel.m_sceneCameraModel;
         if (camera == null || camera.m_cameraPositions == null || camera.m_cameraPositions.Count == 0)
             return false;
 
