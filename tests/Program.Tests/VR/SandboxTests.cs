@@ -71,9 +71,10 @@ namespace Program.Tests.VR {
             Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));
         }
 
-        // The index trigger picks the points where the ray meets the part; the ruler stays until "reset rulers".
+        // The index trigger picks the points where the ray meets the part, then the offset where the laser points; the ruler
+        // stays until "reset rulers".
         [Fact]
-        public void RulerMeasuresBetweenTwoPointsAndResetRulersRemovesIt() {
+        public void RulerMeasuresBetweenTwoPointsTakesItsOffsetAndResetRulersRemovesIt() {
             Transform hand = StartSandbox();
             Vector3 avatar = VRManager.Instance.transform.position;
             Play.Radial(1);   // the ruler
@@ -86,6 +87,16 @@ namespace Program.Tests.VR {
             RulerPreview ruler = Play.Find<RulerPreview>();
             Assert.Equal(0.06f, ruler.Distance, 4);
             Assert.Equal(avatar, VRManager.Instance.transform.position);   // the trigger measures, it does not teleport
+            Transform measure = Play.Field<RulerFacingFloatingPanel>(ruler, "_floatingPanel").transform;   // the measure's line and value
+            Vector3 offset = measure.position + new Vector3(0, 0, 0.02f);
+            hand.position = Center - new Vector3(0.5f, 0, -0.02f);   // the offset follows the laser
+            EngineHost.RunFrames(2);
+            Assert.True(Vector3.Distance(offset, measure.position) < 1e-4f, "at " + measure.position);
+            Play.Press(Button.IndexTrigger);   // the offset set: the ruler's laser goes, the offset stays
+            Assert.False(Play.Field<LineRenderer>(ControlerPreview.Instance.GetComponent<RulerVRModule>().LaserPointer, "_lineRenderer").enabled);
+            hand.position = Center - new Vector3(0.5f, 0, 0.04f);
+            EngineHost.RunFrames(2);
+            Assert.True(Vector3.Distance(offset, measure.position) < 1e-4f, "at " + measure.position);
 
             Play.Press(Button.IndexTrigger, AbstractVRController.HandType.SecondaryHand);   // validate: leave the ruler
             Assert.False(ControlerPreview.Instance.IsRulerModuleActive());

@@ -75,6 +75,7 @@ public class RulerVRModule : RulerModule
                     else if (_isSelectingSecondPoint)
                     {
                         SetSecondPoint(lastHit);
+                        _isSettingRulerPoint = true; // the offset step: SelectPointNumber has no case 3 (SelectPointNumberOld has)
                         DestroyCrossDotted();
                     }
                 }
