@@ -24,7 +24,7 @@ namespace Program.Tests.VR {
         }
 
         [Fact]
-        public void RadialMenuGoesToTheNextAndPreviousPageAndCamera() {
+        public void RadialMenuGoesToTheNextAndPreviousPageAndCameraAndBack() {
             WriteTwoPages();
             Play.VRScene();
             Play.VRViewerModel();
@@ -38,12 +38,7 @@ namespace Program.Tests.VR {
                 Assert.Equal(c - 1, ModelSceneCamera.m_cameraPositionIndex);
             }
             Shown(1, 1);
-            // The pages first: the menu's opening checks the cameras before it selects the first one (a bug left in the project).
-            Play.Radial(4);   // next page
-            Shown(2, 1);
-            Play.Radial(4);   // no page after it
-            Shown(2, 1);
-            Play.Radial(2);   // previous page
+            Play.Radial(2);   // no page before the first
             Shown(1, 1);
             Play.Radial(5);   // next camera
             Shown(1, 2);
@@ -51,6 +46,14 @@ namespace Program.Tests.VR {
             Shown(1, 2);
             Play.Radial(1);   // previous camera
             Shown(1, 1);
+            Play.Radial(4);   // next page
+            Shown(2, 1);
+            Play.Radial(4);   // no page after it
+            Shown(2, 1);
+            Play.Radial(2);   // previous page
+            Shown(1, 1);
+            Play.Radial(7);   // back to the main menu: the page and camera panel goes
+            Assert.False(panel.gameObject.activeSelf);
         }
     }
 }

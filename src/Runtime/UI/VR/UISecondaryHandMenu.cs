@@ -352,6 +352,7 @@ public class UISecondaryHandMenu : MonoBehaviour
         _currentMenuOpen = SecondaryHandMenuType.ExternalViewer;
         OpenMenu();
         DisplayCurrentPOITextInfo(false);
+        DisplayCurrentPageAndCameraTextInfo(false);
     }
 
     void OpenPagesAndCamerasMenu()
@@ -875,12 +876,12 @@ public class UISecondaryHandMenu : MonoBehaviour
         _animator.SetInteger("MenuType", 3);
         _currentMenuOpen = SecondaryHandMenuType.ExternalViewer;
         _isExternalViewer = true;
-        _controlerPreview.CheckCameraChangePossibility(CheckCameraChangePossibility);
-        _controlerPreview.CheckPageChangePossibility(CheckPageChangePossibility);
         DisplayCurrentPageAndCameraTextInfo(false);
         DisplayCurrentPOITextInfo(false);
         _controlerPreview.OpenPageWithIndex(0);
         _controlerPreview.ChangeCameraWithThisIndexInCurrentPage(0);
+        _controlerPreview.CheckCameraChangePossibility(CheckCameraChangePossibility);
+        _controlerPreview.CheckPageChangePossibility(CheckPageChangePossibility);
     }
 
     void CheckPageChangePossibility((bool, bool) possibilities)
