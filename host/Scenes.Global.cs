@@ -20,13 +20,7 @@ namespace Host {
             Component players = ((GameObject)EngineHost.GetField(view, "_generatePlayersPagePrefab")).GetComponent<PlayersPageViewGlobal>();
             var bar = (GameObject)EngineHost.GetField(players, "_paginationSytemContainer");
             bar.SetActive(false);
-            Component pagination = bar.GetComponent<PaginationSystemGenerate>();
-            foreach (string f in new[] { "_previousPageViewerTextObject", "_nextPageViewerTextObject" }) {
-                var text = (Component)EngineHost.GetField(pagination, f);
-                if (text.transform.parent != bar.transform) continue;
-                GameObject button = Child(Child(bar, f + "Group"), f + "Button");
-                text.transform.SetParent(button.transform, false);
-            }
+            PageTextsInButtons(bar);
             // the filter list's six buttons (All ... Manuel)
             var filters = (Component)EngineHost.GetField(players, "_playersFilters");
             var container = (Transform)EngineHost.GetField(filters, "_container");
@@ -47,6 +41,17 @@ namespace Host {
             var connect = (UnityEngine.UI.Button)EngineHost.GetField(login, "_ConnectButton");
             if (connect.onClick.GetPersistentEventCount() == 0)
                 connect.onClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), login, "OnConnectButtonClick"));
+        }
+
+        // A pagination bar's previous and next page texts inside their buttons, inside their groups (the code shows the groups).
+        static void PageTextsInButtons(GameObject bar) {
+            Component pagination = bar.GetComponent<PaginationSystemGenerate>();
+            foreach (string f in new[] { "_previousPageViewerTextObject", "_nextPageViewerTextObject" }) {
+                var text = (Component)EngineHost.GetField(pagination, f);
+                if (text.transform.parent != bar.transform) continue;
+                GameObject button = Child(Child(bar, f + "Group"), f + "Button");
+                text.transform.SetParent(button.transform, false);
+            }
         }
 
         // ControllerGenerate keeps a Generate mode already set (Generate3D when the scene is opened directly);

@@ -27,6 +27,7 @@ namespace Host {
                 var card = ((GameObject)EngineHost.GetField(list, prefab)).GetComponent<PlayerViewPreview>();
                 foreach (string f in new[] { "_updateButton", "_notOnline", "_expired" }) ((GameObject)EngineHost.GetField(card, f)).SetActive(false);
             }
+            PaginationBar(list);
             var buttons = new[] { "_codeValidationButton", "_addPlayerCodeValidationButton" }.Select(f => (UnityEngine.UI.Button)EngineHost.GetField(list, f)).ToList();
             if (buttons[0].onClick.GetPersistentEventCount() > 0) return;
             foreach (string f in new[] { "_InputFieldWithPlayerVR", "_InputFieldWithoutPlayerVR" }) {
@@ -35,6 +36,18 @@ namespace Host {
                 field.onEndEdit.AddPersistentListener(list.OnEndEditPublicationNumber);
             }
             foreach (var button in buttons) button.onClick.AddPersistentListener(list.OnValidatePublicationNumber);
+        }
+
+        // The list's pagination bar (filter, search, sort, pages), pointing at the list; its search field and button call the bar.
+        static void PaginationBar(PlayersSelectionViewPreview list) {
+            if (list.GetComponentInChildren<PaginationSystemGenerate>(true) != null) return;
+            GameObject bar = Child(list.gameObject, "PaginationSystem", "PaginationSystemGenerate");
+            var pagination = bar.GetComponent<PaginationSystemGenerate>();
+            EngineHost.SetField(pagination, "_playersSelectionViewPreview", list);
+            Complete(bar);
+            PageTextsInButtons(bar);
+            ((TMPro.TMP_InputField)EngineHost.GetField(pagination, "_currentResearchInputFieldTextMeshPro")).onEndEdit.AddPersistentListener(pagination.OnEndEditResearchText);
+            ((UnityEngine.UI.Button)EngineHost.GetField(pagination, "_researchButton")).onClick.AddPersistentListener(pagination.OnClickResearch);
         }
 
         // The 3D header's help button (the play mode's help) and the outline of the element its first page points at, hidden until then.

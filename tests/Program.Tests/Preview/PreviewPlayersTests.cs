@@ -30,40 +30,42 @@ namespace Program.Tests.Preview {
             Assert.True(Play.Until(() => Play.Cards(list).Length == 1 && Go(Play.Cards(list)[0], "_expired").activeSelf));
         }
 
-        // The pagination bar's calls (PaginationSystemGenerate): filter, search, sort and page of the cards.
+        // The list's pagination bar: filter, search typed in its field, sort by name and pages of one card.
         [Fact]
         public void PaginationFiltersSearchesSortsAndPagesTheCards() {
             using var s = new Servers();
             Play.Preview();
             var list = Play.PlayersList();
-            Play.AddByCode(list, Play.NewPublicationCode(s));
             Play.AddByCode(list, Play.PublishCopy(s, "-2"));
+            Play.AddByCode(list, Play.NewPublicationCode(s));
             var cards = Play.Cards(list);
             Assert.Equal(2, cards.Length);
-            string[] Shown(int page = 1, string search = null) {
-                int count = -1;
-                list.ApplyPaginationToPlayers(page, search, n => count = n);
-                var shown = cards.Where(c => c.gameObject.activeSelf).OrderBy(c => c.transform.GetSiblingIndex()).Select(c => c.Name).ToArray();
-                Assert.True(count >= shown.Length);
-                return shown;
+            var bar = list.GetComponentInChildren<PaginationSystemGenerate>();
+            string[] Shown() => cards.Where(c => c.gameObject.activeSelf).OrderBy(c => c.transform.GetSiblingIndex()).Select(c => c.Name).ToArray();
+            void Search(string text) {
+                var field = Play.Field<TMPro.TMP_InputField>(bar, "_currentResearchInputFieldTextMeshPro");
+                field.text = text;
+                field.onEndEdit.Invoke(field.text);
+                Play.Field<Button>(bar, "_researchButton").onClick.Invoke();
             }
 
-            My3DplayerManager.Instance.FilterPaginationFatclient = "MANUALS";
+            bar.OnClickChangeFilterShowOnList("MANUALS");
             Assert.Empty(Shown());
-            My3DplayerManager.Instance.FilterPaginationFatclient = "PLAYER";
-            Assert.Equal(2, Shown(1, "cube").Length);
-            Assert.Equal(new[] { "Sample cube-2" }, Shown(1, "-2"));
-            Assert.Empty(Shown(1, "manual"));
-
-            My3DplayerManager.Instance.SortByPaginationFatclient = "name";
-            My3DplayerManager.Instance.OrderPaginationFatclient = "DESC";
+            bar.OnClickChangeFilterShowOnList("PLAYER");
             Assert.Equal(new[] { "Sample cube-2", "Sample cube" }, Shown());
-            My3DplayerManager.Instance.OrderPaginationFatclient = "ASC";
+            Search("-2");
+            Assert.Equal(new[] { "Sample cube-2" }, Shown());
+            Search("manual");
+            Assert.Empty(Shown());
+            Search("cube");
+            bar.OnClickSorterBy(0);
             Assert.Equal(new[] { "Sample cube", "Sample cube-2" }, Shown());
 
-            My3DplayerManager.Instance.LimitPerPagePaginationFatclient = 1;
-            Assert.Equal(new[] { "Sample cube-2" }, Shown(2));
-            Assert.Empty(Shown(3));
+            bar.OnClickChangeNumberPlayerViewerMaxPerPageShowOnList(1);
+            Assert.Equal(new[] { "Sample cube" }, Shown());
+            var navigation = Play.Field<UINavigationButton>(bar, "_navigationButtonPageViewer");
+            Play.Field<Button>(navigation, "_nextButton").onClick.Invoke();
+            Assert.Equal(new[] { "Sample cube-2" }, Shown());
         }
 
         [Fact]
