@@ -14,10 +14,11 @@ namespace Backend {
             sb.Append("<MarkerText><MarkerName>").Append(marker).Append("</MarkerName><LId>").Append(E(t.nameKey)).Append("</LId></MarkerText>");
         }
 
+        // Without an image, the marker is still written, with a "null" address (the program's viewers skip those).
         static void Texture(StringBuilder sb, string marker, Attachment a, string api) {
-            if (a == null || string.IsNullOrEmpty(a.storageId)) return;
-            sb.Append("<MarkerTexture><MarkerName>").Append(marker).Append("</MarkerName><URL>").Append(E(api + "media/" + a.storageId + "/view"))
-              .Append("</URL><SpriteName>").Append(E(a.storageId)).Append("</SpriteName></MarkerTexture>");
+            string id = a == null || string.IsNullOrEmpty(a.storageId) ? "null" : a.storageId;
+            sb.Append("<MarkerTexture><MarkerName>").Append(marker).Append("</MarkerName><URL>").Append(E(api + "media/" + (id == "null" ? id : id + "/view")))
+              .Append("</URL><SpriteName>").Append(E(id)).Append("</SpriteName></MarkerTexture>");
         }
 
         static string MediaType(string contentType) {
