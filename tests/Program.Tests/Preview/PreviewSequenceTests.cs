@@ -103,13 +103,12 @@ namespace Program.Tests.Preview {
             Assert.True(Play.Until(() => Play.SequenceOnScreen() == second && Play.Playing() && Play.StepTitle() == "Overview", 2000));
         }
 
-        // A manual of two sequences, published and added by its code: past the first sequence's last step, the next one plays.
+        // A manual of two sequences (made with a name only, as the Global pages make it), published and added by its code: past the first sequence's last step, the next one plays.
         [Fact]
         public void ManualPlaysItsNextSequenceAfterTheLastStep() {
             using var s = new Servers();
             var (first, second) = Play.CopySampleSequence(s);
-            string thumbnail = JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + Play.SampleId(s))).RootElement.GetProperty("thumbnail").GetRawText();
-            string manual = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "manuels/", "{\"name\":\"Cube manual\",\"description\":\"Both looks\",\"thumbnail\":" + thumbnail + "}")).RootElement.GetProperty("id").ToString();
+            string manual = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "manuels/", "{\"name\":\"Cube manual\"}")).RootElement.GetProperty("id").ToString();
             Play.Api(s, HttpMethod.Post, "manuels/" + manual + "/sequence/" + first);
             Play.Api(s, HttpMethod.Post, "manuels/" + manual + "/sequence/" + second);
             string code = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "publications/" + manual)).RootElement.GetProperty("pubCode").GetString();
@@ -212,11 +211,11 @@ namespace Program.Tests.Preview {
             Assert.NotEmpty(ruler.GetComponentsInChildren<LineRenderer>());
             Assert.True(unit.transform.parent.gameObject.activeSelf);
             Assert.Equal("cm", unit.text);
-            // the distance (in mm) in cm, with the decimals of the settings
+            // the distance (in mm) in cm, with the decimals of the settings and the footer's unit
             float distance = Play.Field<float>(ruler, "_distance");
             Assert.True(distance > 0);
             string label = Play.Field<TMPro.TextMeshProUGUI>(Play.Find<RulerFacingFloatingPanel>(), "_message").text;
-            Assert.StartsWith(System.Math.Round(distance / 10, 4) + "", label);
+            Assert.Equal(System.Math.Round(distance / 10, 4) + "cm", label);
 
             footer.OnClickPreviousButton();
             Assert.True(Play.Until(() => Play.StepTitle() == "Overview" && Play.Find<RulerPreview>() == null));

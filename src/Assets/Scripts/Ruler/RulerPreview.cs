@@ -680,13 +680,13 @@ public class RulerPreview : MonoBehaviour
             case RulerType.BetweenPoints:
             case RulerType.LineEdge:
             case RulerType.BetweenPoints3Axis:
-                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + My3DplayerManager.Instance.GetMeasureUnitEquivalent();
+                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + AbstractControler.AbstractInstance.GetCurrentUnitMeasure();
             case RulerType.CurveEdge:
-                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + My3DplayerManager.Instance.GetMeasureUnitEquivalent();
+                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + AbstractControler.AbstractInstance.GetCurrentUnitMeasure();
             case RulerType.CircleEdge:
-                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + My3DplayerManager.Instance.GetMeasureUnitEquivalent();
+                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + AbstractControler.AbstractInstance.GetCurrentUnitMeasure();
             case RulerType.CircleDiameterEdge:
-                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + My3DplayerManager.Instance.GetMeasureUnitEquivalent();
+                return ComputeDistanceWithUnitMeasureAndDecimalNumber(_distance) + AbstractControler.AbstractInstance.GetCurrentUnitMeasure();
             case RulerType.AngleEdge:
                 return System.Math.Round(_distance, My3DplayerManager.Instance.RulerDecimalNumber) + "°";
             case RulerType.None:
