@@ -221,6 +221,13 @@ namespace Program.Tests.Preview {
             Assert.True(Play.Until(() => Play.StepTitle() == "Overview" && Play.Find<RulerPreview>() == null));
             EngineHost.RunFrames(2);
             Assert.False(unit.transform.parent.gameObject.activeSelf);
+            // the clip planes still follow the camera once the ruler is gone (the mouse wheel moves it)
+            EngineHost.RunFrames(100);
+            float far = Camera.main.farClipPlane;
+            EngineHost.ScrollMouse(3);
+            EngineHost.RunFrames(100);
+            Assert.NotEqual(far, Camera.main.farClipPlane);
+            Assert.Empty(EngineHost.LoggedExceptions);
         }
     }
 }

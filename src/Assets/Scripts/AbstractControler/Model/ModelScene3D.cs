@@ -119,7 +119,7 @@ public class ModelScene3D
     {
         if (ListAllGameObjectFromModel.Count > 0)
         {
-            if (ListAllGameObjectFromModel.Any(s => s != null))
+            if (ListAllGameObjectFromModel.All(s => s != null))
             {
                 return ListAllGameObjectFromModel;
             }
