@@ -145,7 +145,7 @@ namespace Program.Tests.Preview {
             Assert.Equal(2, pages.Length);
             Assert.True(pages[0].gameObject.activeSelf);
             Assert.False(pages[1].gameObject.activeSelf);
-            Assert.Equal("INTERNALM3PSYSAZA_HelpPreviewPlayMode1", Play.Field<LanguageText>(pages[0], "_languageText").LanguageID);
+            Assert.StartsWith("Play mode: the arrows at the bottom", Play.Field<LanguageText>(pages[0], "_languageText").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.False(Play.Field<Button>(pages[0], "_previous").interactable);
             Assert.True(outline.enabled);
 
