@@ -26,7 +26,7 @@ namespace Program.Tests.Global {
         public void PublicationIsUnpublishedRepublishedWithDaysPasswordAndANewCode() {
             using var s = new Servers();
             Assert.True(OpenPublication(), Play.Problems());
-            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "SAMPLE01", Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "123456789", Play.Get<TMP_InputField>(Page, "_publicationLinkInputField").text);
             Assert.True(Play.Get<RawImage>(Page, "_publicationQRCodeImage").texture.width >= 21);
 
             Page.OnStateButtonClick();
@@ -67,9 +67,9 @@ namespace Program.Tests.Global {
             Assert.DoesNotContain("not-an-address", Play.Api(s, HttpMethod.Get, "test/mails"));
 
             Page.OnCopyPublicationCodeButtonClick();
-            Assert.Equal("SAMPLE01", GUIUtility.systemCopyBuffer);
+            Assert.Equal("123456789", GUIUtility.systemCopyBuffer);
             Page.OnCopyLinkButtonClick();
-            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "SAMPLE01", GUIUtility.systemCopyBuffer);
+            Assert.Equal(EditorConfigConst.M3PURLPUBLICATION + "123456789", GUIUtility.systemCopyBuffer);
         }
     }
 }

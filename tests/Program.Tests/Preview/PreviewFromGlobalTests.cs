@@ -15,7 +15,7 @@ namespace Program.Tests.Preview {
             string id = GlobalModelManager.Instance.CurrentProject.id.ToString();
             var page = Play.Find<SequencesSelectionViewPreview>();
             page.OnClickConsultPlayer();
-            Assert.EndsWith("SAMPLE01?player", EngineHost.OpenedURLs.Concat(EngineHost.ExternalCalls.SelectMany(c => c.args.Select(a => a + ""))).Last());
+            Assert.EndsWith("123456789?player", EngineHost.OpenedURLs.Concat(EngineHost.ExternalCalls.SelectMany(c => c.args.Select(a => a + ""))).Last());
 
             page.OnClickGeneralSettingPlayer();
             Assert.True(Asked("my3DplayerModelViewer"));

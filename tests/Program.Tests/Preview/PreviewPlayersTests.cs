@@ -18,7 +18,7 @@ namespace Program.Tests.Preview {
             Assert.True(Go(list, "_firstTimePopup").activeSelf);
             Assert.Empty(Play.Cards(list));
 
-            var card = Play.AddByCode(list, Play.NewPublicationCode(s));
+            var card = Play.AddByCode(list, "123456789");   // the seed's code (README)
             Assert.False(Go(list, "_firstTimePopup").activeSelf);
             Assert.Equal("Sample cube", card.Name);
             Assert.NotNull(Play.Field<Image>(card, "_imagePlayer").sprite);
@@ -133,7 +133,7 @@ namespace Program.Tests.Preview {
 
             sample.OnClickOnPlayer();
             Assert.True(Play.Until(() => Play.Find<SequenceViewPreview>() != null && !AbstractView.AbstractInstance.IsLoadingScreen, 3000));
-            Assert.Equal("SAMPLE01", LocalProjectsManager.Instance.GetMergedList().m_Projects.Single().pubCode);
+            Assert.Equal("123456789", LocalProjectsManager.Instance.GetMergedList().m_Projects.Single().pubCode);
             Assert.Equal(LocalProjectsManager.Instance.GetMergedList().m_Projects[0].GetId(), ModelPreview.Instance.ProjectName);
         }
 

@@ -83,7 +83,7 @@ namespace Program.Tests {
         // The sample player downloaded by its code (as the add panel's field and button send it): its card.
         static PlayerViewPreview SampleCard() {
             PlayersList();
-            Messenger.Broadcast<string>("_ON_END_EDIT_PLAYER_INFO_", "SAMPLE01");
+            Messenger.Broadcast<string>("_ON_END_EDIT_PLAYER_INFO_", "123456789");
             Messenger.Broadcast("_ON_CLICK_DOWNLOAD_PLAYER_");
             Until(() => Find<PlayersSelectionViewPreview>() != null && Cards(Find<PlayersSelectionViewPreview>()).Length > 0 && Loaded(), 2000);
             return Cards(Find<PlayersSelectionViewPreview>())[0];
