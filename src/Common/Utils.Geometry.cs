@@ -105,9 +105,10 @@ public static partial class Utils {
         return Mathf.Abs(angleRad) * (r1 + r2) * 0.5f;
     }
 
-    // The world distance between the two edges of the area: the camera is placed at half of it to fit the area.
+    // The camera distance at which the segment between the two points fits the main camera's view: half its length over the
+    // tangent of the half field of view.
     public static float GetDistancePositionFromTwoPoints(Vector3 first, Vector3 second, bool horizontal) {
-        return Vector3.Distance(first, second);
+        return Vector3.Distance(first, second) * 0.5f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad);
     }
 
     // Casts rays over the screen area (centre +- size) and returns the hit point closest to the camera; Vector3.zero when nothing is hit.

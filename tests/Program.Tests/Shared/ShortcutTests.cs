@@ -31,7 +31,7 @@ namespace Program.Tests.Shared {
             Play.Popup().OnClickValidatePopup();
             Assert.True(EngineHost.QuitRequested);
         }
-        // In the step editor, on the part selected in the tree: C centres on it, F frames the model, E shows or hides the edges,
+        // In the step editor, on the part selected in the tree: C centres on it, F brings the whole model into view, E shows or hides the edges,
         // Tab hides the part and Shift+Tab shows it again.
         [Fact]
         public void EditorShortcutsActOnTheSelection() {
@@ -50,7 +50,11 @@ namespace Program.Tests.Shared {
 
             Press(KeyCode.F);
             EngineHost.RunFrames(40);
-            Assert.NotEqual(centred, Distance(), 3);
+            Bounds model = shown.bounds;   // framed: every corner within the camera's view (to its hundredth)
+            for (int corner = 0; corner < 8; corner++) {
+                Vector3 p = Camera.main.WorldToViewportPoint(model.center + Vector3.Scale(model.extents, new Vector3(corner & 1, corner >> 1 & 1, corner >> 2) * 2 - Vector3.one));
+                Assert.True(p.z > 0 && Mathf.Abs(p.x - 0.5f) <= 0.51f && Mathf.Abs(p.y - 0.5f) <= 0.51f, "corner " + corner + " at " + p);
+            }
 
             bool edges = My3DplayerManager.Instance.ShowEdge;
             Press(KeyCode.E);
@@ -60,6 +64,21 @@ namespace Program.Tests.Shared {
             Assert.False(shown.enabled);
             Press(KeyCode.Tab, KeyCode.LeftShift);
             Assert.True(shown.enabled);
+        }
+
+        // In the external viewer, E steps through the render styles: from shaded to edges only, shaded with edges, and back.
+        [Fact]
+        public void EInTheExternalViewerStepsThroughTheRenderStyles() {
+            using var s = new Servers();
+            Assert.True(Play.Viewer(), Play.Problems());
+            var cube = GameObject.Find("Cube").GetComponent<MeshRenderer>();
+            Assert.True(cube.enabled && !My3DplayerManager.Instance.ShowEdge);
+            Press(KeyCode.E);
+            Assert.True(!cube.enabled && My3DplayerManager.Instance.ShowEdge);
+            Press(KeyCode.E);
+            Assert.True(cube.enabled && My3DplayerManager.Instance.ShowEdge);
+            Press(KeyCode.E);
+            Assert.True(cube.enabled && !My3DplayerManager.Instance.ShowEdge);
         }
     }
 }

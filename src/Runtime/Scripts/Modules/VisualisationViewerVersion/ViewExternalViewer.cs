@@ -872,7 +872,7 @@ public class ViewExternalViewer : AbstractView
     {
         if( _headerMenuExternalViewer != null)
         {
-            return _headerMenuExternalViewer.CurrentDisplayStyling;
+            return My3DplayerManager.Instance.DisplayStyling;
         }
         return DisplayStyling.RenderShadowOnly;
     }
