@@ -74,6 +74,7 @@ public class InternalLangManager : MonoBehaviour
             {
                 m_nCurrentLanguage = 1;
             }
+            PlayerPrefs.SetInt("UpdateLangStoreDone", 1);
         }
         else
         {

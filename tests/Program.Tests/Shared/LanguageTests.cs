@@ -20,6 +20,15 @@ namespace Program.Tests.Shared {
             EngineHost.RunFrames(2);
         }
 
+        // The title of the quit popup that Escape shows, closed again.
+        static string QuitTitle() {
+            ShortcutTests.Press(KeyCode.Escape);
+            string title = Play.Get<LanguageText>(Play.Popup(), "_titleText").GetComponent<TextMeshProUGUI>().text;
+            Play.Popup().OnClickCancelPopup();
+            return title;
+        }
+
+        // French picked there relabels the interface, and stays the interface language at the next starts.
         [Fact]
         public void FrenchPickedInTheProfilesLanguageListBecomesTheInterfaceLanguage() {
             using var s = new Servers();
@@ -31,9 +40,17 @@ namespace Program.Tests.Shared {
             EngineHost.RunFrames(2);   // the list fills at its first frame
             Assert.Equal("INTERNALM3PSYSAZA_LanguageEN", Play.Get<LanguageText>(list, "_languageText").LanguageID);
 
+            Assert.Equal("Quit title", QuitTitle());
+
             Pick(list, "FR");
             Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
-            Assert.Equal("0", PlayerPrefs.GetString("InternLang"));
+            Assert.Equal("Quitter", QuitTitle());
+            for (int start = 0; start < 2; start++) {
+                Play.GlobalScene(nextStart: true);
+                Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Login)), Play.Problems());
+            }
+            Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
+            Assert.Equal("Quitter", QuitTitle());
         }
 
         // The sample player translated into English (the texts CSV its editor uploads), then added in the preview: its page
