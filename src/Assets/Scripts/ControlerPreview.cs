@@ -283,7 +283,7 @@ public partial class ControlerPreview : AbstractControler
 
         // The auto demo starts once the first step is set (UpdateSlideshow)
         _isAutoDemoPending = My3DplayerManager.Instance.AutoDemo && !_isOpeningExternalViewer && !_modelPreview.IsSlideshowing();
-        if (_modelPreview.IsSlideshowing())
+        if (_modelPreview.IsSlideshowing() || My3DplayerManager.Instance.RecordCurrentSequence)
         {
             _modelPreview.SetPOISlideshowTime(10f);
         }
@@ -452,7 +452,8 @@ public partial class ControlerPreview : AbstractControler
         }
     }
 
-    // Each step stays its slideshow time, then the next one (the next sequence at the end of a manual's sequence)
+    // Each step stays its slideshow time, then the next one (the next sequence at the end of a manual's sequence).
+    // A recording plays its steps so, without the slideshow, and ends past the last one, its video kept.
     private void UpdateSlideshow()
     {
         if (_modelPreview == null || _modelPreview.Scene == null || !_modelPreview.Scene.IsScene3D() || AbstractView.AbstractInstance.IsLoadingScreen)
@@ -464,7 +465,8 @@ public partial class ControlerPreview : AbstractControler
             _isAutoDemoPending = false;
             _modelPreview.SwitchSlideShow(true, false);
         }
-        if (!_modelPreview.IsSlideshowing() || _modelPreview.Scene.IsPaused)
+        bool recording = My3DplayerManager.Instance.RecordCurrentSequence;
+        if ((!_modelPreview.IsSlideshowing() && !recording) || _modelPreview.Scene.IsPaused)
         {
             return;
         }
@@ -474,14 +476,19 @@ public partial class ControlerPreview : AbstractControler
         {
             return;
         }
-        if (_modelPreview.IsLastPOI() && _modelPreview.IsManual() && !_modelPreview.IsLastSequenceManual())
+        if (recording && _modelPreview.IsLastPOI())
+        {
+            ViewPreview.Instance.EndRecordSession(false);
+        }
+        else if (_modelPreview.IsLastPOI() && _modelPreview.IsManual() && !_modelPreview.IsLastSequenceManual())
         {
             _modelPreview.SetPOISlideshowTime(10f);
             _modelPreview.OpenNextSequenceManual();
         }
         else
         {
-            _modelPreview.SwitchSlideShow(true);
+            _modelPreview.SwitchSlideShow(_modelPreview.IsSlideshowing());
+            _modelPreview.SetSlideshowTimerFromCurrentPoi();
         }
     }
     #endregion

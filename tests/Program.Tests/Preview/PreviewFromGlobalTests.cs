@@ -54,15 +54,12 @@ namespace Program.Tests.Preview {
             Assert.True(My3DplayerManager.Instance.OpenPublicationPage);
         }
 
-        // The recorder popup of the player page's first sequence: the sequence plays in the minimal UI and is filmed into the folder chosen.
-        [Fact]
-        public void SequenceIsRecordedToAVideoFileInTheMinimalUIUntilEscapeStopsIt() {
-            using var s = new Servers();
+        // The recorder popup of the player page's first sequence: the sequence plays in the minimal UI, filmed into the folder chosen.
+        static string Record(string folder) {
             Play.DropToken();
             Assert.True(Play.OpenPlayer());
             Object.FindObjectsOfType<SequenceViewGlobal>().First().OnClickOnLauchRecorder();
             var recorder = Play.Find<RecorderSettingsPopupViewGlobal>();
-            string folder = Path.Combine(EngineHost.PersistentDataPath, "records");
             EngineHost.SetFileDialogAnswer(folder);
             recorder.SelectPath();
             Play.Type(recorder, "resolutionWidthText", "320");
@@ -72,22 +69,34 @@ namespace Program.Tests.Preview {
                 && m.gameObject.activeInHierarchy && Play.Loaded(), 2000));
             Assert.Null(Play.Find<Footer3DViewPreview>());   // the classic footer hidden
             Assert.True(Play.Until(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.avi").Length == 1));
-            string video = Directory.GetFiles(folder, "*.avi")[0];
+            return Directory.GetFiles(folder, "*.avi")[0];
+        }
+
+        // Every step is filmed; past the last one the recording ends, the video kept and its folder opened.
+        [Fact]
+        public void SequenceIsRecordedToAVideoFileThroughItsLastStep() {
+            using var s = new Servers();
+            string folder = Path.Combine(EngineHost.PersistentDataPath, "records");
+            string video = Record(folder);
             Assert.Equal("Sample cube_Discover the cube.avi", Path.GetFileName(video));
+            Assert.True(Play.Until(() => ModelPreview.Instance.Scene.GetCurrentPOIindex() == 1, 2000));
+            long size = new FileInfo(video).Length;
+            Assert.True(Play.Until(() => !My3DplayerManager.Instance.RecordCurrentSequence, 2000));
+            Assert.True(new FileInfo(video).Length > size);
+            Assert.Contains("file://" + folder, EngineHost.OpenedURLs);
+        }
 
-            // A step of the minimal bar
-            var steps = Play.Field<Transform>(Play.Find<FooterHeaderMinimalViewPreview>(), "_stepsContainer").GetComponentsInChildren<UnityEngine.UI.Button>();
-            steps.Last().onClick.Invoke();
-            Assert.True(Play.Until(() => ModelPreview.Instance.Scene.GetCurrentPOIindex() == 1));
-
-            // Escape asks first; cancelled, the recording goes on
+        // Escape asks first: cancelled, the recording goes on; confirmed, it stops and the video is dropped.
+        [Fact]
+        public void EscapeStopsARecordingAfterConfirmationAndDropsTheVideo() {
+            using var s = new Servers();
+            string video = Record(Path.Combine(EngineHost.PersistentDataPath, "records"));
             long size = new FileInfo(video).Length;
             Press(KeyCode.Escape);
             Assert.True(Play.AnswerPopup(false));
             EngineHost.RunFrames(30);
             Assert.True(My3DplayerManager.Instance.RecordCurrentSequence);
             Assert.True(new FileInfo(video).Length > size);
-            // confirmed, it stops and the video is dropped
             Press(KeyCode.Escape);
             Assert.True(Play.AnswerPopup(true));
             Assert.True(Play.Until(() => !My3DplayerManager.Instance.RecordCurrentSequence && !File.Exists(video)));
