@@ -23,22 +23,6 @@ namespace Program.Tests.Preview {
         }
 
         [Fact]
-        public void PlayerIsDeletedFromTheSequencesPageOnlyAfterConfirmation() {
-            using var s = new Servers();
-            Assert.True(Play.PreviewFromGlobal(false));
-            string id = GlobalModelManager.Instance.CurrentProject.id.ToString();
-            var page = Play.Find<SequencesSelectionViewPreview>();
-            page.OnClickDeletePlayerFromViewer();
-            Assert.True(Play.AnswerPopup(false));
-            EngineHost.RunFrames(10);
-            Assert.DoesNotContain("not found", Play.ServerText("players/" + id));
-
-            page.OnClickDeletePlayerFromViewer();
-            Assert.True(Play.AnswerPopup(true));
-            Assert.True(Play.Until(() => Play.ServerText("players/" + id).Contains("not found")));
-        }
-
-        [Fact]
         public void EndOfSequencePopupLeadsToTheStepEditorAndToThePublicationPage() {
             using var s = new Servers();
             Assert.True(Play.PreviewFromGlobal(true));

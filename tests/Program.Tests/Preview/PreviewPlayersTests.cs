@@ -146,7 +146,7 @@ namespace Program.Tests.Preview {
             string id = card.projectModel.GetId();
 
             Play.Api(s, HttpMethod.Put, "players/", "{\"id\":" + id + ",\"name\":\"Renamed cube\"}");
-            card.OnClickOnUpdateButton();
+            Play.Field<Button>(list, "_forceUpdateViewerFatClientButton").onClick.Invoke();
             Assert.True(Play.Until(() => Play.Cards(list).Any(c => c.Name == "Renamed cube") && !AbstractView.AbstractInstance.IsLoadingScreen));
 
             Play.Cards(list)[0].OnClickOnPlayer();

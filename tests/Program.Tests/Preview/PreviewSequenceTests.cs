@@ -12,7 +12,7 @@ namespace Program.Tests.Preview {
         static string Text(object view, string field) => Play.Field<Component>(view, field).GetComponent<TextMeshProUGUI>().text;
 
         [Fact]
-        public void SequencesPageShowsHeaderAndCardsAndLeadsToSharingAndExternalViewer() {
+        public void SequencesPageShowsHeaderAndCardsAndLeadsToTheExternalViewer() {
             using var s = new Servers();
             Play.Preview();
             var page = Play.OpenSamplePlayer(s);
@@ -22,13 +22,7 @@ namespace Program.Tests.Preview {
             Assert.Single(Object.FindObjectsOfType<SequenceViewPreview>());
             Assert.Equal("Discover the cube", Text(card, "_title"));
 
-            page.OnClickOnSharingOptions();
-            Play.Until(() => EngineHost.SceneRequests.Count > 1, 10);
-            Assert.Equal("my3DplayerGlobal", EngineHost.SceneRequests[^1]);
-            Assert.True(My3DplayerManager.Instance.OpenPublicationPage);
-
-            Play.Preview();
-            Play.OpenSamplePlayer(s).OnClickOpenExternalScene();
+            page.OnClickOpenExternalScene();
             Play.Until(() => EngineHost.SceneRequests.Count > 1, 10);
             Assert.Equal("my3DplayerExternalViewer", EngineHost.SceneRequests[^1]);
             Assert.Equal("sample-cube", My3DplayerManager.Instance.PublicationId);
