@@ -21,6 +21,10 @@ namespace Host {
             var bar = (GameObject)EngineHost.GetField(players, "_paginationSytemContainer");
             bar.SetActive(false);
             PageTextsInButtons(bar);
+            // a tile's delete toggle
+            var tile = ((GameObject)EngineHost.GetField(players, "_playerPrefab")).GetComponent<PlayerViewGeneratePremium>();
+            var tick = (UnityEngine.UI.Toggle)EngineHost.GetField(tile, "_deleteToggle");
+            if (tick.onValueChanged.GetPersistentEventCount() == 0) tick.onValueChanged.AddPersistentListener(tile.OnValueChangedDeleteToggle);
             // the filter list's six buttons (All ... Manuel)
             var filters = (Component)EngineHost.GetField(players, "_playersFilters");
             var container = (Transform)EngineHost.GetField(filters, "_container");
@@ -60,9 +64,12 @@ namespace Host {
             Controller("ControllerGenerate", "ControllerGenerate", "Generate3D");
             GameObject canvas = Canvas();
             Component view = View("ViewGenerate", v => EngineHost.SetField(v, "_canvas", canvas.transform));
-            // the premium page animates
+            // the premium page animates; its closing clip ends with an event that hides it
             Component main = ((GameObject)EngineHost.GetField(view, "_generateMainPrefab")).GetComponent<MainPrefabViewGenerate>();
-            Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            var closing = new AnimationClip { name = "Closing" };
+            closing.AddEvent(new AnimationEvent { functionName = "OnClosingAnimationEnd", time = 0.25f });
+            var animator = (Animator)Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            animator.runtimeAnimatorController = EngineHost.NewAnimatorController(new AnimationClip { name = "Opening" }, closing);
             FormCalls((FormViewGenerate)EngineHost.GetField(main, "_formViewGenerate"));
             MainCamera();
             Light();

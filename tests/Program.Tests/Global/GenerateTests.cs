@@ -40,6 +40,7 @@ namespace Program.Tests.Global {
             Assert.True(premium.activeSelf && premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Opening"));
             Main.OnClickClosePremiumPage();
             Assert.True(premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Closing"));
+            Assert.True(Play.Until(() => !premium.activeSelf, 60), Play.Problems());
         }
 
         [Fact]
@@ -98,6 +99,7 @@ namespace Program.Tests.Global {
             Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Play.Problems());
             Assert.DoesNotContain("myVRviewer", ProductTitles());
             Assert.Contains("my3Dviewer", ProductTitles());
+            Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Play.Problems());
             var share = Play.Get<Button>(Form, "_shareButton");
             var view = Play.Get<Button>(Form, "_viewButton");
             Play.UploadModelAsTheWebPageDoes();
