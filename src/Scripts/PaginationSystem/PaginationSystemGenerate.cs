@@ -730,6 +730,9 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
 
     private void CallbackGetNumberPlayers(int playersNumber)
     {
+        _numberItemsMaxInFunctionOfFilterApply = playersNumber;
+        CalculNumberPageMaxInFunctionOfFilterApply();
+        UpdatePaginationText();
     }
 
     private IEnumerator ForceLayoutRebuild()

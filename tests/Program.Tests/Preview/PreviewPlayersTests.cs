@@ -63,9 +63,11 @@ namespace Program.Tests.Preview {
 
             bar.OnClickChangeNumberPlayerViewerMaxPerPageShowOnList(1);
             Assert.Equal(new[] { "Sample cube" }, Shown());
-            var navigation = Play.Field<UINavigationButton>(bar, "_navigationButtonPageViewer");
-            Play.Field<Button>(navigation, "_nextButton").onClick.Invoke();
+            var next = Play.Field<Button>(Play.Field<UINavigationButton>(bar, "_navigationButtonPageViewer"), "_nextButton");
+            Assert.True(next.interactable);
+            next.onClick.Invoke();
             Assert.Equal(new[] { "Sample cube-2" }, Shown());
+            Assert.False(next.interactable);
         }
 
         [Fact]
