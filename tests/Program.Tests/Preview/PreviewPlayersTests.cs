@@ -63,9 +63,11 @@ namespace Program.Tests.Preview {
 
             bar.OnClickChangeNumberPlayerViewerMaxPerPageShowOnList(1);
             Assert.Equal(new[] { "Sample cube" }, Shown());
-            var navigation = Play.Field<UINavigationButton>(bar, "_navigationButtonPageViewer");
-            Play.Field<Button>(navigation, "_nextButton").onClick.Invoke();
+            var next = Play.Field<Button>(Play.Field<UINavigationButton>(bar, "_navigationButtonPageViewer"), "_nextButton");
+            Assert.True(next.interactable);
+            next.onClick.Invoke();
             Assert.Equal(new[] { "Sample cube-2" }, Shown());
+            Assert.False(next.interactable);
         }
 
         [Fact]
@@ -146,7 +148,7 @@ namespace Program.Tests.Preview {
             string id = card.projectModel.GetId();
 
             Play.Api(s, HttpMethod.Put, "players/", "{\"id\":" + id + ",\"name\":\"Renamed cube\"}");
-            card.OnClickOnUpdateButton();
+            Play.Field<Button>(list, "_forceUpdateViewerFatClientButton").onClick.Invoke();
             Assert.True(Play.Until(() => Play.Cards(list).Any(c => c.Name == "Renamed cube") && !AbstractView.AbstractInstance.IsLoadingScreen));
 
             Play.Cards(list)[0].OnClickOnPlayer();
