@@ -4,12 +4,13 @@ using UnityEngine;
 
 namespace Host {
     public static partial class Scenes {
-        // ControlerPreview (mode Preview; the VR variant is told by the scene name), "View" with ViewPreview;
+        // ControlerPreview (mode Preview; the VR variant is told by the scene name), "View" with ViewPreview whose options popup keeps
+        // the viewer's background colour picker hidden;
         // ModelPreview and CameraManager make themselves. In VR: "VREnvironment"; VRManager comes from its Resources prefab.
         static void BuildPreview(bool vr) {
             Controller("ControlerPreview", "ControlerPreview", "Preview");
             Canvas();
-            Component view = View("ViewPreview");
+            Component view = View("ViewPreview", v => SetPrefab(v, "_OptionsPopupViewPrefab", "OptionsPopupView"));
             PlayersListParts(view);
             HeaderHelp(view);
             FooterUnits(view);

@@ -419,13 +419,8 @@ namespace Host {
                 EngineHost.SetField(gizmo, "_pointA", Point("PointA", Vector3.zero));
                 EngineHost.SetField(gizmo, "_pointB", Point("PointB", Vector3.up));
             },
-            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = go => {   // the editor's options: the viewer's background colour picker kept hidden
-                Component options = Add(go, "OptionsPopupView");
-                if (options == null) return;
-                GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
-                picker.SetActive(false);
-                EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
-            },
+            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
+            ["ViewPreview._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
                 Child(go, "ProductLogo", "RawImage");
@@ -500,6 +495,15 @@ namespace Host {
             ["MoveComponentToolPanelViewExternalViewer"] = new[] { "_rotationX", "_rotationY", "_rotationZ", "_translationX", "_translationY", "_translationZ" },
             ["UIRVBTab"] = new[] { "BleuInputField", "LuminositeInputField", "RGBAlphaInputField", "RougeInputField", "SaturationInputField", "TSLAlphaInputField", "TeinteInputField", "VertInputField" },
         };
+
+        // The editor's and the preview's options: the viewer's background colour picker kept hidden (it sets the external viewer's camera).
+        static void OptionsWithoutViewerPicker(GameObject go) {
+            Component options = Add(go, "OptionsPopupView");
+            if (options == null) return;
+            GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
+            picker.SetActive(false);
+            EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+        }
 
         // The colour palette's art: 256 x 256 pixels, the hue across, the saturation upwards, full brightness.
         static Sprite Palette() {

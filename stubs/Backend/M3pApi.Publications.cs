@@ -1,5 +1,5 @@
 // Replacement for the M3P backend: publications, media (multipart upload, view, delete) and the translation CSV files under /api/.
-// transfile: "Key;FR;EN;ES;IT;DE" then one line per text of the project (keys PName<id>, SName<id>, TName<id>, EAnn<id>...); POST updates the texts it names.
+// transfile: "Key;FR;EN;ES;IT;DE" then one line per text of the project (keys PTex<id>, STex<id>, TName<id>, EAnn<id>...); POST updates the texts it names.
 // langfile: "Code;Name" then one line per language, in the column order of transfile.
 using System;
 using System.Collections.Generic;

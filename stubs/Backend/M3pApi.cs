@@ -46,7 +46,7 @@ namespace Backend {
         static void SetName(Project p, string name) {
             if (name == null) return;
             p.name = name;
-            if (p.nameLang == null) p.nameLang = S.NewLang((p is Manuel ? "MName" : "PName") + p.id, p.language, name); else p.nameLang.Set(p.language, name);
+            if (p.nameLang == null) p.nameLang = S.NewLang((p is Manuel ? "MName" : "PTex") + p.id, p.language, name); else p.nameLang.Set(p.language, name);
         }
 
         static void SetDescription(Project p, string d) {
@@ -315,7 +315,7 @@ namespace Backend {
             p.id = 0; p.created = 0;
             S.Stamp(p);
             p.name = (src.name ?? "") + (string.IsNullOrEmpty(suffix) ? "" : suffix);
-            S.RenewLang(p.nameLang, "PName" + p.id);
+            S.RenewLang(p.nameLang, "PTex" + p.id);
             if (p.nameLang != null) p.nameLang.Set(p.language, p.name);
             S.RenewLang(p.descriptionLang, "PDesc" + p.id);
             p.ownerId = u.id.ToString();

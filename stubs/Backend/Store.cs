@@ -207,7 +207,7 @@ namespace Backend {
         public Player NewPlayer(User owner, string name, string documentId) {
             var p = Stamp(new Player());
             p.name = name ?? "";
-            p.nameLang = NewLang("PName" + p.id, p.language, p.name);
+            p.nameLang = NewLang("PTex" + p.id, p.language, p.name);
             p.documentId = documentId;
             p.lastUpdatedDocumentId = Now;
             p.ownerId = owner.id.ToString();
@@ -221,7 +221,7 @@ namespace Backend {
         public Sequence NewSequence(Player p, string name, string description, bool withFirstStep) {
             var s = Stamp(new Sequence());
             s.name = name ?? "";
-            s.nameLang = NewLang("SName" + s.id, p.language, s.name);
+            s.nameLang = NewLang("STex" + s.id, p.language, s.name);
             s.description = description ?? "";
             s.descriptionLang = NewLang("SDesc" + s.id, p.language, s.description);
             s.order_id = p.sequences.Count == 0 ? 0 : p.sequences.Max(x => x.order_id) + 1;
@@ -249,7 +249,7 @@ namespace Backend {
         // Gives fresh ids (and language keys) to a copied sequence and everything in it.
         public void Renew(Sequence s) {
             s.id = 0; s.created = 0; Stamp(s);
-            RenewLang(s.nameLang, "SName" + s.id); RenewLang(s.descriptionLang, "SDesc" + s.id);
+            RenewLang(s.nameLang, "STex" + s.id); RenewLang(s.descriptionLang, "SDesc" + s.id);
             foreach (var st in s.steps) {
                 st.id = 0; st.created = 0; Stamp(st);
                 RenewLang(st.nameLang, "TName" + st.id); RenewLang(st.descriptionLang, "TDesc" + st.id);

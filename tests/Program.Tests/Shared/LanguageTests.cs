@@ -53,19 +53,12 @@ namespace Program.Tests.Shared {
             Assert.Equal("Quitter", QuitTitle());
         }
 
-        // The sample player translated into English (the texts CSV its editor uploads), then added in the preview: its page
+        // The sample player translated into English, then added in the preview: its page
         // shows it in the interface language and offers its two languages; French picked there relabels its sequences.
         [Fact]
         public void AProjectsLanguagePickedOnItsPageRelabelsItsTexts() {
             using var s = new Servers();
-            string player = JsonNode.Parse(Play.Api(s, HttpMethod.Get, "players/sample"))[0]["id"].ToString();
-            var csv = new StringBuilder("Key;FR;EN\n");
-            foreach (string line in Play.Api(s, HttpMethod.Get, "players/" + player + "/transfile").Split('\n').Skip(1).Where(l => l != "")) {
-                string[] cells = line.Split(';');
-                csv.Append(cells[0]).Append(';').Append(cells[1]).Append(";EN ").Append(cells[1]).Append('\n');
-            }
-            UploadTexts(s, player, csv.ToString());
-
+            TranslateSample(s, "EN");
             Play.Preview();
             var page = Play.OpenSamplePlayer(s);
             var languages = Play.Get<LanguesChangerView>(page, "_languePlayer");
@@ -77,6 +70,39 @@ namespace Program.Tests.Shared {
             Pick(Play.Get<GenericListView>(languages, "_list"), "FR");
             Assert.Equal("FR", LangManager.Instance.GetCurrentLanguageName());
             Assert.Equal("Discover the cube", sequence.text);
+        }
+
+        // The sample player translated into Spanish, its sequence played in the preview: the options popup lists the player's two
+        // languages, and Spanish picked there relabels the header's title.
+        [Fact]
+        public void AProjectsLanguagePickedInThePlayersOptionsRelabelsTheHeader() {
+            using var s = new Servers();
+            TranslateSample(s, "ES");
+            Play.Preview();
+            Play.PlaySampleSequence(s);
+            var header = Play.Find<Header3DViewPreview>();
+            TextMeshProUGUI title = Play.Get<LanguageText>(header, "_title").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("Discover the cube", title.text);
+
+            header.OnClickOnOptionsButton();
+            EngineHost.RunFrames(2);
+            var list = Play.Get<GenericListView>(Play.Find<OptionsPopupView>(), "_languagesList");
+            Assert.Equal(2, list.GetComponentsInChildren<GenericListElementView>().Length);
+            Pick(list, "ES");
+            Assert.Equal("ES", LangManager.Instance.GetCurrentLanguageName());
+            Assert.Equal("ES Discover the cube", title.text);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        // The sample player translated (the texts CSV its editor uploads): each text in French, and language + " " + it in the other.
+        static void TranslateSample(Servers s, string language) {
+            string player = JsonNode.Parse(Play.Api(s, HttpMethod.Get, "players/sample"))[0]["id"].ToString();
+            var csv = new StringBuilder("Key;FR;" + language + "\n");
+            foreach (string line in Play.Api(s, HttpMethod.Get, "players/" + player + "/transfile").Split('\n').Skip(1).Where(l => l != "")) {
+                string[] cells = line.Split(';');
+                csv.Append(cells[0]).Append(';').Append(cells[1]).Append(';').Append(language).Append(' ').Append(cells[1]).Append('\n');
+            }
+            UploadTexts(s, player, csv.ToString());
         }
 
         static void UploadTexts(Servers s, string player, string csv) {
