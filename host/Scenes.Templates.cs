@@ -462,6 +462,10 @@ namespace Host {
             },
             ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
+            ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
+                foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);
+            },
+            ["UICamerasPanelExternalViewer"] = go => SliderRange(go, "UICamerasPanelExternalViewer", "_sliderFov", 1, 179),   // a camera's field of view in degrees
             ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
                 Component changer = go.GetComponent("ToggleColorChanger");
                 if (((Color)EngineHost.GetField(changer, "_isOnColor")).a == 0) EngineHost.SetField(changer, "_isOnColor", new Color(0.28f, 0.59f, 0.8f));
@@ -503,6 +507,15 @@ namespace Host {
             GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
             picker.SetActive(false);
             EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+        }
+
+        // A serialized slider with the range of the values its component sets and reads (a new Slider's is 0..1).
+        static void SliderRange(GameObject go, string type, string field, float min, float max) {
+            Component c = go.GetComponent(type);
+            var slider = EngineHost.GetField(c, field) as UnityEngine.UI.Slider;
+            if (slider == null) EngineHost.SetField(c, field, slider = (UnityEngine.UI.Slider)Add(Child(go, field), "Slider"));
+            slider.minValue = min;
+            slider.maxValue = max;
         }
 
         // The colour palette's art: 256 x 256 pixels, the hue across, the saturation upwards, full brightness.

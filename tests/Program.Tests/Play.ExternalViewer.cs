@@ -113,6 +113,7 @@ namespace Program.Tests {
         public static void ShowManagementPanel() {
             Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
             var options = Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            EngineHost.RunFrames(1);   // the popup fills its fields
             options.OnClickDisplayViewerManagementPanel(true);
             options.OnClickApplyButton();
             EngineHost.RunFrames(2);

@@ -41,7 +41,7 @@ namespace Program.Tests.Shared {
             Assert.False(My3DplayerManager.Instance.AntiAliasinSettings);
             Assert.Equal(decimals.ToString(), Play.Get<TMP_InputField>(OpenOptions(), "_decimalsTMP").text);
         }
-        // The viewer's options: highlight colour, tree filter and camera speeds applied and stored; "reset all" brings the defaults back.
+        // The viewer's options: highlight colour, tree filter and a camera speed applied and stored, the other speeds kept; "reset all" brings the defaults back.
         [Fact]
         public void ViewerOptionsApplyColourFilterAndSpeedsAndResetAllRestoresTheDefaults() {
             using var s = new Servers();
@@ -53,12 +53,13 @@ namespace Program.Tests.Shared {
             options.OnClickValidateHighlightColor();
             Play.Type(options, "_filterOptionInputField", "#name# (%Title%)");
             options.OnEndEditFilters("#name# (%Title%)");
-            Play.Get<Slider>(Play.Get<CameraAndManipulationControlsView>(options, "_cameraAndManipulation"), "_rotationSpeedSlider").value = 0.5f;
+            Play.Get<Slider>(Play.Get<CameraAndManipulationControlsView>(options, "_cameraAndManipulation"), "_rotationSpeedSlider").value = 2.5f;
             options.OnClickApplyButton();
             EngineHost.RunFrames(2);
             Assert.Equal("#FF0000", PlayerPrefs.GetString("HighlightColorExternalViewer"));
             Assert.Equal("#name# (%Title%)", PlayerPrefs.GetString("FilterTreeView"));
-            Assert.Equal(0.5f, PlayerPrefs.GetFloat("RotationSpeed"));
+            Assert.Equal(2.5f, PlayerPrefs.GetFloat("RotationSpeed"));
+            Assert.Equal(My3DplayerManager.ZOOMSPEEDDEFAULT, My3DplayerManager.Instance.ZoomSpeed);   // the speeds left as they were
 
             AbstractView.AbstractInstance.ShowOptionsPopup();
             EngineHost.RunFrames(2);
@@ -67,6 +68,23 @@ namespace Program.Tests.Shared {
             Assert.Equal(My3DplayerManager.HIGHLIGHTCOLORDEFAULT, My3DplayerManager.Instance.HightlightColor);
             Assert.Equal(My3DplayerManager.FILTERTREEVIEWDEFAULT, My3DplayerManager.Instance.FilterTreeView);
             Assert.Equal(My3DplayerManager.ROTATIONSPEEDDEFAULT, PlayerPrefs.GetFloat("RotationSpeed"));
+        }
+
+        // The field of view set with the camera panel's slider stays when the options are applied again.
+        [Fact]
+        public void FieldOfViewSetWithTheCameraSliderIsKeptWhenTheOptionsAreApplied() {
+            using var s = new Servers();
+            Assert.True(Play.Viewer(logIn: true), Play.Problems());
+            Play.ShowManagementPanel();
+            var cameras = Play.Get<UICamerasPanelExternalViewer>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), "_cameraPanel");
+            cameras.OnClickNewCameraButton();
+            var fov = Play.Get<Slider>(cameras, "_sliderFov");
+            fov.value = 33;
+            Assert.Equal(33, Camera.main.fieldOfView);
+            Play.ShowManagementPanel();
+            Assert.Equal(33, Camera.main.fieldOfView);
+            Assert.Equal(33, fov.value);
+            Assert.Equal(My3DplayerManager.ZOOMSPEEDDEFAULT, My3DplayerManager.Instance.ZoomSpeed);   // the options applied as they were shown
         }
     }
 }
