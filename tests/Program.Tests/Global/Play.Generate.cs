@@ -24,7 +24,7 @@ namespace Program.Tests {
             var form = new MultipartFormDataContent();
             form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(EngineHost.RepoRoot, "stubs", "Backend", "seed", "files", "cube.glb"))), "file", "cube.glb");
             string id = JsonDocument.Parse(http.PostAsync(EditorConfigConst.DATAKITURL + "documents", form).Result.Content.ReadAsStringAsync().Result).RootElement.GetProperty("id").GetString();
-            ExternDialControler.Instance.SetGlobalDataKitInfoUploaded(id + "|cube.glb");
+            FromPage("SetGlobalDataKitInfoUploaded", id + "|cube.glb");
         }
 
         // A viewer (a player without default state) of the seed cube stored for the seed user, published if asked.

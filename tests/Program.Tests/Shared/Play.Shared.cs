@@ -28,6 +28,9 @@ namespace Program.Tests {
             return popup != null && popup.gameObject.activeInHierarchy ? popup : null;
         }
 
+        // What the web page's JavaScript does: SendMessage on the bridge object by its name.
+        public static void FromPage(string method, string arg = null) => GameObject.Find("ExternDialControler").SendMessage(method, arg);
+
         public static string PopupTitleId() => Popup() == null ? null : Get<LanguageText>(Popup(), "_titleText").LanguageID;
     }
 }

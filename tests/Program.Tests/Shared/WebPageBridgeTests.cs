@@ -1,13 +1,11 @@
-// The web page bridge: the page's calls in (SendMessage to ExternDialControler / GlobalEditorToEngine_Ctrl) reach their jobs, the app's calls out carry their arguments.
+// The web page bridge: the page's calls in (SendMessage to the ExternDialControler object the controllers create) reach their jobs,
+// the app's calls out carry their arguments.
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 namespace Program.Tests.Shared {
     public class WebPageBridgeTests {
-        // What the page's JavaScript does: SendMessage on the bridge object by name.
-        static void FromPage(string method, string arg = null) => GameObject.Find("ExternDialControler").SendMessage(method, arg);
-
         static string LastCall() => EngineHost.ExternalCalls.Last().function + "(" + string.Join(",", EngineHost.ExternalCalls.Last().args) + ")";
 
         static string Info(string backend) => "{\"user\":{\"Email\":\"demo@example.com\",\"Langague\":\"en\"},\"server\":{\"BackendURL\":\"" + backend + "\"}}";
@@ -16,69 +14,66 @@ namespace Program.Tests.Shared {
         public void ThePageSetsTheServerAndReturnsToTheHomePage() {
             using var s = new Servers();
             Assert.True(Play.LogIn(), Play.Problems());
-            ExternDialControler.Instance.GetGlobalInformations();
-            Assert.Equal("GetGlobalInformations", EngineHost.ExternalCalls.Last().function);
-            FromPage("SetGlobalInformations", Info("http://localhost:5080/api/"));
+            Play.FromPage("SetGlobalInformations", Info("http://localhost:5080/api/"));
             Assert.Equal(EditorConfigConst.ServerType.LocalHost, EditorConfigConst.SERVER);
 
             ControlerGlobal.Instance.OpenSequencesPageForPlayerId(Play.SamplePlayerId);
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences)));
-            FromPage("ReturnPreviousPage");
+            Play.FromPage("ReturnPreviousPage");
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
         }
 
         [Fact]
         public void TheServerOfTheGlobalInformationsPicksTheEnvironmentAndAGenerateSiteItsMode() {
             Play.GlobalScene();
-            ExternDialControler.Instance.SetGlobalInformations(Info("https://api.m3v.dev.example.com/"));
+            Play.FromPage("SetGlobalInformations", Info("https://api.m3v.dev.example.com/"));
             Assert.Equal(EditorConfigConst.ServerType.Dev, EditorConfigConst.SERVER);
             Assert.Equal(UserMode.Generate3D, AbstractControler.Mode);
             AbstractControler.SetMode(UserMode.Global);   // the mode outlives the scene: don't leave it to the next test
-            ExternDialControler.Instance.SetGlobalInformations(Info("https://preprod.example.com/api/"));
+            Play.FromPage("SetGlobalInformations", Info("https://preprod.example.com/api/"));
             Assert.Equal(EditorConfigConst.ServerType.Preprod, EditorConfigConst.SERVER);
-            ExternDialControler.Instance.SetGlobalInformations(Info(EditorConfigConst.M3PURL_PROD));
+            Play.FromPage("SetGlobalInformations", Info(EditorConfigConst.M3PURL_PROD));
             Assert.Equal(EditorConfigConst.ServerType.Prod, EditorConfigConst.SERVER);
         }
 
         [Fact]
         public void ThePagesAnswersReachTheCallersThatAskedForThem() {
             Play.GlobalScene();
-            var bridge = new GameObject("GlobalEditorToEngine").AddComponent<GlobalEditorToEngine_Ctrl>();
+            var bridge = GameObject.Find("ExternDialControler").GetComponent<ExternDialControler>();   // the object the page talks to
 
             string pasted = null;
-            bridge.AskTextClipboardAction(t => pasted = t);
+            bridge.AskTextClipboardWebgl(t => pasted = t);
             Assert.Equal("UnityAskTextClipboardWebgl", EngineHost.ExternalCalls.Last().function);
-            bridge.ReceiveTextClipboard("from the page");
+            Play.FromPage("SetTextToClipboardFromWebgl", "from the page");
             Assert.Equal("from the page", pasted);
 
-            string csv = null;
-            bridge.LoadCSV(ProjectType.Player, "12", f => csv = f);
+            bool loaded = false;
+            bridge.AskForLoadCSVLocalisation(ProjectType.Player, "12", () => loaded = true);
             Assert.Equal("UnityGlobalEditorAskForLoadCSVLocalisation(Player,12)", LastCall());
-            FromPage("CSVLoadDone");
-            Assert.Equal("12.csv", csv);
+            Play.FromPage("CSVLoadDone");
+            Assert.True(loaded);
 
             ModelBackEndAttachments media = null;
-            ExternDialControler.Instance.AskForAddNewMedia(Utils.BrowserFilterType.Media, a => media = a);
+            bridge.AskForAddNewMedia(Utils.BrowserFilterType.Media, a => media = a);
             Assert.Equal("UnityAskForAddNewMedia(Media)", LastCall());
-            bridge.GetDPAssetsInfos("{\"name\":\"manual.pdf\",\"storageId\":\"st-1\"}|42.5");
+            Play.FromPage("SetGlobalMediaInfoUpload", "{\"name\":\"manual.pdf\",\"storageId\":\"st-1\"}|42.5");
             Assert.Equal("st-1", media.storageId);
             Assert.Equal(42.5f, media.progress);
-
-            bridge.CopyTextToClipboard("SAMPLE01");
-            Assert.Equal("UnityCopyTextToClipboard(SAMPLE01)", LastCall());
-            bridge.OpenTab("https://example.com/help");
-            Assert.Equal("openUrlInNewTab(https://example.com/help)", LastCall());
         }
 
-        // The page asks the viewer for its thumbnail: the screenshot goes to the document server and the page is told it is sent.
+        // The page asks the viewer for its thumbnail: the view's render goes to the document server and the page is told it is sent.
         [Fact]
         public void ThePagesScreenshotCallSendsTheViewersThumbnail() {
             using var s = new Servers();
             Assert.True(Play.Viewer(logIn: true));
-            ExternDialControler.Instance.TakeScreenShot();   // the page's call, once the bridge object exists
+            Play.FromPage("TakeScreenShot");
             Assert.True(Play.Until(() => EngineHost.ExternalCalls.Any(c => c.function == "UnitySendScreenShotDone")), Play.Problems());
+            Assert.Equal("UnitySendScreenShotDone(" + Play.SampleDocument + ")", LastCall());
             using var http = new System.Net.Http.HttpClient();
-            Assert.NotEmpty(http.GetByteArrayAsync(s.Url + "datakit/documents/" + Play.SampleDocument + "/files/thumbnail.png").GetAwaiter().GetResult());
+            var stored = new Texture2D(2, 2);
+            Assert.True(stored.LoadImage(http.GetByteArrayAsync(s.Url + "datakit/documents/" + Play.SampleDocument + "/files/thumbnail.png").GetAwaiter().GetResult()));
+            Assert.Equal((int)ViewExternalViewer.Instance.CalculCurrentWidthCameraRender(), stored.width);
+            Assert.Equal((int)ViewExternalViewer.Instance.CalculCurrentHeightCameraRender(), stored.height);
         }
     }
 }

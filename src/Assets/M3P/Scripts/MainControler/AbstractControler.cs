@@ -172,6 +172,7 @@ public abstract class AbstractControler : MonoBehaviour
         }
 
         InitEvents();
+        _ = ExternDialControler.Instance;
 
         DOTween.Init();
 
