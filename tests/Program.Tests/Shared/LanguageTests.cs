@@ -20,6 +20,15 @@ namespace Program.Tests.Shared {
             EngineHost.RunFrames(2);
         }
 
+        // The title of the quit popup that Escape shows, closed again.
+        static string QuitTitle() {
+            ShortcutTests.Press(KeyCode.Escape);
+            string title = Play.Get<LanguageText>(Play.Popup(), "_titleText").GetComponent<TextMeshProUGUI>().text;
+            Play.Popup().OnClickCancelPopup();
+            return title;
+        }
+
+        // French picked there relabels the interface, and stays the interface language at the next starts.
         [Fact]
         public void FrenchPickedInTheProfilesLanguageListBecomesTheInterfaceLanguage() {
             using var s = new Servers();
@@ -31,24 +40,25 @@ namespace Program.Tests.Shared {
             EngineHost.RunFrames(2);   // the list fills at its first frame
             Assert.Equal("INTERNALM3PSYSAZA_LanguageEN", Play.Get<LanguageText>(list, "_languageText").LanguageID);
 
+            Assert.Equal("Quit title", QuitTitle());
+
             Pick(list, "FR");
             Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
-            Assert.Equal("0", PlayerPrefs.GetString("InternLang"));
+            Assert.Equal("Quitter", QuitTitle());
+            for (int start = 0; start < 2; start++) {
+                Play.GlobalScene(nextStart: true);
+                Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Login)), Play.Problems());
+            }
+            Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
+            Assert.Equal("Quitter", QuitTitle());
         }
 
-        // The sample player translated into English (the texts CSV its editor uploads), then added in the preview: its page
+        // The sample player translated into English, then added in the preview: its page
         // shows it in the interface language and offers its two languages; French picked there relabels its sequences.
         [Fact]
         public void AProjectsLanguagePickedOnItsPageRelabelsItsTexts() {
             using var s = new Servers();
-            string player = JsonNode.Parse(Play.Api(s, HttpMethod.Get, "players/sample"))[0]["id"].ToString();
-            var csv = new StringBuilder("Key;FR;EN\n");
-            foreach (string line in Play.Api(s, HttpMethod.Get, "players/" + player + "/transfile").Split('\n').Skip(1).Where(l => l != "")) {
-                string[] cells = line.Split(';');
-                csv.Append(cells[0]).Append(';').Append(cells[1]).Append(";EN ").Append(cells[1]).Append('\n');
-            }
-            UploadTexts(s, player, csv.ToString());
-
+            TranslateSample(s, "EN");
             Play.Preview();
             var page = Play.OpenSamplePlayer(s);
             var languages = Play.Get<LanguesChangerView>(page, "_languePlayer");
@@ -60,6 +70,39 @@ namespace Program.Tests.Shared {
             Pick(Play.Get<GenericListView>(languages, "_list"), "FR");
             Assert.Equal("FR", LangManager.Instance.GetCurrentLanguageName());
             Assert.Equal("Discover the cube", sequence.text);
+        }
+
+        // The sample player translated into Spanish, its sequence played in the preview: the options popup lists the player's two
+        // languages, and Spanish picked there relabels the header's title.
+        [Fact]
+        public void AProjectsLanguagePickedInThePlayersOptionsRelabelsTheHeader() {
+            using var s = new Servers();
+            TranslateSample(s, "ES");
+            Play.Preview();
+            Play.PlaySampleSequence(s);
+            var header = Play.Find<Header3DViewPreview>();
+            TextMeshProUGUI title = Play.Get<LanguageText>(header, "_title").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("Discover the cube", title.text);
+
+            header.OnClickOnOptionsButton();
+            EngineHost.RunFrames(2);
+            var list = Play.Get<GenericListView>(Play.Find<OptionsPopupView>(), "_languagesList");
+            Assert.Equal(2, list.GetComponentsInChildren<GenericListElementView>().Length);
+            Pick(list, "ES");
+            Assert.Equal("ES", LangManager.Instance.GetCurrentLanguageName());
+            Assert.Equal("ES Discover the cube", title.text);
+            Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        // The sample player translated (the texts CSV its editor uploads): each text in French, and language + " " + it in the other.
+        static void TranslateSample(Servers s, string language) {
+            string player = JsonNode.Parse(Play.Api(s, HttpMethod.Get, "players/sample"))[0]["id"].ToString();
+            var csv = new StringBuilder("Key;FR;" + language + "\n");
+            foreach (string line in Play.Api(s, HttpMethod.Get, "players/" + player + "/transfile").Split('\n').Skip(1).Where(l => l != "")) {
+                string[] cells = line.Split(';');
+                csv.Append(cells[0]).Append(';').Append(cells[1]).Append(';').Append(language).Append(' ').Append(cells[1]).Append('\n');
+            }
+            UploadTexts(s, player, csv.ToString());
         }
 
         static void UploadTexts(Servers s, string player, string csv) {
