@@ -23,7 +23,9 @@ namespace Program.Tests {
             if (logIn) LogIn(nextStart: nextStart);
             else { if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
             ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(id);
-            bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
+            // (With the edges shown from the start, IsModelLoaded stays false: the model is loaded once they are drawn.)
+            bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && (ControlerExternalViewer.Instance.IsModelLoaded || ControlerExternalViewer.Instance.IsShowEgde())
+                && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
             // The first page's opening goes on after the loading screen (its animations played, the camera moved to the page's view).
             Vector3 last = Vector3.positiveInfinity;
             int still = 0;
