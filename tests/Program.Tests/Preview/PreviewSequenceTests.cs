@@ -193,8 +193,12 @@ namespace Program.Tests.Preview {
             Play.Api(s, HttpMethod.Post, "players/" + player + "/defaultstate", JsonSerializer.Serialize(state.Replace("<Unit>mm</Unit>", "<Unit>cm</Unit>")));
 
             Play.Preview();
-            My3DplayerManager.Instance.RulerDecimalNumber = 4;
             Play.PlaySampleSequence(s);
+            Play.Find<Header3DViewPreview>().OnClickOnOptionsButton();   // two more decimals (4) in the options, kept as they are clicked
+            var options = Play.Field<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            options.OnClickPlusDecimalButton();
+            options.OnClickPlusDecimalButton();
+            options.OnClickCancelButton();
             Assert.Null(Play.Find<RulerPreview>());
             var footer = Play.Find<Footer3DViewPreview>();
             var unit = Play.Field<TMPro.TextMeshProUGUI>(footer, "_mesureUnitText");
