@@ -11,15 +11,7 @@ namespace Program.Tests.Editor {
         static FooterModelViewerViewEditor Footer => Play.Ed<FooterModelViewerViewEditor>("_footerModelViewerViewEditor");
         static string ServerDefaultState(string player) => Play.ServerText("players/" + player + "/defaultstate");
 
-        static bool NewPlayer(string name) {
-            if (!Play.LogIn()) return false;
-            EngineHost.LoggedExceptions.Clear();
-            EngineHost.LoggedErrors.Clear();
-            ControlerGlobal.Instance.CreateNewPlayer(name, Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/cube.glb"), false);   // the new player page's call
-            bool loaded = Play.Until(() => Play.EditorLoaded, 3000);
-            EngineHost.RunFrames(3);
-            return loaded && My3DplayerManager.Instance.IsNewPlayer;
-        }
+        static bool NewPlayer(string name) => Play.NewPlayer(name, Path.Combine(EngineHost.RepoRoot, "stubs/Backend/seed/files/cube.glb"));
 
         [Fact]
         public void AColourAndAnAssemblyMoveAreValidatedIntoThePlayersDefaultState() {
@@ -45,6 +37,22 @@ namespace Program.Tests.Editor {
             Assert.Contains("<AC><r>0</r><g>0</g><b>1</b><a>1</a></AC>", state);       // the cube's new colour
             Assert.Contains("<Position><x>0</x><y>2</y><z>0</z></Position>", state);  // the assembly moved up
             Assert.Empty(EngineHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void CancelInTheTransformPanelPutsTheAssemblyBack() {
+            using var s = new Servers();
+            Assert.True(Play.OpenModelViewer(), Play.Problems());
+            Settings.ShowGlobalPanel(SettingsMenuViewEditor.GlobalSettingsPanel.Transform);
+            EngineHost.RunFrames(2);
+            var panel = Play.Get<UITransformPanel>(Settings, "TransformPanel");
+            Transform assembly = GameObject.Find("SceneObjects/0").transform;
+            panel.OnPositionYArrow(2);
+            panel.OnCancelClick();
+            EngineHost.RunFrames(2);
+            Assert.Equal("0", Play.Get<TMPro.TMP_InputField>(panel, "_yPosition").text);
+            Settings.ShowGlobalPanel(SettingsMenuViewEditor.GlobalSettingsPanel.Transform);   // closed: its fields applied
+            Assert.Equal(0f, assembly.localPosition.y, 3);
         }
 
         static MaterialIconViewEditor Tile(UIColorPanel panel, string name) =>
