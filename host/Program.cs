@@ -14,7 +14,7 @@ namespace Host {
                 else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
                 else if (args[i] == "--persistent" && i + 1 < args.Length) EngineHost.PersistentDataPath = args[++i];
             }
-            DeliverDeepLinkAsTheOSDoes();
+            DeliverDeepLinkAsTheOSDoes(Environment.GetCommandLineArgs());
             Scenes.RegisterAll();
             EngineHost.LoadFirstScene(scene);
             if (frames < 0) while (!EngineHost.QuitRequested) EngineHost.RunFrame();
@@ -25,17 +25,13 @@ namespace Host {
         // The boot scene reads a deep link (my3dviewer:{json}) from Environment.CommandLine, where a browser or the OS
         // delivers it with its quotes percent-escaped. .NET rebuilds CommandLine from the arguments and would turn
         // a typed " into \", so the host escapes the quotes of such an argument first, as the OS would have.
-        static void DeliverDeepLinkAsTheOSDoes() {
-            string[] all = Environment.GetCommandLineArgs();
-            bool changed = false;
+        // all: the program's command line (its path first); the tests start the program with theirs the same way.
+        public static void DeliverDeepLinkAsTheOSDoes(string[] all) {
             for (int i = 1; i < all.Length; i++) {
-                if ((all[i].StartsWith("my3dviewer:") || all[i].StartsWith("myvrviewer:")) && all[i].Contains('"')) {
-                    all[i] = all[i].Replace("\"", "%22");
-                    changed = true;
-                }
+                if (all[i].StartsWith("my3dviewer:") || all[i].StartsWith("myvrviewer:")) all[i] = all[i].Replace("\"", "%22");
             }
             FieldInfo f = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static);
-            if (changed && f != null) f.SetValue(null, all);
+            if (f != null) f.SetValue(null, all);
         }
     }
 }

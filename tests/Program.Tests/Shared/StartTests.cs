@@ -9,7 +9,7 @@ namespace Program.Tests.Shared {
         const string PreviewVersions = "VersionControl/VersionControlPreviewPC.json";
 
         // The build's own version (Resources/VersionControlPreviewPC.json), then a newer one on the server.
-        static string Versions(bool newer, bool force) =>
+        internal static string Versions(bool newer, bool force) =>
             "{\"_appVersions\":[{\"_timestamp\":\"133867296000000000\",\"_forceUpdate\":false}" +
             (newer ? ",{\"_timestamp\":\"133967296000000000\",\"_forceUpdate\":" + (force ? "true" : "false") + "}" : "") + "]}";
 
