@@ -20,13 +20,11 @@ namespace Host {
             Component players = ((GameObject)EngineHost.GetField(view, "_generatePlayersPagePrefab")).GetComponent<PlayersPageViewGlobal>();
             var bar = (GameObject)EngineHost.GetField(players, "_paginationSytemContainer");
             bar.SetActive(false);
-            Component pagination = bar.GetComponent<PaginationSystemGenerate>();
-            foreach (string f in new[] { "_previousPageViewerTextObject", "_nextPageViewerTextObject" }) {
-                var text = (Component)EngineHost.GetField(pagination, f);
-                if (text.transform.parent != bar.transform) continue;
-                GameObject button = Child(Child(bar, f + "Group"), f + "Button");
-                text.transform.SetParent(button.transform, false);
-            }
+            PageTextsInButtons(bar);
+            // a tile's delete toggle
+            var tile = ((GameObject)EngineHost.GetField(players, "_playerPrefab")).GetComponent<PlayerViewGeneratePremium>();
+            var tick = (UnityEngine.UI.Toggle)EngineHost.GetField(tile, "_deleteToggle");
+            if (tick.onValueChanged.GetPersistentEventCount() == 0) tick.onValueChanged.AddPersistentListener(tile.OnValueChangedDeleteToggle);
             // the filter list's six buttons (All ... Manuel)
             var filters = (Component)EngineHost.GetField(players, "_playersFilters");
             var container = (Transform)EngineHost.GetField(filters, "_container");
@@ -49,15 +47,29 @@ namespace Host {
                 connect.onClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), login, "OnConnectButtonClick"));
         }
 
+        // A pagination bar's previous and next page texts inside their buttons, inside their groups (the code shows the groups).
+        static void PageTextsInButtons(GameObject bar) {
+            Component pagination = bar.GetComponent<PaginationSystemGenerate>();
+            foreach (string f in new[] { "_previousPageViewerTextObject", "_nextPageViewerTextObject" }) {
+                var text = (Component)EngineHost.GetField(pagination, f);
+                if (text.transform.parent != bar.transform) continue;
+                GameObject button = Child(Child(bar, f + "Group"), f + "Button");
+                text.transform.SetParent(button.transform, false);
+            }
+        }
+
         // ControllerGenerate keeps a Generate mode already set (Generate3D when the scene is opened directly);
         // "View" with ViewGenerate, whose main prefab goes under the Canvas.
         static void BuildGenerate() {
             Controller("ControllerGenerate", "ControllerGenerate", "Generate3D");
             GameObject canvas = Canvas();
             Component view = View("ViewGenerate", v => EngineHost.SetField(v, "_canvas", canvas.transform));
-            // the premium page animates
+            // the premium page animates; its closing clip ends with an event that hides it
             Component main = ((GameObject)EngineHost.GetField(view, "_generateMainPrefab")).GetComponent<MainPrefabViewGenerate>();
-            Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            var closing = new AnimationClip { name = "Closing" };
+            closing.AddEvent(new AnimationEvent { functionName = "OnClosingAnimationEnd", time = 0.25f });
+            var animator = (Animator)Add((GameObject)EngineHost.GetField(main, "_premiumPage"), "Animator");
+            animator.runtimeAnimatorController = EngineHost.NewAnimatorController(new AnimationClip { name = "Opening" }, closing);
             FormCalls((FormViewGenerate)EngineHost.GetField(main, "_formViewGenerate"));
             MainCamera();
             Light();
