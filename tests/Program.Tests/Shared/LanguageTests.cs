@@ -28,7 +28,7 @@ namespace Program.Tests.Shared {
             return title;
         }
 
-        // French picked there relabels the interface, and stays the interface language at the next starts.
+        // French picked in the profile page's language list relabels the interface and stays its language at the next starts.
         [Fact]
         public void FrenchPickedInTheProfilesLanguageListBecomesTheInterfaceLanguage() {
             using var s = new Servers();
