@@ -28,7 +28,8 @@ namespace Program.Tests.Shared {
             return title;
         }
 
-        // French picked in the profile page's language list relabels the interface and stays its language at the next starts.
+        // The profile page's language list offers the five interface languages; German picked there relabels the interface, and
+        // French picked then stays its language at the next starts.
         [Fact]
         public void FrenchPickedInTheProfilesLanguageListBecomesTheInterfaceLanguage() {
             using var s = new Servers();
@@ -41,7 +42,12 @@ namespace Program.Tests.Shared {
             Assert.Equal("INTERNALM3PSYSAZA_LanguageEN", Play.Get<LanguageText>(list, "_languageText").LanguageID);
 
             Assert.Equal("Quit title", QuitTitle());
+            Assert.Equal(new[] { "Français", "English", "Español", "Italiano", "Deutsch" }, list.GetComponentsInChildren<GenericListElementView>()
+                .Select(e => Play.Get<LanguageText>(e, "_languageText").GetComponent<TextMeshProUGUI>().text));
 
+            Pick(list, "DE");
+            Assert.Equal("Beenden", QuitTitle());
+            Assert.Empty(EngineHost.LoggedExceptions);
             Pick(list, "FR");
             Assert.Equal("FR", InternalLangManager.Instance.GetCurrentLanguageName());
             Assert.Equal("Quitter", QuitTitle());
