@@ -53,9 +53,8 @@ namespace Program.Tests.ExternalViewer {
 
             ClickNode("Base");
             ClickNode("Axle", KeyCode.LeftShift);
-            Assert.Contains("Wheel", Selected);   // the nodes between the first selected and the clicked one
-            // (the clicked node is marked before SelectRangeOfNode runs, which then skips it: Axle's part stays out of the selection)
-            Assert.True(Node("Wheel")._isSelect && Node("Axle")._isSelect);
+            Assert.Equal(new[] { "Axle", "Base", "Wheel" }, Selected);   // from the first selected node to the clicked one
+            Assert.True(Node("Base")._isSelect && Node("Wheel")._isSelect && Node("Axle")._isSelect);
         }
 
         [Fact]

@@ -810,15 +810,6 @@ public class TreeViewNode : MonoBehaviour
             }
             else if (Input.GetKey(KeyCode.LeftShift))
             {
-                if (_isSelect)
-                {
-                    _isSelect = false;
-                }
-                else
-                {
-                    _isSelect = true;
-                }
-
                 TreeViewNode treeViewNode = _treeView.GetSelectedNode();
                 TreeViewNode nodeEnd = this;
 
