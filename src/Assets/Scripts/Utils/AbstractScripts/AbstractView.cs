@@ -972,6 +972,10 @@ public abstract class AbstractView : MonoBehaviour
 
     protected void SubscribeCallbackMoveDone(Callback callback)
     {
+        if (_gizmo == null)
+        {
+            _gizmo = Camera.main.gameObject.GetComponent<RuntimeGizmos.TransformGizmo>();
+        }
         if (_gizmo != null)
         {
             _gizmo._onEndMovingSelectionCallback = callback;
