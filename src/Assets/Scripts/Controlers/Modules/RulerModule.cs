@@ -669,7 +669,6 @@ public class RulerModule : AbstractLineSelectionModule
                 if (Input.GetMouseButtonUp(0) == true && !clickDownOnUI)
                 {
                     EndRuler();
-                    SendResultsToMeasureMenu();
                     clickDownOnUI = false;
                 }
             }
