@@ -248,7 +248,10 @@ namespace UnityEngine {
     }
 
     // Triangles of sharedMesh, in world space through the transform; front faces only (Physics.queriesHitBackfaces).
+    // A ray through an edge or a corner hits: the barycentric test has PhysX's small tolerance.
     public partial class MeshCollider : Collider {
+        const float BarycentricTolerance = 1e-5f;
+
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
 
@@ -300,10 +303,10 @@ namespace UnityEngine {
                     float inv = 1f / det;
                     Vector3 tv = o - a;
                     float u = Vector3.Dot(tv, pv) * inv;
-                    if (u < 0f || u > 1f) continue;
+                    if (u < -BarycentricTolerance || u > 1f + BarycentricTolerance) continue;
                     Vector3 qv = Vector3.Cross(tv, e1);
                     float w = Vector3.Dot(d, qv) * inv;
-                    if (w < 0f || u + w > 1f) continue;
+                    if (w < -BarycentricTolerance || u + w > 1f + BarycentricTolerance) continue;
                     float dist = Vector3.Dot(e2, qv) * inv;
                     if (dist < 0f || dist > best) continue;
                     best = dist; bestTri = triBase + i / 3; bu = u; bv = w; bestN = n;
@@ -311,7 +314,8 @@ namespace UnityEngine {
                 triBase += idx.Length / 3;
             }
             if (bestTri < 0) return false;
-            Vector3 wn = t.TransformDirection(new Vector3(bestN.x / NonZero(s.x), bestN.y / NonZero(s.y), bestN.z / NonZero(s.z))).normalized;
+            Vector3 wn = t.TransformDirection(new Vector3(bestN.x / NonZero(s.x), bestN.y / NonZero(s.y), bestN.z / NonZero(s.z)));
+            wn /= wn.magnitude;   // a small face's normal is short, not zero
             if (Vector3.Dot(wn, dir) > 0f) wn = -wn;
             hit = MakeHit(origin + dir * best, wn, best);
             hit.triangleIndex = bestTri;
