@@ -13,6 +13,8 @@ using UnityEngine;
 // area selection     Shift + left        right (Shift adds,    right (Shift adds,
 //                                        Ctrl toggles)         Ctrl toggles)
 // scroll zoom        wheel               wheel                 wheel
+// The external viewer's header tools (ControlerExternalViewer.CameraOption) pan, rotation, zoom and zoom to area put their
+// action on the left button, which then starts nothing else; the multi-tools option keeps the bindings above.
 public static partial class Utils {
     private struct MouseBinding {
         public int button;
@@ -27,7 +29,27 @@ public static partial class Utils {
 
     private enum CameraAction { Rotation, Translation, Zoom, AxeRotation, Focus, SelectionZoom, SelectionObjects }
 
+    // The action of the header tool chosen, or null for the multi-tools option (and outside the external viewer).
+    private static CameraAction? HeaderTool() {
+        if (!AbstractControler.IsExternalViewerMode) return null;
+        switch (ControlerExternalViewer.Instance.CameraOption) {
+            case ControlerExternalViewer.CameraOptions.Pan: return CameraAction.Translation;
+            case ControlerExternalViewer.CameraOptions.Rotation: return CameraAction.Rotation;
+            case ControlerExternalViewer.CameraOptions.Zoom: return CameraAction.Zoom;
+            case ControlerExternalViewer.CameraOptions.SelectionZoom: return CameraAction.SelectionZoom;
+            default: return null;
+        }
+    }
+
+    // The left button without modifiers is the header tool's, when one is chosen.
+    private static bool TakenByHeaderTool(CameraAction action) {
+        CameraAction? tool = HeaderTool();
+        MouseBinding b = GetBinding(action);
+        return tool != null && tool != action && b.button == 0 && !b.ctrl && !b.shift && !b.alt;
+    }
+
     private static MouseBinding GetBinding(CameraAction action) {
+        if (HeaderTool() == action) return new MouseBinding(0);
         My3DplayerManager.CameraControlTypes type = My3DplayerManager.Instance != null ? My3DplayerManager.Instance.CameraControlType : My3DplayerManager.CameraControlTypes.SOLIDWORKS;
         switch (type) {
             case My3DplayerManager.CameraControlTypes.my3Dviewer:
@@ -86,7 +108,7 @@ public static partial class Utils {
             // Shift (add) and Ctrl (toggle) are read by the selection itself.
             return Input.GetMouseButtonDown(b.button) && !IsAlt();
         }
-        return Input.GetMouseButtonDown(b.button) && ModifiersMatch(b);
+        return Input.GetMouseButtonDown(b.button) && ModifiersMatch(b) && !TakenByHeaderTool(action);
     }
 
     private static bool Holds(CameraAction action) {
@@ -98,7 +120,13 @@ public static partial class Utils {
         return Input.GetMouseButtonUp(button) || !Input.GetMouseButton(button);
     }
 
-    public static bool CameraControlRotationStart() { return Starts(CameraAction.Rotation); }
+    public static bool CameraControlRotationStart() { return Starts(CameraAction.Rotation) && !MoveModuleGrabsAPart(); }
+
+    // The move module takes a left press on a part (MoveComponentModule.Update: the free grab drags it).
+    private static bool MoveModuleGrabsAPart() {
+        return AbstractControler.IsExternalViewerMode && ControlerExternalViewer.Instance.IsMoveComponentModuleActive()
+            && AbstractView.AbstractInstance.Is3DClickable() && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition));
+    }
     public static bool CameraControlRotationStop() { return Stops(CameraAction.Rotation); }
 
     public static bool CameraControlStartTranslation() { return Starts(CameraAction.Translation); }

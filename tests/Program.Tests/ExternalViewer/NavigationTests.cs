@@ -59,6 +59,27 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
+        public void HeaderPanAndZoomToolsPutTheirMoveOnTheLeftDrag() {
+            Assert.True(Open());
+            var header = Play.Ui<HeaderMenuExternalViewer>("_headerMenuExternalViewer");
+            header.OnClickGenericToggle(2);   // pan: a left drag moves the view, the model follows the mouse
+            Vector3 forward = Cam.forward;
+            float cubeX = OnScreen(Vector3.zero).x;
+            Play.Drag(Beside, Beside + new Vector2(100, 0));
+            EngineHost.RunFrames(60);
+            Assert.True(OnScreen(Vector3.zero).x > cubeX + 10);
+            Assert.True(Vector3.Angle(forward, Cam.forward) < 0.1f);
+
+            header.OnClickGenericToggle(4);   // zoom: a left drag upwards comes closer
+            Vector3 before = Cam.position;
+            Vector2 centre = OnScreen(Vector3.zero);
+            Play.Drag(centre, centre + new Vector2(0, 20));
+            EngineHost.RunFrames(60);
+            Assert.True(Vector3.Dot(Cam.position - before, forward) > 1);
+            Assert.True(Vector3.Angle(forward, Cam.forward) < 0.1f);
+        }
+
+        [Fact]
         public void KeysMoveTheCameraAndShowTheTenSideViewsWithTheAxisGizmo() {
             Assert.True(Open());
             Vector3 target = Target;
