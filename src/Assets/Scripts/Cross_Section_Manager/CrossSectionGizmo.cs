@@ -85,7 +85,6 @@ public class CrossSectionGizmo : MonoBehaviour
     {
         if (_onMouseMoveWithSelectedGameObjectCallback == null) return;
 
-        _onMouseMoveWithSelectedGameObjectCallback.Invoke(_gizmoTransform.position, (_pointB.transform.position - _pointA.transform.position).normalized);
         HighlightAndMoveGizmo();
     }
 

@@ -1301,6 +1301,8 @@ public class CrossSectionPanel : MonoBehaviour
         _inputFieldOrientation2X.text = "0";
         _inputFieldOrientationY.text = "0";
         _inputFieldOrientation2Y.text = "0";
+        _InputFieldMoveSection.text = "0";
+        _InputFieldMoveSection2.text = "0";
         _inverseCrossSectionToggle.isOn = false;
         _inverseCrossSection2Toggle.isOn = false;
     }
