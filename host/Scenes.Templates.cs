@@ -396,7 +396,7 @@ namespace Host {
                 Child(go, "Axes", "GizmoOrthonormalCoordinateSystemExternalViewer");
             },
             ["CrossSectionPanel._crossSectionGizmoPrefab"] = go => {   // the plane's gizmo: its pivot turned so that local down is the cut's normal, the handles
-                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15) in a scaled child on the kept side, points A-B and the fixed point along local up
+                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15, triggers: the cut's overlap test leaves them) in a scaled child on the kept side, points A-B and the fixed point along local up
                 if (gizmo == null) return;
                 GameObject pivot = Child(go, "Gizmo");
                 GameObject scaled = Child(pivot, "Handles");
@@ -405,6 +405,7 @@ namespace Host {
                     h.layer = 15;
                     h.transform.localPosition = at;
                     ((BoxCollider)h.GetComponent("BoxCollider")).size = size;
+                    ((BoxCollider)h.GetComponent("BoxCollider")).isTrigger = true;
                     ((Renderer)h.GetComponent("MeshRenderer")).sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "YellowGizmo");   // the cut's collider update knows the gizmo by it
                     return h;
                 }
@@ -466,6 +467,14 @@ namespace Host {
                 if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
             },
             ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
+            ["ExplodedToolPanelViewExternalViewer"] = go => {   // the factor slider: from 1 (its reset value, the parts in place) outwards
+                Component panel = go.GetComponent("ExplodedToolPanelViewExternalViewer");
+                if (EngineHost.GetField(panel, "_explodedViewSlider") is Component set && set != null) return;
+                var factor = (UnityEngine.UI.Slider)Child(go, "_explodedViewSlider", "Slider").GetComponent("Slider");
+                factor.maxValue = 3;
+                factor.minValue = 1;
+                EngineHost.SetField(panel, "_explodedViewSlider", factor);
+            },
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
             ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
                 Component changer = go.GetComponent("ToggleColorChanger");
@@ -481,9 +490,13 @@ namespace Host {
                 ((UnityEngine.UI.Image)palette.GetComponent("Image")).sprite = Palette();
                 EngineHost.SetField(picker, "_colorPalette", palette);
             },
-            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from
-                Component panel = go.GetComponent("UIColorPanel");
+            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from;
+                Component panel = go.GetComponent("UIColorPanel");   // the preset tab's buttons Color1 to Color8 (found by name), their colours in their images
                 if (EngineHost.GetField(panel, "RVBTab") is GameObject set && set != null) return;
+                GameObject presets = Child(go, "PresetTab");
+                Color[] colours = { Color.white, Color.black, Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta };
+                for (int i = 0; i < colours.Length; i++) ((UnityEngine.UI.Image)Child(presets, "Color" + (i + 1), "Image", "Button").GetComponent("Image")).color = colours[i];
+                EngineHost.SetField(panel, "PresetTab", presets);
                 GameObject rvb = Child(go, "RVBTab");
                 EngineHost.FillUnsetReferences(Add(rvb, "UIRVBTab"));
                 EngineHost.SetField(panel, "RVBTab", rvb);
