@@ -32,14 +32,29 @@ namespace Program.Tests {
         }
 
         // The seed's cube as the document server's converter writes models, in millimetres (the viewer's unit: its near clip
-        // plane is 5 units away at least): its node scaled by 1000, published as a new document; returns its id.
-        public static string PublishMillimetreCube(Servers s) {
+        // plane is 5 units away at least) with an unscaled node, centred at (x, y, 0), published as a new document; returns its id.
+        public static string PublishMillimetreCube(Servers s, float x = 0, float y = 0) {
+            byte[] glb = MillimetreCube(out JsonNode gltf, out XDocument xml);
+            gltf["nodes"][0]["translation"] = new JsonArray(x, y, 0);
+            return Publish(s, glb, gltf, xml, "cube.glb");
+        }
+
+        // The seed's cube.glb, its JSON and Assembly.xml with the vertices and the edges in millimetres (times 1000).
+        static byte[] MillimetreCube(out JsonNode gltf, out XDocument xml) {
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
             int jsonLength = BitConverter.ToInt32(glb, 12);
-            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
-            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            return Publish(s, glb, gltf, XDocument.Load(Path.Combine(seed, "Assembly.xml")), "cube.glb");
+            gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+            JsonNode positions = gltf["accessors"][(int)gltf["meshes"][0]["primitives"][0]["attributes"]["POSITION"]];
+            int at = 20 + jsonLength + 8 + ((int?)gltf["bufferViews"][(int)positions["bufferView"]]["byteOffset"] ?? 0);
+            for (int i = 0; i < (int)positions["count"] * 3; i++)
+                BitConverter.TryWriteBytes(new Span<byte>(glb, at + i * 4, 4), BitConverter.ToSingle(glb, at + i * 4) * 1000);
+            foreach (string bound in new[] { "min", "max" })
+                positions[bound] = new JsonArray(positions[bound].AsArray().Select(v => (JsonNode)((double)v * 1000)).ToArray());
+            xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            foreach (XElement pnt in xml.Descendants("Pnt"))
+                pnt.Value = string.Join(";", pnt.Value.Split(';').Select(v => (double.Parse(v, System.Globalization.CultureInfo.InvariantCulture) * 1000).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            return glb;
         }
 
         // The seed's cube.glb with its JSON chunk replaced, and the Assembly.xml, posted to the document server; returns the new id.
@@ -95,16 +110,11 @@ namespace Program.Tests {
         // The millimetre cube (as PublishMillimetreCube) whose front face has two circle edges in its Assembly.xml, 10 in radius,
         // centred 20 left and right of the face's middle (as holes drawn on it); published as a new document, returns its id.
         public static string PublishMillimetreCubeWithTwoCircles(Servers s) {
-            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
-            byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
-            int jsonLength = BitConverter.ToInt32(glb, 12);
-            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
-            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            XDocument xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            byte[] glb = MillimetreCube(out JsonNode gltf, out XDocument xml);
             XElement edges = xml.Descendants("Edges").First();
-            foreach (string x in new[] { "0.02", "-0.02" })   // glTF space: the front face is at z = +0.05
-                edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;0.05"), new XElement("XDir", "1;0;0"),
-                    new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "0.01"))));
+            foreach (string x in new[] { "20", "-20" })   // glTF space: the front face is at z = +50
+                edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;50"), new XElement("XDir", "1;0;0"),
+                    new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "10"))));
             return Publish(s, glb, gltf, xml, "cube.glb");
         }
 

@@ -60,7 +60,7 @@ namespace Program.Tests.ExternalViewer {
             Play.ClickOn(Vector3.zero);   // the selection opens its appearance panel
             var colour = Play.Get<UIColorPanel>(Full, "_colorPanel");
             Assert.True(colour.gameObject.activeInHierarchy);
-            colour.OnClickColorPresetButton(Color.blue);
+            colour.OnClickColorPresetButton(7);   // the blue preset
             Assert.Equal(Color.blue, GameObject.Find("Cube").GetComponent<Renderer>().material.color);
 
             Full.ShowSubPanelPageSetting((int)SettingsMenuExternalView.ExternalSettingPagePanel.Transform);

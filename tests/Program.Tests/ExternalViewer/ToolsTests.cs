@@ -90,6 +90,11 @@ namespace Program.Tests.ExternalViewer {
         static ModelScene3DCrossSectionAnimation CrossSection => (ModelScene3DCrossSectionAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.CrossSection).Single();
         static Vector3 SectionPlane => Shader.GetGlobalVector("_SectionPlane");
         static Vector3 SectionPoint => Shader.GetGlobalVector("_SectionPoint");
+        static TMPro.TMP_InputField Move(CrossSectionPanel panel) => Play.Get<TMPro.TMP_InputField>(panel, "_InputFieldMoveSection");
+        // The kept side of the sliced model, its cut face closed by the cap.
+        static Renderer Sliced => GameObject.Find(ModelScene3D.SceneObjects.name + "_sliced")?.GetComponentInChildren<Renderer>();
+        // The cube published off the origin: 150 to 250 across, 50 to 150 high, 100 deep.
+        bool OpenOffTheOrigin() => Play.Viewer(id: Play.PublishMillimetreCube(_s, 200, 100));
         static void Along(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Angle(expected, actual) < 0.1f, expected + " expected, " + actual);
         // A field typed in and left (its end-edit event).
         static void TypeIn(Component panel, string field, string text, System.Action endEdit) {
@@ -105,19 +110,28 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void CrossSectionOnAnAxisPlaneTurnedAndInvertedClipsTheModelAndClosingTheToolsClearsItForAVisitor() {
-            Assert.True(Open());
+        public void CrossSectionOnAnAxisPlaneMovedTurnedAndInvertedClipsAndSlicesTheModelAndClosingTheToolsClearsItForAVisitor() {
+            Assert.True(OpenOffTheOrigin());
             var panel = OpenCrossSection();
-            panel.OnSelectAxisCrossSectionValue(1);   // the horizontal plane through the middle
+            panel.OnSelectAxisCrossSectionValue(1);   // the horizontal plane through the middle of the limits (which hold the origin)
             EngineHost.RunFrames(60);
             Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));
             Along(Vector3.up, SectionPlane);
+            float middle = SectionPoint.y;
+            Assert.InRange(middle, 60f, 140f);
+            TypeIn(panel, "_InputFieldMoveSection", "20", panel.OnEndEditInputFieldMoveSection);   // 20 lower
+            Assert.Equal("20", Move(panel).text);
+            Assert.Equal(middle - 20, SectionPoint.y, 2);
+            Assert.Equal(middle - 20, Sliced.bounds.max.y, 2);   // the part below the plane, its cut face closed
+            Assert.Equal(50f, Sliced.bounds.min.y, 2);
+            Assert.Contains(Sliced.sharedMaterials, m => m.name == "SliceCap");
             TypeIn(panel, "_inputFieldOrientationX", "390", panel.OnEndEditInputFieldCrossSectionOrientationX);   // a whole turn more than 30 degrees
             Assert.Equal("30", Play.Get<TMPro.TMP_InputField>(panel, "_inputFieldOrientationX").text);
             Assert.Equal(30f, CrossSection.m_orientationX);
             Assert.Equal(30f, Vector3.Angle(Vector3.up, SectionPlane), 1);
             Tick(panel, "_inverseCrossSectionToggle", true, _ => panel.OnClickOnInverseCrossSection());
             Assert.True(CrossSection.m_isInversed);
+            Assert.Equal(150f, Vector3.Angle(Vector3.up, SectionPlane), 1);   // the other side kept
 
             Tools.OnCLickOnCloseMenuButton();
             EngineHost.RunFrames(10);
@@ -131,11 +145,13 @@ namespace Program.Tests.ExternalViewer {
             var panel = OpenCrossSection();
             panel.OnSelectAxisCrossSectionValue(1);
             EngineHost.RunFrames(60);
-            Vector3 a = Camera.main.WorldToScreenPoint(GameObject.Find("Arrow").transform.position);   // the arrow above the plane, dragged up
+            TypeIn(panel, "_InputFieldMoveSection", "-45", panel.OnEndEditInputFieldMoveSection);   // the cut raised above the gizmo's arrow
+            Vector3 arrow = GameObject.Find("Arrow").transform.position;
+            Vector3 a = Camera.main.WorldToScreenPoint(arrow);   // the arrow, dragged up
             Play.Drag(new Vector2(a.x, a.y), new Vector2(a.x, a.y + 50));
             EngineHost.RunFrames(30);
-            Assert.True(SectionPoint.y > 1f);
-            Assert.Equal(-SectionPoint.y, float.Parse(Play.Get<TMPro.TMP_InputField>(panel, "_InputFieldMoveSection").text), 2);
+            Assert.True(GameObject.Find("Arrow").transform.position.y > arrow.y + 5);
+            Assert.Equal(-SectionPoint.y, float.Parse(Move(panel).text), 2);   // the cut where the gizmo is
 
             panel.OnClickSelectPlan1Button();
             Assert.False(Shader.IsKeywordEnabled("CLIP_PLANE"));   // no cut while the face is being chosen
@@ -145,18 +161,22 @@ namespace Program.Tests.ExternalViewer {
             Along(Vector3.back, SectionPlane);
             Assert.Equal(10f, SectionPoint.x, 2);
             Assert.Equal(10f, SectionPoint.y, 2);
+            Assert.Equal(-50f, SectionPoint.z, 2);   // on the face: the move before left behind
+            Assert.Equal("0", Move(panel).text);
         }
 
         [Fact]
         public void CrossSectionSecondPlaneRefusedWhenParallelSliceOnlyColourValidateAndReset() {
-            Assert.True(Open());
+            Assert.True(OpenOffTheOrigin());
             var panel = OpenCrossSection();
-            panel.OnSelectAxisCrossSectionValue(1);
+            panel.OnSelectAxisCrossSectionValue(1);   // the first plane horizontal
             EngineHost.RunFrames(60);
-            Tick(panel, "_secondCuttingToggle", true, panel.OnClickSecondCrossSection);
-            panel.OnSelectAxisCrossSection2Value(2);   // the vertical plane across the first
-            EngineHost.RunFrames(60);
+            Tick(panel, "_secondCuttingToggle", true, panel.OnClickSecondCrossSection);   // the second one upright, across the view
+            Assert.Null(Play.ShownPopupMessageId());
             Assert.True(Shader.IsKeywordEnabled("CLIP_TWO_PLANES"));
+            Along(Vector3.forward, Shader.GetGlobalVector("_SectionPlane2"));
+            panel.OnSelectAxisCrossSection2Value(2);   // the upright plane along the view
+            EngineHost.RunFrames(60);
             Along(Vector3.left, Shader.GetGlobalVector("_SectionPlane2"));
             panel.OnSelectAxisCrossSection2Value(1);   // parallel to the first: refused
             EngineHost.RunFrames(5);
@@ -181,24 +201,24 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
-        public void ExplodedViewFactorAndChildLevelArePlayedInThePage() {
-            Assert.True(Open());
+        public void ExplodedViewFactorAndChildLevelMoveThePartsInThePage() {
+            Assert.True(Play.Viewer(id: Play.PublishThreeParts(_s)));   // Base at 0, Wheel at 150, Axle at 300 along X
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnExplodeTab();
             var panel = Play.Get<ExplodedToolPanelViewExternalViewer>(Tools, "_explodedToolPanelViewExternalViewer");
-            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 0.5f;
+            Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewSlider").value = 2;   // twice as far from the model's centre
             panel.UpdateExplodedView();
             EngineHost.RunFrames(60);
-            ModelScene3DExplodedViewAnimation Exploded() => (ModelScene3DExplodedViewAnimation)ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Exploded).Single();
-            Assert.Equal(0.5f, Exploded().m_distance);
-            Assert.Equal("1", Play.Get<TMPro.TextMeshProUGUI>(panel, "_explodedViewLevelMaxText").text);   // the part is one level below the model
-            Assert.Equal(1, Exploded().m_levelImpacted);
-            Assert.Same(Cube, Exploded().m_gameObjects.Single());
+            float X(string part) => GameObject.Find(part).transform.position.x;
+            Assert.Equal(0f, X("Base"), 2);
+            Assert.Equal(300f, X("Wheel"), 2);
+            Assert.Equal(600f, X("Axle"), 2);
+            Assert.Equal("1", Play.Get<TMPro.TextMeshProUGUI>(panel, "_explodedViewLevelMaxText").text);   // the parts are one level below the model
             Play.Get<UnityEngine.UI.Slider>(panel, "_explodedViewLevelSlider").value = 0;   // the model's own level: no part moves
             panel.UpdateExplodedView();
             EngineHost.RunFrames(60);
-            Assert.Equal(0, Exploded().m_levelImpacted);
-            Assert.Empty(Exploded().m_gameObjects);
+            Assert.Equal(150f, X("Wheel"), 2);
+            Assert.Equal(300f, X("Axle"), 2);
             panel.ResetExplodedViewUI();
             Assert.False(ControlerExternalViewer.Instance.ExistsAnimationsOfTypeInCurrentPage(AnimationType.Exploded));
         }
@@ -229,10 +249,12 @@ namespace Program.Tests.ExternalViewer {
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnMoveComponentTab();   // free grab, the tab's default
             Vector3 p = Camera.main.WorldToScreenPoint(Vector3.zero);
+            Vector3 forward = Camera.main.transform.forward;
             Play.Drag(new Vector2(p.x, p.y), new Vector2(p.x + 150, p.y));
             Assert.Same(Cube, ControlerExternalViewer.Instance.GetSelectionList().Single().GetGameObject());   // selected by the press
             Assert.True(Vector3.Dot(Cube.transform.position, Camera.main.transform.right) > 5f);   // moved to the right of the view
             Assert.Equal(0f, Cube.transform.position.y, 3);
+            Assert.Equal(0f, Vector3.Angle(forward, Camera.main.transform.forward), 2);   // the view kept still
         }
 
         // The entries of one of the settings menu's lists (_positionManagementgPanel, _mesureManagementgPanel, _annotationManagementgPanel).
@@ -256,7 +278,7 @@ namespace Program.Tests.ExternalViewer {
             Play.Get<TMPro.TMP_InputField>(panel, "_annotationMessageInputField").text = "Check this face";
             panel.OnEndEditingMessageAnnotation();
             panel.OnClickOnColorAnnotationButton();
-            Play.Get<UIColorPanel>(panel, "_colorPanel").OnClickColorPresetButton(Color.blue);
+            Play.Get<UIColorPanel>(panel, "_colorPanel").OnClickColorPresetButton(7);   // the blue preset
             panel.OnClickValidateColor();
             panel.OnClickPositionAnnotationButton(true);
             Play.ClickOn(new Vector3(10, 10, -50));   // the anchor on the front face
@@ -295,11 +317,6 @@ namespace Program.Tests.ExternalViewer {
             EngineHost.RunFrames(5);
             Assert.Equal(90f, Cube.transform.eulerAngles.y, 2);
 
-            // The end of a gizmo move is reported only from the tab's second opening: the first subscribes before the view
-            // has found the gizmo (ViewExternalViewer.SwitchToTransformMode before EnableGizmo), a bug of the project.
-            Tools.OnClickOnExplodeTab();
-            Tools.OnClickOnMoveComponentTab();
-            panel.OnClickTrihedron();
             float length = Vector3.Dot(Cube.transform.position - Camera.main.transform.position, Camera.main.transform.forward) * 0.2f;
             Vector3 h = Camera.main.WorldToScreenPoint(Cube.transform.position + Vector3.right * length * 0.7f);   // on the X handle, dragged along it
             Vector3 end = Camera.main.WorldToScreenPoint(Cube.transform.position + Vector3.right * length * 1.2f);
@@ -323,11 +340,11 @@ namespace Program.Tests.ExternalViewer {
             var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
             var results = Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField");
             panel.OnClickEdgeFilterButton(true);
-            Play.ClickOn(new Vector3(0, 49, -50));   // the top edge of the front face
-            Play.ClickOn(new Vector3(0, -49, -50));   // its bottom edge
-            Assert.Contains("Distance: 100mm\nDelta X: 0mm\nDelta Y: 100mm\nDelta Z: 0mm", results.text);   // two edges: their distance on the three axes
+            Play.ClickOn(new Vector3(0, 50, -50));   // the top edge of the front face, at its middle
+            Play.ClickOn(new Vector3(0, -50, -50));   // its bottom edge
+            Assert.Equal("Total length\n200mm\nDistance: 100mm\nDelta X: 0mm\nDelta Y: 100mm\nDelta Z: 0mm", results.text);   // two edges: their lengths and distance
             Choose(panel, "_lengthGenericListView", 4);   // inches
-            Assert.Contains("Distance: 3.94in", results.text);
+            Assert.Equal("Total length\n7.87in\nDistance: 3.94in\nDelta X: 0in\nDelta Y: 3.94in\nDelta Z: 0in", results.text);
             panel.OnClickOnAddDecimalToDecimalNumber();
             Assert.Contains("Distance: 3.937in", results.text);
             Assert.Equal("3", Play.Get<TMPro.TextMeshProUGUI>(panel, "_decimalsTMP").text);
@@ -336,10 +353,10 @@ namespace Program.Tests.ExternalViewer {
             EngineHost.RunFrames(5);
             panel.OnClickEdgeFilterButton(false);
             panel.OnClickVertexFilterToggle(true);   // vertices only: an edge's end point
-            Play.ClickOn(new Vector3(-49, 49, -50));
-            Assert.StartsWith("Vertex position\nX: ", results.text);
-            Play.ClickOn(new Vector3(49, -49, -50));
-            Assert.StartsWith("Distance two vertice\n3.937in\nDelta X: 3.937in", results.text);   // between two points, on the three axes
+            Play.ClickOn(new Vector3(-49.5f, 49.5f, -50));
+            Assert.Equal("Vertex position\nX: -1.969in\nY: 1.969in\nZ: -1.969in", results.text);
+            Play.ClickOn(new Vector3(49.5f, -49.5f, -50));
+            Assert.Equal("Distance two vertice\n5.568in\nDelta X: 3.937in\nDelta Y: 3.937in\nDelta Z: 0in", results.text);   // between two points, on the three axes
         }
 
         [Fact]
@@ -368,8 +385,9 @@ namespace Program.Tests.ExternalViewer {
             Tools.OnClickOnMeasureTab();
             var panel = Play.Get<MeasureToolPanelViewExternalViewer>(Tools, "_measureToolPanelViewExternalViewer");
             panel.OnClickEdgeFilterButton(true);
-            Play.ClickOn(new Vector3(0, 49, -50));   // the top edge of the front face
+            Play.ClickOn(new Vector3(0, 50, -50));   // the top edge of the front face
             Play.ClickOn(new Vector3(0, 80, -50));   // its dimension line above it
+            Assert.Equal("Straight edge length\n100mm", Play.Get<TMPro.TMP_InputField>(panel, "_measureResultsTMPInputField").text);
             Assert.Equal(1, Count(AnimationType.Ruler));   // kept in the page
             Assert.Single(Entries("_mesureManagementgPanel"));
             RemoveEntry("_mesureManagementgPanel", 0);
