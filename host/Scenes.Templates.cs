@@ -85,6 +85,7 @@ namespace Host {
             ["ViewGlobal._LoginPagePrefab"] = new[] { "LoginPageViewGlobal" },
             ["ViewGlobal._ManuelSequencesPagePrefab"] = new[] { "ManuelSequencesPageViewGlobal" },
             ["ViewGlobal._NewPlayerPagePrefab"] = new[] { "NewPlayerPageViewGlobal" },
+            ["ViewGlobal._NewGeneratePlayerPagePrefab"] = new[] { "NewAssemblyPageViewGeneratePremium" },
             ["ViewGlobal._OptionsPopupGlobalPrefab"] = new[] { "OptionsPopupGlobal" },
             ["ViewGlobal._PlayerSequencesPagePrefab"] = new[] { "PlayerSequencesPageViewGlobal" },
             ["ViewGlobal._ProfilePagePrefab"] = new[] { "ProfilePageViewGlobal" },
@@ -289,9 +290,11 @@ namespace Host {
             ["UIColorPanel.textu"] = new[] { "Image" },
         };
 
-        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand).
+        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand),
+        // or that the scene leaves empty (the players page's pagination bar has no local players list: it asks the server).
         static readonly HashSet<string> s_runtimeFields = new HashSet<string> {
             "ViewGenerate.mainPrefabViewGenerate", "TreeViewNode._nodeParent", "TreeViewNode.button",
+            "PaginationSystemGenerate._playersSelectionViewPreview",
         };
 
         // Children that the code reads by index or name, made before the blank ones so that they come first.
@@ -420,13 +423,8 @@ namespace Host {
                 EngineHost.SetField(gizmo, "_pointA", Point("PointA", Vector3.zero));
                 EngineHost.SetField(gizmo, "_pointB", Point("PointB", Vector3.up));
             },
-            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = go => {   // the editor's options: the viewer's background colour picker kept hidden
-                Component options = Add(go, "OptionsPopupView");
-                if (options == null) return;
-                GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
-                picker.SetActive(false);
-                EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
-            },
+            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
+            ["ViewPreview._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
                 Child(go, "ProductLogo", "RawImage");
@@ -476,6 +474,10 @@ namespace Host {
                 EngineHost.SetField(panel, "_explodedViewSlider", factor);
             },
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
+            ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
+                foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);
+            },
+            ["UICamerasPanelExternalViewer"] = go => SliderRange(go, "UICamerasPanelExternalViewer", "_sliderFov", 1, 179),   // a camera's field of view in degrees
             ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
                 Component changer = go.GetComponent("ToggleColorChanger");
                 if (((Color)EngineHost.GetField(changer, "_isOnColor")).a == 0) EngineHost.SetField(changer, "_isOnColor", new Color(0.28f, 0.59f, 0.8f));
@@ -513,6 +515,24 @@ namespace Host {
             ["MoveComponentToolPanelViewExternalViewer"] = new[] { "_rotationX", "_rotationY", "_rotationZ", "_translationX", "_translationY", "_translationZ" },
             ["UIRVBTab"] = new[] { "BleuInputField", "LuminositeInputField", "RGBAlphaInputField", "RougeInputField", "SaturationInputField", "TSLAlphaInputField", "TeinteInputField", "VertInputField" },
         };
+
+        // The editor's and the preview's options: the viewer's background colour picker kept hidden (it sets the external viewer's camera).
+        static void OptionsWithoutViewerPicker(GameObject go) {
+            Component options = Add(go, "OptionsPopupView");
+            if (options == null) return;
+            GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
+            picker.SetActive(false);
+            EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+        }
+
+        // A serialized slider with the range of the values its component sets and reads (a new Slider's is 0..1).
+        static void SliderRange(GameObject go, string type, string field, float min, float max) {
+            Component c = go.GetComponent(type);
+            var slider = EngineHost.GetField(c, field) as UnityEngine.UI.Slider;
+            if (slider == null) EngineHost.SetField(c, field, slider = (UnityEngine.UI.Slider)Add(Child(go, field), "Slider"));
+            slider.minValue = min;
+            slider.maxValue = max;
+        }
 
         // The colour palette's art: 256 x 256 pixels, the hue across, the saturation upwards, full brightness.
         static Sprite Palette() {

@@ -115,9 +115,11 @@ namespace UnityEngine {
         public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) => ComponentsInChildren(type, includeInactive).ToArray();
 
+        // As Unity: the object itself is searched whatever its active state; without includeInactive the children inactive in the
+        // hierarchy (all of them when the object is) are skipped.
         IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive) {
             foreach (Transform t in m_transform.SelfAndDescendants()) {
-                if (!includeInactive && !t.m_gameObject.ActiveIgnoringTemplate) continue;
+                if (!includeInactive && t != m_transform && !t.m_gameObject.ActiveIgnoringTemplate) continue;
                 foreach (Component c in t.m_gameObject.GetComponents(type)) yield return c;
             }
         }
