@@ -465,14 +465,7 @@ namespace Host {
                 if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
             },
             ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
-            ["ExplodedToolPanelViewExternalViewer"] = go => {   // the factor slider: from 1 (its reset value, the parts in place) outwards
-                Component panel = go.GetComponent("ExplodedToolPanelViewExternalViewer");
-                if (EngineHost.GetField(panel, "_explodedViewSlider") is Component set && set != null) return;
-                var factor = (UnityEngine.UI.Slider)Child(go, "_explodedViewSlider", "Slider").GetComponent("Slider");
-                factor.maxValue = 3;
-                factor.minValue = 1;
-                EngineHost.SetField(panel, "_explodedViewSlider", factor);
-            },
+            ["ExplodedToolPanelViewExternalViewer"] = go => SliderRange(go, "ExplodedToolPanelViewExternalViewer", "_explodedViewSlider", 1, 3),   // the factor: from 1 (its reset value, the parts in place) outwards
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
             ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
                 foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);
