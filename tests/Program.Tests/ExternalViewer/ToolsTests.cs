@@ -239,12 +239,8 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(0f, Cube.transform.position.x, 3);
         }
 
-        // The double-click reset is not reachable: the release of a click on a selected part adds its translation in a frame where
-        // the model is hidden (AnimationExternalViewerManager.GenerateAndPlayTranslateObjectAnimation: CameraManager.FreezeCamRender
-        // deactivates SceneObjects, then ModelLimits.RecalculateLimits finds no collider), the limits drop to zero and the camera's
-        // clip planes become NaN, so no later click hits the part; a bug of the project.
         [Fact]
-        public void MoveComponentFreeGrabDragsThePartPressedOnWithTheMouse() {
+        public void MoveComponentFreeGrabDragsThePartPressedOnWithTheMouseAndADoubleClickPutsItBack() {
             Assert.True(Open());
             Tools.OnClickOnOpenMenuButton();
             Tools.OnClickOnMoveComponentTab();   // free grab, the tab's default
@@ -255,6 +251,9 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Vector3.Dot(Cube.transform.position, Camera.main.transform.right) > 5f);   // moved to the right of the view
             Assert.Equal(0f, Cube.transform.position.y, 3);
             Assert.Equal(0f, Vector3.Angle(forward, Camera.main.transform.forward), 2);   // the view kept still
+            Play.ClickOn(Cube.transform.position);
+            Play.ClickOn(Cube.transform.position);
+            Assert.Equal(Vector3.zero, Cube.transform.position);
         }
 
         // The entries of one of the settings menu's lists (_positionManagementgPanel, _mesureManagementgPanel, _annotationManagementgPanel).
