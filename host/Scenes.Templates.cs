@@ -399,7 +399,7 @@ namespace Host {
                 Child(go, "Axes", "GizmoOrthonormalCoordinateSystemExternalViewer");
             },
             ["CrossSectionPanel._crossSectionGizmoPrefab"] = go => {   // the plane's gizmo: its pivot turned so that local down is the cut's normal, the handles
-                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15) in a scaled child on the kept side, points A-B and the fixed point along local up
+                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15, triggers: the cut's overlap test leaves them) in a scaled child on the kept side, points A-B and the fixed point along local up
                 if (gizmo == null) return;
                 GameObject pivot = Child(go, "Gizmo");
                 GameObject scaled = Child(pivot, "Handles");
@@ -408,6 +408,7 @@ namespace Host {
                     h.layer = 15;
                     h.transform.localPosition = at;
                     ((BoxCollider)h.GetComponent("BoxCollider")).size = size;
+                    ((BoxCollider)h.GetComponent("BoxCollider")).isTrigger = true;
                     ((Renderer)h.GetComponent("MeshRenderer")).sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "YellowGizmo");   // the cut's collider update knows the gizmo by it
                     return h;
                 }
@@ -469,6 +470,7 @@ namespace Host {
                 if (line.sharedMaterial == null) line.sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "Line");
             },
             ["CrossSectionPanel"] = go => go.SetActive(false),   // shown by its tools menu tab (OnEnable starts the cut)
+            ["ExplodedToolPanelViewExternalViewer"] = go => SliderRange(go, "ExplodedToolPanelViewExternalViewer", "_explodedViewSlider", 1, 3),   // the factor: from 1 (its reset value, the parts in place) outwards
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
             ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
                 foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);
@@ -488,9 +490,13 @@ namespace Host {
                 ((UnityEngine.UI.Image)palette.GetComponent("Image")).sprite = Palette();
                 EngineHost.SetField(picker, "_colorPalette", palette);
             },
-            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from
-                Component panel = go.GetComponent("UIColorPanel");
+            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from;
+                Component panel = go.GetComponent("UIColorPanel");   // the preset tab's buttons Color1 to Color8 (found by name), their colours in their images
                 if (EngineHost.GetField(panel, "RVBTab") is GameObject set && set != null) return;
+                GameObject presets = Child(go, "PresetTab");
+                Color[] colours = { Color.white, Color.black, Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta };
+                for (int i = 0; i < colours.Length; i++) ((UnityEngine.UI.Image)Child(presets, "Color" + (i + 1), "Image", "Button").GetComponent("Image")).color = colours[i];
+                EngineHost.SetField(panel, "PresetTab", presets);
                 GameObject rvb = Child(go, "RVBTab");
                 EngineHost.FillUnsetReferences(Add(rvb, "UIRVBTab"));
                 EngineHost.SetField(panel, "RVBTab", rvb);
