@@ -40,7 +40,7 @@ namespace Host {
             ["ManuelSequencesPageViewGlobal._sequencesAddPrefab"] = new[] { "ManuelSequenceAddViewGlobal" },
             ["MediaChooserAnnotationPanelViewEditor.MediaPrefab"] = new[] { "MediaElementAnnotation" },
             ["MediaPanelViewEditor._mediaPrefab"] = new[] { "MediaViewElement" },
-            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = new[] { "Image" },
+            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = new string[0],
             ["NewsPanelViewGlobal._newsPrefab"] = new[] { "NewsViewGlobal" },
             ["PlayerSequencesPageViewGlobal._sequencePrefab"] = new[] { "SequenceViewGlobal" },
             ["PlayersPageViewGlobal._playerPrefab"] = new[] { "PlayerViewGeneratePremium", "PlayerViewGlobal" },
@@ -85,6 +85,7 @@ namespace Host {
             ["ViewGlobal._LoginPagePrefab"] = new[] { "LoginPageViewGlobal" },
             ["ViewGlobal._ManuelSequencesPagePrefab"] = new[] { "ManuelSequencesPageViewGlobal" },
             ["ViewGlobal._NewPlayerPagePrefab"] = new[] { "NewPlayerPageViewGlobal" },
+            ["ViewGlobal._NewGeneratePlayerPagePrefab"] = new[] { "NewAssemblyPageViewGeneratePremium" },
             ["ViewGlobal._OptionsPopupGlobalPrefab"] = new[] { "OptionsPopupGlobal" },
             ["ViewGlobal._PlayerSequencesPagePrefab"] = new[] { "PlayerSequencesPageViewGlobal" },
             ["ViewGlobal._ProfilePagePrefab"] = new[] { "ProfilePageViewGlobal" },
@@ -288,9 +289,11 @@ namespace Host {
             ["UIColorPanel.textu"] = new[] { "Image" },
         };
 
-        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand).
+        // Component references that the code sets itself (ViewGenerate.Init, a tree node's parent, its button added on demand),
+        // or that the scene leaves empty (the players page's pagination bar has no local players list: it asks the server).
         static readonly HashSet<string> s_runtimeFields = new HashSet<string> {
             "ViewGenerate.mainPrefabViewGenerate", "TreeViewNode._nodeParent", "TreeViewNode.button",
+            "PaginationSystemGenerate._playersSelectionViewPreview",
         };
 
         // Children that the code reads by index or name, made before the blank ones so that they come first.
@@ -397,7 +400,7 @@ namespace Host {
                 Child(go, "Axes", "GizmoOrthonormalCoordinateSystemExternalViewer");
             },
             ["CrossSectionPanel._crossSectionGizmoPrefab"] = go => {   // the plane's gizmo: its pivot turned so that local down is the cut's normal, the handles
-                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15) in a scaled child on the kept side, points A-B and the fixed point along local up
+                Component gizmo = Add(go, "CrossSectionGizmo");    // (layer 15, triggers: the cut's overlap test leaves them) in a scaled child on the kept side, points A-B and the fixed point along local up
                 if (gizmo == null) return;
                 GameObject pivot = Child(go, "Gizmo");
                 GameObject scaled = Child(pivot, "Handles");
@@ -406,6 +409,7 @@ namespace Host {
                     h.layer = 15;
                     h.transform.localPosition = at;
                     ((BoxCollider)h.GetComponent("BoxCollider")).size = size;
+                    ((BoxCollider)h.GetComponent("BoxCollider")).isTrigger = true;
                     ((Renderer)h.GetComponent("MeshRenderer")).sharedMaterial = (Material)EngineHost.BlankAsset(typeof(Material), "YellowGizmo");   // the cut's collider update knows the gizmo by it
                     return h;
                 }
@@ -420,12 +424,12 @@ namespace Host {
                 EngineHost.SetField(gizmo, "_pointA", Point("PointA", Vector3.zero));
                 EngineHost.SetField(gizmo, "_pointB", Point("PointB", Vector3.up));
             },
-            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = go => {   // the editor's options: the viewer's background colour picker kept hidden
-                Component options = Add(go, "OptionsPopupView");
-                if (options == null) return;
-                GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
-                picker.SetActive(false);
-                EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+            ["ViewEditor._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
+            ["ViewPreview._OptionsPopupViewPrefab:OptionsPopupView"] = OptionsWithoutViewerPicker,
+            ["MetadataPopupViewEditor._metadataPropertyPrefab"] = go => {   // a row: the stripe shown on every other row, its title and value
+                Child(go, "Stripe", "Image");
+                Child(go, "Title", "TextMeshProUGUI", "LayoutElement");
+                Child(go, "Value", "TextMeshProUGUI", "LayoutElement");
             },
             ["CarrouselViewGenerate._carrouselProductButton"] = go => {
                 Child(go, "ProductDescriptionText", "TextMeshProUGUI");
@@ -474,7 +478,12 @@ namespace Host {
                 EngineHost.SetField(bar, "_parentContainerInstantElement", row);
                 EngineHost.SetField(bar, "_addNewInstantButtonGameObjectParent", Child(row, "_addNewInstantButtonGameObjectParent"));
             },
+            ["ExplodedToolPanelViewExternalViewer"] = go => SliderRange(go, "ExplodedToolPanelViewExternalViewer", "_explodedViewSlider", 1, 3),   // the factor: from 1 (its reset value, the parts in place) outwards
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
+            ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
+                foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);
+            },
+            ["UICamerasPanelExternalViewer"] = go => SliderRange(go, "UICamerasPanelExternalViewer", "_sliderFov", 1, 179),   // a camera's field of view in degrees
             ["ToggleColorChanger"] = go => {   // its "on" colour (Awake removes the component when it has none)
                 Component changer = go.GetComponent("ToggleColorChanger");
                 if (((Color)EngineHost.GetField(changer, "_isOnColor")).a == 0) EngineHost.SetField(changer, "_isOnColor", new Color(0.28f, 0.59f, 0.8f));
@@ -489,9 +498,13 @@ namespace Host {
                 ((UnityEngine.UI.Image)palette.GetComponent("Image")).sprite = Palette();
                 EngineHost.SetField(picker, "_colorPalette", palette);
             },
-            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from
-                Component panel = go.GetComponent("UIColorPanel");
+            ["UIColorPanel"] = go => {   // the RGB tab, a child with its input fields; the palette image a colour is picked from;
+                Component panel = go.GetComponent("UIColorPanel");   // the preset tab's buttons Color1 to Color8 (found by name), their colours in their images
                 if (EngineHost.GetField(panel, "RVBTab") is GameObject set && set != null) return;
+                GameObject presets = Child(go, "PresetTab");
+                Color[] colours = { Color.white, Color.black, Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta };
+                for (int i = 0; i < colours.Length; i++) ((UnityEngine.UI.Image)Child(presets, "Color" + (i + 1), "Image", "Button").GetComponent("Image")).color = colours[i];
+                EngineHost.SetField(panel, "PresetTab", presets);
                 GameObject rvb = Child(go, "RVBTab");
                 EngineHost.FillUnsetReferences(Add(rvb, "UIRVBTab"));
                 EngineHost.SetField(panel, "RVBTab", rvb);
@@ -508,6 +521,24 @@ namespace Host {
             ["MoveComponentToolPanelViewExternalViewer"] = new[] { "_rotationX", "_rotationY", "_rotationZ", "_translationX", "_translationY", "_translationZ" },
             ["UIRVBTab"] = new[] { "BleuInputField", "LuminositeInputField", "RGBAlphaInputField", "RougeInputField", "SaturationInputField", "TSLAlphaInputField", "TeinteInputField", "VertInputField" },
         };
+
+        // The editor's and the preview's options: the viewer's background colour picker kept hidden (it sets the external viewer's camera).
+        static void OptionsWithoutViewerPicker(GameObject go) {
+            Component options = Add(go, "OptionsPopupView");
+            if (options == null) return;
+            GameObject picker = Child(go, "_colorPickerEnvironment", "ColorPickerEnvironment");
+            picker.SetActive(false);
+            EngineHost.SetField(options, "_colorPickerEnvironment", picker.GetComponent("ColorPickerEnvironment"));
+        }
+
+        // A serialized slider with the range of the values its component sets and reads (a new Slider's is 0..1).
+        static void SliderRange(GameObject go, string type, string field, float min, float max) {
+            Component c = go.GetComponent(type);
+            var slider = EngineHost.GetField(c, field) as UnityEngine.UI.Slider;
+            if (slider == null) EngineHost.SetField(c, field, slider = (UnityEngine.UI.Slider)Add(Child(go, field), "Slider"));
+            slider.minValue = min;
+            slider.maxValue = max;
+        }
 
         // The colour palette's art: 256 x 256 pixels, the hue across, the saturation upwards, full brightness.
         static Sprite Palette() {

@@ -23,7 +23,9 @@ namespace Program.Tests {
             if (logIn) LogIn(nextStart: nextStart);
             else { if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
             ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(id);
-            bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && ControlerExternalViewer.Instance.IsModelLoaded && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
+            // (With the edges shown from the start, IsModelLoaded stays false: the model is loaded once they are drawn.)
+            bool loaded = Until(() => GameObject.Find("ControlerExternalViewer") != null && (ControlerExternalViewer.Instance.IsModelLoaded || ControlerExternalViewer.Instance.IsShowEgde())
+                && !AbstractView.AbstractInstance.IsLoadingScreen, 1500);
             // The first page's opening goes on after the loading screen (its animations played, the camera moved to the page's view).
             Vector3 last = Vector3.positiveInfinity;
             int still = 0;
@@ -32,18 +34,33 @@ namespace Program.Tests {
         }
 
         // The seed's cube as the document server's converter writes models, in millimetres (the viewer's unit: its near clip
-        // plane is 5 units away at least): its node scaled by 1000, published as a new document; returns its id.
-        public static string PublishMillimetreCube(Servers s) {
+        // plane is 5 units away at least) with an unscaled node, centred at (x, y, 0), published as a new document; returns its id.
+        public static string PublishMillimetreCube(Servers s, float x = 0, float y = 0) {
+            byte[] glb = MillimetreCube(out JsonNode gltf, out XDocument xml);
+            gltf["nodes"][0]["translation"] = new JsonArray(x, y, 0);
+            return Publish(s, glb, gltf, xml, "cube.glb");
+        }
+
+        // The seed's cube.glb, its JSON and Assembly.xml with the vertices and the edges in millimetres (times 1000).
+        static byte[] MillimetreCube(out JsonNode gltf, out XDocument xml) {
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
             int jsonLength = BitConverter.ToInt32(glb, 12);
-            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
-            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            return Publish(s, glb, gltf, XDocument.Load(Path.Combine(seed, "Assembly.xml")), "cube.glb");
+            gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+            JsonNode positions = gltf["accessors"][(int)gltf["meshes"][0]["primitives"][0]["attributes"]["POSITION"]];
+            int at = 20 + jsonLength + 8 + ((int?)gltf["bufferViews"][(int)positions["bufferView"]]["byteOffset"] ?? 0);
+            for (int i = 0; i < (int)positions["count"] * 3; i++)
+                BitConverter.TryWriteBytes(new Span<byte>(glb, at + i * 4, 4), BitConverter.ToSingle(glb, at + i * 4) * 1000);
+            foreach (string bound in new[] { "min", "max" })
+                positions[bound] = new JsonArray(positions[bound].AsArray().Select(v => (JsonNode)((double)v * 1000)).ToArray());
+            xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            foreach (XElement pnt in xml.Descendants("Pnt"))
+                pnt.Value = string.Join(";", pnt.Value.Split(';').Select(v => (double.Parse(v, System.Globalization.CultureInfo.InvariantCulture) * 1000).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            return glb;
         }
 
-        // The seed's cube.glb with its JSON chunk replaced, and the Assembly.xml, posted to the document server; returns the new id.
-        static string Publish(Servers s, byte[] glb, JsonNode gltf, XDocument xml, string name) {
+        // The seed's cube.glb with its JSON chunk replaced.
+        static byte[] Glb(byte[] glb, JsonNode gltf) {
             int jsonLength = BitConverter.ToInt32(glb, 12);
             string text = gltf.ToJsonString();
             byte[] json = Encoding.UTF8.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
@@ -55,8 +72,22 @@ namespace Program.Tests {
             w.Write(glb, 16, 4);
             w.Write(json);
             w.Write(glb, 20 + jsonLength, glb.Length - 20 - jsonLength);
+            return ms.ToArray();
+        }
+
+        // The model (as Glb) and its Assembly.xml as a user's files, in a folder of their own; returns the model's path.
+        public static string ModelFile(byte[] glb, JsonNode gltf, XDocument xml, string name) {
+            string folder = Path.Combine(Path.GetTempPath(), "m3p-tests", "model-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            xml.Save(Path.Combine(folder, "Assembly.xml"));
+            File.WriteAllBytes(Path.Combine(folder, name), Glb(glb, gltf));
+            return Path.Combine(folder, name);
+        }
+
+        // The model (as Glb) and the Assembly.xml, posted to the document server; returns the new id.
+        static string Publish(Servers s, byte[] glb, JsonNode gltf, XDocument xml, string name) {
             using var form = new MultipartFormDataContent {
-                { new ByteArrayContent(ms.ToArray()), "file", name },
+                { new ByteArrayContent(Glb(glb, gltf)), "file", name },
                 { new ByteArrayContent(Encoding.UTF8.GetBytes(xml.ToString())), "file", "Assembly.xml" }
             };
             using var http = new HttpClient();
@@ -65,8 +96,8 @@ namespace Program.Tests {
         }
 
         // An assembly of three parts side by side along X (the seed's cube, in millimetres, 150 apart: Base at 0, Wheel, Axle),
-        // each a component of the Assembly.xml, published as a new document; returns its id.
-        public static string PublishThreeParts(Servers s) {
+        // each a component of the Assembly.xml, published as a new document; returns its id. (asFile: as a user's model file, its path.)
+        public static string PublishThreeParts(Servers s, bool asFile = false) {
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
             int jsonLength = BitConverter.ToInt32(glb, 12);
@@ -89,22 +120,17 @@ namespace Program.Tests {
             }
             gltf["nodes"] = nodes;
             gltf["scenes"][0]["nodes"] = roots;
-            return Publish(s, glb, gltf, xml, "parts.glb");
+            return asFile ? ModelFile(glb, gltf, xml, "parts.glb") : Publish(s, glb, gltf, xml, "parts.glb");
         }
 
         // The millimetre cube (as PublishMillimetreCube) whose front face has two circle edges in its Assembly.xml, 10 in radius,
         // centred 20 left and right of the face's middle (as holes drawn on it); published as a new document, returns its id.
         public static string PublishMillimetreCubeWithTwoCircles(Servers s) {
-            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
-            byte[] glb = File.ReadAllBytes(Path.Combine(seed, "cube.glb"));
-            int jsonLength = BitConverter.ToInt32(glb, 12);
-            JsonNode gltf = JsonNode.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
-            gltf["nodes"][0]["scale"] = new JsonArray(1000, 1000, 1000);
-            XDocument xml = XDocument.Load(Path.Combine(seed, "Assembly.xml"));
+            byte[] glb = MillimetreCube(out JsonNode gltf, out XDocument xml);
             XElement edges = xml.Descendants("Edges").First();
-            foreach (string x in new[] { "0.02", "-0.02" })   // glTF space: the front face is at z = +0.05
-                edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;0.05"), new XElement("XDir", "1;0;0"),
-                    new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "0.01"))));
+            foreach (string x in new[] { "20", "-20" })   // glTF space: the front face is at z = +50
+                edges.Add(new XElement("Edge", new XElement("Circle", new XElement("Center", x + ";0;50"), new XElement("XDir", "1;0;0"),
+                    new XElement("YDir", "0;1;0"), new XElement("ZDir", "0;0;1"), new XElement("Radius", "10"))));
             return Publish(s, glb, gltf, xml, "cube.glb");
         }
 
@@ -113,6 +139,7 @@ namespace Program.Tests {
         public static void ShowManagementPanel() {
             Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
             var options = Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            EngineHost.RunFrames(1);   // the popup fills its fields
             options.OnClickDisplayViewerManagementPanel(true);
             options.OnClickApplyButton();
             EngineHost.RunFrames(2);

@@ -8,11 +8,16 @@ namespace Program.Tests.Editor {
     public class AnimationTabTests {
         static T Tab<T>(AnimationPanelViewEditor p, string field) => Play.Get<T>(p, field);
 
-        // Drags the gizmo's X handle standing at the pivot 450 pixels to the right in three moves, as a user would with the mouse.
-        static void DragGizmoX(Vector3 pivot) {
+        // Where the gizmo's handle along the axis, standing at the pivot, shows (at 0.6 of its length).
+        static Vector3 GizmoHandle(Vector3 pivot, Vector3 axis) {
             Camera cam = Camera.main;
             float length = Mathf.Abs(Vector3.Dot(pivot - cam.transform.position, cam.transform.forward)) * 0.2f;
-            Vector3 handle = cam.WorldToScreenPoint(pivot + Vector3.right * length * 0.6f);
+            return cam.WorldToScreenPoint(pivot + axis * length * 0.6f);
+        }
+
+        // Drags the gizmo's X handle standing at the pivot 450 pixels to the right in three moves, as a user would with the mouse.
+        static void DragGizmoX(Vector3 pivot) {
+            Vector3 handle = GizmoHandle(pivot, Vector3.right);
             var from = new Vector2(handle.x, handle.y);
             EngineHost.SetMousePosition(from);
             EngineHost.PressMouseButton(0);
@@ -49,13 +54,15 @@ namespace Program.Tests.Editor {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(), Play.Problems());
             var panel = Play.AnimateCube(AnimationType.Rotation);
-            panel.OnSelectAxisUI(ModelScene3DEditorAxe.TranslationMode.YGLOBAL);
+            Quaternion r0 = Play.Cube.transform.rotation;
+            ClickAt(GizmoHandle(Play.Cube.transform.position, Vector3.up));   // the gizmo's Y handle
+            Assert.Equal(ModelScene3DEditorAxe.TranslationMode.YGLOBAL, panel.CurrentGroup.m_editorsAxe.m_transMode);
             var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             tab.OnValueChangRotationAngle("80");
             tab.OnClickArrowRotationAngle(10);
             Assert.Equal(90f, panel.CurrentGroup.m_editorsAxe.m_distance);
             EngineHost.RunFrames(3);
-            Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, Play.Cube.transform.rotation), 1);
+            Assert.Equal(0f, Quaternion.Angle(Quaternion.AngleAxis(90, Vector3.up) * r0, Play.Cube.transform.rotation), 1);   // a quarter turn about Y
             Play.Validate();
             Assert.Contains("<_animationType>Rotation</_animationType>", Play.ServerScene3D());
         }
@@ -91,8 +98,14 @@ namespace Program.Tests.Editor {
         [Fact]
         public void AlphaBlinkExplodedAndCrossSectionGroupsKeepTheirValues() {
             using var s = new Servers();
-            Assert.True(Play.OpenStepEditor(), Play.Problems());
-            var panel = Play.AnimateCube(AnimationType.Alpha);
+            Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s, asFile: true)), Play.Problems());
+            GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Alpha);
+            Play.ClickOn(wheel);
+            Play.ClickOn(axle, ctrl: true);
+            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
             var alpha = Tab<AlphaAnimationTabViewEditor>(panel, "AlphaTabViewEditor");
             alpha.OnValidateAlphaValue("35");
             alpha.OnClickArrowAlphaValue(5);
@@ -102,8 +115,10 @@ namespace Program.Tests.Editor {
             panel.OnClickMode((int)AnimationType.BlinkColor);
             var blink = Tab<BlinkAnimationTabViewEditor>(panel, "BlinkTabViewEditor");
             blink.OnClickColorBlinkButton();
-            var rgb = Play.Get<GameObject>(Play.Get<UIColorPanel>(blink, "ColorPanel"), "RVBTab").GetComponent<UIRVBTab>();
-            Play.Type(rgb, "RougeInputField", "255");             // red, green and blue typed in the RGB tab
+            var colour = Play.Get<UIColorPanel>(blink, "ColorPanel");
+            colour.OnCLickSwitchTab(1);                            // the RGB tab clicked, red, green and blue typed in
+            var rgb = Play.Get<GameObject>(colour, "RVBTab").GetComponent<UIRVBTab>();
+            Play.Type(rgb, "RougeInputField", "255");
             Play.Type(rgb, "VertInputField", "0");
             Play.Type(rgb, "BleuInputField", "128");
             rgb.SetRGBA();
@@ -112,8 +127,15 @@ namespace Program.Tests.Editor {
 
             panel.AddGroup();
             panel.OnClickMode((int)AnimationType.Exploded);
-            Tab<ExplodedViewAnimationViewEditor>(panel, "ExplodedTabViewEditor").OnChangeMainValue(2.5f);
+            panel.OnClickDeleteAllSelectedObject();               // the parts the new group took over removed, the assembly added
+            Play.ClickNode(GameObject.Find("SceneObjects/0"));
+            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
+            var exploded = Tab<ExplodedViewAnimationViewEditor>(panel, "ExplodedTabViewEditor");
+            Vector3 a0 = axle.transform.position;
+            exploded.OnChangeMainValue(2.5f);
             Assert.Equal(2.5f, panel.CurrentGroup.m_editorsAxe.m_distance);
+            EngineHost.RunFrames(3);
+            Assert.True(Vector3.Distance(a0, axle.transform.position) > 1f, "axle at " + axle.transform.position);   // the parts move apart
 
             panel.AddGroup();
             panel.OnClickMode((int)AnimationType.CrossSection);
@@ -121,7 +143,10 @@ namespace Program.Tests.Editor {
             Play.Get<Toggle>(cut, "YAxis").isOn = true;     // the toggle clicked, then its handler
             cut.OnClickYAxis();
             cut.SetSliderValue(0.25f);
+            EngineHost.RunFrames(3);
             Assert.Equal(Vector3.up, panel.CurrentGroup.m_editorsAxe.m_LocalOrientation);
+            Assert.True(Shader.IsKeywordEnabled("CLIP_PLANE"));                  // the model is cut
+            Assert.True(Vector3.Angle(Vector3.up, Shader.GetGlobalVector("_SectionPlane")) < 0.1f, "plane " + Shader.GetGlobalVector("_SectionPlane"));
             Play.Validate();
             string xml = Play.ServerScene3D();
             foreach (string type in new[] { "Alpha", "BlinkColor", "Exploded", "CrossSection" })
@@ -164,12 +189,16 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
-        // Edges are picked on models in millimetres (as converted ones are): the step editor opened on a new player of the cube so
-        // published, with the edge filter the external viewer's measure panel keeps in PlayerPrefs (the editor has none: without it
-        // an edge under the mouse gives no direction) and the model's edges shown (key E).
-        static bool OpenOnACubeInMillimetresWithItsEdges(Servers s) {
-            if (!Play.OpenStepEditor(Play.PublishCubeMeshInMillimetres(s))) return false;
-            My3DplayerManager.Instance.RulerFilter |= RulerFilter.Edge;
+        // Edges are picked on models in millimetres (as converted ones are): the edge filter ticked in the external viewer's measure
+        // panel, which keeps it in PlayerPrefs (the editor has none: without it an edge under the mouse gives no direction), then at
+        // the next start the step editor on a new player of the cube so made, the model's edges shown (key E).
+        static bool OpenOnACubeInMillimetresWithItsEdges() {
+            if (!Play.Viewer()) return false;
+            var tools = Play.Ui<ToolsMenuViewExternalViewer>("_toolsMenuViewExternalViewer");
+            tools.OnClickOnOpenMenuButton();
+            tools.OnClickOnMeasureTab();
+            Play.Get<MeasureToolPanelViewExternalViewer>(tools, "_measureToolPanelViewExternalViewer").OnClickEdgeFilterButton(true);
+            if (!Play.OpenStepEditor(Play.CubeMeshInMillimetres(), nextStart: true)) return false;
             Play.Key(KeyCode.E);
             return Play.UntilSettled(() => ControlerEditor.Instance.IsShowEgde());
         }
@@ -190,7 +219,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void APersonalisedRotationAxisIsPickedOnAnEdgeOfAPartInMillimetres() {
             using var s = new Servers();
-            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(), Play.Problems());
             var panel = Play.AnimateCube(AnimationType.Rotation);
             var tab = Tab<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             tab.OnClickTogglePersonalizedAxis();
@@ -209,7 +238,7 @@ namespace Program.Tests.Editor {
         [Fact]
         public void ARulerIsPickedOnAnEdgeOfAPartInMillimetresThenShiftedWithTheMouse() {
             using var s = new Servers();
-            Assert.True(OpenOnACubeInMillimetresWithItsEdges(s), Play.Problems());
+            Assert.True(OpenOnACubeInMillimetresWithItsEdges(), Play.Problems());
             Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             var panel = Play.Properties.AnimationPanel;
             panel.OnClickMode((int)AnimationType.Ruler);
@@ -269,6 +298,9 @@ namespace Program.Tests.Editor {
             Play.ClickOn(Play.Cube);
             Vector3 label = Camera.main.WorldToScreenPoint(Play.Cube.transform.position) + new Vector3(200, 150, 0);
             EngineHost.SetMousePosition(new Vector2(label.x, label.y));
+            EngineHost.RunFrames(1);                               // the line drawn from the point to the mouse
+            Vector3 end = Camera.main.WorldToScreenPoint(Play.Cube.GetComponentInChildren<LineRenderer>().GetPosition(1));
+            Assert.True(Vector2.Distance(label, end) < 1, "line's end at " + end);
             EngineHost.PressMouseButton(0);
             EngineHost.RunFrames(1);
             EngineHost.ReleaseMouseButton(0);

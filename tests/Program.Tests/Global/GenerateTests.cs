@@ -40,6 +40,37 @@ namespace Program.Tests.Global {
             Assert.True(premium.activeSelf && premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Opening"));
             Main.OnClickClosePremiumPage();
             Assert.True(premium.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Closing"));
+            Assert.True(Play.Until(() => !premium.activeSelf, 60), Play.Problems());
+        }
+
+        // The header's account menu in myGenerate: the asked page or popup once my3DplayerGlobal is shown.
+        static HeaderViewGenerate Header => Play.Get<GameObject>(Main, "_header").GetComponent<HeaderViewGenerate>();
+        static bool InGlobal(System.Func<bool> shown) => GameObject.Find("View")?.GetComponent<ViewGlobal>() != null && shown();
+
+        [Fact]
+        public void AccountMenuOpensTheProfile() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickOnProfile();
+            Assert.True(Play.Until(() => InGlobal(() => Play.On(ViewGlobal.GlobalPageView.Profile)
+                && Play.Get<TextMeshProUGUI>(Play.Page<ProfilePageViewGlobal>("_profilePageView"), "_profilFirstname").text == "Demo")), Play.Problems());
+        }
+
+        [Fact]
+        public void AccountMenuOpensTheOptions() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickOnOptions();
+            Assert.True(Play.Until(() => InGlobal(() => Play.Idle && ViewGlobal.Instance.IsOpenOptionsPopupGlobal())), Play.Problems());
+        }
+
+        [Fact]
+        public void AccountMenuLogsOutToTheLoginPage() {
+            using var s = new Servers();
+            Assert.True(Play.OpenGenerate(), Play.Problems());
+            Header.OnClickDeconnect();
+            Assert.True(Play.Until(() => InGlobal(() => Play.On(ViewGlobal.GlobalPageView.Login))), Play.Problems());
+            Assert.False(GlobalModelManager.Instance.IsUserLog());
         }
 
         [Fact]
@@ -98,6 +129,7 @@ namespace Program.Tests.Global {
             Assert.True(Play.OpenGenerate(UserMode.GenerateVR), Play.Problems());
             Assert.DoesNotContain("myVRviewer", ProductTitles());
             Assert.Contains("my3Dviewer", ProductTitles());
+            Assert.True(Play.Until(() => Play.Get<RawImage>(Main, "_backgroundRawImage").texture != null), Play.Problems());
             var share = Play.Get<Button>(Form, "_shareButton");
             var view = Play.Get<Button>(Form, "_viewButton");
             Play.UploadModelAsTheWebPageDoes();

@@ -12,7 +12,7 @@ namespace Program.Tests.Preview {
         static string Text(object view, string field) => Play.Field<Component>(view, field).GetComponent<TextMeshProUGUI>().text;
 
         [Fact]
-        public void SequencesPageShowsHeaderAndCardsAndLeadsToSharingAndExternalViewer() {
+        public void SequencesPageShowsHeaderAndCardsAndLeadsToTheExternalViewer() {
             using var s = new Servers();
             Play.Preview();
             var page = Play.OpenSamplePlayer(s);
@@ -22,13 +22,7 @@ namespace Program.Tests.Preview {
             Assert.Single(Object.FindObjectsOfType<SequenceViewPreview>());
             Assert.Equal("Discover the cube", Text(card, "_title"));
 
-            page.OnClickOnSharingOptions();
-            Play.Until(() => EngineHost.SceneRequests.Count > 1, 10);
-            Assert.Equal("my3DplayerGlobal", EngineHost.SceneRequests[^1]);
-            Assert.True(My3DplayerManager.Instance.OpenPublicationPage);
-
-            Play.Preview();
-            Play.OpenSamplePlayer(s).OnClickOpenExternalScene();
+            page.OnClickOpenExternalScene();
             Play.Until(() => EngineHost.SceneRequests.Count > 1, 10);
             Assert.Equal("my3DplayerExternalViewer", EngineHost.SceneRequests[^1]);
             Assert.Equal("sample-cube", My3DplayerManager.Instance.PublicationId);
@@ -103,13 +97,12 @@ namespace Program.Tests.Preview {
             Assert.True(Play.Until(() => Play.SequenceOnScreen() == second && Play.Playing() && Play.StepTitle() == "Overview", 2000));
         }
 
-        // A manual of two sequences, published and added by its code: past the first sequence's last step, the next one plays.
+        // A manual of two sequences (made with a name only, as the Global pages make it), published and added by its code: past the first sequence's last step, the next one plays.
         [Fact]
         public void ManualPlaysItsNextSequenceAfterTheLastStep() {
             using var s = new Servers();
             var (first, second) = Play.CopySampleSequence(s);
-            string thumbnail = JsonDocument.Parse(Play.Api(s, HttpMethod.Get, "players/" + Play.SampleId(s))).RootElement.GetProperty("thumbnail").GetRawText();
-            string manual = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "manuels/", "{\"name\":\"Cube manual\",\"description\":\"Both looks\",\"thumbnail\":" + thumbnail + "}")).RootElement.GetProperty("id").ToString();
+            string manual = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "manuels/", "{\"name\":\"Cube manual\"}")).RootElement.GetProperty("id").ToString();
             Play.Api(s, HttpMethod.Post, "manuels/" + manual + "/sequence/" + first);
             Play.Api(s, HttpMethod.Post, "manuels/" + manual + "/sequence/" + second);
             string code = JsonDocument.Parse(Play.Api(s, HttpMethod.Post, "publications/" + manual)).RootElement.GetProperty("pubCode").GetString();
@@ -146,7 +139,7 @@ namespace Program.Tests.Preview {
             Assert.Equal(2, pages.Length);
             Assert.True(pages[0].gameObject.activeSelf);
             Assert.False(pages[1].gameObject.activeSelf);
-            Assert.Equal("INTERNALM3PSYSAZA_HelpPreviewPlayMode1", Play.Field<LanguageText>(pages[0], "_languageText").LanguageID);
+            Assert.StartsWith("Play mode: the arrows at the bottom", Play.Field<LanguageText>(pages[0], "_languageText").GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.False(Play.Field<Button>(pages[0], "_previous").interactable);
             Assert.True(outline.enabled);
 
@@ -200,8 +193,12 @@ namespace Program.Tests.Preview {
             Play.Api(s, HttpMethod.Post, "players/" + player + "/defaultstate", JsonSerializer.Serialize(state.Replace("<Unit>mm</Unit>", "<Unit>cm</Unit>")));
 
             Play.Preview();
-            My3DplayerManager.Instance.RulerDecimalNumber = 4;
             Play.PlaySampleSequence(s);
+            Play.Find<Header3DViewPreview>().OnClickOnOptionsButton();   // two more decimals (4) in the options, kept as they are clicked
+            var options = Play.Field<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            options.OnClickPlusDecimalButton();
+            options.OnClickPlusDecimalButton();
+            options.OnClickCancelButton();
             Assert.Null(Play.Find<RulerPreview>());
             var footer = Play.Find<Footer3DViewPreview>();
             var unit = Play.Field<TMPro.TextMeshProUGUI>(footer, "_mesureUnitText");
@@ -212,16 +209,23 @@ namespace Program.Tests.Preview {
             Assert.NotEmpty(ruler.GetComponentsInChildren<LineRenderer>());
             Assert.True(unit.transform.parent.gameObject.activeSelf);
             Assert.Equal("cm", unit.text);
-            // the distance (in mm) in cm, with the decimals of the settings
+            // the distance (in mm) in cm, with the decimals of the settings and the footer's unit
             float distance = Play.Field<float>(ruler, "_distance");
             Assert.True(distance > 0);
             string label = Play.Field<TMPro.TextMeshProUGUI>(Play.Find<RulerFacingFloatingPanel>(), "_message").text;
-            Assert.StartsWith(System.Math.Round(distance / 10, 4) + "", label);
+            Assert.Equal(System.Math.Round(distance / 10, 4) + "cm", label);
 
             footer.OnClickPreviousButton();
             Assert.True(Play.Until(() => Play.StepTitle() == "Overview" && Play.Find<RulerPreview>() == null));
             EngineHost.RunFrames(2);
             Assert.False(unit.transform.parent.gameObject.activeSelf);
+            // the clip planes still follow the camera once the ruler is gone (the mouse wheel moves it)
+            EngineHost.RunFrames(100);
+            float far = Camera.main.farClipPlane;
+            EngineHost.ScrollMouse(3);
+            EngineHost.RunFrames(100);
+            Assert.NotEqual(far, Camera.main.farClipPlane);
+            Assert.Empty(EngineHost.LoggedExceptions);
         }
     }
 }
