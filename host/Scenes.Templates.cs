@@ -254,7 +254,6 @@ namespace Host {
             ["PlayersSelectionViewPreview._samplePlayersContainer"] = new[] { "VerticalLayoutGroup" },
             ["PlayersSelectionViewPreview._welcomePageWallpaperGO"] = new[] { "RawImage" },
             ["PoiElementViewPreview._title"] = new[] { "LanguageText" },
-            ["PopupSelectionPanel.MaskObjectButton"] = new[] { "LanguageText" },
             ["PopupSelectionPanel.PlayAnimationsButton"] = new[] { "Button" },
             ["PublicationPageViewGenerate._qrCodeImage"] = new[] { "LayoutElement" },
             ["PublicationPageViewGeneratePremium._unPublishPublishText"] = new[] { "LanguageText" },
@@ -479,6 +478,13 @@ namespace Host {
                 EngineHost.SetField(bar, "_addNewInstantButtonGameObjectParent", Child(row, "_addNewInstantButtonGameObjectParent"));
             },
             ["ExplodedToolPanelViewExternalViewer"] = go => SliderRange(go, "ExplodedToolPanelViewExternalViewer", "_explodedViewSlider", 1, 3),   // the factor: from 1 (its reset value, the parts in place) outwards
+            ["PopupSelectionPanel"] = go => {   // the mask button's label is a child of the button
+                Component panel = go.GetComponent("PopupSelectionPanel");
+                if (EngineHost.GetField(panel, "MaskObjectButton") is GameObject set && set != null) return;
+                GameObject button = Child(go, "MaskObjectButton");
+                Child(button, "Label", "LanguageText");
+                EngineHost.SetField(panel, "MaskObjectButton", button);
+            },
             ["UIPageManagementPanelExternalViewer"] = go => go.SetActive(false),   // shown by the settings menu's Start (UpdateSubPanelSettingGlobal)
             ["CameraAndManipulationControlsView"] = go => {   // the camera speeds (defaults 1, 1 and 3)
                 foreach (string speed in new[] { "_translationSpeedSlider", "_rotationSpeedSlider", "_zoomSpeedSlider" }) SliderRange(go, "CameraAndManipulationControlsView", speed, 0.1f, 10);

@@ -78,6 +78,12 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Shown("Base"));
             Node("Wheel").toggleComponent.OnPointerClick(new PointerEventData(EventSystem.current));
             Assert.True(Shown("Wheel"));
+
+            Node("Wheel").toggleComponent.OnPointerClick(new PointerEventData(EventSystem.current));   // masked with the eye, then the popup's inverse
+            Play.ClickOn(Part("Base").transform.position, 1);
+            Popup.OnClickInverseMaskedComponents();
+            Assert.True(Shown("Wheel"));
+            Assert.False(Shown("Base") || Shown("Axle"));
         }
 
         [Fact]
@@ -112,6 +118,8 @@ namespace Program.Tests.ExternalViewer {
             Popup.OnClickOutIsolation();
             Assert.False(ControlerExternalViewer.Instance.IsActiveIsolation());
             Assert.True(Part("Axle").GetComponent<Collider>().enabled);
+            Play.ClickOn(Part("Wheel").transform.position, 1);   // the buttons hidden during the isolation are back
+            Assert.True(new[] { "MaskObjectButton", "InverseMaskedComponents", "UnhideAllComponentsButton" }.All(b => Play.Get<GameObject>(Popup, b).activeSelf));
         }
     }
 }

@@ -779,13 +779,13 @@ public class TreeViewNode : MonoBehaviour
     {
         if (child._nodeParent != null && child._nodeParent._isParent)
         {
-            child._nodeParent._is_Masked = false;
+            child._nodeParent._is_Masked = true;
             child._nodeParent.toggleComponent._isSelected = true;
             ReativateParentOnlyWitoutRecursion(child._nodeParent);
         }
         else
         {
-            child._is_Masked = false;
+            child._is_Masked = true;
             child.toggleComponent._isSelected = true;
         }
     }

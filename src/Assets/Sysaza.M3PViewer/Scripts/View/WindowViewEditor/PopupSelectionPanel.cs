@@ -37,7 +37,7 @@ public class PopupSelectionPanel : MonoBehaviour
     public bool SetPopUp(Object3DElement m_popupContent, RightClickPopup popup)
     {
         _popup = popup;
-        LanguageText maskObjectText = MaskObjectButton.GetComponentInChildren<LanguageText>();
+        LanguageText maskObjectText = MaskObjectButton.GetComponentInChildren<LanguageText>(true);
         if (AbstractControler.IsModelViewerMode)
         {
             if (m_popupContent == null || m_popupContent.GetSelections().Count == 0)
