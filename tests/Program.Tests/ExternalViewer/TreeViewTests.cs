@@ -121,5 +121,18 @@ namespace Program.Tests.ExternalViewer {
             Play.ClickOn(Part("Wheel").transform.position, 1);   // the buttons hidden during the isolation are back
             Assert.True(new[] { "MaskObjectButton", "InverseMaskedComponents", "UnhideAllComponentsButton" }.All(b => Play.Get<GameObject>(Popup, b).activeSelf));
         }
+
+        [Fact]
+        public void KeyRAfterAnIsolationShowsAMaskedPartWithinReach() {
+            Assert.True(Open());
+            Node("Base").toggleComponent.OnPointerClick(new PointerEventData(EventSystem.current));   // masked with the eye
+            Play.ClickOn(Part("Wheel").transform.position);
+            Play.Key(KeyCode.I);
+            Assert.True(ControlerExternalViewer.Instance.IsActiveIsolation());
+            Play.Key(KeyCode.R);
+            Assert.False(ControlerExternalViewer.Instance.IsActiveIsolation());
+            Assert.True(Shown("Base"));
+            Assert.True(Part("Base").GetComponent<Collider>().enabled);   // clickable again
+        }
     }
 }

@@ -398,11 +398,11 @@ public class ControlerExternalViewer : AbstractControler
     //Reset Button
     public void ResetAssemblyNoPOIUpdate()
     {
+        StopIsolation();
         ResetTransformAssembly();
         ResetMaskedComponents();
         StopRulerModule();
         StopSlicerModuleAndRemoveExistingSlicer();
-        StopIsolation();
         _modelExternalViewer.InitObject3DElementsParametersWithDefaultState();
     }
     public void ResetAssemblyNoPOIUpdateWithParam(bool isRulerStop = true)
