@@ -145,7 +145,7 @@ namespace Program.Tests.ExternalViewer {
             Assert.Equal(before + 1, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
             Assert.Equal(before, ModelSceneCamera.m_cameraPositionIndex);
 
-            cameras.OnValueChangeFovCamera(30);
+            Play.Get<UnityEngine.UI.Slider>(cameras, "_sliderFov").value = 30;
             Assert.Equal(30, Camera.main.fieldOfView);
             var stored = ControlerExternalViewer.Instance.GetModelCameraInCurrentPage().m_cameraPositions[before];
             Assert.Equal(30, stored.m_fovValue);
@@ -158,8 +158,9 @@ namespace Program.Tests.ExternalViewer {
             Play.Ui<SettingsMenuMinimalExternalView>("_settingsMenuMinimal").OnClikcOpenPreviousCamera();
             Assert.Equal(before - 1, ModelSceneCamera.m_cameraPositionIndex);
 
-            ControlerExternalViewer.Instance.RemoveCameraWithIndexInCurrentPage(before);
+            Play.Get<UnityEngine.UI.Button>(Play.Rows(cameras)[before], "_buttonRemove").onClick.Invoke();
             Assert.Equal(before, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
+            Assert.Equal(before, Play.Rows(cameras).Count);
         }
     }
 }
