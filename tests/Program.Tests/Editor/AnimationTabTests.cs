@@ -100,12 +100,7 @@ namespace Program.Tests.Editor {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s, asFile: true)), Play.Problems());
             GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
-            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
-            var panel = Play.Properties.AnimationPanel;
-            panel.OnClickMode((int)AnimationType.Alpha);
-            Play.ClickOn(wheel);
-            Play.ClickOn(axle, ctrl: true);
-            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
+            var panel = Play.Animate(AnimationType.Alpha, wheel, axle);
             var alpha = Tab<AlphaAnimationTabViewEditor>(panel, "AlphaTabViewEditor");
             alpha.OnValidateAlphaValue("35");
             alpha.OnClickArrowAlphaValue(5);
@@ -249,7 +244,7 @@ namespace Program.Tests.Editor {
             Assert.Equal(100f, Vector3.Distance(panel.CurrentGroup.m_infos.m_lineStartPoint.Value, panel.CurrentGroup.m_infos.m_secondLineStartPoint.Value), 2);
             Assert.NotNull(Object.FindObjectOfType<RulerPreview>());      // the ruler follows the mouse until the next click
             Vector3 outside = edge + edge.x * 0.8f * Vector3.right;
-            ClickAt(Camera.main.WorldToScreenPoint(outside));
+            Play.ClickOn(outside);
             Assert.False(tab.IsLocked3DSelection);
             Vector3 shift = panel.CurrentGroup.m_infos.m_lineEndPoint.Value;  // across the edge, in the face's plane
             Assert.Equal(outside.x - edge.x, shift.x, 0);

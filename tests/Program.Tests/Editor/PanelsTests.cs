@@ -8,16 +8,6 @@ using Xunit;
 
 namespace Program.Tests.Editor {
     public class PanelsTests {
-        // A click where the screen point is (the mouse moved there first, as a user's hand does).
-        static void ClickAt(Vector3 screen) {
-            EngineHost.SetMousePosition(new Vector2(screen.x, screen.y));
-            EngineHost.RunFrames(2);
-            EngineHost.PressMouseButton(0);
-            EngineHost.RunFrames(1);
-            EngineHost.ReleaseMouseButton(0);
-            EngineHost.RunFrames(2);
-        }
-
         [Fact]
         public void TheRotationTurnsThePartAroundThePivotPickedOnIt() {
             using var s = new Servers();
@@ -25,17 +15,16 @@ namespace Program.Tests.Editor {
             var panel = Play.AnimateCube(AnimationType.Rotation);
             var tab = Play.Get<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             Camera cam = Camera.main;
-            Vector3 centre = cam.WorldToScreenPoint(Play.Cube.transform.position);
             tab.OnClickTogglePersonalizedAxis();                   // the axis: the normal of the face seen
-            ClickAt(centre);
+            Play.ClickOn(Play.Cube.transform.position);
             Vector3 axis = panel.CurrentGroup.m_editorsAxe.m_AxisOrientation;
 
             tab.OnClickSelectMovedAxis();                          // then the pivot, near a corner of that face (the cube is 0.1 wide; its
                                                                    // edges are under the edge module's pick threshold: the point is on the face)
             Vector3 across = Vector3.Cross(axis, Vector3.up).normalized, up = Vector3.Cross(across, axis).normalized;
-            Vector3 corner = cam.WorldToScreenPoint(Play.Cube.transform.position + axis * 0.05f + (across + up) * 0.04f);
-            Assert.True(Physics.Raycast(cam.ScreenPointToRay(corner), out RaycastHit onPart));
-            ClickAt(corner);
+            Vector3 corner = Play.Cube.transform.position + axis * 0.05f + (across + up) * 0.04f;
+            Assert.True(Physics.Raycast(cam.ScreenPointToRay(cam.WorldToScreenPoint(corner)), out RaycastHit onPart));
+            Play.ClickOn(corner);
             var axe = panel.CurrentGroup.m_editorsAxe;
             Assert.Equal("0/Cube", axe.m_gameObjectLinked);
             Assert.Equal("Cube", Play.Get<TMPro.TMP_Text>(tab, "PivotGameObjectTextRotation").text);
@@ -62,12 +51,7 @@ namespace Program.Tests.Editor {
             using var s = new Servers();
             Assert.True(Play.OpenStepEditor(Play.PublishThreeParts(s, asFile: true)), Play.Problems());
             GameObject wheel = GameObject.Find("Wheel"), axle = GameObject.Find("Axle");
-            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
-            var panel = Play.Properties.AnimationPanel;
-            panel.OnClickMode((int)AnimationType.Rotation);
-            Play.ClickOn(wheel);
-            Play.ClickOn(axle, ctrl: true);
-            panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
+            var panel = Play.Animate(AnimationType.Rotation, wheel, axle);
             var tab = Play.Get<RotationAnimationTabViewEditor>(panel, "RotationTabViewEditor");
             var toggle = Play.Get<Toggle>(tab, "RotationMultiLocalPivotToggle");
             Assert.Equal(2, panel.CurrentGroup.m_editorsElements.Count);
@@ -76,7 +60,7 @@ namespace Program.Tests.Editor {
             Vector3 w0 = wheel.transform.position, a0 = axle.transform.position;
             float apart = Vector3.Distance(w0, a0);
             tab.OnClickTogglePersonalizedAxis();                   // the axis and pivot: a point of the wheel's face seen, off its centre
-            ClickAt(Camera.main.WorldToScreenPoint(wheel.transform.TransformPoint(new Vector3(0.03f, 0f, 0f))));
+            Play.ClickOn(wheel.transform.TransformPoint(new Vector3(0.03f, 0f, 0f)));
             Assert.EndsWith("Wheel", panel.CurrentGroup.m_editorsAxe.m_gameObjectLinked);
             tab.OnValueChangRotationAngle("90");
             EngineHost.RunFrames(3);

@@ -51,19 +51,9 @@ namespace Program.Tests {
         }
 
         // The seed's cube with its vertices and edges in millimetres (100 wide, as a converted model is), as a user's model file;
-        // returns its path. (PublishMillimetreCube scales its node instead: the edges' pick then reads metres.)
+        // returns its path.
         public static string CubeMeshInMillimetres() {
-            string seed = System.IO.Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
-            byte[] glb = System.IO.File.ReadAllBytes(System.IO.Path.Combine(seed, "cube.glb"));
-            int jsonLength = System.BitConverter.ToInt32(glb, 12);
-            var gltf = System.Text.Json.Nodes.JsonNode.Parse(System.Text.Encoding.UTF8.GetString(glb, 20, jsonLength));
-            int positions = 20 + jsonLength + 8;                   // accessor 0 (POSITION): the first 24 VEC3 of the binary chunk
-            for (int i = 0; i < 72; i++)
-                System.BitConverter.TryWriteBytes(new System.Span<byte>(glb, positions + 4 * i, 4), System.BitConverter.ToSingle(glb, positions + 4 * i) * 1000);
-            gltf["accessors"][0]["min"] = new System.Text.Json.Nodes.JsonArray(-50, -50, -50);
-            gltf["accessors"][0]["max"] = new System.Text.Json.Nodes.JsonArray(50, 50, 50);
-            var xml = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(seed, "Assembly.xml"));
-            foreach (var pnt in xml.Descendants("Pnt")) pnt.Value = pnt.Value.Replace("0.05", "50");
+            byte[] glb = MillimetreCube(out var gltf, out var xml);
             return ModelFile(glb, gltf, xml, "cube.glb");
         }
 
@@ -135,11 +125,14 @@ namespace Program.Tests {
         public static PropertyManagerViewEditor Properties => Ed<PropertyManagerViewEditor>("_PropertyManagerViewEditor");
 
         // The animation panel opened on the current step, the cube clicked in 3D and added to the current group.
-        public static AnimationPanelViewEditor AnimateCube(AnimationType type) {
+        public static AnimationPanelViewEditor AnimateCube(AnimationType type) => Animate(type, Cube);
+
+        // The animation panel opened on the current step, the parts clicked in 3D (Ctrl held from the second on) and added to the current group.
+        public static AnimationPanelViewEditor Animate(AnimationType type, params GameObject[] parts) {
             Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
             AnimationPanelViewEditor panel = Properties.AnimationPanel;
             panel.OnClickMode((int)type);
-            ClickOn(Cube);
+            for (int i = 0; i < parts.Length; i++) ClickOn(parts[i], ctrl: i > 0);
             panel.OnClickOnAddSelectedObjectToAnimationSelectedObject();
             return panel;
         }
