@@ -18,8 +18,6 @@ namespace Program.Tests {
         // publication id, logged in as the seed user or not; true once the model and its UI are loaded.
         // nextStart: the program's next start (the settings the run before kept).
         public static bool Viewer(bool logIn = false, string id = SampleDocument, bool nextStart = false) {
-            // The model list a previous test left in the project's statics (a new process starts without; in the program the model's OnDestroy clears it).
-            ModelScene3D.Reset3DScene(true);
             if (logIn) LogIn(nextStart: nextStart);
             else { if (nextStart) Restart("my3DplayerGlobal"); else Scene("my3DplayerGlobal"); EngineHost.RunFrames(2); }
             ControlerGlobal.Instance.ForceOpenCurrentModelInExternal(id);
@@ -137,12 +135,18 @@ namespace Program.Tests {
         // The options popup (header's options button) with "display the viewer management panel" checked and applied:
         // the settings menu and the minimal menu of the pages and cameras.
         public static void ShowManagementPanel() {
-            Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
-            var options = Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
-            EngineHost.RunFrames(1);   // the popup fills its fields
+            var options = Options();
             options.OnClickDisplayViewerManagementPanel(true);
             options.OnClickApplyButton();
             EngineHost.RunFrames(2);
+        }
+
+        // The options popup opened with the header's options button, its fields filled.
+        public static OptionsPopupView Options() {
+            Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
+            var options = Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            EngineHost.RunFrames(1);
+            return options;
         }
 
         // True when every part of the model shows: between the camera's clip planes and inside the window.

@@ -20,9 +20,11 @@ namespace Program.Tests.ExternalViewer {
         [Fact]
         public void RenderStylesAreAppliedAndKeptForTheNextStart() {
             Assert.True(Play.Viewer());
+            var options = Play.Options();
+            options.OnClickChangeAntiAliasingLevel(8);   // "very high quality" in its list, applied
+            options.OnClickApplyButton();
             Header.OnClickOnWiredToggle();
             Header.OnClickOnPerspectiveToggle(false);
-            ControlerExternalViewer.Instance.ChangeAntiAliasingLevel(8);
             Header.OnClickOnAmbientOcclusionToggle(true);
             Assert.False(Cube.enabled);
             Assert.True(Camera.main.orthographic);
@@ -68,10 +70,9 @@ namespace Program.Tests.ExternalViewer {
         [Fact]
         public void BackgroundColourPickedInTheOptionsPopupIsShownAndKeptForTheNextStart() {
             Assert.True(Play.Viewer());
-            Play.Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
-            var options = Play.Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            var options = Play.Options();
             var picker = Play.Get<ColorPickerEnvironment>(options, "_colorPickerEnvironment");
-            EngineHost.RunFrames(2);
+            EngineHost.RunFrames(1);
             var palette = Play.Get<GameObject>(picker, "_colorPalette").GetComponent<UnityEngine.UI.Image>();
             Color picked = palette.sprite.texture.GetPixel(40, 200);   // a yellow
             Assert.NotEqual(picked, Background());

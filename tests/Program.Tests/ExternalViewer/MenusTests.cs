@@ -103,8 +103,7 @@ namespace Program.Tests.ExternalViewer {
         [Fact]
         public void LightSetInTheOptionsPopupIsAppliedAndKeptForTheNextStart() {
             Assert.True(Play.Viewer());
-            Header.OnClickOnOptionsButton();
-            var options = Play.Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
+            var options = Play.Options();
             Play.Get<UILightPanel>(options, "_UILightPanel").OnValueChangedIntensityLightValue(0.4f);
             options.OnClickApplyButton();
             Assert.Contains(Object.FindObjectsOfType<Light>(), l => System.Math.Abs(l.intensity - 0.4f) < 1e-3);

@@ -13,11 +13,6 @@ namespace Program.Tests.Shared {
         static System.Collections.Generic.List<MeshRenderer> Edges() =>
             Cube.GetComponentsInChildren<MeshRenderer>(true).Where(r => r.gameObject.CompareTag("Edge")).ToList();
 
-        static OptionsPopupView Options() {
-            Play.Ui<HeaderViewExternalViewer>("_header").OnClickOnOptionsButton();
-            return Play.Get<OptionsPopupView>(AbstractView.AbstractInstance, "_optionsPopupView");
-        }
-
         // steel-cube was converted in sd (24 vertices) and hd (54), no md. The first start's setting, medium, falls back to the
         // hd file; low definition chosen in the viewer's options loads the sd file at the next start.
         [Fact]
@@ -27,7 +22,7 @@ namespace Program.Tests.Shared {
             Assert.Equal(My3DplayerManager.Definition.Medium, My3DplayerManager.Instance.ModelDefinitionSettings);
             Assert.Equal(54, Cube.GetComponent<MeshFilter>().sharedMesh.vertexCount);
 
-            var options = Options();
+            var options = Play.Options();
             Play.Get<GenericListView>(options, "_definitionsList").GetComponentsInChildren<GenericListElementView>()
                 .Single(e => Play.Get<LanguageText>(e, "_languageText").LanguageID == "INTERNALM3PSYSAZA_LowDefinition").GetComponent<Button>().onClick.Invoke();
             options.OnClickOnValidate();
@@ -41,7 +36,7 @@ namespace Program.Tests.Shared {
         public void TheMetadataReadWithTheModelFillTheTreeLabels() {
             using var s = new Servers();
             Assert.True(Play.Viewer(), Play.Problems());
-            var options = Options();
+            var options = Play.Options();
             Play.Type(options, "_filterOptionInputField", "#name# [%Part number%]");
             options.OnEndEditFilters("#name# [%Part number%]");
             options.OnClickApplyButton();
@@ -56,12 +51,12 @@ namespace Program.Tests.Shared {
             using var s = new Servers();
             Assert.True(Play.Viewer(), Play.Problems());
             Assert.Empty(Edges());
-            Options().OnClickShowHideEdges(true);
+            Play.Options().OnClickShowHideEdges(true);
             Assert.True(Play.Until(() => Edges().Count == 1 && Edges()[0].enabled, 60));
             Assert.Equal(24, Edges()[0].GetComponent<MeshFilter>().sharedMesh.vertexCount);
             Assert.True(My3DplayerManager.Instance.ShowEdge);
 
-            Options().OnClickShowHideEdges(false);
+            Play.Options().OnClickShowHideEdges(false);
             Assert.False(Edges().Single().enabled);
             Assert.False(My3DplayerManager.Instance.ShowEdge);
         }
@@ -80,7 +75,7 @@ namespace Program.Tests.Shared {
             var steel = ModelExternalViewer.Instance.Scene.m_defaultStateModel.m_scene3DModel.m_animations.OfType<ModelScene3DMaterialAnimation>().Single();
             Assert.Equal("Metal\\Steel", steel.m_material.m_matFullName);
 
-            Options().OnClickShowHideEdges(true);
+            Play.Options().OnClickShowHideEdges(true);
             Assert.Equal("INTERNALM3PSYSAZA_NoEdgesWarningTitle", Play.PopupTitleId());
             Assert.False(My3DplayerManager.Instance.ShowEdge);
             Assert.Empty(Edges());
