@@ -257,10 +257,8 @@ namespace Program.Tests.ExternalViewer {
         }
 
         // The entries of one of the settings menu's lists (_positionManagementgPanel, _mesureManagementgPanel, _annotationManagementgPanel).
-        static List<BasicElementListSettingMenuExternalView> Entries(string panel) {
-            var list = Play.Get<DynamicListSettingMenuExternalView>(Play.Get<Component>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), panel), "_genericListExternalView");
-            return list == null ? new List<BasicElementListSettingMenuExternalView>() : list.ListOfBasicElement;
-        }
+        static List<BasicElementListSettingMenuExternalView> Entries(string panel) =>
+            Play.Rows(Play.Get<AbstractUIPanelExternalViewer>(Play.Ui<SettingsMenuExternalView>("_settingsMenu"), panel));
         static void RemoveEntry(string panel, int index) {
             Play.Get<UnityEngine.UI.Button>(Entries(panel)[index], "_buttonRemove").onClick.Invoke();
             EngineHost.RunFrames(2);
