@@ -22,7 +22,7 @@ namespace Program.Tests.Shared {
 
         // The title of the quit popup that Escape shows, closed again.
         static string QuitTitle() {
-            ShortcutTests.Press(KeyCode.Escape);
+            Play.Key(KeyCode.Escape);
             string title = Play.Get<LanguageText>(Play.Popup(), "_titleText").GetComponent<TextMeshProUGUI>().text;
             Play.Popup().OnClickCancelPopup();
             return title;

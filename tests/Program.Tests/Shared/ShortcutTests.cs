@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests.Shared {
     public class ShortcutTests {
-        internal static void Press(KeyCode key, KeyCode held = KeyCode.None) {
+        static void Press(KeyCode key, KeyCode held = KeyCode.None) {
             if (held != KeyCode.None) EngineHost.PressKey(held);
             EngineHost.PressKey(key);
             EngineHost.RunFrames(1);
