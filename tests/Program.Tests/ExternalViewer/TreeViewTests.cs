@@ -29,7 +29,8 @@ namespace Program.Tests.ExternalViewer {
         [Fact]
         public void FilterTextIsolatesTheMatchingPartUntilTheExitButton() {
             Assert.True(Open());
-            Tree.OnInputFilterChange("whe");   // applied half a second after the last key
+            Play.Type(Tree, "_InputFilter", "whe");   // typed in the filter field, then its handler; applied half a second after the last key
+            Tree.OnInputFilterChange("whe");
             EngineHost.RunFrames(60);
             Assert.True(ControlerExternalViewer.Instance.IsActiveIsolation());
             Assert.True(Node("Wheel")._filtered);
