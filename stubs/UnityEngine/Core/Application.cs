@@ -70,14 +70,6 @@ namespace UnityEngine {
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
-        // Each listener called in turn; what one throws is logged, as the engine does for its callbacks.
-        internal static void RaiseDeepLink(string url) {
-            absoluteURL = url;
-            if (deepLinkActivated == null) return;
-            foreach (Action<string> listener in deepLinkActivated.GetInvocationList()) {
-                try { listener(url); } catch (Exception e) { Debug.LogException(e); }
-            }
-        }
         internal static void ClearEvents() { deepLinkActivated = null; logMessageReceived = null; quitting = null; }
     }
 }

@@ -379,8 +379,5 @@ namespace UnityEngine {
         static partial void ResetRendering();
         static partial void ResetUI();
         static partial void ResetPlugins();
-
-        // Sends a deep link to the app, as the OS does when it opens a my3dviewer: URL.
-        public static void ActivateDeepLink(string url) { Application.RaiseDeepLink(url); }
     }
 }
