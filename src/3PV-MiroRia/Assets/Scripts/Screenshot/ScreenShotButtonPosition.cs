@@ -17,7 +17,9 @@ public class ScreenShotButtonPosition : MonoBehaviour
 
     private void SetButtonPosition()
     {
-        float rightValue = GetComponent<TextMeshProUGUI>().textInfo.characterInfo[0].topRight.x;
+        TextMeshProUGUI text = GetComponent<TextMeshProUGUI>();
+        text.ForceMeshUpdate();
+        float rightValue = text.textInfo.characterInfo[0].topRight.x;
         _rectTransformButton.localPosition = new Vector3(-rightValue + 30, 0);
 
     }
