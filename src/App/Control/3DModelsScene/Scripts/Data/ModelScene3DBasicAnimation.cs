@@ -71,7 +71,7 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
         this.m_loopType = toCopy.m_loopType;
         this.m_loopCount = toCopy.m_loopCount;
         this.m_animation = toCopy.m_animation;
-        this.m_animations = toCopy.m_animations;
+        this.m_animations = new List<Tweener>();
         this.m_params = toCopy.m_params;
         this.m_obj = toCopy.m_obj;
 
@@ -80,6 +80,7 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
         {
             m_indexMaterialsRenderingMode.Add(i);
         }
+        this.m_colorAtStart = new List<Color>(toCopy.m_colorAtStart);
     }
 
     public override ModelScene3DAnimation CreateCopy()
@@ -146,8 +147,7 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
                                         {
                                             if (!mat.name.Contains("OutlineFill") && !mat.name.Contains("OutlineMask"))
                                             {
-                                                if (mat.HasProperty("_Mode"))
-                                                    m_indexMaterialsRenderingMode.Add(mat.GetFloat("_Mode"));
+                                                m_indexMaterialsRenderingMode.Add(mat.HasProperty("_Mode") ? mat.GetFloat("_Mode") : 0f);
                                                 m_colorAtStart.Add(mat.color);
 
                                                 m_animations.Add(mat.DOBlendableColor(color, m_duration).SetAs(m_params));
@@ -172,8 +172,7 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
                                         foreach (Material mat in renderer.materials)
                                         {
                                             
-                                            if (mat.HasProperty("_Mode"))
-                                                m_indexMaterialsRenderingMode.Add(mat.GetFloat("_Mode"));
+                                            m_indexMaterialsRenderingMode.Add(mat.HasProperty("_Mode") ? mat.GetFloat("_Mode") : 0f);
                                             m_colorAtStart.Add(mat.color);
                                             m_animations.Add(mat.DOFade(value, m_duration).SetAs(m_params));
                                             m_animations[m_animations.Count - 1].SetAutoKill(false);
@@ -239,7 +238,11 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
                 m_animation.SetAutoKill(false);
 
             if (m_type == BasicAnimType.From)
+            {
                 m_animation.From();
+                foreach (Tweener tween in m_animations)
+                    tween.From();
+            }
 
             if (m_isLastAnimation)
             {
@@ -549,8 +552,14 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
 
         switch (m_property)
         {
-            case BasicAnimProperty.localPositionX:
             case BasicAnimProperty.position:
+            case BasicAnimProperty.localPosition:
+                m_obj.transform.position += fwd ? ParseVector3(m_value) : -ParseVector3(m_value);
+                break;
+            case BasicAnimProperty.scale:
+                m_obj.transform.localScale += fwd ? ParseVector3(m_value) : -ParseVector3(m_value);
+                break;
+            case BasicAnimProperty.localPositionX:
             case BasicAnimProperty.positionX:
                 m_obj.transform.position += new Vector3(value, 0, 0);
                 break;
@@ -624,6 +633,8 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
             {
                 foreach (Material mat in renderer.materials)
                 {
+                    if (m_property == BasicAnimProperty.color && (mat.name.Contains("OutlineFill") || mat.name.Contains("OutlineMask")))
+                        continue;
                     switch (state)
                     {
                         case MaterialState.Start:
