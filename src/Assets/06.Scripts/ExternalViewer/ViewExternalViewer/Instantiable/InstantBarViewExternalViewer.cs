@@ -371,6 +371,7 @@ public class InstantBarViewExternalViewer : AbstractWindowView
                 UpdateThumbnailCurrentInstantBar(ControlerExternalViewer.Instance.GetCurrentPageIndex());
                 callback?.Invoke();
                 OnClickSaveCurrentInstant();
+                ControlerExternalViewer.Instance.SaveAllInstant();
                 ViewExternalViewer.Instance.SetHasModificationCurrentPage(false);
             }, () =>
             {
