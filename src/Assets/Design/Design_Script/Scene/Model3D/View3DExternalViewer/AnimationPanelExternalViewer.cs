@@ -263,6 +263,11 @@ public class AnimationPanelExternalViewer : AbstractWindowView
 
     private void UpdateVisualElementGroup()
     {
+        foreach (GameObject oldElement in _elementsContentList)
+        {
+            Destroy(oldElement);
+        }
+        _elementsContentList.Clear();
         foreach (ModelScene3DEditorElement element in CurrentGroup.m_editorsElements)
         {
             GameObject elementListElement = Instantiate(_eleAnimPrefab, _contentElementListGO.transform);
