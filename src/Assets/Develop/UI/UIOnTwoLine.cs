@@ -108,6 +108,12 @@ public class UIOnTwoLine : MonoBehaviour
         FirstCheckOnTwoLine();
     }
 
+    private void OnDestroy()
+    {
+        if (GameObject.Find("View") != null)
+            AbstractView.AbstractInstance.OnWindowSizeChanged -= HandleOnTwoLineUI;
+    }
+
     //Instantiate the objet who need a script wanted
     private void InstantiateParentAndLine()
     {
@@ -219,12 +225,12 @@ public class UIOnTwoLine : MonoBehaviour
         {
             foreach (ListGameObjecAndtStatueOnOneLine tempList in _listGameObjectWantedFirstLine)
             {
-                tempList.myGameObject.transform.parent.SetParent(_firstLine.transform, false);
+                tempList.myGameObject.transform.SetParent(_firstLine.transform, false);
                 tempList.myGameObject.SetActive(!tempList.isNotActiveOnLine);
             }
             foreach (ListGameObjecAndtStatueOnOneLine tempList in _listGameObjectWantedSecondLine)
             {
-                tempList.myGameObject.transform.parent.SetParent(_secondLine.transform, false);
+                tempList.myGameObject.transform.SetParent(_secondLine.transform, false);
                 tempList.myGameObject.SetActive(!tempList.isNotActiveOnLine);
             }
         }
@@ -232,12 +238,12 @@ public class UIOnTwoLine : MonoBehaviour
         {
             foreach (ListGameObjecAndtStatueOnOneLine tempList in _listGameObjectWantedFirstLine)
             {
-                tempList.myGameObject.transform.parent.SetParent(gameObject.transform, false);
+                tempList.myGameObject.transform.SetParent(gameObject.transform, false);
                 tempList.myGameObject.SetActive(!tempList.isNotActiveOnParent);
             }
             foreach (ListGameObjecAndtStatueOnOneLine tempList in _listGameObjectWantedSecondLine)
             {
-                tempList.myGameObject.transform.parent.SetParent(gameObject.transform, false);
+                tempList.myGameObject.transform.SetParent(gameObject.transform, false);
                 tempList.myGameObject.SetActive(!tempList.isNotActiveOnParent);
             }
         }
