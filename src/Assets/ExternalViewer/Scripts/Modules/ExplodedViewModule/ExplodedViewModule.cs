@@ -70,9 +70,9 @@ public class ExplodedViewModule : MonoBehaviour
 
                     Vector3 distance        = meshRend.bounds.center - targetCenter;
                     Vector3 newExplodedView = new Vector3(
-                        axis.x == 1 ? (meshRend.bounds.center.x - targetCenter.x) * factor : 0,
-                        axis.y == 1 ? (meshRend.bounds.center.y - targetCenter.y) * factor : 0,
-                        axis.z == 1 ? (meshRend.bounds.center.z - targetCenter.z) * factor : 0);
+                        axis.x == 1 ? (meshRend.bounds.center.x - targetCenter.x) * factor : distance.x,
+                        axis.y == 1 ? (meshRend.bounds.center.y - targetCenter.y) * factor : distance.y,
+                        axis.z == 1 ? (meshRend.bounds.center.z - targetCenter.z) * factor : distance.z);
 
                     newExplodedView = Utils.RoundVector3(newExplodedView - distance, 0.00001f);
                     subMeshes.explodedPosition = subMeshes.originalPosition + newExplodedView;
