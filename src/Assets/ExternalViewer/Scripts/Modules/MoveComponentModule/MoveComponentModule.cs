@@ -210,8 +210,13 @@ public class MoveComponentModule : MonoBehaviour
 
     private void ResetThisGameObjectTransform(GameObject go)
     {
-        _currentSelectGameObjects[0].transform.position = _allSelectedGameObjectsInitPosition[_currentSelectGameObjects[0]];
-        _currentSelectGameObjects[0].transform.rotation = _allSelectedGameObjectsInitRotation[_currentSelectGameObjects[0]];
+        if (!_allSelectedGameObjectsInitPosition.ContainsKey(go))
+        {
+            return;
+        }
+
+        go.transform.position = _allSelectedGameObjectsInitPosition[go];
+        go.transform.rotation = _allSelectedGameObjectsInitRotation[go];
     }
 
     private void AreTranslationAndRotationSet()
