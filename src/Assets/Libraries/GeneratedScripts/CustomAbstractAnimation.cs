@@ -205,6 +205,7 @@ public abstract class CustomAbstractAnimation : MonoBehaviour
             AnimateObject((_duration > 0) ? _value * (dif / _duration) : fwd ? _value : -_value, true);
         }
         _cumulatedTime = timeToMoveTo;
+        _animState = (_duration == 0f) ? (fwd ? AnimState.End : AnimState.Start) : (timeToMoveTo <= 0f ? AnimState.Start : (timeToMoveTo >= _duration ? AnimState.End : AnimState.Playing));
     }
 
     public virtual void Rewind()
