@@ -30,13 +30,13 @@ public class RecorderUserViewPreview : MonoBehaviour
         var ecartWidth = Screen.width - My3DplayerManager.Instance.ResolutionChooseWidth;
         var ecartHeight = Screen.height - My3DplayerManager.Instance.ResolutionChooseHeight;
         
-        if (ecartWidth > ecartHeight && My3DplayerManager.Instance.ResolutionChooseWidth < Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight < Screen.height)
+        if ((float)Screen.width / My3DplayerManager.Instance.ResolutionChooseWidth >= (float)Screen.height / My3DplayerManager.Instance.ResolutionChooseHeight && My3DplayerManager.Instance.ResolutionChooseWidth < Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight < Screen.height)
         {
             heightResult = Screen.height;
             scale = (float)Screen.height / (float)My3DplayerManager.Instance.ResolutionChooseHeight;
             WidthResult = My3DplayerManager.Instance.ResolutionChooseWidth * scale;
         }
-        else if (ecartWidth < ecartHeight && My3DplayerManager.Instance.ResolutionChooseWidth < Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight < Screen.height)
+        else if ((float)Screen.width / My3DplayerManager.Instance.ResolutionChooseWidth < (float)Screen.height / My3DplayerManager.Instance.ResolutionChooseHeight && My3DplayerManager.Instance.ResolutionChooseWidth < Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight < Screen.height)
         {
             WidthResult = Screen.width;
             scale = (float)Screen.width / (float)My3DplayerManager.Instance.ResolutionChooseWidth;
