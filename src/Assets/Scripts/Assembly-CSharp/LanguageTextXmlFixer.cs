@@ -21,6 +21,8 @@ public class LanguageTextXmlFixer : MonoBehaviour
             }
             if (_sequencesToFix.Count > 0)
                 FixSequence(_sequencesToFix[0]);
+            else
+                EndUpdateSequence(null);
         }
         else
         {
