@@ -139,7 +139,8 @@ public class AnimationExternalViewerManager
         }
 
         CrossSectionParameters crossSectionParam = new CrossSectionParameters((ModelScene3DCrossSectionAnimation)anims[0]);
-        var posUpdated = GetUpdatedCurrentCrossSectionPositionWithUpdatedCurrentLimits(((ModelScene3DCrossSectionAnimation)anims[0]).m_forwardAxis, ((ModelScene3DCrossSectionAnimation)anims[0]).m_forwardAxis2, ((ModelScene3DCrossSectionAnimation)anims[0]).m_finalPosition, ((ModelScene3DCrossSectionAnimation)anims[0]).m_finalPosition2);
+        ModelScene3DCrossSectionAnimation crossAnim = (ModelScene3DCrossSectionAnimation)anims[0];
+        var posUpdated = GetUpdatedCurrentCrossSectionPositionWithUpdatedCurrentLimits(crossAnim.m_forwardAxis * (crossAnim.m_isInversed ? 1 : -1), crossAnim.m_forwardAxis2 * (crossAnim.m_isInversed2 ? 1 : -1), crossAnim.m_finalPosition, crossAnim.m_finalPosition2);
         crossSectionParam._positionSlider = posUpdated.Item1;
         crossSectionParam._positionSlider2 = posUpdated.Item2;
         return crossSectionParam;
@@ -149,6 +150,8 @@ public class AnimationExternalViewerManager
     {
         float posValueAxis2 = 0;
         UpdateModelLimitsAndExtremePointForAxis(axisCrossSectionAnim, axisCrossSectionAnim2);
+        _currentAxisModelLimitsCrossSection = axisCrossSectionAnim;
+        _currentAxisModelLimitsCrossSection2 = axisCrossSectionAnim2;
 
         float posValueAxis1 = Mathf.Clamp(Utils.InverseLerp(_minMaxModelsLimitsForCrossectionAxis[0], _minMaxModelsLimitsForCrossectionAxis[1], positionCrossSection), 0f, 1f);
 
@@ -244,10 +247,9 @@ public class AnimationExternalViewerManager
         }
 
         Vector3 posCenter = objToAnimBounds.center - centerModel;
-        Vector3 boundsDistToCenter = new Vector3(axis.x == 1 ? (objToAnimBounds.center.x - centerModel.x) * factor : 0,
-                                                            axis.y == 1 ? (objToAnimBounds.center.y - centerModel.y) * factor : 0, 
-                                                            axis.z == 1 ? (objToAnimBounds.center.z - centerModel.z) * factor : 0)
-                                                            - posCenter;
+        Vector3 boundsDistToCenter = new Vector3(axis.x == 1 ? (objToAnimBounds.center.x - centerModel.x) * factor - posCenter.x : 0,
+                                                            axis.y == 1 ? (objToAnimBounds.center.y - centerModel.y) * factor - posCenter.y : 0, 
+                                                            axis.z == 1 ? (objToAnimBounds.center.z - centerModel.z) * factor - posCenter.z : 0);
 
         Vector3 normalPoint = Utils.RoundVector3(boundsDistToCenter, 0.00001);
 
