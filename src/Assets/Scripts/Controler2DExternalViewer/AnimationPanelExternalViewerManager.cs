@@ -76,8 +76,8 @@ public class AnimationPanelExternalViewerManager : AnimationEditorManager<ModelS
     {
         if (ControlerExternalViewer.Instance.AnimationSelectedObjects != null && ControlerExternalViewer.Instance.AnimationSelectedObjects.GetSelections().Count > 1)
         {
-            int firstCount = ControlerEditor.Instance.AnimationSelectedObjects.GetSelections().Count;
-            Object3DElement appliedElement = CheckAnimationSelectedObject(group, ControlerEditor.Instance.AnimationSelectedObjects);
+            int firstCount = ControlerExternalViewer.Instance.AnimationSelectedObjects.GetSelections().Count;
+            Object3DElement appliedElement = CheckAnimationSelectedObject(group, ControlerExternalViewer.Instance.AnimationSelectedObjects);
 
             int newCount = appliedElement.GetSelections().Count;
         }
