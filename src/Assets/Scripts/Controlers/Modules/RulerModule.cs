@@ -49,6 +49,7 @@ public class RulerModule : AbstractLineSelectionModule
     private GameObject _lineBetweenTwoVerticesXAxe;
     private GameObject _lineBetweenTwoVerticesYAxe;
     private GameObject _lineBetweenTwoVerticesZAxe;
+    private List<GameObject> _lineEndSpheres = new List<GameObject>();
     private Vector3 _previousMousePosition = Vector2.positiveInfinity;
     private int _currentFrameSinceNotMoving = 0;
 
@@ -1060,11 +1061,11 @@ public class RulerModule : AbstractLineSelectionModule
             int totalTriangle = triangles.Length / 3;
 
             // backward
-            for (int i = firstIndex; i > 0; i--)
+            for (int i = firstIndex; i >= 0; i--)
             {
                 // store for optimize
-                Vector3 normalZ = normals[triangles[i * 3 - 2]];
-                Vector3 normalY = normals[triangles[i * 3 - 1]];
+                Vector3 normalZ = normals[triangles[i * 3 + 2]];
+                Vector3 normalY = normals[triangles[i * 3 + 1]];
                 Vector3 normalX = normals[triangles[i * 3]];
                 // normal hit should be equal to all other raycasted stored
 
@@ -1081,7 +1082,7 @@ public class RulerModule : AbstractLineSelectionModule
 
                 if (plane.GetDistanceToPoint(mesh.vertices[triangles[i * 3]]) == 0)
                 {
-                    trianglesFirstVertexIndex = i * 3 - 2;
+                    trianglesFirstVertexIndex = i * 3 + 1;
                     verticesFirstIndex = i;
                 }
             }
@@ -1237,6 +1238,11 @@ public class RulerModule : AbstractLineSelectionModule
 
                     _tempCreatedMesh.GetComponent<MeshRenderer>().materials = _materialsToApplyToHighlightMesh;
 
+                    Mesh previousTempMesh = _tempCreatedMesh.GetComponent<MeshFilter>().sharedMesh;
+                    if (previousTempMesh != null)
+                    {
+                        Destroy(previousTempMesh);
+                    }
                     Mesh tempCreatedMeshMesh = new Mesh();
                     _tempCreatedMesh.GetComponent<MeshFilter>().mesh = tempCreatedMeshMesh;
                     tempCreatedMeshMesh.vertices = mesh.vertices;
@@ -1399,12 +1405,16 @@ public class RulerModule : AbstractLineSelectionModule
                         GameObject t;
                         t = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                         t.transform.position = lineInformationFirst.Item1;
+                        _lineEndSpheres.Add(t);
                         t = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                         t.transform.position = lineInformationFirst.Item2;
+                        _lineEndSpheres.Add(t);
                         t = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                         t.transform.position = lineInformationSecond.Item1;
+                        _lineEndSpheres.Add(t);
                         t = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                         t.transform.position = lineInformationSecond.Item2;
+                        _lineEndSpheres.Add(t);
 
 
                         var closestPointLine = Utils.ClosestLineSegLineSeg(lineInformationFirst, lineInformationSecond);
@@ -1689,5 +1699,13 @@ public class RulerModule : AbstractLineSelectionModule
         {
             Destroy(_lineBetweenTwoVerticesZAxe);
         }
+        foreach (GameObject sphere in _lineEndSpheres)
+        {
+            if (sphere != null)
+            {
+                Destroy(sphere);
+            }
+        }
+        _lineEndSpheres.Clear();
     }
 }
