@@ -216,7 +216,8 @@ public class UILightPanel : MonoBehaviour
 		float s;
 		float v;
 
-		RGBToHSV(_color, out h, out s, out v);
+		h = HueColorSlider.value;
+		s = SaturationColorSlider.value;
 		v = f;
 
 		_color = HSVToRGB(h, s, v);
