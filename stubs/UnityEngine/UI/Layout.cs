@@ -67,15 +67,16 @@ namespace UnityEngine.UI {
     [RequireComponent(typeof(Canvas))]
     public partial class CanvasScaler : UIBehaviour {
         private float m_ScaleFactor = 1f;
-        // Sets the scale factor of the Canvas on the same object, as Unity's constant-pixel-size mode does.
+        private Canvas m_Canvas;
         public float scaleFactor {
             get { return m_ScaleFactor; }
-            set {
-                m_ScaleFactor = Mathf.Max(0.01f, value);
-                Canvas c = GetComponent<Canvas>();
-                if (c != null) c.scaleFactor = m_ScaleFactor;
-            }
+            set { m_ScaleFactor = Mathf.Max(0.01f, value); }
         }
+        protected virtual void OnEnable() { m_Canvas = GetComponent<Canvas>(); Handle(); }
+        protected virtual void Update() { Handle(); }
+        protected virtual void OnDisable() { if (m_Canvas != null) m_Canvas.scaleFactor = 1f; }
+        // Gives the Canvas on the same object the scale factor, as Unity's constant-pixel-size mode does.
+        protected virtual void Handle() { if (m_Canvas != null) m_Canvas.scaleFactor = m_ScaleFactor; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
     }
 

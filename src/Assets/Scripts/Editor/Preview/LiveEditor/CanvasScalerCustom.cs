@@ -10,16 +10,19 @@ public class CanvasScalerCustom : CanvasScaler
     private void OnEnable()
     {
         ApplyScale();
+        base.OnEnable();
     }
 
     private void Update()
     {
         ApplyScale();
+        Handle();
     }
 
     private void OnDisable()
     {
         scaleFactor = 1f;
+        base.OnDisable();
     }
 
     private void ApplyScale()
