@@ -375,6 +375,7 @@ public class PlayersSelectionViewPreview : MonoBehaviour
         {
             foreach (PlayerViewPreview player in _samplePlayersContainer.transform.GetComponentsInChildren<PlayerViewPreview>())
             {
+                _players.Remove(player);
                 Destroy(player.gameObject);
             }
         }
