@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
@@ -45,7 +46,7 @@ public class ModelScene3DExplodedViewAnimation : ModelScene3DManualAbstractAnima
         m_delay = toCopy.m_delay;
         m_isLastAnimation = toCopy.m_isLastAnimation;
         m_axisLocal = toCopy.m_axisLocal;
-        m_values = toCopy.m_values;
+        m_values = new List<float>(toCopy.m_values);
         m_groupLinkedIndex = toCopy.m_groupLinkedIndex;
         m_distance = toCopy.m_distance;
         m_hashNameObjects = toCopy.m_hashNameObjects;
@@ -103,13 +104,22 @@ public class ModelScene3DExplodedViewAnimation : ModelScene3DManualAbstractAnima
     {
         if (anim.m_delay != m_delay
                 || anim.m_duration != m_duration
-                || anim.m_values != m_values
-                || anim.m_axisLocal != m_axisLocal
-                || anim.m_fullNameGameObjects != m_fullNameGameObjects
+                || !SameList(anim.m_values, m_values)
+                || !SameList(anim.m_axisLocal, m_axisLocal)
+                || !SameList(anim.m_fullNameGameObjects, m_fullNameGameObjects)
                 || anim.m_isInversed != m_isInversed
                 || anim.m_levelImpacted != m_levelImpacted)
             return false;
         return true;
+    }
+
+    private static bool SameList<T>(List<T> a, List<T> b)
+    {
+        if (a == b)
+            return true;
+        if (a == null || b == null)
+            return false;
+        return a.SequenceEqual(b);
     }
     #endregion
 
