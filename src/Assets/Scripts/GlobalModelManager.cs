@@ -599,7 +599,7 @@ public class GlobalModelManager : MonoBehaviour
             _callbackPlayer = null;
             return;
         }
-        if (_userId != string.Empty)
+        if (_userId != string.Empty && _players == null)
         {
             GetAllPlayerForCurrentUser();
         }
@@ -1183,8 +1183,7 @@ public class GlobalModelManager : MonoBehaviour
         {
             if (_callbackSequence != null && _callbackSequence.Count > 0)
             {
-                _callbackSequence.Last().Invoke(_sequence);
-                _callbackSequence.Dequeue();
+                _callbackSequence.Dequeue().Invoke(_sequence);
             }
             return;
         }
@@ -1194,8 +1193,7 @@ public class GlobalModelManager : MonoBehaviour
             _sequence = CurrentProjectAssociatedModel.sequences.Find(s => s.id.ToString() == _sequenceId);
             if (_callbackSequence != null && _callbackSequence.Count > 0)
             {
-                _callbackSequence.Last().Invoke(_sequence);
-                _callbackSequence.Dequeue();
+                _callbackSequence.Dequeue().Invoke(_sequence);
             }
             return;
         }
@@ -1241,8 +1239,7 @@ public class GlobalModelManager : MonoBehaviour
             SetSequenceId(_sequence.id);
             if (_callbackSequence != null && _callbackSequence.Count > 0)
             {
-                _callbackSequence.Last().Invoke(_sequence);
-                _callbackSequence.Dequeue();
+                _callbackSequence.Dequeue().Invoke(_sequence);
             }
         }
     }
@@ -1272,8 +1269,7 @@ public class GlobalModelManager : MonoBehaviour
         }
         if (_callbackSequence != null && _callbackSequence.Count > 0)
         {
-            _callbackSequence.Last().Invoke(_sequence);
-            _callbackSequence.Dequeue();
+            _callbackSequence.Dequeue().Invoke(_sequence);
         }
     }
 
@@ -1340,8 +1336,7 @@ public class GlobalModelManager : MonoBehaviour
 
             if (_callbackSequence != null && _callbackSequence.Count > 0)
             {
-                callbackEndFix = _callbackSequence.Last();
-                _callbackSequence.Dequeue();
+                callbackEndFix = _callbackSequence.Dequeue();
             }
 
             this.gameObject.AddComponent<LanguageTextXmlFixer>().CheckSequence(sequence, () =>
@@ -1354,8 +1349,7 @@ public class GlobalModelManager : MonoBehaviour
         {
             if (_callbackSequence != null && _callbackSequence.Count > 0)
             {
-                _callbackSequence.Last().Invoke(sequence);
-                _callbackSequence.Dequeue();
+                _callbackSequence.Dequeue().Invoke(sequence);
             }
         }
     }
@@ -1366,8 +1360,7 @@ public class GlobalModelManager : MonoBehaviour
 
         if (_callbackSequence != null && _callbackSequence.Count > 0)
         {
-            _callbackSequence.Last().Invoke(sequence);
-            _callbackSequence.Dequeue();
+            _callbackSequence.Dequeue().Invoke(sequence);
         }
 
         if (CurrentPlayer != null)
@@ -1466,7 +1459,7 @@ public class GlobalModelManager : MonoBehaviour
 
         if (_project != null)
         {
-            if (!((ModelBackEndPlayer)_project).associatedModels.Contains(",") && !string.IsNullOrEmpty(((ModelBackEndPlayer)_project).associatedModels))
+            if (_project is ModelBackEndPlayer && !string.IsNullOrEmpty(((ModelBackEndPlayer)_project).associatedModels) && !((ModelBackEndPlayer)_project).associatedModels.Contains(","))
             {
                 GetProjectAssociatedModels(ProjectId, ForceCleanUpdateAllFunctionPart2);
                 _projectId = _project.associatedModels;
@@ -1494,6 +1487,10 @@ public class GlobalModelManager : MonoBehaviour
             {
                 AbstractControler.Mode = global::UserMode.Generate3D;
                 ViewGlobal.Instance.OpenPage(ViewGlobal.GlobalPageView.Players);
+                GetPaginationInfoForCurrentUser(ReceivedPlayersToUpdateAll);
+            }
+            else
+            {
                 GetPaginationInfoForCurrentUser(ReceivedPlayersToUpdateAll);
             }
         }
@@ -1529,6 +1526,14 @@ public class GlobalModelManager : MonoBehaviour
                         _callbackUpdateAll.Invoke();
                         _callbackUpdateAll = null;
                     }
+                }
+            }
+            else
+            {
+                if (_callbackUpdateAll != null)
+                {
+                    _callbackUpdateAll.Invoke();
+                    _callbackUpdateAll = null;
                 }
             }
         }
