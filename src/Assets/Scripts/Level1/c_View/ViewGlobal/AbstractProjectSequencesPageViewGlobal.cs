@@ -34,7 +34,13 @@ public class AbstractProjectSequencesPageViewGlobal : AbstractPageViewGlobal {
         if (paths != null && paths.Length > 0 && !string.IsNullOrEmpty(paths[0])) {
             //file read process
             var encoding = Encoding.GetEncoding("iso-8859-1");
-            var bytes = File.ReadAllText(paths[0], encoding);
+            string bytes;
+            try {
+                // the file saved by callbackSave is UTF-8; one saved again by a spreadsheet may be Latin-1
+                bytes = File.ReadAllText(paths[0], new UTF8Encoding(false, true));
+            } catch (DecoderFallbackException) {
+                bytes = File.ReadAllText(paths[0], encoding);
+            }
             var utf8Bytes = Encoding.UTF8.GetBytes(bytes);
             if (utf8Bytes != null) {
                 ControlerGlobal.Instance.UpdateCSVFile(utf8Bytes);
