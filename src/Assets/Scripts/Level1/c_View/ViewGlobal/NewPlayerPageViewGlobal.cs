@@ -28,6 +28,7 @@ public class NewPlayerPageViewGlobal : AbstractPageViewGlobal {
     #region unity
     private void OnEnable() {
         _isUpdateOnly = false;
+        _playerNameInputField.interactable = true;
         _pathAssembly = "";
         _loadingBar.fillAmount = 0;
         _assemblyPage.SetActive(true);
