@@ -43,8 +43,8 @@ public abstract class ModelBackEndAbstractPlayerManuel
 
     private void ParseAssociatedModelsIntoList()
     {
-        Utils.RemoveAllWhitespace(associatedModels, "");
-        var parsed = associatedModels.Split(',');
+        var cleaned = Utils.RemoveAllWhitespace(associatedModels, "");
+        var parsed = cleaned.Split(',');
         associatedModelsParseList = parsed.ToList();
         for (int i = 0; i < associatedModelsParseList.Count; i++)
         {
