@@ -23,7 +23,7 @@ public class ModelBackEndAnnotation
         created = toCopy.created;
         lastUpdated = toCopy.lastUpdated;
         name = toCopy.name;
-        nameLang = new ModelBackEndLanguageText(toCopy.nameLang);
+        nameLang = toCopy.nameLang != null ? new ModelBackEndLanguageText(toCopy.nameLang) : null;
     }
 
     public static ModelBackEndAnnotation Deserialize(string json)
