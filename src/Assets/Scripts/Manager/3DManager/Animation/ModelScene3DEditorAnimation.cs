@@ -37,6 +37,8 @@ public class InitInfosObject
         {
             foreach(Renderer ren in renderers)
             { 
+                if (ren.GetType() == typeof(LineRenderer))
+                    continue;
                 foreach (Material mat in ren.materials)
                 {
                     if(mat.HasProperty("_Mode"))
@@ -63,17 +65,25 @@ public class InitInfosObject
         if (renderers != null && renderers.Count > 0)
         {
             int index = 0;
+            int colorIndex = 0;
             foreach (Renderer ren in renderers)
             {
                 if(ren.GetType() != typeof(LineRenderer))
                 {
                     foreach (Material mat in ren.materials)
                     {
-                        if (mat.HasProperty("_Mode") && m_materials.Count > index && mat.GetFloat("_Mode") != m_materials[index])
-                            Utils.SetRenderMode(mat, (int)m_materials[index]);
-                        if (m_startColor.Count > index)
-                            mat.color = m_startColor[index];
-                        index++;
+                        if (mat.HasProperty("_Mode"))
+                        {
+                            if (m_materials.Count > index && mat.GetFloat("_Mode") != m_materials[index])
+                                Utils.SetRenderMode(mat, (int)m_materials[index]);
+                            index++;
+                        }
+                        if (!mat.name.Contains("OutlineFill") && !mat.name.Contains("OutlineMask"))
+                        {
+                            if (m_startColor.Count > colorIndex)
+                                mat.color = m_startColor[colorIndex];
+                            colorIndex++;
+                        }
                     }
 
                     Collider col = ren.GetComponent<Collider>();
@@ -143,7 +153,8 @@ public class ModelScene3DEditorStepInfo
                     {
                         foreach (var elem in group.m_editorsElements)
                         {
-                            AddChildForExplodedView(elem.GoRef);
+                            if (elem.GoRef != null)
+                                AddChildForExplodedView(elem.GoRef);
                         }
                     }
                     else
