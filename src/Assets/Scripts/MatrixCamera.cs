@@ -34,8 +34,9 @@ public class MatrixCamera
 
     public Coroutine BlendToMatrix(Matrix4x4 targetMatrix, float duration)
     {
+        if (_lerpCoroutine != null)
+            ResourcesManager.Instance.StopCoroutine(_lerpCoroutine);
         _lerpCoroutine = LerpFromTo(_camera.projectionMatrix, targetMatrix, duration);
-        ResourcesManager.Instance.StopCoroutine(_lerpCoroutine);
         return ResourcesManager.Instance.StartCoroutine(_lerpCoroutine);
     }
 }
