@@ -20,7 +20,7 @@ public class MeshCombine2 : MonoBehaviour
             Vector3 currentPosition = transform.position; //save current position on world
             transform.rotation = Quaternion.identity; //caculate with root rotation value is 0
             transform.position = Vector3.zero; //reset position
-            MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>();
+            MeshFilter[] meshFilters = System.Array.FindAll(GetComponentsInChildren<MeshFilter>(), mf => mf.transform != transform);
             Mesh finalMesh = new Mesh();
             finalMesh.name = gameObject.name;
             CombineInstance[] combine = new CombineInstance[meshFilters.Length];
@@ -117,7 +117,8 @@ public class MeshCombine2 : MonoBehaviour
         }
 
         Mesh finalMesh = new Mesh();
-        finalMesh.CombineMeshes(finalCombine.ToArray());
+        finalMesh.CombineMeshes(finalCombine.ToArray(), false);
         GetComponent<MeshFilter>().sharedMesh = finalMesh;
+        GetComponent<MeshRenderer>().sharedMaterials = distinctMaterials.ToArray();
     }
 }
