@@ -114,6 +114,16 @@ public class CalculateFlatSurface : MonoBehaviour
         }
     }
 
+    private void DestroyTempCreatedMesh()
+    {
+        if (this._tempCreatedMesh != null)
+        {
+            Destroy(this._tempCreatedMesh.GetComponent<MeshFilter>().sharedMesh);
+            Destroy(this._tempCreatedMesh);
+        }
+        this._tempCreatedMesh = null;
+    }
+
     private void Update()
     {
         if (
@@ -148,15 +158,15 @@ public class CalculateFlatSurface : MonoBehaviour
                         Vector3[] normals = mesh.normals;
                         int maxIndex = tri.Length / 3;
 
-                        this._indexMin = 0;
+                        this._indexMin = -1;
                         this._indexMax = 0;
                         this._currentRealNormal = hit.normal;
 
-                        for (int i = index; i > 0; --i)
+                        for (int i = index; i >= 0; --i)
                         {
-                            Vector3 t1 = normals[tri[i * 3 - 2]];
-                            Vector3 t2 = normals[tri[i * 3 - 1]];
-                            Vector3 t3 = normals[tri[i * 3]];
+                            Vector3 t1 = normals[tri[i * 3]];
+                            Vector3 t2 = normals[tri[i * 3 + 1]];
+                            Vector3 t3 = normals[tri[i * 3 + 2]];
                             if (i == index)
                             {
                                 this._currentNormal = t3;
@@ -168,9 +178,9 @@ public class CalculateFlatSurface : MonoBehaviour
                             }
                             else
                             {
-                                if (this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[i * 3]]) == 0)
+                                if (Mathf.Abs(this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[i * 3]])) < Vector3.kEpsilon)
                                 {
-                                    this._indexMin = i * 3 - 2;
+                                    this._indexMin = i * 3;
                                 }
                             }
                         }
@@ -186,14 +196,14 @@ public class CalculateFlatSurface : MonoBehaviour
                             }
                             else
                             {
-                                if (this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[j * 3]]) == 0)
+                                if (Mathf.Abs(this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[j * 3]])) < Vector3.kEpsilon)
                                 {
                                     this._indexMax = j * 3 + 2;
                                 }
                             }
 
                         }
-                        if (this._indexMax != 0 && this._indexMin != 0)
+                        if (this._indexMax != 0 && this._indexMin >= 0)
                         {
                             this._indexMin -= this._indexMin % 3;
                             this._indexMax += (3 - (this._indexMax % 3));
@@ -213,7 +223,7 @@ public class CalculateFlatSurface : MonoBehaviour
 
                             if (!_firstSelection)
                             {
-                                if (this._previousHitObject == hit.collider.gameObject && ltri.Contains(this._previousHitIndexIfSameHitGameObject))
+                                if (this._previousHitObject == hit.collider.gameObject && this._previousHitIndexIfSameHitGameObject * 3 >= this._indexMin && this._previousHitIndexIfSameHitGameObject * 3 < this._indexMax)
                                 {
                                     Destroy(this._firstCreatedMesh);
                                     this._firstCreatedMesh = null;
@@ -299,14 +309,14 @@ public class CalculateFlatSurface : MonoBehaviour
                             Vector3[] normals = mesh.normals;
 
                             int maxIndex = tri.Length / 3;
-                            this._indexMin = 0;
+                            this._indexMin = -1;
                             this._indexMax = 0;
 
-                            for (int i = index; i > 0; --i)
+                            for (int i = index; i >= 0; --i)
                             {
-                                Vector3 t1 = normals[tri[i * 3 - 2]];
-                                Vector3 t2 = normals[tri[i * 3 - 1]];
-                                Vector3 t3 = normals[tri[i * 3]];
+                                Vector3 t1 = normals[tri[i * 3]];
+                                Vector3 t2 = normals[tri[i * 3 + 1]];
+                                Vector3 t3 = normals[tri[i * 3 + 2]];
                                 if (i == index)
                                 {
                                     this._currentNormal = t3;
@@ -318,9 +328,9 @@ public class CalculateFlatSurface : MonoBehaviour
                                 }
                                 else
                                 {
-                                    if (this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[i * 3]]) == 0)
+                                    if (Mathf.Abs(this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[i * 3]])) < Vector3.kEpsilon)
                                     {
-                                        this._indexMin = i * 3 - 2;
+                                        this._indexMin = i * 3;
                                     }
                                 }
                             }
@@ -336,7 +346,7 @@ public class CalculateFlatSurface : MonoBehaviour
                                 }
                                 else
                                 {
-                                    if (this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[j * 3]]) == 0)
+                                    if (Mathf.Abs(this._currentPlane.GetDistanceToPoint(mesh.vertices[tri[j * 3]])) < Vector3.kEpsilon)
                                     {
                                         this._indexMax = j * 3 + 2;
                                     }
@@ -344,7 +354,7 @@ public class CalculateFlatSurface : MonoBehaviour
 
                             }
 
-                            if (this._indexMax != 0 && this._indexMin != 0)
+                            if (this._indexMax != 0 && this._indexMin >= 0)
                             {
                                 this._indexMin -= this._indexMin % 3;
                                 this._indexMax += (3 - (this._indexMax % 3));
@@ -365,7 +375,7 @@ public class CalculateFlatSurface : MonoBehaviour
                                 //create mesh
                                 if (!(this._previousMousePositionHighlight == Input.mousePosition))
                                 {
-                                    Destroy(this._tempCreatedMesh);
+                                    DestroyTempCreatedMesh();
                                     this._tempCreatedMesh = null;
                                     GameObject createdMesh = new GameObject("TempCreatedMesh");
                                     createdMesh.transform.position = hit.collider.transform.position;
@@ -387,14 +397,14 @@ public class CalculateFlatSurface : MonoBehaviour
                             }
                             else
                             {
-                                Destroy(this._tempCreatedMesh);
+                                DestroyTempCreatedMesh();
                                 this._tempCreatedMesh = null;
                             }
                         }
                     }
                     else
                     {
-                        Destroy(this._tempCreatedMesh);
+                        DestroyTempCreatedMesh();
                         this._tempCreatedMesh = null;
                         _previousMousePositionHighlight = Input.mousePosition;
                         this._previousIndex = 0;
