@@ -436,6 +436,12 @@ public class TreeViewNode : MonoBehaviour
         HighlightColorChange();
     }
 
+    void OnDestroy()
+    {
+        CommonCallbacks.SubscribeHighlightColorChange(HighlightColorChange, false);
+        CommonCallbacks.SubscribePlayerPrefAndUIReset(HighlightColorChange, false);
+    }
+
     private void HighlightColorChange()
     {
         ColorUtility.TryParseHtmlString(My3DplayerManager.Instance.HightlightColorWithAlpha, out SelectedColor);
