@@ -393,7 +393,7 @@ public class PrimaryHandInputVR : MonoBehaviour
                             break;
 
                         case TeleportOrientationMode.Both:
-                            angle += GetGyroForwardClampedAngle(angleGyro);
+                            angle -= GetGyroForwardClampedAngle(angleGyro);
                             angle += Utils.Angle(Vector2.up, _lastThumbStickPos);
                             break;
                     }
