@@ -660,7 +660,7 @@ public class OldAnimationSystemConverter
                 for (int o = objectstoCheckNames.Count - 1; o >= 0; o--)
                 {
                     string newName = FindAndReplaceInstInName(objectstoCheckNames[o].m_objectName);
-                    List<ModelScene3DObject> matchingObject = modelScene3D.m_objects.FindAll(e => e.m_objectName == newName);
+                    List<ModelScene3DObject> matchingObject = modelScene3D.m_objects.FindAll(e => e != objectstoCheckNames[o] && e.m_objectName == newName);
                     bool deleteObject = false;
                     foreach (ModelScene3DObject objMatch in matchingObject)
                     {
@@ -694,7 +694,7 @@ public class OldAnimationSystemConverter
                         for (int o = elementToChange.Count - 1; o >= 0; o--)
                         {
                             string newName = FindAndReplaceInstInName(elementToChange[o].m_ElementGOName);
-                            if (item.m_editorsElements.Exists(e => e.m_ElementGOName == newName))
+                            if (item.m_editorsElements.Exists(e => e != elementToChange[o] && e.m_ElementGOName == newName))
                             {
                                 item.m_editorsElements.Remove(elementToChange[o]);
                             }
@@ -722,7 +722,7 @@ public class OldAnimationSystemConverter
     private bool AreTexturesAlreadyDownload(ModelScene modelScene)
     {
         Dictionary<string, string> textureNamePath = null;
-        foreach (ModelScene3DAnimation anim in modelScene.m_defaultStateModel.m_scene3DModel.m_animations)
+        foreach (ModelScene3DAnimation anim in modelScene.m_defaultStateModel.m_scene3DModel.m_animations ?? Enumerable.Empty<ModelScene3DAnimation>())
         {
             if (anim is ModelScene3DMaterialAnimation)
             {
@@ -775,7 +775,7 @@ public class OldAnimationSystemConverter
     {
         int numberMatAnimModify = 0;
         Dictionary<string, string> textureNamePath = null;
-        foreach (ModelScene3DAnimation anim in modelScene.m_defaultStateModel.m_scene3DModel.m_animations)
+        foreach (ModelScene3DAnimation anim in modelScene.m_defaultStateModel.m_scene3DModel.m_animations ?? Enumerable.Empty<ModelScene3DAnimation>())
         {
             if (anim is ModelScene3DMaterialAnimation)
             {
