@@ -470,7 +470,7 @@ public class RulerPreview : MonoBehaviour
 
     private void UpdateCurveRuler()
     {
-        UpdateFacingFloatingPanelPositions(_secondLine.transform.localPosition, _secondLine.transform.localPosition + _firstObject.transform.InverseTransformPoint(_shiftWorldLine));
+        UpdateFacingFloatingPanelPositions(_secondLine.transform.localPosition, _secondLine.transform.localPosition + _firstObject.transform.InverseTransformVector(_shiftWorldLine));
 
     }
 
@@ -485,7 +485,7 @@ public class RulerPreview : MonoBehaviour
 
         var centerPosWorld = _firstObject.transform.TransformPoint(_centerCircleLocal);
         _centerCircleWorld = centerPosWorld;
-        _normalWorldDirection = _firstObject.transform.TransformPoint(_normalLocalDirection);
+        _normalWorldDirection = _firstObject.transform.TransformDirection(_normalLocalDirection);
 
         float scale = Utils.GetDistanceFromCamera(centerPosWorld) / 175f;
         float lineOffSetFromCenter = 10 * scale;
