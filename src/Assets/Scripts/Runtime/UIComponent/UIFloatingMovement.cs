@@ -45,8 +45,6 @@ public class UIFloatingMovement : MonoBehaviour
         {
             _sequence.Pause();
             _sequence.Kill();
-            
-            DG.Tweening.DOTween.KillAll();
         }
     }
 
@@ -56,7 +54,6 @@ public class UIFloatingMovement : MonoBehaviour
         {
             _sequence.Pause();
             _sequence.Kill();
-            DG.Tweening.DOTween.KillAll();
         }
     }
 }
