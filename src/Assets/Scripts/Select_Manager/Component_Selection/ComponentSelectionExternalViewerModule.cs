@@ -199,8 +199,8 @@ public class ComponentSelectionExternalViewerModule : AbstractComponentSelection
     {
         if (_animationSelectedList.Count > 0)
         {
-            ((Object3DElementExternalViewer)_animationSelectedList[0]).SetAnimationSelected(false);//reset list selection request
-            _animationSelectedList[0].GetGameObject().SetActive(true);
+            ((Object3DElementExternalViewer)_animationSelectedList[0])?.SetAnimationSelected(false);//reset list selection request
+            _animationSelectedList[0]?.GetGameObject().SetActive(true);
             _animationSelectedList[0] = mdl;
         }
         else
