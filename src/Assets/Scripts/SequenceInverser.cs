@@ -237,7 +237,7 @@ public class SequenceInverser {
                         pois[i - 1].m_scene3DModel.m_Editorobjects.m_editorAnimGroup.Insert(0, new ModelScene3DEditorAnimGroup(group));
                         pois[i - 1].m_scene3DModel.m_Editorobjects.m_editorAnimGroup[0].m_delay = 0f;
                     }
-                    pois[i].m_scene3DModel.m_Editorobjects.m_editorAnimGroup.RemoveAll(group => group.m_duration == 0f && group.m_delay == duration);
+                    pois[i].m_scene3DModel.m_Editorobjects.m_editorAnimGroup.RemoveAll(group => allGroupsToBeInserted.Contains(group));
                 }     
             }
         }
