@@ -111,12 +111,14 @@ public class CarrouselViewGenerate : MonoBehaviour {
             for (int i = 0; i < _switchButtonsContainer.childCount; i++) {
                 Destroy(_switchButtonsContainer.GetChild(i).gameObject);
             }
+            _switchButtonsContainer.DetachChildren();
         }
 
         if (_carrouselContent.childCount > 0) {
             for (int i = 0; i < _carrouselContent.childCount; i++) {
                 Destroy(_carrouselContent.GetChild(i).gameObject);
             }
+            _carrouselContent.DetachChildren();
         }
     }
 
@@ -134,6 +136,10 @@ public class CarrouselViewGenerate : MonoBehaviour {
 
     private void SwitchVerticalPage(int page) {
         _currentTimer = 0;
+
+        if (page == _currentActivePage) {
+            return;
+        }
 
         for (int i = 0; i < _carrouselContent.childCount; i++) {
             if (i != _currentActivePage) {
