@@ -288,6 +288,7 @@ public class CrossSectionPanel : MonoBehaviour
         _inputFieldOrientationX.SetTextWithoutNotify("0");
         _inputFieldOrientationY.SetTextWithoutNotify("0");
         _InputFieldMoveSection.SetTextWithoutNotify("0");
+        _currentMoveSection = 0f;
         _currentCrossSectionOrientationX = 0f;
         _currentCrossSectionOrientationY = 0f;
         AbstractControler.AbstractInstance.StopSlicerModuleAndRemoveExistingSlicer();
@@ -520,7 +521,7 @@ public class CrossSectionPanel : MonoBehaviour
 
     public void OnEndEditInputFieldCrossSectionOrientationX()
     {
-        _currentCrossSectionOrientationX = float.Parse(_inputFieldOrientationX.text);
+        float.TryParse(_inputFieldOrientationX.text, out _currentCrossSectionOrientationX);
         if (_currentCrossSectionOrientationX >= 360)
             _currentCrossSectionOrientationX = _currentCrossSectionOrientationX % 360;
         else if (_currentCrossSectionOrientationX < -360)
@@ -616,6 +617,12 @@ public class CrossSectionPanel : MonoBehaviour
         _inputFieldOrientation2Y.SetTextWithoutNotify("0");
         _InputFieldMoveSection.SetTextWithoutNotify("0");
         _InputFieldMoveSection2.SetTextWithoutNotify("0");
+        _currentCrossSectionOrientationX = 0f;
+        _currentCrossSectionOrientationY = 0f;
+        _currentCrossSectionOrientation2X = 0f;
+        _currentCrossSectionOrientation2Y = 0f;
+        _currentMoveSection = 0f;
+        _currentMoveSection2 = 0f;
 
         _crossSectionGizmo.gameObject.SetActive(false);
 
@@ -653,6 +660,12 @@ public class CrossSectionPanel : MonoBehaviour
         _inputFieldOrientation2Y.SetTextWithoutNotify("0");
         _InputFieldMoveSection.SetTextWithoutNotify("0");
         _InputFieldMoveSection2.SetTextWithoutNotify("0");
+        _currentCrossSectionOrientationX = 0f;
+        _currentCrossSectionOrientationY = 0f;
+        _currentCrossSectionOrientation2X = 0f;
+        _currentCrossSectionOrientation2Y = 0f;
+        _currentMoveSection = 0f;
+        _currentMoveSection2 = 0f;
 
         _buttonDownOrientationX.interactable = true;
         _buttonUpOrientationX.interactable = true;
@@ -1086,11 +1099,11 @@ public class CrossSectionPanel : MonoBehaviour
             horizontalIndex = 0;
             horizontalIndexEnd = 0;
 
-            for (int i = idx; i > 0; i--)
+            for (int i = idx; i >= 0; i--)
             {
-                Vector3 normal1 = meshNormals[triangles[i * 3 - 2]];
-                Vector3 normal2 = meshNormals[triangles[i * 3 - 1]];
-                Vector3 normal3 = meshNormals[triangles[i * 3]];
+                Vector3 normal1 = meshNormals[triangles[i * 3]];
+                Vector3 normal2 = meshNormals[triangles[i * 3 + 1]];
+                Vector3 normal3 = meshNormals[triangles[i * 3 + 2]];
 
                 if (i == idx)
                 {
@@ -1104,7 +1117,7 @@ public class CrossSectionPanel : MonoBehaviour
 
                 if (planeFromHitPoint.GetDistanceToPoint(mesh.vertices[triangles[i * 3]]) == 0)
                 {
-                    indexStart = i * 3 - 2;
+                    indexStart = i * 3 + 1;
                     horizontalIndex = i;
                 }
             }
@@ -1192,8 +1205,8 @@ public class CrossSectionPanel : MonoBehaviour
 
                 _tempCreatedMesh.GetComponent<MeshRenderer>().materials = _materialsToApplyToHighlightMesh;
 
-                Mesh lMesh = new Mesh();
-                _tempCreatedMesh.GetComponent<MeshFilter>().mesh = lMesh;
+                Mesh lMesh = _tempCreatedMesh.GetComponent<MeshFilter>().mesh;
+                lMesh.Clear();
                 lMesh.vertices = mesh.vertices;
                 lMesh.triangles = trianglesList.ToArray();
 
@@ -1283,6 +1296,9 @@ public class CrossSectionPanel : MonoBehaviour
 
             _InputFieldMoveSection2.SetTextWithoutNotify(distance.ToString());
             _currentMoveSection2 = distance;
+
+            _currentSelectedPlan2 = UtilsVariables.Plans.Custom;
+            _plan2SelectedNormal = sectionNormal;
 
             _buttonDownOrientation2X.interactable = false;
             _buttonUpOrientation2X.interactable = false;
