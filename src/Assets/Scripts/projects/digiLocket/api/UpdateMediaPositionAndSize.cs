@@ -67,9 +67,10 @@ public class UpdateMediaPositionAndSize : MonoBehaviour
             _canvasRectTransform = ViewGlobal.Instance.GetCanvasTransform().gameObject.GetComponent<RectTransform>();
             return;
         }
-        if (ViewGenerate.Instance != null)
+        var viewGenerate = ViewGenerate.Instance;
+        if (viewGenerate != null && viewGenerate.CanvasTransform != null)
         {
-            _canvasRectTransform = ViewGenerate.Instance.CanvasTransform.GetComponent<RectTransform>();
+            _canvasRectTransform = viewGenerate.CanvasTransform.GetComponent<RectTransform>();
             return;
         }
         _canvasRectTransform = ViewGlobal.Instance.GetCanvasTransform().gameObject.GetComponent<RectTransform>();
