@@ -354,6 +354,7 @@ public class MessagePopupView : AbstractWindowView
 
         _closeButton.SetActive(type == PopupType.MessageOnlyWithCloseCrossButton || type == PopupType.MessageCustomButtonsCloseCrossButton);
 
+        _validateButton.SetActive(true);
         if (type == PopupType.MessageExitButton || type == PopupType.MessageCustomButtonsCloseCrossButton)
         {
             _validateButton.SetActive(false);
@@ -491,6 +492,8 @@ public class MessagePopupView : AbstractWindowView
         _cancelText.ChangeLanguageText(cancelId);
         _validateText.ChangeLanguageText(validateId);
         _onValidateCallback = SetNewPassword;
+        _onCancelCallback = null;
+        _closePopupOnCancelButtonClick = true;
         _onSetPasswordCallback = onSetPasswordCallback;
     }
 
@@ -516,6 +519,7 @@ public class MessagePopupView : AbstractWindowView
         _onValidateCallback = ComparePassword;
         _onCancelCallback = cancelCallback;
         _onGoodPasswordCallback = goodPasswordCallback;
+        _closePopupOnCancelButtonClick = true;
     }
 
     private void ComparePassword()
