@@ -119,13 +119,14 @@ public class GenericListView : MonoBehaviour
     /// </summary>
     public void EmptyList()
     {
-        if (_container.childCount > 2)
+        if (_container.childCount > 1)
         {
             List<Transform> childList = _container.Cast<Transform>().ToList();
             for (int i = 1; i < childList.Count; i++)
             {
                 Destroy(childList[i].gameObject);
             }
+            _elements.RemoveAll(element => element == null || element.transform != childList[0]);
         }
         _titleSet = false;
     }
@@ -288,7 +289,7 @@ public class GenericListView : MonoBehaviour
     {
         if (_inverseListDisplayIfOutOfScreen)
         {
-            if (_elements[_elements.Count - 1].GetComponent<RectTransform>().WorldRect().y < 0)
+            if (_elements.Count > 0 && _elements[_elements.Count - 1].GetComponent<RectTransform>().WorldRect().y < 0)
             {
                 InverseList();
             }
