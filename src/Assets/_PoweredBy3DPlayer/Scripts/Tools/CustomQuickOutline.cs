@@ -159,6 +159,7 @@ public class CustomQuickOutline : MonoBehaviour
 			renderer.materials = materials.ToArray();
 		}
 
+		CommonCallbacks.SubscribeHighlightColorChange(ChangeColor, false);
 		CommonCallbacks.SubscribeHighlightColorChange(ChangeColor);
 		SwitchColorState();
 
@@ -209,6 +210,8 @@ public class CustomQuickOutline : MonoBehaviour
 	void OnDestroy()
 	{
 		CommonCallbacks.SubscribeHighlightForceChangeState(ForceChangeState, false);
+		CommonCallbacks.SubscribeHighlightColorChange(ChangeColor, false);
+		CommonCallbacks.SubscribePlayerPrefAndUIReset(ChangeColor, false);
 	}
 
 	public void SwitchColorState()
