@@ -174,7 +174,10 @@ public class HelpPopupView : MonoBehaviour
         }
         if (nextIndex == 5)
         {
-            OnNextClick();
+            if (isNext)
+                OnNextClick();
+            else
+                OnPreviousClick();
         }
         if (nextIndex == 6 && (!isNext))
         {
