@@ -567,7 +567,7 @@ public class UIColorPanel : MonoBehaviour
     }
     public void OnClickColorPresetButton(int r, int v, int b, int a)
     {
-        OnClickColorPresetButton(new Color(r, v, b, a), false);
+        OnClickColorPresetButton(new Color(r / 255f, v / 255f, b / 255f, a / 255f), false);
     }
 
     public void OnClickColorPresetButton(Color c, bool alphaIsSetByUser = false)
