@@ -54,7 +54,7 @@ public class UIEnvironmentPanel : MonoBehaviour
                 colors = My3DplayerManager.Instance.IsGradientBackgroundColor ? My3DplayerManager.Instance.GradientBackgroundColor : new Color[] {My3DplayerManager.Instance.GradientBackgroundColor[1], My3DplayerManager.Instance.GradientBackgroundColor[1]};
         }
         else{
-            colors = gradient &&  (_currentColors[0] != new Color(0, 0, 0, 1) || _currentColors[0] != new Color(0, 0, 0, 0)) ? _currentColors : new []{ _currentColors[1], _currentColors[1] };
+            colors = gradient &&  (_currentColors[0] != new Color(0, 0, 0, 1) && _currentColors[0] != new Color(0, 0, 0, 0)) ? _currentColors : new []{ _currentColors[1], _currentColors[1] };
         }
        
         _camera.Background.ApplyBackgroundColor(colors);
