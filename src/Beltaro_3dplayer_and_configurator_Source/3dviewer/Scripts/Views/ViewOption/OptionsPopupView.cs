@@ -641,7 +641,7 @@ public class OptionsPopupView : AbstractWindowView
     //Apply current filters from the input field
     private void ApplyFilterToTreeView()
     {
-        AbstractView.AbstractInstance.UpdateTreeViewNodeNameWithFilter(_filterOptionInputField.text);
+        AbstractView.AbstractInstance.UpdateTreeViewNodeNameWithFilter(_filtersTreeView);
         My3DplayerManager.Instance.FilterTreeView = _filtersTreeView;
     }
 
