@@ -13,11 +13,16 @@ using UnityEngine;
 public static partial class Utils {
     // Copies every file and sub-folder of src into dst (created when missing), overwriting files that are there.
     public static void CopyEntireDirectoryToAnotherDirectory(string src, string dst) {
+        CopyEntireDirectoryToAnotherDirectory(src, dst, null);
+    }
+
+    private static void CopyEntireDirectoryToAnotherDirectory(string src, string dst, string root) {
         if (string.IsNullOrEmpty(src) || string.IsNullOrEmpty(dst) || !Directory.Exists(src)) {
             return;
         }
         string from = Path.GetFullPath(src).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         string to = Path.GetFullPath(dst).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        root = root ?? to;
         if (string.Equals(from, to, StringComparison.Ordinal)) {
             return;
         }
@@ -28,10 +33,10 @@ public static partial class Utils {
         foreach (string dir in Directory.GetDirectories(from)) {
             string target = Path.Combine(to, Path.GetFileName(dir));
             // Don't recurse into the destination when it lies inside the source.
-            if (string.Equals(Path.GetFullPath(dir), to, StringComparison.Ordinal)) {
+            if (string.Equals(Path.GetFullPath(dir), root, StringComparison.Ordinal)) {
                 continue;
             }
-            CopyEntireDirectoryToAnotherDirectory(dir, target);
+            CopyEntireDirectoryToAnotherDirectory(dir, target, root);
         }
     }
 
