@@ -196,7 +196,7 @@ public class PublicationPageViewGlobal : AbstractPageViewGlobal
         switch (days)
         {
             case 4:
-                _listdelayDays.ChangeLanguageText("INTERNALM3PSYSAZA_Publication7");
+                _listdelayDays.ChangeLanguageText("INTERNALM3PSYSAZA_Publication4");
                 _timeoutPlayerDelay = 4;
                 break;
             case 7:
