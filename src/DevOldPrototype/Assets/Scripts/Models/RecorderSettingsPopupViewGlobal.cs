@@ -93,7 +93,7 @@ public class RecorderSettingsPopupViewGlobal : AbstractWindowView
 
 	bool CheckInputField()
 	{
-		if (resolutionHeightText.text.All(char.IsDigit) && resolutionWidthText.text.All(char.IsDigit) && !string.IsNullOrEmpty(inputFieldPathText.text))
+		if (!string.IsNullOrEmpty(resolutionHeightText.text) && !string.IsNullOrEmpty(resolutionWidthText.text) && resolutionHeightText.text.All(char.IsDigit) && resolutionWidthText.text.All(char.IsDigit) && !string.IsNullOrEmpty(inputFieldPathText.text))
 		{
 			_resolutionWidth = Int32.Parse(resolutionWidthText.text);
 			_resolutionHeight = Int32.Parse(resolutionHeightText.text);
