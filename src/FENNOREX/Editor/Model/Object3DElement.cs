@@ -429,7 +429,7 @@ public class Object3DElementEditor : Object3DElement
 
     public List<Object3DElementEditor> GetFirstMaterialedObjectParent(Object3DElementEditor object3DElementEditor, List<Object3DElementEditor> childrenWithAnim)
     {
-        foreach (Object3DElementEditor e in m_childs)
+        foreach (Object3DElementEditor e in object3DElementEditor.m_childs)
         {
             if (e.HasMaterialAnimation)
             {
