@@ -233,8 +233,11 @@ public class ComponentSelectionEditorModule : AbstractComponentSelectionModule
     {
         if (_animationSelectedList.Count > 0)
         {
-            ((Object3DElementEditor)_animationSelectedList[0]).SetAnimationSelected(false);
-            _animationSelectedList[0].GetGameObject().SetActive(true);
+            if (_animationSelectedList[0] != null)
+            {
+                ((Object3DElementEditor)_animationSelectedList[0]).SetAnimationSelected(false);
+                _animationSelectedList[0].GetGameObject().SetActive(true);
+            }
             _animationSelectedList[0] = mdl;
         }
         else
