@@ -208,10 +208,15 @@ public class FooterHeaderMinimalViewPreview : AbstractFooterViewPreview
             }
         }
 
-        for (int i = 0; i < this._steps.Count && i < nbStep; i++)
+        for (int i = 0; i < this._steps.Count; i++)
         {
-            string index = pois[i].m_id;
-            this._steps[i].onClick.AddListener(() => { this.OnClickOnStep(index); });
+            this._steps[i].gameObject.SetActive(i < nbStep);
+            this._steps[i].onClick.RemoveAllListeners();
+            if (i < nbStep)
+            {
+                string index = pois[i].m_id;
+                this._steps[i].onClick.AddListener(() => { this.OnClickOnStep(index); });
+            }
         }
     }
 
