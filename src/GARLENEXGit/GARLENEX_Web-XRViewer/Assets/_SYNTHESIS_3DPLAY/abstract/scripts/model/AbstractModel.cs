@@ -243,6 +243,7 @@ public abstract class AbstractModel:MonoBehaviour
     public virtual void ChangePOIWithId(string poiID, bool forceUpdate = false, Callback callback = null)
     {
         m_scene.ChangePOI(poiID, forceUpdate);
+        callback?.Invoke();
     }
     /// <summary>
     /// allow to change POI to a POI by providing his ID. 
