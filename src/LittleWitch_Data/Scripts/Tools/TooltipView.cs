@@ -97,6 +97,7 @@ public class TooltipView : MonoBehaviour
         CommonCallbacks.SubscribeActiveTooltip(HideTooltip, false);
 
         _hide = true;
+        _isShowing = false;
 
         if (GetComponent<Animator>().isActiveAndEnabled)
         {
