@@ -150,8 +150,9 @@ public class CrossSectionModule : MonoBehaviour
         float currentRelativePosition = 0f;
         if (_axisModelLimits != Vector3.zero)
         {
+            Vector3 currentSliderPoint = Vector3.Lerp(_minMaxModelsLimits[0], _minMaxModelsLimits[1], _sliderPosition);
             UpdateModelLimitsAndExtremePointForAxis(_axisModelLimits);
-            currentRelativePosition = Utils.InverseLerp(_minMaxModelsLimits[0], _minMaxModelsLimits[1], _finalPosition);
+            currentRelativePosition = Utils.InverseLerp(_minMaxModelsLimits[0], _minMaxModelsLimits[1], currentSliderPoint);
             currentRelativePosition = Mathf.Clamp(currentRelativePosition, 0.0f, 1.0f);
             _sliderPosition = currentRelativePosition;
             UpdateCrossSection(true);
@@ -222,6 +223,10 @@ public class CrossSectionModule : MonoBehaviour
                             {
                                 _disabledColliders[i].enabled = true;
                             }
+                        }
+                        else
+                        {
+                            _disabledColliders[i].enabled = true;
                         }
                     }
                     else
