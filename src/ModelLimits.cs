@@ -367,6 +367,7 @@ public class ModelLimits {
         var ekectionBoundsModel = new Bounds(Vector3.zero, new Vector3(1e6f, 1e6f, 1e6f));
 
         _boundsModel = new Bounds();
+        var isBoundsEmpty = true;
         foreach (ModelScene3DSource modelScene3DSource in ModelScene3D.GetSourcesInScene()) {
             if (modelScene3DSource.m_isInBoundingBox) {
                 if (modelScene3DSource.GetSrcObj() != null) {
@@ -375,7 +376,8 @@ public class ModelLimits {
                         var allModelCollider=modelScene3DSource.GetSrcObj().GetComponentsInChildren<Collider>();
                         foreach (Collider col in allModelCollider) {
                             if (ekectionBoundsModel.ContainBounds(col.bounds)) {
-                                _boundsModel.Encapsulate(col.bounds);
+                                if (isBoundsEmpty) _boundsModel = col.bounds; else _boundsModel.Encapsulate(col.bounds);
+                                isBoundsEmpty = false;
                             } else {
                                 col.GetComponent<Renderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                                 col.GetComponent<Renderer>().receiveShadows = false;
@@ -385,7 +387,8 @@ public class ModelLimits {
                         var allRenderers = modelScene3DSource.GetSrcObj().GetComponentsInChildren<Renderer>();
                         foreach (Renderer rend in allRenderers) {
                             if (ekectionBoundsModel.ContainBounds(rend.bounds)) {
-                                _boundsModel.Encapsulate(rend.bounds);
+                                if (isBoundsEmpty) _boundsModel = rend.bounds; else _boundsModel.Encapsulate(rend.bounds);
+                                isBoundsEmpty = false;
                             } else {
                                 rend.GetComponent<Renderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                                 rend.GetComponent<Renderer>().receiveShadows = false;
@@ -775,11 +778,12 @@ public class ModelLimits {
         //Permet de trouver le point le plus prés du centre du parallelepipe vers le modéle
         if (AbstractControler.AbstractInstance) {
             foreach (GameObject goParrentModel in ModelScene3D.GetAllGameObjectFromModel()) {
+                if (!goParrentModel.GetComponent<Renderer>()) continue;
                 var allVertexChildObject = GetVertexObjectChildModel(goParrentModel.GetComponent<Renderer>());
                 foreach (Vector3 vertex in allVertexChildObject) {
                     if (Vector3.Distance(vertex, cameraPosition) > distanceToFartherObject) {
-                        distanceToFartherObject = Vector3.Distance(goParrentModel.GetComponent<Renderer>().bounds.center, cameraPosition);
-                        farestPointFromCameraInModel = goParrentModel.GetComponent<Renderer>().bounds.center;
+                        distanceToFartherObject = Vector3.Distance(vertex, cameraPosition);
+                        farestPointFromCameraInModel = vertex;
                     }
                 }
             }
@@ -824,6 +828,7 @@ public class ModelLimits {
         //Permet de trouver le point le plus prés du centre du parallelepipe vers le modéle
         if (AbstractControler.AbstractInstance) {
             foreach (GameObject goParrentModel in ModelScene3D.GetAllGameObjectFromModel()) {
+                if (!goParrentModel.GetComponent<Renderer>()) continue;
                 var allVertexChildObject = GetVertexObjectChildModel(goParrentModel.GetComponent<Renderer>());
                 foreach (Vector3 vertex in allVertexChildObject) {
                     if (Vector3.Distance(vertex, cameraPosition) < distanceToclosestObject) {
@@ -851,7 +856,7 @@ public class ModelLimits {
                 var allVertexChildObject = GetVertexObjectChildModel(goParrentModel.GetComponent<Renderer>());
                 foreach (Vector3 vertex in allVertexChildObject) {
                     if (Vector3.Distance(vertex, cameraPosition) < distanceToclosestObject) {
-                        distanceToclosestObject = Vector3.Distance(goParrentModel.GetComponent<Renderer>().bounds.center, cameraPosition);
+                        distanceToclosestObject = Vector3.Distance(vertex, cameraPosition);
                         closestPointFromCameraInModel = vertex;
                     }
                 }
