@@ -258,6 +258,7 @@ public class PublicationPageViewGeneratePremium : AbstractPageViewGlobal
 		_hasNoPassword = false;
 		_hasPasswordButNotChangedByUser = true;
 		_yesButtonPassword.interactable = false;
+		_noButtonPassword.interactable = true;
 		_passwordContainer.SetActive(true);
 		_yesButtonBackgroundColor.SetActive(true);
 		_noButtonBackgroundColor.SetActive(false);
