@@ -750,7 +750,10 @@ public class ModelScene
     public static ModelScene DeserializeJson(string json) {
         try
         {
-            return JsonUtility.FromJson<ModelScene>(json);
+            JsonSerializerSettings settings = new JsonSerializerSettings();
+            settings.NullValueHandling = NullValueHandling.Ignore;
+            settings.Converters.Add(new UnityTypeConverter());
+            return JsonConvert.DeserializeObject<ModelScene>(json, settings);
 
         }
         catch {
