@@ -83,6 +83,8 @@ public class ControlerExternalViewer : AbstractControler
 
     private Callback _deleteUiMouseOver;
 
+    private string _deepLinkUrl = "";
+
     private bool _isModelLoaded = false;
     public bool IsModelLoaded { get => _isModelLoaded; }
 
@@ -271,6 +273,7 @@ public class ControlerExternalViewer : AbstractControler
     #region DeepLink
     private void OnDeepLinkActivated(string url)
     {
+        _deepLinkUrl = url;
         StartWithCurrentParameters();
     }
 
@@ -278,7 +281,7 @@ public class ControlerExternalViewer : AbstractControler
     {
         string schemeName = "my3dviewer:";
         string urlToCheck = "";
-        urlToCheck = Utils.CorrectURLFromWeb(Environment.CommandLine);
+        urlToCheck = Utils.CorrectURLFromWeb(string.IsNullOrEmpty(_deepLinkUrl) ? Environment.CommandLine : _deepLinkUrl);
 
         if (!urlToCheck.Contains(schemeName))
         {
@@ -446,8 +449,8 @@ public class ControlerExternalViewer : AbstractControler
         if (_isolationViewModule == null)
         {
             _isolationViewModule = this.gameObject.AddComponent<IsolationViewModule>();
-            ViewExternalViewer.Instance.ShowIsolationButton(true);
         }
+        ViewExternalViewer.Instance.ShowIsolationButton(true);
         CameraManager.Instance.CenterViewOnSelection(GetBoundsForCurrentSelection());
         _isolationViewModule.InIsolationMode();
     }
