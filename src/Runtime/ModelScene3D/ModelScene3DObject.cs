@@ -170,7 +170,7 @@ public class ModelScene3DObject
         {
             if (!(m_animations == null))
             {
-                if (objectToCompare.m_animations.Count != m_animations.Count)
+                if (objectToCompare.m_animations == null || objectToCompare.m_animations.Count != m_animations.Count)
                 {
                     return false;
                 }
