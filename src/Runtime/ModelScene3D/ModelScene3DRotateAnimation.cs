@@ -41,6 +41,7 @@ public class ModelScene3DRotateAnimation : ModelScene3DAnimation
         m_isLastAnimation = toCopy.m_isLastAnimation;
 
         m_angle = toCopy.m_angle;
+        m_orientationAxisRef = toCopy.m_orientationAxisRef;
         m_pivotVectorLocal = new Vector3(toCopy.m_pivotVectorLocal.x, toCopy.m_pivotVectorLocal.y, toCopy.m_pivotVectorLocal.z);
         m_Orientation = new Vector3(toCopy.m_Orientation.x, toCopy.m_Orientation.y, toCopy.m_Orientation.z);
         m_StartPosition = new Vector3(toCopy.m_StartPosition.x, toCopy.m_StartPosition.y, toCopy.m_StartPosition.z);
@@ -207,7 +208,9 @@ public class ModelScene3DRotateAnimation : ModelScene3DAnimation
            || anim.m_angle != m_angle
            || anim.m_multiLocalPivot != m_multiLocalPivot
            || anim.m_pivotGameObjectNamePath != m_pivotGameObjectNamePath
-           || anim.m_pivotVectorLocal != m_pivotVectorLocal)
+           || anim.m_pivotVectorLocal != m_pivotVectorLocal
+           || anim.m_Orientation != m_Orientation
+           || anim.m_orientationAxisRef != m_orientationAxisRef)
         {
             return false;
         }
