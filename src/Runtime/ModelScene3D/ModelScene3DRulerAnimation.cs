@@ -147,11 +147,32 @@ public class ModelScene3DRulerAnimation : ModelScene3DManualAbstractAnimation
             || anim.m_fade != m_fade
             || anim.m_LocalOrientation != m_LocalOrientation
             || anim.m_distance != m_distance
-            || anim.m_rulerType != m_rulerType)
+            || anim.m_rulerType != m_rulerType
+            || anim.m_hashNameObject != m_hashNameObject
+            || anim.m_hashNameSecondObject != m_hashNameSecondObject
+            || !SameCurvePoints(anim.m_curvePoints, m_curvePoints))
         {
             return false;
         }
 
+        return true;
+    }
+
+    private static bool SameCurvePoints(List<Vector3> a, List<Vector3> b)
+    {
+        int countA = a == null ? 0 : a.Count;
+        int countB = b == null ? 0 : b.Count;
+        if (countA != countB)
+        {
+            return false;
+        }
+        for (int i = 0; i < countA; i++)
+        {
+            if (a[i] != b[i])
+            {
+                return false;
+            }
+        }
         return true;
     }
 
