@@ -179,6 +179,7 @@ public class ViewExternalViewer : AbstractView
         if(_instanceBarViewExternalViewer != null && _instanceBarViewExternalViewer.IsOpen)
         {
             currentHeightResized = _instanceBarViewExternalViewer.HeightWindow * ratioCanvasScale / Screen.height;
+            newHeight = newHeight - currentHeightResized;
         }
 
         Camera.main.rect = new Rect(currentWidhtResized, currentHeightResized, newWidth, newHeight);
