@@ -159,7 +159,6 @@ public class UISecondaryHandMenu : MonoBehaviour
             case HeadsetType.Vive:
                 VRManager.Instance.VrController.m_thumbstickSecondaryControllerOnPressUp += ValidateMenuEvent;
                 VRManager.Instance.VrController.m_buttonASecondaryControllerOnPressUp += BackMenuEvent;
-                VRManager.Instance.VrController.m_indexTriggerSecondaryControllerOnPressUp += BackMenuEvent;
                 VRManager.Instance.VrController.m_indexTriggerSecondaryControllerOnPressUp += ValidateMenuEvent;
 
                 break;
