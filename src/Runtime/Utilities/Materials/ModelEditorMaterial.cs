@@ -460,7 +460,7 @@ public class ModelEditorMaterial
 
         if (mem.m_NormalTextureName != null && mem.m_NormalTextureName != string.Empty && mem.m_NormalTextureName != "-666")
         {
-            m.SetFloat("_BumpScale", (float)mem.m_NormalValue);
+            m.SetFloat("_BumpScale", mem.m_NormalValue ?? m.GetFloat("_BumpScale"));
             LoadTexture(m, "_BumpMap", mem.m_NormalTextureName);
             m.EnableKeyword("_NORMALMAP");
         }
@@ -814,6 +814,7 @@ public class ModelEditorMaterial
         if (m_OcclusionTextureName != other.m_OcclusionTextureName) return false;
         if (m_OcclusionValue != other.m_OcclusionValue) return false;
         if (m_SmoothnessValue != other.m_SmoothnessValue) return false;
+        if (m_albedoColor != other.m_albedoColor) return false;
         if (m_albedoTextureName != other.m_albedoTextureName) return false;
         if (m_metallicTextureName != other.m_metallicTextureName) return false;
         if (m_metallicValue != other.m_metallicValue) return false;
