@@ -552,7 +552,7 @@ public class EdgeModule : MonoBehaviour
                             && edgeTemp._startEndPoints[0] == Edge._startEndPoints[1]
                             && edgeTemp._startEndPoints[1] == Edge._startEndPoints[0])
                             {
-                                totalPoints2 = edgeTemp._points;
+                                totalPoints2 = new List<Vector3>(edgeTemp._points);
                                 totalPoints2.Reverse();
                             }
                         }
@@ -583,7 +583,7 @@ public class EdgeModule : MonoBehaviour
                     }
                     else if (Vector3.Distance(Edge._points[Edge._points.Count - 1], closestClickPoint) < seuilVert && ((RulerFilter.Vertex & My3DplayerManager.Instance.RulerFilter) != 0 || My3DplayerManager.Instance.RulerFilter == 0))
                     {
-                        center = FlipX(Edge._points[1]);
+                        center = FlipX(Edge._points[Edge._points.Count - 1]);
                         typeEntity = EntityType.Point;
                     }
                     else if ((RulerFilter.Edge & My3DplayerManager.Instance.RulerFilter) != 0 || My3DplayerManager.Instance.RulerFilter == 0)
@@ -603,7 +603,7 @@ public class EdgeModule : MonoBehaviour
                 }
                 else if (Vector3.Distance(Edge._points[Edge._points.Count - 1], closestClickPoint) < seuilVert && ((RulerFilter.Vertex & My3DplayerManager.Instance.RulerFilter) != 0 || My3DplayerManager.Instance.RulerFilter == 0))
                 {
-                    center = FlipX(Edge._points[1]);
+                    center = FlipX(Edge._points[Edge._points.Count - 1]);
                     typeEntity = EntityType.Point;
                 }
                 else if ((RulerFilter.Edge & My3DplayerManager.Instance.RulerFilter) != 0 || My3DplayerManager.Instance.RulerFilter == 0)
@@ -755,8 +755,12 @@ public class EdgeModule : MonoBehaviour
                 }
             }
 
-            if (goEdgeHighlight == null)
+            if (goEdgeHighlight == null || goEdgeHighlight.GetComponent<LineRenderer>() != null)
             {
+                if (goEdgeHighlight != null)
+                {
+                    Destroy(goEdgeHighlight);
+                }
                 goEdgeHighlight = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             }
 
@@ -776,7 +780,12 @@ public class EdgeModule : MonoBehaviour
 
             _previousVertexPosition = _entityParameter.points[index];
 
-            goEdgeHighlight.AddComponent<ResizeGameObjectOnMovingCamera>().ChangeScreenPercentage(percentagevar); ;
+            var resizeComponent = goEdgeHighlight.GetComponent<ResizeGameObjectOnMovingCamera>();
+            if (resizeComponent == null)
+            {
+                resizeComponent = goEdgeHighlight.AddComponent<ResizeGameObjectOnMovingCamera>();
+            }
+            resizeComponent.ChangeScreenPercentage(percentagevar);
         }
     }
 
