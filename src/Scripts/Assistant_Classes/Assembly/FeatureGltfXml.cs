@@ -474,7 +474,8 @@ public class ColorInfoTableGltfXml
     /// </summary>
     public void AddColorToTable(Color color)
     {
-        this._colors.Add(color.r.ToString() + ";" + color.g.ToString() + ";" + color.b.ToString() + ";" + color.a.ToString());
+        Color32 color255 = color;
+        this._colors.Add(color255.r.ToString() + ";" + color255.g.ToString() + ";" + color255.b.ToString() + ";" + color255.a.ToString());
     }
 
     /// <summary>
