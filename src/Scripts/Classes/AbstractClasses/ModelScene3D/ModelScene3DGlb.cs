@@ -213,6 +213,13 @@ public class ModelScene3DGlb : ModelScene3DSource
 
 				Debug.Log(path + definition);
 
+				if (!File.Exists(path))
+				{
+					Debug.LogError("LoadGlbOnScene no local model file found in " + path);
+					AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", AbstractControler.AbstractInstance.BackToMainMenu, "INTERNALM3PSYSAZA_Close");
+					yield break;
+				}
+
 				streamGlb = DecompressGlbZip(File.ReadAllBytes(path), definition);
 			}
 
@@ -225,6 +232,12 @@ public class ModelScene3DGlb : ModelScene3DSource
 			else
 			{
 				Debug.LogError("LoadGlbOnScene streamGlb is null");
+				AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", AbstractControler.AbstractInstance.BackToMainMenu, "INTERNALM3PSYSAZA_Close");
+				if (_isLocalFile == false)
+				{
+					ResourcesManager.GLFTCommunicator.ClearZipFile();
+				}
+				yield break;
 			}
 
 			if (_isLocalFile)
