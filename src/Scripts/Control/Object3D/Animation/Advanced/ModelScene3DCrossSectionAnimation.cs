@@ -167,6 +167,9 @@ public class ModelScene3DCrossSectionAnimation : ModelScene3DManualAbstractAnima
         var tmp = this.m_finalPosition;
         this.m_finalPosition = this.m_startPosition;
         this.m_startPosition = tmp;
+        tmp = this.m_finalPosition2;
+        this.m_finalPosition2 = this.m_startPosition2;
+        this.m_startPosition2 = tmp;
     }
 
     public static ModelScene3DCrossSectionAnimation ParseXml(XmlReader reader)
@@ -256,9 +259,11 @@ public class ModelScene3DCrossSectionAnimation : ModelScene3DManualAbstractAnima
                     case "SelectedPlan2":
                         crossSectionAnimation.m_selectedPlan2 = ParseHelper.GetValueAsInt(reader);
                         break;
+                    case "MoveSection":
                     case "m_moveSection":
                         crossSectionAnimation.m_moveSection = ParseHelper.GetValueAsFloat(reader);
                         break;
+                    case "MoveSection2":
                     case "m_moveSection2":
                         crossSectionAnimation.m_moveSection2 = ParseHelper.GetValueAsFloat(reader);
                         break;
