@@ -55,6 +55,7 @@ public class ModelScene3DEditorAxe
         m_multiLocalPivot = toCopy.m_multiLocalPivot;
         m_isLocalAxis = toCopy.m_isLocalAxis;
         m_isInversedWay = toCopy.m_isInversedWay;
+        m_secondGameObjectLinked = toCopy.m_secondGameObjectLinked;
     }
 
     public bool IsLocalTransMode()
