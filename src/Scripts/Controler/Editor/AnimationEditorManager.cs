@@ -443,7 +443,7 @@ public class AnimationEditorManager<T> where T : ModelScene3DEditorStepInfo
                             anim.m_target = ModelScene3DBasicAnimation.BasicAnimTarget.material;
                             anim.m_property = ModelScene3DBasicAnimation.BasicAnimProperty.color;
                             anim.m_value = Utils.EncodeColor(group.m_color);
-                            anim.m_loopCount = (int)Mathf.Floor(group.m_duration * group.m_speed) * 2;
+                            anim.m_loopCount = Mathf.Max(1, (int)Mathf.Floor(group.m_duration * group.m_speed)) * 2;
                             anim.m_duration = group.m_duration / anim.m_loopCount;
                             anim.m_delay = playThisGroupeOnly ? 0 : group.m_delay;
                             anim.m_state = ModelScene3DBasicAnimation.BasicAnimState.play;
