@@ -546,7 +546,7 @@ public class PaginationSystemGenerate : MonoBehaviour , IUpdateSelectedHandler
             _basicFirstTextNavigation = InternalLangManager.Instance.GetString(_textLanguageTextNavigation.LanguageID);
         }
 
-        _containerTextNavigation.text = _basicFirstTextNavigation + " " + _currentPageOfPagination.ToString() + " - " + (GlobalModelManager.Instance.NumberMaxItems < _currentLimitPerPagePaginationViewer ? GlobalModelManager.Instance.NumberMaxItems.ToString() : _currentLimitPerPagePaginationViewer.ToString()) + "/" + GlobalModelManager.Instance.NumberMaxItems.ToString();
+        UpdateContainerTextNavigationWithPage(_currentPageOfPagination);
     }
 
     private void UpdateContainerTextNavigationWithPage(int pageClick)
