@@ -74,6 +74,27 @@ public class PreserveAspectRatio : MonoBehaviour
                 mediaTransform.sizeDelta = new Vector2(targetedDimension, DimCrossAxeIntero);
             }
         }
+        else if (KeepWidth)
+        {
+            //On récupere la taille en largeur actuelle de la media
+            float DimCrossAxeIntero = mediaTransform.sizeDelta.x;
+
+            //On applique le ratio sur la dimension conservé de la media pour l'axe cross
+            float targetedDimension = DimCrossAxeIntero * ratio;
+
+            LayoutElement layout = gameObject.GetComponent<LayoutElement>();
+
+            //On applique la dimension précédemment calculée à la media
+            if (layout != null)
+            {
+                layout.preferredHeight = targetedDimension;
+            }
+            else
+            {
+
+                mediaTransform.sizeDelta = new Vector2(DimCrossAxeIntero, targetedDimension);
+            }
+        }
     }
     /// <summary>
     /// Gère le redimensionnement en cas de rotation de l'écran
