@@ -231,7 +231,7 @@ public class ResourcesManager : MonoBehaviour
       }
 
       if (loc != "")
-        sPath += "/" + loc;
+        sPath += (sPath == "" || sPath.EndsWith("/") ? "" : "/") + loc;
       if (fileName != "")
         sPath += "/" + fileName;
       if (blIO)
@@ -654,7 +654,7 @@ public class ResourcesManager : MonoBehaviour
     }
 
     if (loc != "")
-      sPath += "/" + loc;
+      sPath += (sPath == "" ? "" : "/") + loc;
     if (fileName != "")
       sPath += "/" + fileName;
     if (blIO)
