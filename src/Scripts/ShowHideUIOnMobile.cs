@@ -17,7 +17,8 @@ public class ShowHideUIOnMobile : MonoBehaviour
     /// </summary>
     public void OnEnable()
     {
-        if (showOnMobile)
+        bool isMobile = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+        if (showOnMobile != isMobile)
         {
             gameObject.SetActive(false);
         }
