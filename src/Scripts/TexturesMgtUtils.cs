@@ -96,10 +96,12 @@ public class TextureLoader
         }
         www.Dispose();
       }
-      blIsDL = true;
-      if (cbTextureDL != null)
-        cbTextureDL();
     }
+    else
+      this.texture = ResourcesManager.Instance.LoadTexture(textureName);
+    blIsDL = true;
+    if (cbTextureDL != null)
+      cbTextureDL();
   }
 
   public void SetTextureToAll()
