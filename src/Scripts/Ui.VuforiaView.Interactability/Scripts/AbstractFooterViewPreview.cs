@@ -166,6 +166,7 @@ public class AbstractFooterViewPreview : AbstractWindowView
         if (_blinkMoreInfo != null)
         {
             _blinkMoreInfo.Kill(false);
+            _blinkMoreInfo = null;
         }
     }
 
@@ -236,7 +237,7 @@ public class AbstractFooterViewPreview : AbstractWindowView
             }
             else
             {
-                if (!isPaused)
+                if (isPaused)
                 {
                     if (_PlayButton.transform.childCount > 1)
                     {
