@@ -376,6 +376,10 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 				ViewExternalViewer.Instance.ForceOpenToolsMenu(_currentMode);
 			}
 		}
+		else
+		{
+			_currentMode = SandboxMode.None;
+		}
 		_explodedViewCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.ExplodedView);
 		_transformCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.Transform);
 		_rulerCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.Ruler);
@@ -861,7 +865,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void OnEndEditInputFieldCrossSectionOrientationX()
 	{
-        _currentCrossSectionOrientationX = float.Parse(_inputFieldOrientationX.text);
+        _currentCrossSectionOrientationX = float.TryParse(_inputFieldOrientationX.text, out float parsedOrientationX) ? parsedOrientationX : _currentCrossSectionOrientationX;
         if (_currentCrossSectionOrientationX >= 360)
         {
             _currentCrossSectionOrientationX %= 360;
@@ -876,7 +880,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void OnEndEditInputFieldCrossSectionOrientationY()
 	{
-        _currentCrossSectionOrientationY = float.Parse(_inputFieldOrientationY.text);
+        _currentCrossSectionOrientationY = float.TryParse(_inputFieldOrientationY.text, out float parsedOrientationY) ? parsedOrientationY : _currentCrossSectionOrientationY;
         if (_currentCrossSectionOrientationY >= 360)
         {
             _currentCrossSectionOrientationY %= 360;
@@ -891,7 +895,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
     public void OnEndEditInputFieldCrossSectionOrientationX2()
     {
-        _currentCrossSectionOrientation2X = float.Parse(_inputFieldOrientation2X.text);
+        _currentCrossSectionOrientation2X = float.TryParse(_inputFieldOrientation2X.text, out float parsedOrientation2X) ? parsedOrientation2X : _currentCrossSectionOrientation2X;
         if (_currentCrossSectionOrientation2X >= 360)
         {
             _currentCrossSectionOrientation2X %= 360;
@@ -906,7 +910,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
     public void OnEndEditInputFieldCrossSectionOrientationY2()
     {
-        _currentCrossSectionOrientation2Y = float.Parse(_inputFieldOrientation2Y.text);
+        _currentCrossSectionOrientation2Y = float.TryParse(_inputFieldOrientation2Y.text, out float parsedOrientation2Y) ? parsedOrientation2Y : _currentCrossSectionOrientation2Y;
         if (_currentCrossSectionOrientation2Y >= 360)
         {
             _currentCrossSectionOrientation2Y %= 360;
@@ -1130,6 +1134,16 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	{
 		UISetExtensions.Set(_crossSectionSlider, 0.5f, false);
         UISetExtensions.Set(_crossSection2Slider, 0.5f, false);
+        _currentSelectedPlan = UtilsVariables.Plans.PlanXY;
+        _currentSelectedPlan2 = UtilsVariables.Plans.PlanXY;
+        _inputFieldOrientationX.SetTextWithoutNotify("0");
+        _inputFieldOrientationY.SetTextWithoutNotify("0");
+        _inputFieldOrientation2X.SetTextWithoutNotify("0");
+        _inputFieldOrientation2Y.SetTextWithoutNotify("0");
+        _currentCrossSectionOrientationX = 0f;
+        _currentCrossSectionOrientationY = 0f;
+        _currentCrossSectionOrientation2X = 0f;
+        _currentCrossSectionOrientation2Y = 0f;
         _planXYBackgroundHighlightGO.SetActive(true);
         _planXZBackgroundHighlightGO.SetActive(false);
         _planYZBackgroundHighlightGO.SetActive(false);
