@@ -896,6 +896,7 @@ public class BackendCommunicator : MonoBehaviour
                     {
                         Debug.Log("Request failed, try again");
                         StartCoroutine(GetRequest(uri, cbf, tryNb + 1));
+                        yield break;
                     }
                     CheckErrorType(www.responseCode, uri);
                 }
