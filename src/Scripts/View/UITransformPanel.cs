@@ -60,9 +60,9 @@ public class UITransformPanel : MonoBehaviour
         else
         {
             Debug.Log("HERE");
+            _isInit = true;
+            UpdateTransform();
         }
-        _isInit = true;
-        UpdateTransform();
     }
 
     // Set data in UI
@@ -87,6 +87,7 @@ public class UITransformPanel : MonoBehaviour
         _yOrientation.Set(_rootTransform.localEulerAngles.y.ToString());
         _zOrientation.Set(_rootTransform.localEulerAngles.z.ToString());
         _scale.Set(_rootTransform.localScale.y.ToString());
+        _isInit = true;
     }
     // Set position, orientation and scale
     public void UpdateTransform()
