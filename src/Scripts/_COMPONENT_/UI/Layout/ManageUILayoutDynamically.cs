@@ -33,7 +33,7 @@ public class ManageUILayoutDynamically : MonoBehaviour
                 }
                 break;
             case CoroutineType.Changed:
-                while(_textMeshPro.text == _previousText)
+                if(_textMeshPro.text == _previousText)
                 {
                     yield return null;
                 }
