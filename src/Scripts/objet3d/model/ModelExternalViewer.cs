@@ -364,7 +364,7 @@ public class ModelExternalViewer : AbstractModel
         {
             m_scene.CurrentPOI.m_sceneCameraModel.m_cameraPositions.RemoveAt(indexCamera);
 
-            if (ModelSceneCamera.m_cameraPositionIndex > indexCamera || ModelSceneCamera.m_cameraPositionIndex == m_scene.CurrentPOI.m_sceneCameraModel.m_cameraPositions.Count - 1)
+            if (ModelSceneCamera.m_cameraPositionIndex > indexCamera || ModelSceneCamera.m_cameraPositionIndex == m_scene.CurrentPOI.m_sceneCameraModel.m_cameraPositions.Count)
             {
                 ModelSceneCamera.m_cameraPositionIndex--;
             }
