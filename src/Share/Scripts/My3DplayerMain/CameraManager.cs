@@ -685,8 +685,7 @@ public class CameraManager : MonoBehaviour
         CalcAnimParams();
         TweenParams tParams = new TweenParams();
         tParams.SetEase(Ease.InOutCubic);
-        tParams.OnComplete(CameraMouvementComplete)
-            .OnComplete(UnlockInputs);
+        tParams.OnComplete(() => { CameraMouvementComplete(); UnlockInputs(); });
         m_tgtPosTweener = m_camTgtTransfo.DOMove(m_newTargetPos, m_maxAnimTime).SetAs(tParams);
     }
     /// <summary>
@@ -711,8 +710,7 @@ public class CameraManager : MonoBehaviour
 
         TweenParams rtp = new TweenParams();
         rtp.SetEase(Ease.InOutCubic);
-        rtp.OnComplete(CameraMouvementComplete)
-            .OnComplete(UnlockInputs);
+        rtp.OnComplete(() => { CameraMouvementComplete(); UnlockInputs(); });
         m_tgtPosTweener = m_camTgtTransfo.DOLocalMove(bds.center, 0.5f).SetAs(rtp);
         m_tgtPosTweener = m_camTransfo.DOLocalMoveZ(-distance, 0.5f).SetEase(Ease.InOutCubic);
     }
@@ -788,8 +786,7 @@ public class CameraManager : MonoBehaviour
         }
         TweenParams rtp = new TweenParams();
         rtp.SetEase(Ease.InOutCubic);
-        rtp.OnComplete(CameraMouvementComplete)
-            .OnComplete(UnlockInputs);
+        rtp.OnComplete(() => { CameraMouvementComplete(); UnlockInputs(); });
         m_tgtPosTweener = m_camTgtTransfo.DOLocalMove(bds.center, 0.5f).SetAs(rtp);
         m_tgtPosTweener = m_camTgtTransfo.DOLocalRotate(tgtAngles, 0.5f).SetAs(rtp);
         m_tgtPosTweener = m_camTransfo.DOLocalRotate(camAngles, 0.5f).SetAs(rtp);
@@ -864,8 +861,7 @@ public class CameraManager : MonoBehaviour
         // Sets the target position but keeps the current orientation
         TweenParams rtp = new TweenParams();
         rtp.SetEase(Ease.InOutCubic);
-        rtp.OnComplete(CameraMouvementComplete)
-            .OnComplete(UnlockInputs);
+        rtp.OnComplete(() => { CameraMouvementComplete(); UnlockInputs(); });
         m_tgtPosTweener = m_camTgtTransfo.DOLocalMove(bds.center, lerpTime).SetAs(rtp);
         m_tgtPosTweener = m_camTransfo.DOLocalMoveZ(-distance, lerpTime).SetEase(Ease.InOutCubic);
         if (m_mainCamera.orthographic)
@@ -1589,6 +1585,10 @@ public class CameraManager : MonoBehaviour
         if (OnClickRotationTarget != null)
         {
             OnClickRotationTarget.transform.Rotate(new Vector3(-m_deltaElev, m_deltaAzimut) * speed, Space.Self);
+        }
+        else if (m_autoRotationSpeed != 0f)
+        {
+            m_camTgtTransfo.Rotate(Vector3.up, m_deltaAzimut * speed, Space.World);
         }
         ResetRotationEveryFrame();
 
