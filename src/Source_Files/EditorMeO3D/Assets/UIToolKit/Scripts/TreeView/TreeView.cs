@@ -313,6 +313,10 @@ public class TreeView : AbstractWindowView
         
         foreach (Object3DElement child in meob3d.GetChilds())
         {
+            if (AbstractControler.IsStepEditorMode)
+            {
+                id = ListOfTreeView[_indexTreeView]._mdlRef.GetGameObject().GetInstanceID();
+            }
             if (!AbstractControler.IsStepEditorMode || (AbstractControler.IsStepEditorMode && id == child.GetGameObject().GetInstanceID()))
             {
                 ListOfTreeView[_indexTreeView]._mdlRef = child;
