@@ -7,6 +7,10 @@ public static class GltfAssemblyParseHelper
     {
         List<T> ret = new List<T>();
         int currentDepth = reader.Depth;
+        if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement)
+        {
+            return ret;
+        }
         while (reader.Depth == currentDepth)
         {
             reader.Read();
