@@ -233,6 +233,12 @@ public class PlayersPageViewGlobal : AbstractPageViewGlobal
     /// <param name="rights"></param>
     void ReceivedOrganisationrights(ModelBackEndOrganisationRights rights)
     {
+        if (AbstractControler.Mode != UserMode.Generate3D && AbstractControler.Mode != UserMode.GenerateVR)
+        {
+            _newPlayerButton.interactable = true;
+            _newPlayerSampleButton.interactable = true;
+        }
+
         try
         {
             _noMorePlayerAvailable?.gameObject.SetActive(!rights.canCreateAnotherPlayer);
@@ -372,6 +378,14 @@ public class PlayersPageViewGlobal : AbstractPageViewGlobal
             int index = _players.FindIndex(p => p.Id == id);
             if (index != -1)
             {
+                foreach (KeyValuePair<int, GameObject> item in _playersDictionary)
+                {
+                    if (item.Value == _players[index].gameObject)
+                    {
+                        _playersDictionary.Remove(item.Key);
+                        break;
+                    }
+                }
                 Destroy(_players[index].gameObject);
                 _players.RemoveAt(index);
             }
