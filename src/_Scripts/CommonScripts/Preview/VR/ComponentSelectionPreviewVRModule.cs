@@ -73,6 +73,10 @@ public class ComponentSelectionPreviewVRModule : AbstractComponentSelectionModul
 
 	public void OnDestroy()
     {
+        if (_currentState == SelectionVRState.ObjectManipulation)
+            RemoveSelectedElementForHand();
+        UnHighlightCurrentHighlightedElement();
+
         // -- Clean up laser (we don't want it in edit mode or when in discovery mode)
         if (_laserPointer != null)
             Destroy(_laserPointer.gameObject);
