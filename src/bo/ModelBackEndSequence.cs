@@ -117,8 +117,12 @@ public class ModelBackEndSequence
             {
                 ++steps[index].Id;
             }
+            steps.Insert(idToInsert - 1, stepToInsert);
         }
-        steps.Add(stepToInsert);
+        else
+        {
+            steps.Add(stepToInsert);
+        }
     }
 
     public void RemoveStepAndUpdateId(string idToDelete)
