@@ -92,7 +92,14 @@ public class ModelBackEndStep
                 }
             }
         }
-        annotations.Clear();
+        if (annotations == null)
+        {
+            annotations = new List<ModelBackEndAnnotation>();
+        }
+        else
+        {
+            annotations.Clear();
+        }
         foreach (ModelBackEndAnnotation annotation in annotationsPOI)
         {
             annotations.Add(new ModelBackEndAnnotation(annotation));
