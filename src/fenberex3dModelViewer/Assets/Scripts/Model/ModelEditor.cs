@@ -107,6 +107,7 @@ public class ModelEditor : AbstractModel
 
         if (AbstractControler.IsStepEditorMode)
         {
+            _modelReady = false;
             GetModelBackEndForSequence();
         }
 
