@@ -68,7 +68,7 @@ public class AssemblyXML
         }
 
         int outerDepth = reader.Depth;
-        while (reader.Depth == outerDepth)
+        if (reader.Depth == outerDepth)
         {
             reader.Read();
         }
