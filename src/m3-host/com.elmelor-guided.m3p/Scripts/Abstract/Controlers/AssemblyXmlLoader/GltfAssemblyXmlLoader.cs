@@ -71,6 +71,9 @@ public class GltfAssemblyXmlLoader
         _matInfoStoredToGenerateAnimations = new Dictionary<GameObject, List<MaterialsSWToGenerate>>();
         _converterSWMaterials = new ConvertGltfXmlMaterialsToMaterialAnimation();
         _rootNodeDone = false;
+        _overrideMatAndColorIndex = -1;
+        _overrideMatAndColorComponentIndex = -1;
+        _specialCaseNodeOnly = false;
 
 
         if (_assemblyXml != null)
@@ -459,7 +462,7 @@ public class GltfAssemblyXmlLoader
         //Need to assign override info if gameobject has no value and is not long branch child
         if (isOverride)
         {
-            if (indexNode == -1 || _materialsCollection[_overrideMatAndColorIndex].Id != _currentComponent._id)
+            if (indexNode == -1 || !_currentComponentWasFound || _materialsCollection[_overrideMatAndColorIndex].Id != _currentComponent._id)
             {
                 if (_materialsCollection[_overrideMatAndColorIndex].Infos != null)
                 {
@@ -616,7 +619,7 @@ public class GltfAssemblyXmlLoader
     private int FindColorIdInFacesFromMatId(int matId, List<FaceGltfXml> facesXml)
     {
         int colorId = -1;
-        for (int i = 0; i < facesXml.Count; i++)
+        for (int i = 0; facesXml != null && i < facesXml.Count; i++)
         {
             if (facesXml[i]._material == matId)
             {
