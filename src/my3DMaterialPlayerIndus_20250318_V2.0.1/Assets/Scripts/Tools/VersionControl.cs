@@ -115,6 +115,14 @@ public class VersionControl
         {
             return _installerPCUrl;
         }
+        else if (AbstractControler.IsMy3DViewerMode)
+        {
+            return _installerPCmy3DviewerURL;
+        }
+        else if (AbstractControler.IsMyVRViewerMode)
+        {
+            return _installerPCmyVRviewerURL;
+        }
         else
         {
             return "";
