@@ -184,6 +184,26 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        [Fact]
+        public void ARulerKeepsItsSecondPartWhenTheStepIsRestoredFromItsBackup() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            Play.Properties.OnClickOpenPanel((int)PropertyManagerViewEditor.Panel.Animation);
+            var panel = Play.Properties.AnimationPanel;
+            panel.OnClickMode((int)AnimationType.Ruler);
+            Tab<RulerAnimationTabViewEditor>(panel, "RulerTabViewEditor").OnClickButtonPickLine(true);
+            Vector3 centre = Camera.main.WorldToScreenPoint(Play.Cube.GetComponent<Renderer>().bounds.center);
+            ClickAt(centre + new Vector3(-20, 0, 0));
+            ClickAt(centre + new Vector3(20, 0, 0));
+            ClickAt(centre + new Vector3(0, 120, 0));
+            Assert.Equal("0/Cube", panel.CurrentGroup.m_editorsAxe.m_secondGameObjectLinked);
+            Play.Validate();                                       // the step backed up as saved
+            ControlerEditor.Instance.RestoreCurrentPoi();          // changes cancelled: the step comes back from its backup
+            Play.UntilSettled();
+            Play.Validate();
+            Assert.Contains("<m_secondGameObjectLinked>0/Cube</m_secondGameObjectLinked>", Play.ServerScene3D());
+        }
+
         // Edges are picked on models in millimetres (as converted ones are): the edge filter ticked in the external viewer's measure
         // panel, which keeps it in PlayerPrefs (the editor has none: without it an edge under the mouse gives no direction), then at
         // the next start the step editor on a new player of the cube so made, the model's edges shown (key E).
