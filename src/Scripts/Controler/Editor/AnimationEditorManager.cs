@@ -692,9 +692,9 @@ public class AnimationEditorManager<T> where T : ModelScene3DEditorStepInfo
         }
         var dir = bounds.center - posParent;
 
-        Vector3 finalPos = Utils.RoundVector3(new Vector3(group.m_editorsAxe.m_LocalOrientation.x == 1 ? (bounds.center.x - posParent.x) * group.m_editorsAxe.m_distance : 0,
-                                group.m_editorsAxe.m_LocalOrientation.y == 1 ? (bounds.center.y - posParent.y) * group.m_editorsAxe.m_distance : 0,
-                                group.m_editorsAxe.m_LocalOrientation.z == 1 ? (bounds.center.z - posParent.z) * group.m_editorsAxe.m_distance : 0)- dir,0.00001);
+        Vector3 finalPos = Utils.RoundVector3(new Vector3(group.m_editorsAxe.m_LocalOrientation.x == 1 ? (bounds.center.x - posParent.x) * group.m_editorsAxe.m_distance - dir.x : 0,
+                                group.m_editorsAxe.m_LocalOrientation.y == 1 ? (bounds.center.y - posParent.y) * group.m_editorsAxe.m_distance - dir.y : 0,
+                                group.m_editorsAxe.m_LocalOrientation.z == 1 ? (bounds.center.z - posParent.z) * group.m_editorsAxe.m_distance - dir.z : 0),0.00001);
                                
         anim.m_values.Add(finalPos.magnitude);
         anim.m_axisLocal.Add(objToAnim.transform.InverseTransformDirection(finalPos.normalized));
