@@ -149,6 +149,20 @@ namespace Program.Tests.Editor {
             Assert.Empty(EngineHost.LoggedExceptions);
         }
 
+        [Fact]
+        public void ABlinkShorterThanASecondBlinksOnce() {
+            using var s = new Servers();
+            Assert.True(Play.OpenStepEditor(), Play.Problems());
+            var panel = Play.AnimateCube(AnimationType.BlinkColor);
+            Tab<BlinkAnimationTabViewEditor>(panel, "BlinkTabViewEditor").OnValidateDuration("0.5");
+            Assert.Equal(0.5f, panel.CurrentGroup.m_duration);
+            EngineHost.RunFrames(3);
+            Play.Validate();
+            string xml = Play.ServerScene3D();
+            Assert.Contains("<Duration>0.25</Duration>", xml);      // there and back once, each half of the group's time
+            Assert.Contains("<LoopCount>2</LoopCount>", xml);
+        }
+
         // A click where the screen point is (the mouse moved there first, as a user's hand does).
         static void ClickAt(Vector3 screen) {
             EngineHost.SetMousePosition(new Vector2(screen.x, screen.y));
