@@ -50,6 +50,21 @@ namespace Program.Tests.VR {
             Assert.True(Vector3.Distance(start, part.position) < 1e-4f, "at " + part.position);
         }
 
+        // Leaving the sandbox from the radial menu while the hand still holds the part: the part stays in the model.
+        [Fact]
+        public void APartStillHeldWhenTheSandboxIsLeftStaysInTheModel() {
+            Transform hand = StartSandbox();
+            Assert.True(Physics.Raycast(hand.position, hand.forward, out RaycastHit hit));
+            Transform part = hit.collider.transform;
+            Play.Press(Button.MediusTrigger);   // the part taken
+            Assert.True(part.IsChildOf(hand));
+            Play.Radial(7);   // back to the classic menu
+            EngineHost.RunFrames(3);
+            Assert.False(AbstractControler.IsPreviewSandBoxVRMode);
+            Assert.True(part != null, "the part was destroyed with the hand's container");
+            Assert.False(part.IsChildOf(hand));
+        }
+
         [Fact]
         public void CrossSectionFollowsTheAxisTheThumbstickAndInverseUntilReset() {
             StartSandbox();
