@@ -357,6 +357,7 @@ public class CrossSectionPanel : MonoBehaviour
         _inputFieldOrientation2X.SetTextWithoutNotify("0");
         _inputFieldOrientation2Y.SetTextWithoutNotify("0");
         _InputFieldMoveSection2.SetTextWithoutNotify("0");
+        _currentMoveSection2 = 0f;
         _currentCrossSectionOrientation2X = 0f;
         _currentCrossSectionOrientation2Y = 0f;
         AbstractControler.AbstractInstance.StopSlicerModuleAndRemoveExistingSlicer();
@@ -535,7 +536,7 @@ public class CrossSectionPanel : MonoBehaviour
 
     public void OnEndEditInputFieldCrossSectionOrientationY()
     {
-        _currentCrossSectionOrientationY = float.Parse(_inputFieldOrientationY.text);
+        float.TryParse(_inputFieldOrientationY.text, out _currentCrossSectionOrientationY);
         if (_currentCrossSectionOrientationY >= 360)
             _currentCrossSectionOrientationY = _currentCrossSectionOrientationY % 360;
         else if (_currentCrossSectionOrientationY < -360)
@@ -546,13 +547,14 @@ public class CrossSectionPanel : MonoBehaviour
 
     public void OnEndEditInputFieldMoveSection()
     {
-        _currentMoveSection = float.Parse(_InputFieldMoveSection.text);
+        if (!float.TryParse(_InputFieldMoveSection.text, out _currentMoveSection))
+            _InputFieldMoveSection.SetTextWithoutNotify("0");
         UpdateModelLimitsAndGetUpdatedSliderPosition();
     }
 
     public void OnEndEditInputFieldCrossSectionOrientationX2()
     {
-        _currentCrossSectionOrientation2X = float.Parse(_inputFieldOrientation2X.text);
+        float.TryParse(_inputFieldOrientation2X.text, out _currentCrossSectionOrientation2X);
         if (_currentCrossSectionOrientation2X >= 360)
             _currentCrossSectionOrientation2X = _currentCrossSectionOrientation2X % 360;
         else if (_currentCrossSectionOrientation2X < -360)
@@ -566,7 +568,7 @@ public class CrossSectionPanel : MonoBehaviour
 
     public void OnEndEditInputFieldCrossSectionOrientationY2()
     {
-        _currentCrossSectionOrientation2Y = float.Parse(_inputFieldOrientation2Y.text);
+        float.TryParse(_inputFieldOrientation2Y.text, out _currentCrossSectionOrientation2Y);
         if (_currentCrossSectionOrientation2Y >= 360)
             _currentCrossSectionOrientation2Y = _currentCrossSectionOrientation2Y % 360;
         else if (_currentCrossSectionOrientation2Y < -360)
@@ -577,7 +579,8 @@ public class CrossSectionPanel : MonoBehaviour
 
     public void OnEndEditInputFieldMoveSection2()
     {
-        _currentMoveSection2 = float.Parse(_InputFieldMoveSection2.text);
+        if (!float.TryParse(_InputFieldMoveSection2.text, out _currentMoveSection2))
+            _InputFieldMoveSection2.SetTextWithoutNotify("0");
         UpdateModelLimitsAndGetUpdatedSliderPosition();
     }
 
