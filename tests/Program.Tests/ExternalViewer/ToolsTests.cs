@@ -166,6 +166,23 @@ namespace Program.Tests.ExternalViewer {
         }
 
         [Fact]
+        public void CrossSectionMoveStepStartsFromZeroOnANewAxisAndAClearedFieldCountsAsZero() {
+            Assert.True(Open());
+            var panel = OpenCrossSection();
+            panel.OnSelectAxisCrossSectionValue(1);
+            EngineHost.RunFrames(60);
+            TypeIn(panel, "_InputFieldMoveSection", "20", panel.OnEndEditInputFieldMoveSection);
+            panel.OnSelectAxisCrossSectionValue(2);   // a new axis: the section back through the middle, its move at 0
+            EngineHost.RunFrames(60);
+            panel.OnClickButtonMoveSection(1);   // one step from there
+            EngineHost.RunFrames(60);
+            Assert.Equal("1", Move(panel).text);
+            TypeIn(panel, "_inputFieldOrientationX", "", panel.OnEndEditInputFieldCrossSectionOrientationX);   // the field cleared
+            Assert.Equal("0", Play.Get<TMPro.TMP_InputField>(panel, "_inputFieldOrientationX").text);
+            Assert.Equal(0f, CrossSection.m_orientationX);
+        }
+
+        [Fact]
         public void CrossSectionSecondPlaneRefusedWhenParallelSliceOnlyColourValidateAndReset() {
             Assert.True(OpenOffTheOrigin());
             var panel = OpenCrossSection();
