@@ -42,13 +42,13 @@ public class RecorderUserViewPreview : MonoBehaviour
             scale = (float)Screen.width / (float)My3DplayerManager.Instance.ResolutionChooseWidth;
             heightResult = My3DplayerManager.Instance.ResolutionChooseHeight * scale;
         }
-        else if (Mathf.Abs(ecartWidth) > Mathf.Abs(ecartHeight) && My3DplayerManager.Instance.ResolutionChooseWidth > Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight > Screen.height)
+        else if ((float)Screen.width / My3DplayerManager.Instance.ResolutionChooseWidth <= (float)Screen.height / My3DplayerManager.Instance.ResolutionChooseHeight && My3DplayerManager.Instance.ResolutionChooseWidth > Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight > Screen.height)
         {
             WidthResult = Screen.width;
             scale = (float)Screen.width / (float)My3DplayerManager.Instance.ResolutionChooseWidth;
             heightResult = My3DplayerManager.Instance.ResolutionChooseHeight * scale;
         }
-        else if (Mathf.Abs(ecartWidth) < Mathf.Abs(ecartHeight) && My3DplayerManager.Instance.ResolutionChooseWidth > Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight > Screen.height)
+        else if ((float)Screen.width / My3DplayerManager.Instance.ResolutionChooseWidth > (float)Screen.height / My3DplayerManager.Instance.ResolutionChooseHeight && My3DplayerManager.Instance.ResolutionChooseWidth > Screen.width && My3DplayerManager.Instance.ResolutionChooseHeight > Screen.height)
         {
             heightResult = Screen.height;
             scale = (float)Screen.height / (float)My3DplayerManager.Instance.ResolutionChooseHeight;
