@@ -132,6 +132,24 @@ namespace Program.Tests.Global {
         }
 
         [Fact]
+        public void LocalisationCsvSavedByTheProgramIsLoadedBackUnchanged() {
+            using var s = new Servers();
+            Assert.True(Play.OpenPlayer(), Play.Problems());
+            Sequences[0].OnSequenceNameEndEdit("Découvrir le cube");
+            Assert.True(Play.Until(() => Stored(s).GetProperty("sequences")[0].GetProperty("name").GetString() == "Découvrir le cube"), Play.Problems());
+            string path = Path.Combine(EngineHost.PersistentDataPath, "texts.csv");
+            EngineHost.SetFileDialogAnswer(path);
+            PlayerPage.ShowSaveCSVDialogCoroutine();
+            Assert.True(Play.Until(() => File.Exists(path) && File.ReadAllText(path).Contains(";Découvrir le cube;")), Play.Problems());
+
+            string saved = Stored(s).GetProperty("lastUpdated").ToString();
+            EngineHost.SetFileDialogAnswer(path);
+            PlayerPage.ShowOpenCsvDialogCoroutine();
+            Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.PlayerSequences) && Stored(s).GetProperty("lastUpdated").ToString() != saved), Play.Problems());
+            Assert.Equal("Découvrir le cube", Stored(s).GetProperty("sequences")[0].GetProperty("name").GetString());
+        }
+
+        [Fact]
         public void RecorderSettingsTakeTheFolderAndResolutionThenStartTheSequencesRecording() {
             using var s = new Servers();
             Assert.True(Play.OpenPlayer(), Play.Problems());
