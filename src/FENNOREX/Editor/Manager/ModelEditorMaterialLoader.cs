@@ -95,7 +95,7 @@ public class ModelEditorMaterialLoader
 
         if (mem.m_NormalTextureName != null && mem.m_NormalTextureName != string.Empty && mem.m_NormalTextureName != "-666")
         {
-            mat.SetFloat("_BumpScale", mem.m_NormalValue.Value);
+            mat.SetFloat("_BumpScale", mem.m_NormalValue ?? mat.GetFloat("_BumpScale"));
 
             LoadTexture(mat, "_BumpMap", mem.m_NormalTextureName);
             mat.EnableKeyword("_NORMALMAP");
