@@ -79,6 +79,16 @@ namespace Program.Tests.ExternalViewer {
             Assert.True(Vector3.Angle(forward, Cam.forward) < 0.1f);
         }
 
+        // The cube published off the origin (200 across, 100 up): a side view centres on it, not between it and the origin.
+        [Fact]
+        public void SideViewCentresOnAModelOffTheOrigin() {
+            Assert.True(Play.Viewer(id: Play.PublishMillimetreCube(_s, 200, 100)));
+            Vector3 centre = ModelScene3D.GetAllGameObjectFromModel()[0].GetComponent<Renderer>().bounds.center;
+            Play.Key(KeyCode.Alpha1);
+            EngineHost.RunFrames(40);
+            Assert.True(Vector3.Distance(centre, Target) < 0.1f, centre + " expected, " + Target);
+        }
+
         [Fact]
         public void KeysMoveTheCameraAndShowTheTenSideViewsWithTheAxisGizmo() {
             Assert.True(Open());
