@@ -1,7 +1,10 @@
 // Model loading details: the definition (sd/md/hd) chosen from the settings and its fallback, the metadata and edges of the
 // assembly, the material it gives a part, the lights and background of a scene.
+using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -79,6 +82,23 @@ namespace Program.Tests.Shared {
             Assert.Equal("INTERNALM3PSYSAZA_NoEdgesWarningTitle", Play.PopupTitleId());
             Assert.False(My3DplayerManager.Instance.ShowEdge);
             Assert.Empty(Edges());
+        }
+
+        // steel-cube's assembly with an empty metadata list (<MetaDatas />) on its top component, before its parts, as
+        // published: the part below is still read and gets its colour.
+        [Fact]
+        public void AnEmptyListInTheAssemblyLeavesThePartsAfterItRead() {
+            using var s = new Servers();
+            string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
+            string xml = File.ReadAllText(Path.Combine(seed, "steel-cube-assembly.xml")).Replace("<ID>0</ID>", "<ID>0</ID>\n    <MetaDatas />");
+            using var form = new MultipartFormDataContent {
+                { new ByteArrayContent(File.ReadAllBytes(Path.Combine(seed, "cube.glb"))), "file", "cube.glb" },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(xml)), "file", "Assembly.xml" }
+            };
+            using var http = new HttpClient();
+            string id = JsonNode.Parse(http.PostAsync(s.Url + "datakit/documents", form).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult())["id"].GetValue<string>();
+            Assert.True(Play.Viewer(id: id), Play.Problems());
+            Assert.Equal(new Color32(200, 40, 40, 255), (Color32)Cube.GetComponent<Renderer>().sharedMaterial.color);
         }
 
         // The sample player's scene saved (as the model viewer saves it) with a fixed light and a blue-to-white background: the
