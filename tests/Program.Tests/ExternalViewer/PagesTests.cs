@@ -161,6 +161,7 @@ namespace Program.Tests.ExternalViewer {
             Play.Get<UnityEngine.UI.Button>(Play.Rows(cameras)[before], "_buttonRemove").onClick.Invoke();
             Assert.Equal(before, ControlerExternalViewer.Instance.GetCameraPositionsNbInCurrentPage());
             Assert.Equal(before, Play.Rows(cameras).Count);
+            Assert.Equal(before - 1, ModelSceneCamera.m_cameraPositionIndex);   // the selected camera, before the removed one, stays selected
         }
     }
 }
