@@ -206,60 +206,60 @@ public class HeaderMenuExternalViewer : AbstractWindowView
 
     public void ChangeIconsColor()
     {
-        bool isDarkfColor = false;
+        bool useDarkIcons = false;
 
         switch ((ToolbarColor)My3DplayerManager.Instance.ToolbarColor)
         {
             case ToolbarColor.backGroundAuto:
-                isDarkfColor = !Utils.ColorIsDark(My3DplayerManager.Instance.GradientBackgroundColor[1]);
+                useDarkIcons = !Utils.ColorIsDark(My3DplayerManager.Instance.GradientBackgroundColor[1]);
                 break;
             case ToolbarColor.white:
-                isDarkfColor = true;
+                useDarkIcons = true;
                 break;
             case ToolbarColor.black:
-                isDarkfColor = false;
+                useDarkIcons = false;
                 break;
             default:
                 break;
         }
 
-        _multiToolCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _panCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _rotationCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _zoomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _zoomSelectionCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _multiToolCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _panCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _rotationCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _zoomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _zoomSelectionCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _viewStyleCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _ShadedWithEdgesCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _shadedCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _wiredCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _viewStyleCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _ShadedWithEdgesCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _shadedCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _wiredCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _displayModeCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _perspectiveCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _ambientOcclusionCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _displayModeCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _perspectiveCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _ambientOcclusionCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _toolsCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _cuttingCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _explodedCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _measurementCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _moveComponentCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _toolsCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _cuttingCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _explodedCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _measurementCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _moveComponentCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _orientationCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _topCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _leftCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _frontCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _rightCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _backCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _bottomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _isometricCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _orientationCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _topCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _leftCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _frontCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _rightCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _backCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _bottomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _isometricCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _bottomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _isometricCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _bottomCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _isometricCustomToggle.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
 
-        _betterZoomGameObject.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _settingsGameObject.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _degradeModeGameObject.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
-        _screenshotModeGameObject.GetComponent<SwapGameObject>().SwapGameObjects(isDarkfColor);
+        _betterZoomGameObject.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _settingsGameObject.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _degradeModeGameObject.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
+        _screenshotModeGameObject.GetComponent<SwapGameObject>().SwapGameObjects(useDarkIcons);
     }
 
     #region Main Menu
