@@ -176,8 +176,8 @@ public class RotationAnimationTabViewEditor : AbstractTransformAnimationTabViewE
 
     public void OnClickArrowRotationAngle(int value)
     {
-        string dslv = (CurrentGroup.m_editorsAxe.m_distance + OnKeyShiftPress(value)).ToString() ?? "";
-        OnValueChangRotationAngle(dslv);
+        string angleText = (CurrentGroup.m_editorsAxe.m_distance + OnKeyShiftPress(value)).ToString() ?? "";
+        OnValueChangRotationAngle(angleText);
     }
 
     public void OnClickToggleLocalAxis()
