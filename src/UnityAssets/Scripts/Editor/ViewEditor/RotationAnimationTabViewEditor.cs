@@ -176,7 +176,7 @@ public class RotationAnimationTabViewEditor : AbstractTransformAnimationTabViewE
 
     public void OnClickArrowRotationAngle(int value)
     {
-        string angleText = (CurrentGroup.m_editorsAxe.m_distance + OnKeyShiftPress(value)).ToString() ?? "";
+        string angleText = (CurrentGroup.m_editorsAxe.m_distance + OnKeyShiftPress(value)).ToString();
         OnValueChangRotationAngle(angleText);
     }
 
