@@ -19,29 +19,29 @@ namespace Backend {
 
         static void MapPublications(RouteGroupBuilder api) {
             api.MapPost("/publications/{id:int}", (HttpContext c, int id) => {
-                var p = S.FindProject(id);
+                var p = _store.FindProject(id);
                 if (!Mine(c, p)) return NotFound("project");
                 // An organisation that has not paid for the editor gets publications that end after 4 days (the page says so).
                 if (p.publication == null)
-                    p.publication = S.Stamp(new Publication {
-                        pubCode = S.NewPubCode(), version = "1", enabled = true,
+                    p.publication = _store.Stamp(new Publication {
+                        pubCode = _store.NewPubCode(), version = "1", enabled = true,
                         timeout = U(c).organisation.canUseEditorFatClient ? "" : FreeTimeout
                     });
                 else {
                     p.publication.enabled = true;
                     p.publication.version = (int.Parse(p.publication.version ?? "0") + 1).ToString();
-                    S.Stamp(p.publication);
+                    _store.Stamp(p.publication);
                 }
                 p.published = true;
                 Touch(p);
                 return Store.Json(p.publication);
             });
             api.MapGet("/publications/{id:int}", (HttpContext c, int id) => {
-                var p = S.FindProject(id);
+                var p = _store.FindProject(id);
                 return p?.publication == null ? NotFound("publication") : Store.Json(p.publication);
             });
             api.MapPost("/publications/{id:int}/config", async (HttpContext c, int id) => {
-                var p = S.FindProject(id);
+                var p = _store.FindProject(id);
                 var cfg = Parse<PublicationConfig>(await Body(c));
                 if (!Mine(c, p) || p.publication == null || cfg == null) return NotFound("publication");
                 long delay;
@@ -51,20 +51,20 @@ namespace Backend {
                     p.publication.cryptedPassword = cfg.pwd == p.publication.cryptedPassword ? cfg.pwd : Crypt(cfg.pwd);
                 else
                     p.publication.cryptedPassword = null;
-                S.Stamp(p.publication);
+                _store.Stamp(p.publication);
                 Touch(p);
                 return Store.Json(p.publication);
             });
             api.MapPut("/publications/{id:int}/changePubCode", (HttpContext c, int id) => {
-                var p = S.FindProject(id);
+                var p = _store.FindProject(id);
                 if (!Mine(c, p) || p.publication == null) return NotFound("publication");
-                p.publication.pubCode = S.NewPubCode();
-                S.Stamp(p.publication);
+                p.publication.pubCode = _store.NewPubCode();
+                _store.Stamp(p.publication);
                 Touch(p);
                 return Store.Json(p.publication);
             });
             api.MapDelete("/publications/{id:int}/delete", (HttpContext c, int id) => {
-                var p = S.FindProject(id);
+                var p = _store.FindProject(id);
                 if (!Mine(c, p) || p.publication == null) return NotFound("publication");
                 p.publication = null;
                 p.published = false;
@@ -86,16 +86,16 @@ namespace Backend {
 
         static IResult SendMail(Mail m, string type) {
             if (m == null || string.IsNullOrEmpty(m.recipients)) return Results.BadRequest();
-            if (!S.Players.Concat<Project>(S.Manuels).Any(p => p.publication != null && p.publication.pubCode == m.pubCode)) return NotFound("publication");
+            if (!_store.Players.Concat<Project>(_store.Manuels).Any(p => p.publication != null && p.publication.pubCode == m.pubCode)) return NotFound("publication");
             m.type = type ?? "V1";
             m.sent = Store.Now;
-            S.Mails.Add(m);
+            _store.Mails.Add(m);
             return Results.Ok();
         }
 
         // The published project; /viewer and /player go to its associated viewer (empty default state) or player.
         static IResult ByCode(string code, bool? viewer) {
-            var p = S.Players.Concat<Project>(S.Manuels).FirstOrDefault(x => x.publication != null && x.publication.pubCode == code && x.publication.enabled);
+            var p = _store.Players.Concat<Project>(_store.Manuels).FirstOrDefault(x => x.publication != null && x.publication.pubCode == code && x.publication.enabled);
             if (p == null) return NotFound("publication");
             long end;
             if (long.TryParse(p.publication.timeout, out end) && end > 0 && p.publication.created + end < Store.Now)
@@ -103,7 +103,7 @@ namespace Backend {
             var pl = p as Player;
             if (viewer != null && pl != null && pl.IsViewer != viewer.Value) {
                 var other = pl.associatedModels.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                    .Select(S.FindPlayer).FirstOrDefault(x => x != null && x.IsViewer == viewer.Value);
+                    .Select(_store.FindPlayer).FirstOrDefault(x => x != null && x.IsViewer == viewer.Value);
                 if (other == null) return NotFound(viewer.Value ? "viewer" : "player");
                 return Store.Json(other);
             }
@@ -118,28 +118,28 @@ namespace Backend {
                 if (f == null) return Results.BadRequest();
                 using (var ms = new MemoryStream()) {
                     await f.CopyToAsync(ms);
-                    return Store.Json(S.AddMedia(f.FileName, f.ContentType, ms.ToArray()));
+                    return Store.Json(_store.AddMedia(f.FileName, f.ContentType, ms.ToArray()));
                 }
             });
-            api.MapGet("/media/{id}", (string id) => S.Medias.ContainsKey(id) ? Store.Json(S.Medias[id].info) : NotFound("media"));
+            api.MapGet("/media/{id}", (string id) => _store.Medias.ContainsKey(id) ? Store.Json(_store.Medias[id].info) : NotFound("media"));
             api.MapGet("/media/{id}/view", (string id) => {
                 Media m;
-                return S.Medias.TryGetValue(id, out m) ? Results.Bytes(m.data, m.info.contentType ?? "application/octet-stream") : NotFound("media");
+                return _store.Medias.TryGetValue(id, out m) ? Results.Bytes(m.data, m.info.contentType ?? "application/octet-stream") : NotFound("media");
             });
-            api.MapDelete("/media/{id}", (string id) => S.Medias.Remove(id) ? Results.Ok() : NotFound("media"));
+            api.MapDelete("/media/{id}", (string id) => _store.Medias.Remove(id) ? Results.Ok() : NotFound("media"));
 
-            api.MapGet("/players/{id:int}/transfile", (HttpContext c, int id) => { var p = S.FindProject(id) as Player; return p == null ? NotFound("player") : Csv(Texts(p)); });
-            api.MapGet("/manuels/{id:int}/transfile", (HttpContext c, int id) => { var m = S.FindProject(id) as Manuel; return m == null ? NotFound("manual") : Csv(Texts(m)); });
+            api.MapGet("/players/{id:int}/transfile", (HttpContext c, int id) => { var p = _store.FindProject(id) as Player; return p == null ? NotFound("player") : Csv(Texts(p)); });
+            api.MapGet("/manuels/{id:int}/transfile", (HttpContext c, int id) => { var m = _store.FindProject(id) as Manuel; return m == null ? NotFound("manual") : Csv(Texts(m)); });
             api.MapPost("/players/{id:int}/transfile", async (HttpContext c, int id) => {
-                var p = S.FindProject(id) as Player;
+                var p = _store.FindProject(id) as Player;
                 return !Mine(c, p) ? NotFound("player") : await ReadCsv(c, p, Texts(p));
             });
             api.MapPost("/manuels/{id:int}/transfile", async (HttpContext c, int id) => {
-                var m = S.FindProject(id) as Manuel;
+                var m = _store.FindProject(id) as Manuel;
                 return !Mine(c, m) ? NotFound("manual") : await ReadCsv(c, m, Texts(m));
             });
-            api.MapGet("/players/{id:int}/langfile", (int id) => S.FindProject(id) is Player ? LangFile() : NotFound("player"));
-            api.MapGet("/manuels/{id:int}/langfile", (int id) => S.FindProject(id) is Manuel ? LangFile() : NotFound("manual"));
+            api.MapGet("/players/{id:int}/langfile", (int id) => _store.FindProject(id) is Player ? LangFile() : NotFound("player"));
+            api.MapGet("/manuels/{id:int}/langfile", (int id) => _store.FindProject(id) is Manuel ? LangFile() : NotFound("manual"));
         }
 
         static IResult LangFile() {
@@ -159,7 +159,7 @@ namespace Backend {
             else
                 foreach (var sc in ((Manuel)p).sequencesContainer.OrderBy(x => x.order_id)) {
                     Player owner;
-                    var found = S.FindSequence(sc.sequence_id, out owner);
+                    var found = _store.FindSequence(sc.sequence_id, out owner);
                     if (found != null) sequences.Add(found);
                 }
             foreach (var s in sequences) {
@@ -199,7 +199,7 @@ namespace Backend {
                 if (kv.Key == null) continue;
                 for (int i = 1; i < cells.Length && i < head.Count; i++)
                     if (Langs.Contains(head[i])) kv.Key.Set(head[i], cells[i].Replace("\\n", "\n"));
-                S.Stamp(kv.Key);
+                _store.Stamp(kv.Key);
                 string own = kv.Key.Get(p.language);
                 if (own != null) kv.Value(own);
                 updated++;

@@ -13,7 +13,7 @@ using Microsoft.AspNetCore.Routing;
 
 namespace Backend {
     public static partial class M3pApi {
-        static Store S;
+        static Store _store;
 
         static User U(HttpContext c) { return (User)c.Items["user"]; }
 
@@ -38,27 +38,27 @@ namespace Backend {
 
         static bool Mine(HttpContext c, Project p) { return p != null && p.organisationId == U(c).organisation.id; }
 
-        static Player MyPlayer(HttpContext c, string id) { var p = S.FindPlayer(id); return Mine(c, p) ? p : null; }
-        static Manuel MyManuel(HttpContext c, string id) { var m = S.FindManuel(id); return Mine(c, m) ? m : null; }
+        static Player MyPlayer(HttpContext c, string id) { var p = _store.FindPlayer(id); return Mine(c, p) ? p : null; }
+        static Manuel MyManuel(HttpContext c, string id) { var m = _store.FindManuel(id); return Mine(c, m) ? m : null; }
 
         static void Touch(Project p) { p.lastUpdated = Store.Now; }
 
         static void SetName(Project p, string name) {
             if (name == null) return;
             p.name = name;
-            if (p.nameLang == null) p.nameLang = S.NewLang((p is Manuel ? "MName" : "PTex") + p.id, p.language, name); else p.nameLang.Set(p.language, name);
+            if (p.nameLang == null) p.nameLang = _store.NewLang((p is Manuel ? "MName" : "PTex") + p.id, p.language, name); else p.nameLang.Set(p.language, name);
         }
 
         static void SetDescription(Project p, string d) {
             if (d == null) return;
             p.description = d;
-            if (p.descriptionLang == null) p.descriptionLang = S.NewLang((p is Manuel ? "MDesc" : "PDesc") + p.id, p.language, d); else p.descriptionLang.Set(p.language, d);
+            if (p.descriptionLang == null) p.descriptionLang = _store.NewLang((p is Manuel ? "MDesc" : "PDesc") + p.id, p.language, d); else p.descriptionLang.Set(p.language, d);
         }
 
         static Attachment Thumb(Attachment a) { return a == null || string.IsNullOrEmpty(a.storageId) ? null : a; }
 
         public static void Map(WebApplication app, Store store) {
-            S = store;
+            _store = store;
             // One request at a time: the store is plain lists.
             app.Use(async (c, next) => {
                 var path = c.Request.Path;
@@ -68,7 +68,7 @@ namespace Backend {
                     if (!path.Equals("/api/auth", StringComparison.OrdinalIgnoreCase)) {
                         string auth = c.Request.Headers["authorization"].ToString();
                         User u = null;
-                        if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) S.Tokens.TryGetValue(auth.Substring(7).Trim(), out u);
+                        if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) _store.Tokens.TryGetValue(auth.Substring(7).Trim(), out u);
                         if (u == null) {
                             c.Response.StatusCode = 401;
                             await c.Response.WriteAsync("Unauthorized");
@@ -95,16 +95,16 @@ namespace Backend {
                 var cred = Parse<Dictionary<string, string>>(await Body(c));
                 string email = cred != null && cred.ContainsKey("email") ? cred["email"] : null;
                 string pwd = cred != null && cred.ContainsKey("pwd") ? cred["pwd"] : null;
-                var u = S.Users.FirstOrDefault(x => email != null && (string.Equals(x.login, email, StringComparison.OrdinalIgnoreCase)
+                var u = _store.Users.FirstOrDefault(x => email != null && (string.Equals(x.login, email, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(x.email, email, StringComparison.OrdinalIgnoreCase)));
                 if (u == null || u.password != pwd) return Results.Text("Bad credentials", "text/plain", statusCode: 401);
                 string token = Guid.NewGuid().ToString("N");
-                S.Tokens[token] = u;
+                _store.Tokens[token] = u;
                 return Results.Text(token, "text/plain");
             });
             api.MapGet("/profile/{login}", (HttpContext c, string login) => {
                 var me = U(c);
-                var u = S.Users.FirstOrDefault(x => string.Equals(x.login, login, StringComparison.OrdinalIgnoreCase) || string.Equals(x.email, login, StringComparison.OrdinalIgnoreCase));
+                var u = _store.Users.FirstOrDefault(x => string.Equals(x.login, login, StringComparison.OrdinalIgnoreCase) || string.Equals(x.email, login, StringComparison.OrdinalIgnoreCase));
                 if (u == null || u.organisation.id != me.organisation.id) return NotFound("user");
                 return Store.Json(u);
             });
@@ -113,13 +113,13 @@ namespace Backend {
                 var a = Parse<Attachment>(await Body(c));
                 if (a == null) return Results.BadRequest();
                 org.image = Thumb(a);
-                S.Stamp(org);
+                _store.Stamp(org);
                 return Store.Json(org);
             });
             api.MapPost("/organisation/resetLoadingImage", (HttpContext c) => {
                 var org = U(c).organisation;
                 org.image = null;
-                S.Stamp(org);
+                _store.Stamp(org);
                 return Store.Json(org);
             });
             // Test hook: what the organisation has paid for. Body: {provisioningType, canUseEditorFatClient, playerMaxAllowed, canDeleteAnotherPlayer} (each optional).
@@ -136,12 +136,12 @@ namespace Backend {
                 return Store.Json(RightsOf(U(c)));
             });
             api.MapGet("/players/playerRights", (HttpContext c) => Store.Json(RightsOf(U(c))));
-            api.MapGet("/test/mails", () => Store.Json(S.Mails));
+            api.MapGet("/test/mails", () => Store.Json(_store.Mails));
         }
 
         static Rights RightsOf(User u) {
             var org = u.organisation;
-            var mine = S.Players.Where(p => p.organisationId == org.id && !p.refSample).ToList();
+            var mine = _store.Players.Where(p => p.organisationId == org.id && !p.refSample).ToList();
             var r = new Rights {
                 id = org.id, created = org.created, lastUpdated = org.lastUpdated,
                 playerNbCreated = mine.Count(p => !p.IsViewer),
@@ -157,8 +157,8 @@ namespace Backend {
 
         // --- players ---
 
-        static IEnumerable<Player> OrgPlayers(User u) { return S.Players.Where(p => p.organisationId == u.organisation.id); }
-        static IEnumerable<Manuel> OrgManuels(User u) { return S.Manuels.Where(p => p.organisationId == u.organisation.id); }
+        static IEnumerable<Player> OrgPlayers(User u) { return _store.Players.Where(p => p.organisationId == u.organisation.id); }
+        static IEnumerable<Manuel> OrgManuels(User u) { return _store.Manuels.Where(p => p.organisationId == u.organisation.id); }
 
         static IResult Page<T>(IEnumerable<T> items, HttpRequest q, Action<PlayersPage, List<T>> put) {
             int limit = int.TryParse(q.Query["limit"], out limit) && limit > 0 ? limit : 10;
@@ -176,7 +176,7 @@ namespace Backend {
                 r.maxItems = r.players.Count;
                 return Store.Json(r);
             });
-            api.MapGet("/players/sample", () => Store.Json(S.Players.Where(p => p.refSample).ToList()));
+            api.MapGet("/players/sample", () => Store.Json(_store.Players.Where(p => p.refSample).ToList()));
             api.MapGet("/players/page", (HttpContext c) => {
                 var q = c.Request.Query;
                 var u = U(c);
@@ -200,18 +200,18 @@ namespace Backend {
             api.MapGet("/players/manuals/page", (HttpContext c) => Page(OrgManuels(U(c)).Where(m => m.ownerId == U(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
             api.MapGet("/players/coworkers/page", (HttpContext c) => Page(OrgPlayers(U(c)).Where(p => p.ownerId != U(c).id.ToString()), c.Request, (r, l) => r.players = l));
             api.MapGet("/players/coworkers/manuals/page", (HttpContext c) => Page(OrgManuels(U(c)).Where(m => m.ownerId != U(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
-            api.MapGet("/players/{id:int}", (HttpContext c, string id) => { var p = S.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
-            api.MapGet("/players/{id:int}/info", (HttpContext c, string id) => { var p = S.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
+            api.MapGet("/players/{id:int}", (HttpContext c, string id) => { var p = _store.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
+            api.MapGet("/players/{id:int}/info", (HttpContext c, string id) => { var p = _store.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
             api.MapPost("/players/", async (HttpContext c) => {
                 var body = Parse<Player>(await Body(c));
                 if (body == null) return Results.BadRequest();
-                var p = S.NewPlayer(U(c), body.name, body.documentId);
+                var p = _store.NewPlayer(U(c), body.name, body.documentId);
                 p.language = body.language ?? "FR";
                 SetDescription(p, body.description ?? "");
                 p.thumbnail = Thumb(body.thumbnail);
                 p.defaultState = body.defaultState ?? "";
                 p.associatedModels = body.associatedModels ?? "";
-                S.Players.Add(p);
+                _store.Players.Add(p);
                 return Store.Json(p);
             });
             api.MapPost("/players/simple", async (HttpContext c) => {
@@ -220,8 +220,8 @@ namespace Backend {
                 string doc, name;
                 body.TryGetValue("datakitID", out doc);
                 body.TryGetValue("playername", out name);
-                var p = S.NewPlayer(U(c), name, doc);
-                S.Players.Add(p);
+                var p = _store.NewPlayer(U(c), name, doc);
+                _store.Players.Add(p);
                 return Store.Json(p);
             });
             api.MapPut("/players/", async (HttpContext c) => {
@@ -245,7 +245,7 @@ namespace Backend {
                 var u = U(c);
                 if (p.ownerId != u.id.ToString() && !u.organisation.canDeleteAnotherPlayer)
                     return Results.Text("This organisation can't delete another user's player", "text/plain", statusCode: 500);
-                S.Players.Remove(p);
+                _store.Players.Remove(p);
                 return Results.Ok();
             });
             api.MapPut("/players/{id:int}/playerlanguage", async (HttpContext c, string id) => {
@@ -258,7 +258,7 @@ namespace Backend {
                 return Store.Json(p);
             });
             api.MapGet("/players/{id:int}/defaultstate", (HttpContext c, string id) => {
-                var p = S.FindPlayer(id);
+                var p = _store.FindPlayer(id);
                 return p == null ? NotFound("player") : Results.Text(p.defaultState ?? "", "text/plain; charset=utf-8");
             });
             api.MapPost("/players/{id:int}/defaultstate", async (HttpContext c, string id) => {
@@ -277,7 +277,7 @@ namespace Backend {
                 return Store.Json(p);
             });
             api.MapGet("/players/{id:int}/sequencelist", (HttpContext c, string id) => {
-                var p = S.FindPlayer(id);
+                var p = _store.FindPlayer(id);
                 return p == null ? NotFound("player") : Results.Text(SceneXml.PlayerSequences(p, BaseUrl(c)), "text/xml; charset=utf-8");
             });
         }
@@ -308,16 +308,16 @@ namespace Backend {
         }
 
         static IResult Duplicate(HttpContext c, string id, string suffix) {
-            var src = S.FindPlayer(id);
+            var src = _store.FindPlayer(id);
             if (src == null || !(Mine(c, src) || src.refSample)) return NotFound("player");
             var u = U(c);
             var p = Store.Clone(src);
             p.id = 0; p.created = 0;
-            S.Stamp(p);
+            _store.Stamp(p);
             p.name = (src.name ?? "") + (string.IsNullOrEmpty(suffix) ? "" : suffix);
-            S.RenewLang(p.nameLang, "PTex" + p.id);
+            _store.RenewLang(p.nameLang, "PTex" + p.id);
             if (p.nameLang != null) p.nameLang.Set(p.language, p.name);
-            S.RenewLang(p.descriptionLang, "PDesc" + p.id);
+            _store.RenewLang(p.descriptionLang, "PDesc" + p.id);
             p.ownerId = u.id.ToString();
             p.createdBy = p.ownerFullname = (u.firstname + " " + u.lastname).Trim();
             p.organisationId = u.organisation.id;
@@ -325,8 +325,8 @@ namespace Backend {
             p.published = false;
             p.sample = src.refSample || src.sample;
             p.refSample = false;
-            foreach (var s in p.sequences) S.Renew(s);
-            S.Players.Add(p);
+            foreach (var s in p.sequences) _store.Renew(s);
+            _store.Players.Add(p);
             return Store.Json(p);
         }
 
@@ -337,7 +337,7 @@ namespace Backend {
                 var body = Parse<Manuel>(await Body(c));
                 if (body == null) return Results.BadRequest();
                 var u = U(c);
-                var m = S.Stamp(new Manuel());
+                var m = _store.Stamp(new Manuel());
                 m.language = body.language ?? "FR";
                 SetName(m, body.name ?? "");
                 SetDescription(m, body.description ?? "");
@@ -345,11 +345,11 @@ namespace Backend {
                 m.createdBy = (u.firstname + " " + u.lastname).Trim();
                 m.organisationId = u.organisation.id;
                 m.thumbnail = Thumb(body.thumbnail);
-                S.Manuels.Add(m);
+                _store.Manuels.Add(m);
                 return Store.Json(m);
             });
-            api.MapGet("/manuels/{id:int}", (HttpContext c, string id) => { var m = S.FindManuel(id); return m == null ? NotFound("manual") : Store.Json(m); });
-            api.MapGet("/manuels/{id:int}/info", (HttpContext c, string id) => { var m = S.FindManuel(id); return m == null ? NotFound("manual") : Store.Json(m); });
+            api.MapGet("/manuels/{id:int}", (HttpContext c, string id) => { var m = _store.FindManuel(id); return m == null ? NotFound("manual") : Store.Json(m); });
+            api.MapGet("/manuels/{id:int}/info", (HttpContext c, string id) => { var m = _store.FindManuel(id); return m == null ? NotFound("manual") : Store.Json(m); });
             api.MapPut("/manuels/{id:int}/update", async (HttpContext c, string id) => {
                 var m = MyManuel(c, id);
                 var body = Parse<Manuel>(await Body(c));
@@ -366,7 +366,7 @@ namespace Backend {
                         if (bc.name != null) sc.name = bc.name;
                         if (bc.description != null) sc.description = bc.description;
                         if (Thumb(bc.thumbnail) != null) sc.thumbnail = bc.thumbnail;
-                        S.Stamp(sc);
+                        _store.Stamp(sc);
                     }
                 Touch(m);
                 return Store.Json(m);
@@ -384,17 +384,17 @@ namespace Backend {
                 if (src == null) return NotFound("manual");
                 var m = Store.Clone(src);
                 m.id = 0; m.created = 0;
-                S.Stamp(m);
+                _store.Stamp(m);
                 m.name = (src.name ?? "") + (suffix ?? "");
-                S.RenewLang(m.nameLang, "MName" + m.id);
+                _store.RenewLang(m.nameLang, "MName" + m.id);
                 if (m.nameLang != null) m.nameLang.Set(m.language, m.name);
-                S.RenewLang(m.descriptionLang, "MDesc" + m.id);
+                _store.RenewLang(m.descriptionLang, "MDesc" + m.id);
                 m.ownerId = U(c).id.ToString();
                 m.organisationId = src.organisationId;
                 m.publication = null;
                 m.published = false;
-                foreach (var sc in m.sequencesContainer) { sc.id = 0; sc.created = 0; S.Stamp(sc); }
-                S.Manuels.Add(m);
+                foreach (var sc in m.sequencesContainer) { sc.id = 0; sc.created = 0; _store.Stamp(sc); }
+                _store.Manuels.Add(m);
                 return Store.Json(m);
             };
             api.MapPost("/manuels/{id:int}/duplicate/", (HttpContext c, string id) => dup(c, id, null));
@@ -402,15 +402,15 @@ namespace Backend {
             api.MapDelete("/manuels/{id:int}", (HttpContext c, string id) => {
                 var m = MyManuel(c, id);
                 if (m == null) return NotFound("manual");
-                S.Manuels.Remove(m);
+                _store.Manuels.Remove(m);
                 return Results.Ok();
             });
             api.MapPost("/manuels/{id:int}/sequence/{seq}", (HttpContext c, string id, string seq) => {
                 var m = MyManuel(c, id);
                 Player owner;
-                var s = S.FindSequence(seq, out owner);
+                var s = _store.FindSequence(seq, out owner);
                 if (m == null || s == null) return NotFound("manual or sequence");
-                var sc = S.Stamp(new SequenceContainer {
+                var sc = _store.Stamp(new SequenceContainer {
                     name = s.name, description = s.description, sequence_id = s.id.ToString(), thumbnail = s.thumbnail,
                     order_id = m.sequencesContainer.Count
                 });
@@ -429,8 +429,8 @@ namespace Backend {
                 return Results.Ok();
             });
             api.MapGet("/manuels/{id:int}/sequencelist", (HttpContext c, string id) => {
-                var m = S.FindManuel(id);
-                return m == null ? NotFound("manual") : Results.Text(SceneXml.ManuelSequences(m, S, BaseUrl(c)), "text/xml; charset=utf-8");
+                var m = _store.FindManuel(id);
+                return m == null ? NotFound("manual") : Results.Text(SceneXml.ManuelSequences(m, _store, BaseUrl(c)), "text/xml; charset=utf-8");
             });
         }
 
@@ -442,7 +442,7 @@ namespace Backend {
             if (b.DefaultState != null) s.DefaultState = b.DefaultState;
             s.order_id = b.order_id;
             if (Thumb(b.thumbnail) != null) s.thumbnail = b.thumbnail;
-            S.Stamp(s);
+            _store.Stamp(s);
         }
 
         static void MapSequences(RouteGroupBuilder api) {
@@ -450,13 +450,13 @@ namespace Backend {
                 var p = MyPlayer(c, id);
                 var body = Parse<Sequence>(await Body(c));
                 if (p == null) return NotFound("player");
-                var s = S.NewSequence(p, body?.name, body?.description, true);
+                var s = _store.NewSequence(p, body?.name, body?.description, true);
                 s.thumbnail = Thumb(body?.thumbnail);
                 Touch(p);
                 return Store.Json(s);
             });
             api.MapGet("/players/{id:int}/sequences/{seq:int}", (HttpContext c, string id, int seq) => {
-                var s = S.FindPlayer(id)?.sequences.FirstOrDefault(x => x.id == seq);
+                var s = _store.FindPlayer(id)?.sequences.FirstOrDefault(x => x.id == seq);
                 return s == null ? NotFound("sequence") : Store.Json(s);
             });
             api.MapPut("/players/{id:int}/sequences/{seq:int}", async (HttpContext c, string id, int seq) => {
@@ -469,8 +469,8 @@ namespace Backend {
                     foreach (var bs in body.steps) {
                         var st = s.steps.FirstOrDefault(x => x.id == bs.id);
                         if (st == null) continue;
-                        if (bs.name != null) { st.name = bs.name; if (st.nameLang == null) st.nameLang = S.NewLang("TName" + st.id, p.language, bs.name); else st.nameLang.Set(p.language, bs.name); }
-                        if (bs.description != null) { st.description = bs.description; if (st.descriptionLang == null) st.descriptionLang = S.NewLang("TDesc" + st.id, p.language, bs.description); else st.descriptionLang.Set(p.language, bs.description); }
+                        if (bs.name != null) { st.name = bs.name; if (st.nameLang == null) st.nameLang = _store.NewLang("TName" + st.id, p.language, bs.name); else st.nameLang.Set(p.language, bs.name); }
+                        if (bs.description != null) { st.description = bs.description; if (st.descriptionLang == null) st.descriptionLang = _store.NewLang("TDesc" + st.id, p.language, bs.description); else st.descriptionLang.Set(p.language, bs.description); }
                         if (bs.complementaryInformation != null) st.complementaryInformation = bs.complementaryInformation;
                         st.Id = bs.Id;
                         if (bs.Camera != null) st.Camera = bs.Camera;
@@ -484,11 +484,11 @@ namespace Backend {
                                 if (a == null) continue;
                                 if (ba.name != null) { a.name = ba.name; a.nameLang?.Set(p.language, ba.name); }
                                 if (ba.nameLang != null && ba.nameLang.nameKey != null) a.nameLang = ba.nameLang;
-                                kept.Add(S.Stamp(a));
+                                kept.Add(_store.Stamp(a));
                             }
                             st.annotations = kept;
                         }
-                        S.Stamp(st);
+                        _store.Stamp(st);
                     }
                 s.steps = s.steps.OrderBy(x => x.Id).ToList();
                 Touch(p);
@@ -499,7 +499,7 @@ namespace Backend {
                 var s = p?.sequences.FirstOrDefault(x => x.id == seq);
                 if (s == null) return NotFound("sequence");
                 p.sequences.Remove(s);
-                foreach (var m in S.Manuels) m.sequencesContainer.RemoveAll(sc => sc.sequence_id == s.id.ToString());
+                foreach (var m in _store.Manuels) m.sequencesContainer.RemoveAll(sc => sc.sequence_id == s.id.ToString());
                 Touch(p);
                 return Results.Ok();
             });
@@ -508,7 +508,7 @@ namespace Backend {
                 var src = p?.sequences.FirstOrDefault(x => x.id == seq);
                 if (src == null) return NotFound("sequence");
                 var s = Store.Clone(src);
-                S.Renew(s);
+                _store.Renew(s);
                 s.name = (src.name ?? "") + (suffix ?? "");
                 s.nameLang?.Set(p.language, s.name);
                 s.order_id = p.sequences.Max(x => x.order_id) + 1;
@@ -519,30 +519,30 @@ namespace Backend {
             api.MapPost("/players/{id:int}/sequences/{seq:int}/duplicate", (HttpContext c, string id, int seq) => dup(c, id, seq, null));
             api.MapPost("/players/{id:int}/sequences/{seq:int}/duplicate/{suffix}", (HttpContext c, string id, int seq, string suffix) => dup(c, id, seq, suffix));
             api.MapGet("/players/{id:int}/sequences/{seq:int}/steplist", (HttpContext c, string id, int seq) => {
-                var p = S.FindPlayer(id);
+                var p = _store.FindPlayer(id);
                 var s = p?.sequences.FirstOrDefault(x => x.id == seq);
                 return s == null ? NotFound("sequence") : Results.Text(SceneXml.Steps(p, s, BaseUrl(c)), "text/xml; charset=utf-8");
             });
             api.MapGet("/sequences/{seq:int}/steps", (HttpContext c, string seq) => {
                 Player p;
-                var s = S.FindSequence(seq, out p);
+                var s = _store.FindSequence(seq, out p);
                 return s == null ? NotFound("sequence") : Store.Json(s.steps);
             });
             api.MapPost("/sequences/{seq:int}/steps/", (HttpContext c, string seq) => {
                 Player p;
-                var s = S.FindSequence(seq, out p);
+                var s = _store.FindSequence(seq, out p);
                 if (s == null || !Mine(c, p)) return NotFound("sequence");
-                var st = S.NewStep(s, p.language);
+                var st = _store.NewStep(s, p.language);
                 Touch(p);
                 return Store.Json(st);
             });
             api.MapPost("/sequences/{seq:int}/steps/{step:int}/duplicate", (HttpContext c, string seq, int step) => {
                 Player p;
-                var s = S.FindSequence(seq, out p);
+                var s = _store.FindSequence(seq, out p);
                 var src = s?.steps.FirstOrDefault(x => x.id == step);
                 if (src == null || !Mine(c, p)) return NotFound("step");
                 var wrap = Store.Clone(new Sequence { steps = new List<Step> { src } });
-                S.Renew(wrap);
+                _store.Renew(wrap);
                 var st = wrap.steps[0];
                 st.Id = s.steps.Count + 1;
                 s.steps.Add(st);
@@ -551,7 +551,7 @@ namespace Backend {
             });
             api.MapDelete("/sequences/{seq:int}/steps/{step:int}", (HttpContext c, string seq, int step) => {
                 Player p;
-                var s = S.FindSequence(seq, out p);
+                var s = _store.FindSequence(seq, out p);
                 var st = s?.steps.FirstOrDefault(x => x.id == step);
                 if (st == null || !Mine(c, p)) return NotFound("step");
                 s.steps.Remove(st);
@@ -562,33 +562,33 @@ namespace Backend {
             });
             api.MapPost("/players/{id:int}/step/{step}/annotation", async (HttpContext c, string id, string step) => {
                 Sequence s; Player p;
-                var st = S.FindStep(step, out s, out p);
+                var st = _store.FindStep(step, out s, out p);
                 if (st == null || !Mine(c, p)) return NotFound("step");
-                var a = S.NewAnnotation(Unquote(await Body(c)), p.language);
+                var a = _store.NewAnnotation(Unquote(await Body(c)), p.language);
                 st.annotations.Add(a);
                 Touch(p);
                 return Store.Json(a);
             });
             api.MapGet("/players/{id:int}/step/{step}/annotations", (HttpContext c, string id, string step) => {
                 Sequence s; Player p;
-                var st = S.FindStep(step, out s, out p);
+                var st = _store.FindStep(step, out s, out p);
                 return st == null ? NotFound("step") : Store.Json(new Dictionary<string, object> { { "annotations", st.annotations } });
             });
             api.MapPut("/players/{id:int}/step/{step}/annotation/{a:int}", async (HttpContext c, string id, string step, int a) => {
                 Sequence s; Player p;
-                var st = S.FindStep(step, out s, out p);
+                var st = _store.FindStep(step, out s, out p);
                 var an = st?.annotations.FirstOrDefault(x => x.id == a);
                 var body = Parse<Annotation>(await Body(c));
                 if (an == null || body == null || !Mine(c, p)) return NotFound("annotation");
                 if (body.name != null) { an.name = body.name; an.nameLang?.Set(p.language, body.name); }
                 if (body.nameLang != null && body.nameLang.nameKey != null) an.nameLang = body.nameLang;
-                S.Stamp(an);
+                _store.Stamp(an);
                 Touch(p);
                 return Store.Json(an);
             });
             api.MapDelete("/players/step/{step}/annotation/{a:int}", (HttpContext c, string step, int a) => {
                 Sequence s; Player p;
-                var st = S.FindStep(step, out s, out p);
+                var st = _store.FindStep(step, out s, out p);
                 var an = st?.annotations.FirstOrDefault(x => x.id == a);
                 if (an == null || !Mine(c, p)) return NotFound("annotation");
                 st.annotations.Remove(an);
