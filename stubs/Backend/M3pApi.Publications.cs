@@ -25,7 +25,7 @@ namespace Backend {
                 if (p.publication == null)
                     p.publication = _store.Stamp(new Publication {
                         pubCode = _store.NewPubCode(), version = "1", enabled = true,
-                        timeout = U(c).organisation.canUseEditorFatClient ? "" : FreeTimeout
+                        timeout = CurrentUser(c).organisation.canUseEditorFatClient ? "" : FreeTimeout
                     });
                 else {
                     p.publication.enabled = true;

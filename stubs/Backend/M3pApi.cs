@@ -15,7 +15,7 @@ namespace Backend {
     public static partial class M3pApi {
         static Store _store;
 
-        static User U(HttpContext c) { return (User)c.Items["user"]; }
+        static User CurrentUser(HttpContext c) { return (User)c.Items["user"]; }
 
         static async Task<string> Body(HttpContext c) {
             using (var r = new StreamReader(c.Request.Body, Encoding.UTF8)) return await r.ReadToEndAsync();
@@ -36,7 +36,7 @@ namespace Backend {
 
         static IResult NotFound(string what) { return Results.Text(what + " not found", "text/plain", statusCode: 404); }
 
-        static bool Mine(HttpContext c, Project p) { return p != null && p.organisationId == U(c).organisation.id; }
+        static bool Mine(HttpContext c, Project p) { return p != null && p.organisationId == CurrentUser(c).organisation.id; }
 
         static Player MyPlayer(HttpContext c, string id) { var p = _store.FindPlayer(id); return Mine(c, p) ? p : null; }
         static Manuel MyManuel(HttpContext c, string id) { var m = _store.FindManuel(id); return Mine(c, m) ? m : null; }
@@ -103,13 +103,13 @@ namespace Backend {
                 return Results.Text(token, "text/plain");
             });
             api.MapGet("/profile/{login}", (HttpContext c, string login) => {
-                var me = U(c);
+                var me = CurrentUser(c);
                 var u = _store.Users.FirstOrDefault(x => string.Equals(x.login, login, StringComparison.OrdinalIgnoreCase) || string.Equals(x.email, login, StringComparison.OrdinalIgnoreCase));
                 if (u == null || u.organisation.id != me.organisation.id) return NotFound("user");
                 return Store.Json(u);
             });
             api.MapPut("/organisation/loadingImage", async (HttpContext c) => {
-                var org = U(c).organisation;
+                var org = CurrentUser(c).organisation;
                 var a = Parse<Attachment>(await Body(c));
                 if (a == null) return Results.BadRequest();
                 org.image = Thumb(a);
@@ -117,14 +117,14 @@ namespace Backend {
                 return Store.Json(org);
             });
             api.MapPost("/organisation/resetLoadingImage", (HttpContext c) => {
-                var org = U(c).organisation;
+                var org = CurrentUser(c).organisation;
                 org.image = null;
                 _store.Stamp(org);
                 return Store.Json(org);
             });
             // Test hook: what the organisation has paid for. Body: {provisioningType, canUseEditorFatClient, playerMaxAllowed, canDeleteAnotherPlayer} (each optional).
             api.MapPut("/organisation/rights", async (HttpContext c) => {
-                var org = U(c).organisation;
+                var org = CurrentUser(c).organisation;
                 using (var doc = JsonDocument.Parse(await Body(c))) {
                     var r = doc.RootElement;
                     JsonElement e;
@@ -133,9 +133,9 @@ namespace Backend {
                     if (r.TryGetProperty("playerMaxAllowed", out e)) org.playerMaxAllowed = e.GetInt32();
                     if (r.TryGetProperty("canDeleteAnotherPlayer", out e)) org.canDeleteAnotherPlayer = e.GetBoolean();
                 }
-                return Store.Json(RightsOf(U(c)));
+                return Store.Json(RightsOf(CurrentUser(c)));
             });
-            api.MapGet("/players/playerRights", (HttpContext c) => Store.Json(RightsOf(U(c))));
+            api.MapGet("/players/playerRights", (HttpContext c) => Store.Json(RightsOf(CurrentUser(c))));
             api.MapGet("/test/mails", () => Store.Json(_store.Mails));
         }
 
@@ -171,7 +171,7 @@ namespace Backend {
 
         static void MapPlayers(RouteGroupBuilder api) {
             api.MapGet("/players/", (HttpContext c) => {
-                var u = U(c);
+                var u = CurrentUser(c);
                 var r = new PlayersPage { players = OrgPlayers(u).ToList(), manuels = OrgManuels(u).ToList() };
                 r.maxItems = r.players.Count;
                 return Store.Json(r);
@@ -179,7 +179,7 @@ namespace Backend {
             api.MapGet("/players/sample", () => Store.Json(_store.Players.Where(p => p.refSample).ToList()));
             api.MapGet("/players/page", (HttpContext c) => {
                 var q = c.Request.Query;
-                var u = U(c);
+                var u = CurrentUser(c);
                 IEnumerable<Player> list = OrgPlayers(u).Where(p => p.ownerId == u.id.ToString());
                 string filter = ((string)q["filter"] ?? "ALL").ToUpperInvariant();
                 if (filter.StartsWith("PLAYER")) list = list.Where(p => !p.IsViewer);
@@ -197,15 +197,15 @@ namespace Backend {
                 if (!string.IsNullOrEmpty(sortBy)) list = desc ? list.OrderByDescending(key).ThenByDescending(p => p.id) : list.OrderBy(key).ThenBy(p => p.id);   // same dates: in order of creation
                 return Page(list, c.Request, (r, l) => r.players = l);
             });
-            api.MapGet("/players/manuals/page", (HttpContext c) => Page(OrgManuels(U(c)).Where(m => m.ownerId == U(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
-            api.MapGet("/players/coworkers/page", (HttpContext c) => Page(OrgPlayers(U(c)).Where(p => p.ownerId != U(c).id.ToString()), c.Request, (r, l) => r.players = l));
-            api.MapGet("/players/coworkers/manuals/page", (HttpContext c) => Page(OrgManuels(U(c)).Where(m => m.ownerId != U(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
+            api.MapGet("/players/manuals/page", (HttpContext c) => Page(OrgManuels(CurrentUser(c)).Where(m => m.ownerId == CurrentUser(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
+            api.MapGet("/players/coworkers/page", (HttpContext c) => Page(OrgPlayers(CurrentUser(c)).Where(p => p.ownerId != CurrentUser(c).id.ToString()), c.Request, (r, l) => r.players = l));
+            api.MapGet("/players/coworkers/manuals/page", (HttpContext c) => Page(OrgManuels(CurrentUser(c)).Where(m => m.ownerId != CurrentUser(c).id.ToString()), c.Request, (r, l) => r.manuels = l));
             api.MapGet("/players/{id:int}", (HttpContext c, string id) => { var p = _store.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
             api.MapGet("/players/{id:int}/info", (HttpContext c, string id) => { var p = _store.FindPlayer(id); return p == null ? NotFound("player") : Store.Json(p); });
             api.MapPost("/players/", async (HttpContext c) => {
                 var body = Parse<Player>(await Body(c));
                 if (body == null) return Results.BadRequest();
-                var p = _store.NewPlayer(U(c), body.name, body.documentId);
+                var p = _store.NewPlayer(CurrentUser(c), body.name, body.documentId);
                 p.language = body.language ?? "FR";
                 SetDescription(p, body.description ?? "");
                 p.thumbnail = Thumb(body.thumbnail);
@@ -220,7 +220,7 @@ namespace Backend {
                 string doc, name;
                 body.TryGetValue("datakitID", out doc);
                 body.TryGetValue("playername", out name);
-                var p = _store.NewPlayer(U(c), name, doc);
+                var p = _store.NewPlayer(CurrentUser(c), name, doc);
                 _store.Players.Add(p);
                 return Store.Json(p);
             });
@@ -242,7 +242,7 @@ namespace Backend {
             api.MapDelete("/players/{id:int}", (HttpContext c, string id) => {
                 var p = MyPlayer(c, id);
                 if (p == null) return NotFound("player");
-                var u = U(c);
+                var u = CurrentUser(c);
                 if (p.ownerId != u.id.ToString() && !u.organisation.canDeleteAnotherPlayer)
                     return Results.Text("This organisation can't delete another user's player", "text/plain", statusCode: 500);
                 _store.Players.Remove(p);
@@ -310,7 +310,7 @@ namespace Backend {
         static IResult Duplicate(HttpContext c, string id, string suffix) {
             var src = _store.FindPlayer(id);
             if (src == null || !(Mine(c, src) || src.refSample)) return NotFound("player");
-            var u = U(c);
+            var u = CurrentUser(c);
             var p = Store.Clone(src);
             p.id = 0; p.created = 0;
             _store.Stamp(p);
@@ -336,7 +336,7 @@ namespace Backend {
             api.MapPost("/manuels/", async (HttpContext c) => {
                 var body = Parse<Manuel>(await Body(c));
                 if (body == null) return Results.BadRequest();
-                var u = U(c);
+                var u = CurrentUser(c);
                 var m = _store.Stamp(new Manuel());
                 m.language = body.language ?? "FR";
                 SetName(m, body.name ?? "");
@@ -389,7 +389,7 @@ namespace Backend {
                 _store.RenewLang(m.nameLang, "MName" + m.id);
                 if (m.nameLang != null) m.nameLang.Set(m.language, m.name);
                 _store.RenewLang(m.descriptionLang, "MDesc" + m.id);
-                m.ownerId = U(c).id.ToString();
+                m.ownerId = CurrentUser(c).id.ToString();
                 m.organisationId = src.organisationId;
                 m.publication = null;
                 m.published = false;
