@@ -7,18 +7,18 @@ using System.Text;
 
 namespace Backend {
     public static class SceneXml {
-        static string E(string s) { return SecurityElement.Escape(s ?? ""); }
+        static string Escape(string s) { return SecurityElement.Escape(s ?? ""); }
 
         static void Text(StringBuilder sb, string marker, LangText t) {
             if (t == null) return;
-            sb.Append("<MarkerText><MarkerName>").Append(marker).Append("</MarkerName><LId>").Append(E(t.nameKey)).Append("</LId></MarkerText>");
+            sb.Append("<MarkerText><MarkerName>").Append(marker).Append("</MarkerName><LId>").Append(Escape(t.nameKey)).Append("</LId></MarkerText>");
         }
 
         // Without an image, the marker is still written, with a "null" address (the program's viewers skip those).
         static void Texture(StringBuilder sb, string marker, Attachment a, string api) {
             string id = a == null || string.IsNullOrEmpty(a.storageId) ? "null" : a.storageId;
-            sb.Append("<MarkerTexture><MarkerName>").Append(marker).Append("</MarkerName><URL>").Append(E(api + "media/" + (id == "null" ? id : id + "/view")))
-              .Append("</URL><SpriteName>").Append(E(id)).Append("</SpriteName></MarkerTexture>");
+            sb.Append("<MarkerTexture><MarkerName>").Append(marker).Append("</MarkerName><URL>").Append(Escape(api + "media/" + (id == "null" ? id : id + "/view")))
+              .Append("</URL><SpriteName>").Append(Escape(id)).Append("</SpriteName></MarkerTexture>");
         }
 
         static string MediaType(string contentType) {
@@ -40,9 +40,9 @@ namespace Backend {
                 Text(markers, "_MARKER_POI_TITLE_", st.nameLang);
                 Text(markers, "_MARKER_POI_DESCRIPTION_", st.descriptionLang);
                 foreach (var a in st.attachments.Where(a => !string.IsNullOrEmpty(a.storageId)))
-                    markers.Append("<MediaMarker><MarkerName>").Append(E(a.storageId)).Append("</MarkerName><MediaType>").Append(MediaType(a.contentType))
-                        .Append("</MediaType><IsLocalized>false</IsLocalized><Name>").Append(E(a.storageId)).Append("</Name><RealName>").Append(E(a.name))
-                        .Append("</RealName><URL>").Append(E(api + "media/" + a.storageId + "/view")).Append("</URL></MediaMarker>");
+                    markers.Append("<MediaMarker><MarkerName>").Append(Escape(a.storageId)).Append("</MarkerName><MediaType>").Append(MediaType(a.contentType))
+                        .Append("</MediaType><IsLocalized>false</IsLocalized><Name>").Append(Escape(a.storageId)).Append("</Name><RealName>").Append(Escape(a.name))
+                        .Append("</RealName><URL>").Append(Escape(api + "media/" + a.storageId + "/view")).Append("</URL></MediaMarker>");
                 if (markers.Length > 0) sb.Append("<Markers>").Append(markers).Append("</Markers>");
                 sb.Append("</POI>");
             }
