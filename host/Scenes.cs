@@ -97,7 +97,7 @@ namespace Host {
             ["UnityEngine.UI.CanvasScaler"] = "CanvasScaler",
         };
 
-        public static Type T(string name) {
+        public static Type TypeNamed(string name) {
             if (s_types == null) {
                 s_types = new Dictionary<string, Type>();
                 Assembly project = typeof(ControllerFatClientSceneSwitcher).Assembly;
@@ -126,7 +126,7 @@ namespace Host {
 
         // Adds the named component (once); null if its type is not in the build or is abstract.
         public static Component Add(GameObject go, string type) {
-            Type t = T(type);
+            Type t = TypeNamed(type);
             if (t == null || t.IsAbstract) return null;
             Component c = go.GetComponent(t);
             if (c != null) return c;
@@ -141,7 +141,7 @@ namespace Host {
         // A prefab template carrying the named components, its prefab fields and serialized references filled.
         public static GameObject Template(string name, params string[] types) {
             GameObject go = EngineHost.NewPrefab(name, typeof(RectTransform));
-            List<Type> resolved = types.Select(T).Where(t => t != null).ToList();
+            List<Type> resolved = types.Select(TypeNamed).Where(t => t != null).ToList();
             foreach (Type t in resolved)
                 if (!resolved.Any(o => o != t && t.IsAssignableFrom(o))) Add(go, t.FullName);
             if (s_tweaks.TryGetValue(name, out Action<GameObject> tweak)) tweak(go);
@@ -236,7 +236,7 @@ namespace Host {
                     if (!f.FieldType.IsAbstract || !typeof(Component).IsAssignableFrom(f.FieldType) || f.IsNotSerialized) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (f.GetValue(c) is Component set && set != null) continue;
-                    Type concrete = T(f.FieldType.Name);
+                    Type concrete = TypeNamed(f.FieldType.Name);
                     if (concrete == null || concrete.IsAbstract || !f.FieldType.IsAssignableFrom(concrete)) continue;
                     var go = new GameObject(f.Name, c.transform.GetType());
                     go.transform.SetParent(c.transform, false);
@@ -267,7 +267,7 @@ namespace Host {
             EngineHost.RegisterPrefab("Interface/Prefabs/Common/Annotation", Template3D("Annotation", "AnnotationAnimation"));
             EngineHost.RegisterPrefab("Interface/Prefabs/Preview/AccessWriteNotAvailableMessage", Template("AccessWriteNotAvailableMessage", "Canvas"));
             EngineHost.RegisterPrefab("Interface/Prefabs/Common/Help/HelpPopupEnd", Template("HelpPopupEnd", "HelpPageView"));
-            Type pages = T("HelpPage");
+            Type pages = TypeNamed("HelpPage");
             if (pages != null)
                 foreach (string page in Enum.GetNames(pages)) {
                     GameObject help = Template("Help" + page, "HelpPopupView");
