@@ -85,7 +85,7 @@ public class MoveComponentToolPanelViewExternalViewer : MonoBehaviour
     {
         float factorToConvertUnit = AbstractControler.AbstractInstance.GetFactorCurrentUnitTranslation();
 
-        float factorForAngleMeasure = (int)My3DplayerManager.Instance.RotationUnit == 0 ? 1 : 0.0174532924f;
+        float factorForAngleMeasure = (int)My3DplayerManager.Instance.RotationUnit == 0 ? 1 : Mathf.Deg2Rad;
 
         _translationX.text = (_currentFirstSelectedTransform != null) ? (_currentFirstSelectedTransform.position.x / factorToConvertUnit).ToString() : "" ;
         _translationY.text = (_currentFirstSelectedTransform != null) ? (_currentFirstSelectedTransform.position.y / factorToConvertUnit).ToString() : "";
