@@ -73,7 +73,6 @@ public class WindowsDPIScalingParameter
 
 	public static uint GetDPIScalingWindowsValue()
 	{
-    uint dpi = (uint)Screen.dpi;
-    return (uint)dpi;
+    return (uint)Screen.dpi;
 	}
 }
