@@ -52,7 +52,7 @@ public class Header3DViewPreview : AbstractWindowView
     {
         get
         {
-            return this._background.GetComponent<RectTransform>().rect.height + (this._background.GetComponent<RectTransform>().rect.height * (((RectTransform)this.transform.GetComponent<RectTransform>()).localScale.y / (AbstractView.AbstractInstance.GetRatioCanvasScale()) - 1));
+            return this._background.GetComponent<RectTransform>().rect.height + (this._background.GetComponent<RectTransform>().rect.height * (this.transform.GetComponent<RectTransform>().localScale.y / (AbstractView.AbstractInstance.GetRatioCanvasScale()) - 1));
         }
     }
     void InitSeparatorsProgressBar(int nbStep)
