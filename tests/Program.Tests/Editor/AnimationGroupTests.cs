@@ -1,4 +1,4 @@
-// Issue 13, job 4: a step's animation groups (add, navigate, rename, delete, type change with its warning, parts from the selection, play).
+// A step's animation groups (add, navigate, rename, delete, type change with its warning, parts from the selection, play).
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue 13, job 5: the animation tabs' values (typed, by arrows, by the gizmo's drag), what they do to the part and what is saved.
+// The animation tabs' values (typed, by arrows, by the gizmo's drag), what they do to the part and what is saved.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Issue 13, job 7: the step editor's header (the sequence's title, return with the save question, the preview, the screenshot panel, options).
+// The step editor's header (the sequence's title, return with the save question, the preview, the screenshot panel, options).
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Issue 13, jobs 6 and 8: the model viewer (my3DplayerModelViewer) on an existing player (settings on the selection and the
+// The model viewer (my3DplayerModelViewer) on an existing player (settings on the selection and the
 // scene, validate, cancel) and on a new one (validated into a player with its sequence, the step editor and its start popup).
 using System.IO;
 using System.Linq;

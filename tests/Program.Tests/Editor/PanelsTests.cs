@@ -1,4 +1,4 @@
-// Issue 13, jobs 5-8: the rotation's pivot picked on the part (common or each part's own), the duration of a group by its arrows, the colour panel's
+// The rotation's pivot picked on the part (common or each part's own), the duration of a group by its arrows, the colour panel's
 // HSB tab and palette, the header's options, the model viewer's settings on the selection.
 using System.Globalization;
 using System.Linq;

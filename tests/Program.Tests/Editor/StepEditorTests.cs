@@ -1,4 +1,4 @@
-// Issue 13, jobs 1-3 of the step editor (my3DplayerStepsEditor): its boot on the sample player's sequence, the steps
+// The step editor (my3DplayerStepsEditor): its boot on the sample player's sequence, the steps
 // (navigate, create, delete, leave a modified step, validate) and a step's title, description, media and camera.
 using System.Collections.Generic;
 using System.Linq;

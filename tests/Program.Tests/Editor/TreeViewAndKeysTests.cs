@@ -1,4 +1,4 @@
-// Issue 13, job 9: the editor's tree view and 3D selection, the L key (performance setting) and Tab between a window's fields.
+// The editor's tree view and 3D selection, the L key (performance setting) and Tab between a window's fields.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,4 @@
-// Issue 10, jobs 3-4: the premium pages of my3DplayerGlobal in the generate modes — the players page (several deleted at once,
+// The premium pages of my3DplayerGlobal in the generate modes — the players page (several deleted at once,
 // a sample duplicated), the viewer's publication page (title, description, password, days, code, mail, delete, the external viewer,
 // a player generated from the viewer) and its header's logo back to the players page.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 10: the generate pages (myGenerate) — the page with its products and form, share (player created from the uploaded model,
+// The generate pages (myGenerate) — the page with its products and form, share (player created from the uploaded model,
 // published, mailed, its publication page), the premium page, and the new viewer that reloads the scene.
 using System.Linq;
 using System.Net.Http;

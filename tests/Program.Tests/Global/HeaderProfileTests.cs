@@ -1,4 +1,4 @@
-// Jobs 3 and 12 of my3DplayerGlobal: the header (profile, home, options popup, PC editor popup) and the profile page (user, organisation, contract, loading image).
+// my3DplayerGlobal: the header (profile, home, options popup, PC editor popup) and the profile page (user, organisation, contract, loading image).
 using System.IO;
 using System.Linq;
 using System.Net.Http;

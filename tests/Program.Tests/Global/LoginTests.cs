@@ -1,4 +1,4 @@
-// Jobs 1-2 of my3DplayerGlobal: log in (button, Return, stay connected and the next start's auto-login, wrong password, forgotten password), log out and the lost session.
+// my3DplayerGlobal: log in (button, Return, stay connected and the next start's auto-login, wrong password, forgotten password), log out and the lost session.
 using System.Linq;
 using TMPro;
 using UnityEngine;

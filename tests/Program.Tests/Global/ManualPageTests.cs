@@ -1,4 +1,4 @@
-// Jobs 9-10 of my3DplayerGlobal: a manual made from the players page; sequences added, reordered, removed, edited; duplicated, deleted, opened in the preview; its localisation CSV.
+// my3DplayerGlobal: a manual made from the players page; sequences added, reordered, removed, edited; duplicated, deleted, opened in the preview; its localisation CSV.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

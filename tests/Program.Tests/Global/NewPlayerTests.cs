@@ -1,4 +1,4 @@
-// Job 7 of my3DplayerGlobal: a new player from a model file (the file dialog, the upload and conversion through GltfCommunicator,
+// my3DplayerGlobal: a new player from a model file (the file dialog, the upload and conversion through GltfCommunicator,
 // the model viewer opened with the converted document), a file the model refers to sent, ignored or left, updating a player's assembly,
 // an empty name and a file that can't be converted.
 using System.IO;

@@ -1,4 +1,4 @@
-// Jobs 8-9 of my3DplayerGlobal: the player page (title, description, language, thumbnail; sequences; the other scenes; duplicate and delete) and its localisation CSV.
+// my3DplayerGlobal: the player page (title, description, language, thumbnail; sequences; the other scenes; duplicate and delete) and its localisation CSV.
 using System.IO;
 using System.Linq;
 using System.Net.Http;

@@ -1,4 +1,4 @@
-// Jobs 4-6 of my3DplayerGlobal: the players page (filter kept in PlayerPrefs, open a player, a sample duplicated, the premium popup when the organisation is full),
+// my3DplayerGlobal: the players page (filter kept in PlayerPrefs, open a player, a sample duplicated, the premium popup when the organisation is full),
 // the premium list's pages, search and deletion, and the news.
 using System.Collections.Generic;
 using System.Linq;
@@ -83,7 +83,7 @@ namespace Program.Tests.Global {
             Assert.Equal(stored - 1, Play.StoredPlayers(s));
         }
 
-        // Job 5: the premium list comes from the server a page at a time (8); the bar's pages, sort, per-page limit and search
+        // The premium list comes from the server a page at a time (8); the bar's pages, sort, per-page limit and search
         // ask the server again and the page shown stays the one chosen; after a deletion (once confirmed) the search and page are asked again.
         [Fact]
         public void PremiumListIsPagedSearchedAndAskedAgainAfterADeletion() {

@@ -1,4 +1,4 @@
-// Job 11 of my3DplayerGlobal: the publication page (publish and unpublish, days and password, new code, e-mail, copies, QR code).
+// my3DplayerGlobal: the publication page (publish and unpublish, days and password, new code, e-mail, copies, QR code).
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;

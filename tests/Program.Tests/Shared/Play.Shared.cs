@@ -1,4 +1,4 @@
-// Helpers of the shared-jobs tests: servers whose download site says something else, the message popup on screen and its buttons.
+// Helpers of the shared tests: servers whose download site says something else, the message popup on screen and its buttons.
 using System;
 using System.IO;
 using System.Linq;
