@@ -282,21 +282,21 @@ public class UILightPanel : MonoBehaviour
 		V = dominantcolor;
 		if (V != 0f)
 		{
-			float num;
+			float minComponent;
 			if (colorone > colortwo)
 			{
-				num = colortwo;
+				minComponent = colortwo;
 			}
 			else
 			{
-				num = colorone;
+				minComponent = colorone;
 			}
 
-			var num2 = V - num;
-			if (num2 != 0f)
+			var delta = V - minComponent;
+			if (delta != 0f)
 			{
-				S = num2 / V;
-				H = offset + (colorone - colortwo) / num2;
+				S = delta / V;
+				H = offset + (colorone - colortwo) / delta;
 			}
 			else
 			{
@@ -321,80 +321,80 @@ public class UILightPanel : MonoBehaviour
 
 	private static Color HSVToRGB(float H, float S, float V)
 	{
-		var white = Color.white;
+		var rgb = Color.white;
 		if (S == 0f)
 		{
-			white.r = V;
-			white.g = V;
-			white.b = V;
+			rgb.r = V;
+			rgb.g = V;
+			rgb.b = V;
 		}
 		else if (V == 0f)
 		{
-			white.r = 0f;
-			white.g = 0f;
-			white.b = 0f;
+			rgb.r = 0f;
+			rgb.g = 0f;
+			rgb.b = 0f;
 		}
 		else
 		{
-			white.r = 0f;
-			white.g = 0f;
-			white.b = 0f;
-			var num = H * 6f;
-			var num2 = (int) Mathf.Floor(num);
-			var num3 = num - num2;
-			var num4 = V * (1f - S);
-			var num5 = V * (1f - S * num3);
-			var num6 = V * (1f - S * (1f - num3));
-			switch (num2 + 1)
+			rgb.r = 0f;
+			rgb.g = 0f;
+			rgb.b = 0f;
+			var hueSector = H * 6f;
+			var sectorIndex = (int) Mathf.Floor(hueSector);
+			var sectorFraction = hueSector - sectorIndex;
+			var p = V * (1f - S);
+			var q = V * (1f - S * sectorFraction);
+			var t = V * (1f - S * (1f - sectorFraction));
+			switch (sectorIndex + 1)
 			{
 				case 0:
-					white.r = V;
-					white.g = num4;
-					white.b = num5;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 1:
-					white.r = V;
-					white.g = num6;
-					white.b = num4;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 				case 2:
-					white.r = num5;
-					white.g = V;
-					white.b = num4;
+					rgb.r = q;
+					rgb.g = V;
+					rgb.b = p;
 					break;
 				case 3:
-					white.r = num4;
-					white.g = V;
-					white.b = num6;
+					rgb.r = p;
+					rgb.g = V;
+					rgb.b = t;
 					break;
 				case 4:
-					white.r = num4;
-					white.g = num5;
-					white.b = V;
+					rgb.r = p;
+					rgb.g = q;
+					rgb.b = V;
 					break;
 				case 5:
-					white.r = num6;
-					white.g = num4;
-					white.b = V;
+					rgb.r = t;
+					rgb.g = p;
+					rgb.b = V;
 					break;
 				case 6:
-					white.r = V;
-					white.g = num4;
-					white.b = num5;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 7:
-					white.r = V;
-					white.g = num6;
-					white.b = num4;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 			}
 
-			white.r = Mathf.Clamp(white.r, 0f, 1f);
-			white.g = Mathf.Clamp(white.g, 0f, 1f);
-			white.b = Mathf.Clamp(white.b, 0f, 1f);
+			rgb.r = Mathf.Clamp(rgb.r, 0f, 1f);
+			rgb.g = Mathf.Clamp(rgb.g, 0f, 1f);
+			rgb.b = Mathf.Clamp(rgb.b, 0f, 1f);
 		}
 
-		return white;
+		return rgb;
 	}
 
 	public void ApplyLightParameters()
