@@ -1479,10 +1479,10 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void UpdateAnnotationNbTexts(int forceValue = -1)
 	{
-		int num = ((forceValue != -1) ? forceValue : ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Annotation).Count);
+		int annotationCount = ((forceValue != -1) ? forceValue : ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Annotation).Count);
 		foreach (TextMeshProUGUI item in _annotationCounterText)
 		{
-			((TMP_Text)item).SetText((num == 0) ? "" : num.ToString());
+			((TMP_Text)item).SetText((annotationCount == 0) ? "" : annotationCount.ToString());
 		}
 	}
 
