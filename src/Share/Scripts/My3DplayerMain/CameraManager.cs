@@ -2408,10 +2408,10 @@ public class CameraManager : MonoBehaviour
         if (_skyboxMaterial != null)
         {
             _skyboxMaterial.SetVector("_Euler", rotation.eulerAngles);
-            Matrix4x4 test = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
-            _skyboxMaterial.SetVector("_Rotation1", (Vector4)test.GetRow(0));
-            _skyboxMaterial.SetVector("_Rotation2", (Vector4)test.GetRow(1));
-            _skyboxMaterial.SetVector("_Rotation3", (Vector4)test.GetRow(2));
+            Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
+            _skyboxMaterial.SetVector("_Rotation1", (Vector4)rotationMatrix.GetRow(0));
+            _skyboxMaterial.SetVector("_Rotation2", (Vector4)rotationMatrix.GetRow(1));
+            _skyboxMaterial.SetVector("_Rotation3", (Vector4)rotationMatrix.GetRow(2));
         }
     }
 
