@@ -2409,9 +2409,9 @@ public class CameraManager : MonoBehaviour
         {
             _skyboxMaterial.SetVector("_Euler", rotation.eulerAngles);
             Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
-            _skyboxMaterial.SetVector("_Rotation1", (Vector4)rotationMatrix.GetRow(0));
-            _skyboxMaterial.SetVector("_Rotation2", (Vector4)rotationMatrix.GetRow(1));
-            _skyboxMaterial.SetVector("_Rotation3", (Vector4)rotationMatrix.GetRow(2));
+            _skyboxMaterial.SetVector("_Rotation1", rotationMatrix.GetRow(0));
+            _skyboxMaterial.SetVector("_Rotation2", rotationMatrix.GetRow(1));
+            _skyboxMaterial.SetVector("_Rotation3", rotationMatrix.GetRow(2));
         }
     }
 
