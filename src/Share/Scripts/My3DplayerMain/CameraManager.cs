@@ -117,7 +117,7 @@ public class CameraManager : MonoBehaviour
     private Material _skyboxMaterial;
     private GameObject goCameraManager;
     [SerializeField] private GameObject goCameraTarget;
-    private CameraClearFlags _cameraClearFlagsccl;
+    private CameraClearFlags _clearFlagsCamera;
     private int _cullingMaskCamera;
     private bool _isCamFreeze;
     private float DPI = 96;
@@ -178,7 +178,7 @@ public class CameraManager : MonoBehaviour
         if (Camera.main != null)
         {
             _cullingMaskCamera = Camera.main.cullingMask;
-            _cameraClearFlagsccl = Camera.main.clearFlags;
+            _clearFlagsCamera = Camera.main.clearFlags;
         }
         _initialWidthResolution = Screen.width;
         _initialHeightResolution = Screen.height;
@@ -2171,7 +2171,7 @@ public class CameraManager : MonoBehaviour
         {
             _isCamFreeze = false;
             AbstractView.AbstractInstance.UnfreezeForNormal();
-            Camera.main.clearFlags = _cameraClearFlagsccl;
+            Camera.main.clearFlags = _clearFlagsCamera;
             Camera.main.cullingMask = _cullingMaskCamera;
             if (AbstractControler.IsExternalViewerMode && ControlerExternalViewer.Instance.IsModelLoaded)
             {
