@@ -2050,7 +2050,7 @@ public class CameraManager : MonoBehaviour
         float d = Utils.AproxArcLength(Vector3.Angle(m_viewDir, m_newViewDir) * Mathf.Deg2Rad, m_viewDir.magnitude, m_newViewDir.magnitude);
         m_maxAnimTime = d / m_currentSpdMdl.m_autoDisplacement;
         m_maxAnimTime = Mathf.Max(1f, m_maxAnimTime);
-        m_maxAnimTime = Mathf.Clamp(m_maxAnimTime, 0f, 3f);
+        m_maxAnimTime = Mathf.Clamp(m_maxAnimTime, 0f, MAX_DISPLACEMENT_TIME);
     }
     /// <summary>
     /// Lock to have some rendering with unity tweener
