@@ -75,8 +75,7 @@ public static partial class Utils {
             root = root.transform.parent.gameObject;
         }
         if (root.name != segments[0]) {
-            GameObject byPath = GameObject.Find(path);
-            return byPath;
+            return GameObject.Find(path);
         }
         if (segments.Length == 1) {
             return root;

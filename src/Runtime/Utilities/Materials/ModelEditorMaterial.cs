@@ -400,8 +400,7 @@ public class ModelEditorMaterial
 
     private static string GetTexturePath(Material m, string TypeTexture)
     {
-        string Result = string.Empty;
-        return Result;
+        return string.Empty;
     }
 
     public static Material CreateMaterial(ModelEditorMaterial mem)

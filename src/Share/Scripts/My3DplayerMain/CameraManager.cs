@@ -1846,8 +1846,7 @@ public class CameraManager : MonoBehaviour
     private Vector3[] CreatePlaneOnFarClipPlaneAndGetSelectionRaycastHittedPoints(Vector3 leftTopPoint, Vector3 rightBottomPoint, bool isHorizontal)
     {
         Vector3 leftTop = m_mainCamera.ScreenToWorldPoint(leftTopPoint);
-        Vector3[] vectorRes = new Vector3[2];
-        return vectorRes;
+        return new Vector3[2];
     }
 
     #endregion ManualControl

@@ -1204,8 +1204,7 @@ public class ModelScene3D
         {
             xml = sr.ReadToEnd();
         }
-        string xmlsort = xml.Replace("<Scene3D>", "").Replace("</Scene3D>", "");
-        return xmlsort;
+        return xml.Replace("<Scene3D>", "").Replace("</Scene3D>", "");
     }
 
     public static ModelScene3D ParseXml(XmlReader reader)
