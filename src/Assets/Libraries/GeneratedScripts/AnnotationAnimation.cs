@@ -163,9 +163,9 @@ public class AnnotationAnimation : CustomAbstractAnimation
                 if (_annotationPanel.CanvasGroupAlpha != 1)
                 {
                     Fade(1);
-                    if (_cbfc != null && _duration == -1f && _annotation.m_lastTheWholeStep)
+                    if (_onCompleteCallback != null && _duration == -1f && _annotation.m_lastTheWholeStep)
                     {
-                        _cbfc();
+                        _onCompleteCallback();
                     }
                 }
             }
@@ -188,9 +188,9 @@ public class AnnotationAnimation : CustomAbstractAnimation
                 if (_annotationPanel.CanvasGroupAlpha != 1)
                 {
                     Fade(1);
-                    if (_cbfc != null && _duration == -1f && _annotation.m_lastTheWholeStep)
+                    if (_onCompleteCallback != null && _duration == -1f && _annotation.m_lastTheWholeStep)
                     {
-                        _cbfc();
+                        _onCompleteCallback();
                     }
                 }
             }

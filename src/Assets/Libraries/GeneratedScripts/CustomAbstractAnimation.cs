@@ -18,7 +18,7 @@ public abstract class CustomAbstractAnimation : MonoBehaviour
     protected float _duration;
     protected float _value;
 
-    protected Callback _cbfc;
+    protected Callback _onCompleteCallback;
     protected bool isInit;
     protected bool isPlaying;
     #endregion
@@ -81,9 +81,9 @@ public abstract class CustomAbstractAnimation : MonoBehaviour
     }
 
 
-    public virtual void OnComplete(Callback cbfc)
+    public virtual void OnComplete(Callback callback)
     {
-        _cbfc = cbfc;
+        _onCompleteCallback = callback;
     }
 
     public virtual void Goto(float timeToMoveTo, bool fwd = true)
@@ -156,9 +156,9 @@ public abstract class CustomAbstractAnimation : MonoBehaviour
                     else
                     {
                         MoveToEnd();
-                        if (_cbfc != null)
+                        if (_onCompleteCallback != null)
                         {
-                            _cbfc();
+                            _onCompleteCallback();
                         }
 
                         isPlaying = false;

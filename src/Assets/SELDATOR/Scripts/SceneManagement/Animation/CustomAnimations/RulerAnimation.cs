@@ -121,9 +121,9 @@ public class RulerAnimation : CustomAbstractAnimation
                 if (RulerAlphaValue != 1)
                 {
                     Fade(1);
-                    if (_cbfc != null && _duration == -1 && _rulerAnim.m_lastTheWholeStep)
+                    if (_onCompleteCallback != null && _duration == -1 && _rulerAnim.m_lastTheWholeStep)
                     {
-                        _cbfc();
+                        _onCompleteCallback();
                     }
                 }
             }
@@ -148,9 +148,9 @@ public class RulerAnimation : CustomAbstractAnimation
                 if (RulerAlphaValue != 1)
                 {
                     Fade(1);
-                    if (_cbfc != null && _duration == -1 && _rulerAnim.m_lastTheWholeStep)
+                    if (_onCompleteCallback != null && _duration == -1 && _rulerAnim.m_lastTheWholeStep)
                     {
-                        _cbfc();
+                        _onCompleteCallback();
                     }
                 }
             }
