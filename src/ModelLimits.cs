@@ -749,19 +749,19 @@ public class ModelLimits {
             return minDistFromCamToBoxWall;
     }
 
-    public float GetMaxDistanceFromMainCameraToFaces(Vector3 dir, GameObject mainCameraGameObject, bool isDebuActif = false) {
+    public float GetMaxDistanceFromMainCameraToFaces(Vector3 dir, GameObject mainCameraGameObject, bool isDebugActive = false) {
         var pointClosestWithCamera = Vector3.zero;
         var farestDistPointsProfFromCamBBoxParal = float.NegativeInfinity;
-        if (GetAllIntersectionWithSpecificAreaOfBlueprintFacesOfParallelepipedFromMainCameraToADirection(mainCameraGameObject,dir,isDebuActif).Count <= 0) {
+        if (GetAllIntersectionWithSpecificAreaOfBlueprintFacesOfParallelepipedFromMainCameraToADirection(mainCameraGameObject,dir,isDebugActive).Count <= 0) {
             return -1;
         }
-        foreach (Vector3 pointFromCamToParalFaces in GetAllIntersectionWithSpecificAreaOfBlueprintFacesOfParallelepipedFromMainCameraToADirection(mainCameraGameObject,dir,isDebuActif)) {
+        foreach (Vector3 pointFromCamToParalFaces in GetAllIntersectionWithSpecificAreaOfBlueprintFacesOfParallelepipedFromMainCameraToADirection(mainCameraGameObject,dir,isDebugActive)) {
             if (Vector3.Distance(mainCameraGameObject.transform.position, pointFromCamToParalFaces) > farestDistPointsProfFromCamBBoxParal) {
                 pointClosestWithCamera = pointFromCamToParalFaces;
                 farestDistPointsProfFromCamBBoxParal = Vector3.Distance(mainCameraGameObject.transform.position, pointFromCamToParalFaces);
             }
         }
-        if(isDebuActif) {
+        if(isDebugActive) {
             var g = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             g.transform.position = pointClosestWithCamera;
             g.transform.localScale = Vector3.one * 20;
@@ -769,7 +769,7 @@ public class ModelLimits {
         }
         return farestDistPointsProfFromCamBBoxParal;
     }
-    public float GetFartherDistanceFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebuActif = false) {
+    public float GetFartherDistanceFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebugActive = false) {
         //on déjà 0m
         float distanceToFartherObject = 0;
         var cameraPosition = mainCameraGameObject.transform.position;
@@ -787,14 +787,14 @@ public class ModelLimits {
                     }
                 }
             }
-            if (isDebuActif) {
+            if (isDebugActive) {
                 Debug.Log("The max distance is : " + distanceToFartherObject);
                 Debug.DrawLine(cameraPosition, farestPointFromCameraInModel, Color.red, 5);
             }
         }
         return distanceToFartherObject;
     }
-    public Vector3 GetFartherPointFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebuActif = false) {
+    public Vector3 GetFartherPointFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebugActive = false) {
         //on déjà 0m
         float distanceToFartherObject = 0;
         var cameraPosition = mainCameraGameObject.transform.position;
@@ -813,14 +813,14 @@ public class ModelLimits {
                     }
                 }
             }
-            if (isDebuActif) {
+            if (isDebugActive) {
                 Debug.Log("The max distance is : " + distanceToFartherObject);
                 Debug.DrawLine(cameraPosition, farestPointFromCameraInModel, Color.red, 5);
             }
         }
         return farestPointFromCameraInModel;
     }
-    public float GetClosestDistanceFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebuActif = false) {
+    public float GetClosestDistanceFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebugActive = false) {
         float distanceToclosestObject = Mathf.Infinity;
         var cameraPosition = mainCameraGameObject.transform.position;
         var closestPointFromCameraInModel = Vector3.positiveInfinity;
@@ -838,14 +838,14 @@ public class ModelLimits {
 
                 }
             }
-            if (isDebuActif) {
+            if (isDebugActive) {
                 Debug.Log("The min distance is : " + distanceToclosestObject);
                 Debug.DrawLine(cameraPosition, closestPointFromCameraInModel, Color.red, 5);
             }
         }
         return distanceToclosestObject;
     }
-    public Vector3 GetClosestPointFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebuActif = false) {
+    public Vector3 GetClosestPointFromCameraToObjectFromModel(GameObject mainCameraGameObject, bool isDebugActive = false) {
         float distanceToclosestObject = Mathf.Infinity;
         var cameraPosition = mainCameraGameObject.transform.position;
         var closestPointFromCameraInModel = Vector3.positiveInfinity;
@@ -861,7 +861,7 @@ public class ModelLimits {
                     }
                 }
             }
-            if (isDebuActif) {
+            if (isDebugActive) {
                 Debug.Log("The max distance is : " + distanceToclosestObject);
                 Debug.DrawLine(cameraPosition, closestPointFromCameraInModel, Color.red, 5);
             }
