@@ -413,14 +413,14 @@ public class Object3DElementEditor : Object3DElement
 
         ModelScene3DObject objToEdit = ModelEditor.Instance.Scene.CurrentPOI.m_scene3DModel.m_objects.Find(o =>
                     o.m_objectName.Replace("SceneObjects/", "") == parent.GetRecursiveName());
-        ModelScene3DMaterialAnimation msdma = (ModelScene3DMaterialAnimation)ModelEditor.Instance.Scene.CurrentPOI.m_scene3DModel.m_animations.Find(obj =>
+        ModelScene3DMaterialAnimation materialAnimation = (ModelScene3DMaterialAnimation)ModelEditor.Instance.Scene.CurrentPOI.m_scene3DModel.m_animations.Find(obj =>
                                 obj is ModelScene3DMaterialAnimation && obj.m_hashNameObject == Animator.StringToHash(objToEdit.m_objectName));
         int index = parent.GetChilds().FindIndex(elem => elem.GetRecursiveName() == GetRecursiveName());
         if (index != -1)
         {
 
-            msdma.RewindMaterial(objToEdit.GetGameObject(), msdma.m_backMaterialList.m_ChildMaterial[index]);
-            ret_mat = new ModelEditorMaterial(msdma.m_backMaterialList.m_ChildMaterial[index].m_backMaterial[0]);
+            materialAnimation.RewindMaterial(objToEdit.GetGameObject(), materialAnimation.m_backMaterialList.m_ChildMaterial[index]);
+            ret_mat = new ModelEditorMaterial(materialAnimation.m_backMaterialList.m_ChildMaterial[index].m_backMaterial[0]);
         }
 
         return ret_mat;
