@@ -343,14 +343,14 @@ public class ResourcesManager : MonoBehaviour
     }
     else
     {
-      Cubemap cbmp = null;
+      Cubemap cubemap = null;
       if (System.IO.File.Exists(sPath))
       {
         var myLoadedAssetBundle = AssetBundle.LoadFromFile(sPath);
-        cbmp = myLoadedAssetBundle.LoadAsset(myLoadedAssetBundle.GetAllAssetNames()[0]) as Cubemap;
+        cubemap = myLoadedAssetBundle.LoadAsset(myLoadedAssetBundle.GetAllAssetNames()[0]) as Cubemap;
         myLoadedAssetBundle.Unload(false);
       }
-      callbackfunc(cbmp);
+      callbackfunc(cubemap);
     }
   }
 
