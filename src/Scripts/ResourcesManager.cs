@@ -27,7 +27,7 @@ public class ResourcesManager : MonoBehaviour
         instance = g.AddComponent<ResourcesManager>();
         EditorConfigConst.SERVER = EditorConfigConst.ServerType.Prod;
         BCinstance = g.AddComponent<BackendCommunicator>();
-        Gltfinstance = g.AddComponent<GltfCommunicator>();
+        gltfInstance = g.AddComponent<GltfCommunicator>();
         if (Environment.CommandLine.Contains("-OnDev"))
         {
           EditorConfigConst.SERVER = EditorConfigConst.ServerType.Dev;
@@ -61,12 +61,12 @@ public class ResourcesManager : MonoBehaviour
   {
     get
     {
-      return Gltfinstance;
+      return gltfInstance;
     }
   }
 
   private static BackendCommunicator BCinstance;
-  private static GltfCommunicator Gltfinstance;
+  private static GltfCommunicator gltfInstance;
   static ResourcesManager instance = null;
 
   private void InitFakeMaterialsToLoadShader()
