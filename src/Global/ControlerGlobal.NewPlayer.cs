@@ -47,7 +47,7 @@ public partial class ControlerGlobal {
         View.ShowHideNewPlayerMissingPart(false);
         View.UpdateNewPlayerLoadingBar(0.0f);
         View.UpdateNewPlayerCurrentFileLoading(Path.GetFileName(path));
-        ResourcesManager.GLFTCommunicator.ConvertCADFile(path, (DocumentInfo info) => { OnConversionProgress(info, onConverted); });
+        ResourcesManager.GltfCommunicator.ConvertCADFile(path, (DocumentInfo info) => { OnConversionProgress(info, onConverted); });
     }
 
     // Called at each step of the conversion: progress, files the model misses (the page sends or ignores them), failure or the converted document.

@@ -57,7 +57,7 @@ public class ResourcesManager : MonoBehaviour
     }
   }
 
-  public static GltfCommunicator GLFTCommunicator
+  public static GltfCommunicator GltfCommunicator
   {
     get
     {
@@ -131,7 +131,7 @@ public class ResourcesManager : MonoBehaviour
     texturesList?.Clear();
     textureLoaderList?.Clear();
     imageLoaderList?.Clear();
-    GLFTCommunicator?.Clear();
+    GltfCommunicator?.Clear();
   }
 
   public ArrayList LoadQueue = new ArrayList();

@@ -1625,7 +1625,7 @@ public class GlobalModelManager : MonoBehaviour
         else
         {
             // Special case for viewer, we only need the thumbnail and the driver is intialized
-            ResourcesManager.GLFTCommunicator.GetThumbnail(storageIdMedia, "thumbnail.png", textureCallback);
+            ResourcesManager.GltfCommunicator.GetThumbnail(storageIdMedia, "thumbnail.png", textureCallback);
 
         }
     }

@@ -68,7 +68,7 @@ public class LocalProjectsManager : MonoBehaviour
         get
         {
             ResourcesManager manager = ResourcesManager.Instance;
-            return ResourcesManager.GLFTCommunicator;
+            return ResourcesManager.GltfCommunicator;
         }
     }
 

@@ -613,14 +613,14 @@ public class ModelPreview : AbstractModel
     public void LoadDatasAndModelSceneFromModelId(string idDatakit)
     {
         AbstractView.AbstractInstance.ShowLoadingScreen("");
-        ResourcesManager.GLFTCommunicator.SetDownloadId(idDatakit);
+        ResourcesManager.GltfCommunicator.SetDownloadId(idDatakit);
         LoadSceneFromDatakitServer(idDatakit);
     }
 
 
     public void LoadSceneFromDatakitServer(string id)
     {
-        ResourcesManager.GLFTCommunicator.GetDatasForDocumentId(() => {
+        ResourcesManager.GltfCommunicator.GetDatasForDocumentId(() => {
             Debug.LogError("Datas from datakit for model error");
             AbstractView.AbstractInstance.ShowOnlyMessagePopup("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile");
         }, (string data) =>

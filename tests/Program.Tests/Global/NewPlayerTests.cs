@@ -77,7 +77,7 @@ namespace Program.Tests.Global {
         public void LeavingThePageWhileATextureIsMissingDeletesTheDocumentAndAnotherModelIsConvertedOnReturn() {
             using var s = new Servers();
             Assert.True(NewPlayerMissingATexture(), Play.Problems());
-            string left = Play.Get<string>(ResourcesManager.GLFTCommunicator, "_conversionId");
+            string left = Play.Get<string>(ResourcesManager.GltfCommunicator, "_conversionId");
             Play.Page<HeaderViewGlobal>("_headerView").OnHomeButtonClick();
             Assert.True(Play.Until(() => Play.On(ViewGlobal.GlobalPageView.Players)), Play.Problems());
             Assert.True(Play.Until(() => DocumentStatus(s, left) == "deleted", 60), Play.Problems());

@@ -138,6 +138,6 @@ public class UIPrintScreenPanel : MonoBehaviour
 
     public virtual void CheckHasScreenShot()
     {
-        ResourcesManager.GLFTCommunicator.GetThumbnail("", "thumbnail.png", CallBackHaveScreenShot);
+        ResourcesManager.GltfCommunicator.GetThumbnail("", "thumbnail.png", CallBackHaveScreenShot);
     }
 }

@@ -376,7 +376,7 @@ public class ControlerExternalViewer : AbstractControler
         GetModelCameraInCurrentPage().Background.ApplyBackgroundColor(new Color[] { Color.white, Color.white });
         yield return new WaitForEndOfFrame();
         CameraManager.Instance.UnFreezeCamRender();
-        ResourcesManager.GLFTCommunicator.SendThumbnail("thumbnail.png", Utils.GetScreenshot((int)ViewExternalViewer.Instance.CalculCurrentWidthCameraRender(), (int)ViewExternalViewer.Instance.CalculCurrentHeightCameraRender(), "thumbnail"), "", callback != null ? callback : ExternDialControler.Instance.ScreenShotSendDone);
+        ResourcesManager.GltfCommunicator.SendThumbnail("thumbnail.png", Utils.GetScreenshot((int)ViewExternalViewer.Instance.CalculCurrentWidthCameraRender(), (int)ViewExternalViewer.Instance.CalculCurrentHeightCameraRender(), "thumbnail"), "", callback != null ? callback : ExternDialControler.Instance.ScreenShotSendDone);
         GetModelCameraInCurrentPage().Background.ApplyBackgroundColor(My3DplayerManager.Instance.GradientBackgroundColor);
         ViewExternalViewer.Instance.EnableActiveCanvases();
     }

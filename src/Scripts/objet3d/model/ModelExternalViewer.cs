@@ -33,13 +33,13 @@ public class ModelExternalViewer : AbstractModel
     {
 
         AbstractView.AbstractInstance.ShowLoadingScreen("");
-        ResourcesManager.GLFTCommunicator.SetDownloadId(id);
+        ResourcesManager.GltfCommunicator.SetDownloadId(id);
         LoadSceneFromDatakitServer(id);
     }
 
     public void LoadSceneFromDatakitServer(string id)
     {
-        ResourcesManager.GLFTCommunicator.GetDatasForDocumentId(new Callback(() => { Debug.LogError("Datas from datakit for model error"); AbstractView.AbstractInstance.ShowOnlyMessagePopup("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", false); }), new Callback<string>((string data) =>
+        ResourcesManager.GltfCommunicator.GetDatasForDocumentId(new Callback(() => { Debug.LogError("Datas from datakit for model error"); AbstractView.AbstractInstance.ShowOnlyMessagePopup("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", false); }), new Callback<string>((string data) =>
         {
             if (data.Equals("{\"value\":null}"))
             {
@@ -75,7 +75,7 @@ public class ModelExternalViewer : AbstractModel
         ModelScene sceneCleanForSave = new ModelScene(m_scene);
         sceneCleanForSave.CleanBeforeSend();
 
-        ResourcesManager.GLFTCommunicator.SendDatas(sceneCleanForSave.SerializeXML(), new Callback(() => { Debug.LogError("Datas send error"); }),null, "");
+        ResourcesManager.GltfCommunicator.SendDatas(sceneCleanForSave.SerializeXML(), new Callback(() => { Debug.LogError("Datas send error"); }),null, "");
     }
 
     public void InitScene()

@@ -601,7 +601,7 @@ public class ViewExternalViewer : AbstractView
 
     private void CheckIfViewerHasThumbnail()
     {
-        ResourcesManager.GLFTCommunicator.IsViewerHasThumbnail("", "thumbnail.png", this.TakeFirstDefaultScreenShoot);
+        ResourcesManager.GltfCommunicator.IsViewerHasThumbnail("", "thumbnail.png", this.TakeFirstDefaultScreenShoot);
     }
     private void TakeFirstDefaultScreenShoot(Texture2D thumbnailTexture = null)
     {
@@ -612,7 +612,7 @@ public class ViewExternalViewer : AbstractView
         SetCurrentThumbnail = thumbnailTexture;
         ControlerExternalViewer.Instance.TakeScreenShotForConverterServer((string result) =>
         {
-            ResourcesManager.GLFTCommunicator.GetThumbnail("", "thumbnail.png", SetImageWithTexture);
+            ResourcesManager.GltfCommunicator.GetThumbnail("", "thumbnail.png", SetImageWithTexture);
         }
         );
     }
@@ -622,7 +622,7 @@ public class ViewExternalViewer : AbstractView
         onThumbnailUpdatedCallback = callback;
         ControlerExternalViewer.Instance.TakeScreenShotForConverterServer((string result) =>
             {
-                ResourcesManager.GLFTCommunicator.GetThumbnail("", "thumbnail.png", SetImageWithTexture);
+                ResourcesManager.GltfCommunicator.GetThumbnail("", "thumbnail.png", SetImageWithTexture);
             }
         );
     }

@@ -71,7 +71,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 		else
 		{
 			ResourcesManager.Instance.Init();
-			ResourcesManager.GLFTCommunicator.DownloadModelAndUnzip(m_id, DownloadAndExtractZipDone, DownloadError, ModelVersion.MD, false);
+			ResourcesManager.GltfCommunicator.DownloadModelAndUnzip(m_id, DownloadAndExtractZipDone, DownloadError, ModelVersion.MD, false);
 		}
 
 		return false;
@@ -79,7 +79,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 
 	private void DownloadError()
 	{
-		ResourcesManager.GLFTCommunicator.Clear();
+		ResourcesManager.GltfCommunicator.Clear();
 		AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", AbstractControler.AbstractInstance.BackToMainMenu, "INTERNALM3PSYSAZA_Close");
 	}
 
@@ -93,12 +93,12 @@ public class ModelScene3DGlb : ModelScene3DSource
 		_endDownloadMat = callbackEnd;
 		_assemblyXmlLoadOnly = true;
 		ResourcesManager.Instance.Init();
-		ResourcesManager.GLFTCommunicator.DownloadZippedModelsAndAssemblyXmlToStoreIt(m_id, downloadSD, downloadMD, downloadHD, callbackZip, DownloadAndExtractZipDone, callbackError);
+		ResourcesManager.GltfCommunicator.DownloadZippedModelsAndAssemblyXmlToStoreIt(m_id, downloadSD, downloadMD, downloadHD, callbackZip, DownloadAndExtractZipDone, callbackError);
 	}
 
 	public void GetConvertStatusForAllDefinitions(Callback<bool, bool, bool> callback = null)
 	{
-		ResourcesManager.GLFTCommunicator.GetInfosForDocumentId(m_id, (GltfCommunicator.DocumentInfo documentInfo) =>
+		ResourcesManager.GltfCommunicator.GetInfosForDocumentId(m_id, (GltfCommunicator.DocumentInfo documentInfo) =>
 		{
 			if (documentInfo != null)
 				callback?.Invoke(documentInfo.sdFile, documentInfo.mdFile, documentInfo.hdFile);
@@ -112,7 +112,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 		_endDownloadMat = callbackEnd;
 		_assemblyXmlLoadOnly = true;
 		ResourcesManager.Instance.Init();
-		ResourcesManager.GLFTCommunicator.DownloadZippedModelsAndAssemblyXmlToStoreIt(m_id, downloadSD, downloadMD, downloadHD, callbackZip, DownloadAndExtractZipDone, callbackError);
+		ResourcesManager.GltfCommunicator.DownloadZippedModelsAndAssemblyXmlToStoreIt(m_id, downloadSD, downloadMD, downloadHD, callbackZip, DownloadAndExtractZipDone, callbackError);
 	}
 
 	void DownloadAndExtractZipDone()
@@ -148,7 +148,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
 
-		ResourcesManager.Instance.StartCoroutine(LoadGlbOnScene(ResourcesManager.GLFTCommunicator.GetAssemblyGltfStream()));
+		ResourcesManager.Instance.StartCoroutine(LoadGlbOnScene(ResourcesManager.GltfCommunicator.GetAssemblyGltfStream()));
 	}
 
 	int _modelId = 0;
@@ -235,7 +235,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 				AbstractView.AbstractInstance.ShowMessagePopupSimpleButton("INTERNALM3PSYSAZA_Error", "INTERNALM3PSYSAZA_LoadingFailedMissingFile", AbstractControler.AbstractInstance.BackToMainMenu, "INTERNALM3PSYSAZA_Close");
 				if (_isLocalFile == false)
 				{
-					ResourcesManager.GLFTCommunicator.ClearZipFile();
+					ResourcesManager.GltfCommunicator.ClearZipFile();
 				}
 				yield break;
 			}
@@ -261,12 +261,12 @@ public class ModelScene3DGlb : ModelScene3DSource
 				Debug.Log("Before XML importer");
 
 				//Give it the xml to create gameobject for metadata
-				sceneImporter.InitAssemblyXml(ResourcesManager.GLFTCommunicator.GetAssemblyXml());
+				sceneImporter.InitAssemblyXml(ResourcesManager.GltfCommunicator.GetAssemblyXml());
 				Debug.Log("After XML importer");
 
 				//Clean the unused ressource as it's memory else
 
-				ResourcesManager.GLFTCommunicator.CleanAssemblyXml();
+				ResourcesManager.GltfCommunicator.CleanAssemblyXml();
 			}
 
 			//Parent the new mesh to the scene to activate the visuals
@@ -313,7 +313,7 @@ public class ModelScene3DGlb : ModelScene3DSource
 
 		if (_isLocalFile == false)
 		{
-			ResourcesManager.GLFTCommunicator.ClearZipFile();
+			ResourcesManager.GltfCommunicator.ClearZipFile();
 		}
 	}
 
@@ -503,19 +503,19 @@ public class ModelScene3DGlb : ModelScene3DSource
 	private void DeserializeAssemblyXmlAndLoadMatOnly()
 	{
 		//Give it the xml to create gameobject for metadata
-		string xml = ResourcesManager.GLFTCommunicator.GetAssemblyXml();
+		string xml = ResourcesManager.GltfCommunicator.GetAssemblyXml();
 		if (!string.IsNullOrEmpty(xml))
 		{
 			var xmlLoader = new GltfAssemblyXmlLoader();
 			xmlLoader.LoadXml(xml);
 			xml = null;
 
-			ResourcesManager.GLFTCommunicator.CleanAssemblyXml();
+			ResourcesManager.GltfCommunicator.CleanAssemblyXml();
 			AbstractView.AbstractInstance?.SetLoadingScreenInfoId("INTERNALM3PSYSAZA_NOTIFDownloadTexture");
 
 			xmlLoader.DownloadMatFromComponents();
 
-			ResourcesManager.GLFTCommunicator.Clear();
+			ResourcesManager.GltfCommunicator.Clear();
             System.GC.Collect();
 			if (_endDownloadMat != null)
 				_endDownloadMat();

@@ -52,7 +52,7 @@ public class LoadingScreenViewer : MonoBehaviour
 			}
 			else
 			{
-				ResourcesManager.GLFTCommunicator.IsViewerHasThumbnail("", "thumbnail.png", SetThumbnailInsteadOfLogo);
+				ResourcesManager.GltfCommunicator.IsViewerHasThumbnail("", "thumbnail.png", SetThumbnailInsteadOfLogo);
 			}
 			_defaultloadingImage.enabled = false;
 			_defaultWithThumbnailloadingImage.enabled = true;
@@ -84,7 +84,7 @@ public class LoadingScreenViewer : MonoBehaviour
 			}
 			else
 			{
-				ResourcesManager.GLFTCommunicator.IsViewerHasThumbnail("", "thumbnail.png", SetThumbnailInsteadOfLogo);
+				ResourcesManager.GltfCommunicator.IsViewerHasThumbnail("", "thumbnail.png", SetThumbnailInsteadOfLogo);
 			}
 		}
 		if(AbstractControler.IsExternalViewerMode || AbstractControler.IsPreviewMode || AbstractControler.IsMy3DViewerMode || AbstractControler.isGenerate3D)

@@ -41,7 +41,7 @@ public class NewPlayerPageViewGlobal : AbstractPageViewGlobal {
     }
 
     private void OnDisable() {
-        ResourcesManager.GLFTCommunicator?.StopAndDeleteCurrentRunningConversion();
+        ResourcesManager.GltfCommunicator?.StopAndDeleteCurrentRunningConversion();
     }
     #endregion unity
     #region set
@@ -83,13 +83,13 @@ public class NewPlayerPageViewGlobal : AbstractPageViewGlobal {
                     ControlerGlobal.Instance.CreateNewPlayer(playerName, assemblyPath, false);
                 }
             } else if (_missingPartPage.activeSelf) {
-                ResourcesManager.GLFTCommunicator.SetMissingFileWithPath(assemblyPath);
+                ResourcesManager.GltfCommunicator.SetMissingFileWithPath(assemblyPath);
             }
         }
     }
 
     public void OnIgnoreMissingPart() {
-        ResourcesManager.GLFTCommunicator.IgnoreMissingFileAndForceConvert();
+        ResourcesManager.GltfCommunicator.IgnoreMissingFileAndForceConvert();
     }
 
     public void OnSetTitle(string title) {

@@ -87,7 +87,7 @@ public class FooterModelViewerViewEditor : AbstractWindowView
                 if (My3DplayerManager.Instance.IsNewPlayer)
                 {
                     GlobalModelManager.Instance.EmptyCurrentProjectAndSequence();
-                    ResourcesManager.GLFTCommunicator?.DeleteFromServer(My3DplayerManager.Instance.GetNewPlayerModelId());
+                    ResourcesManager.GltfCommunicator?.DeleteFromServer(My3DplayerManager.Instance.GetNewPlayerModelId());
                 }
 
                 My3DplayerManager.Instance.OpenGlobalScene();

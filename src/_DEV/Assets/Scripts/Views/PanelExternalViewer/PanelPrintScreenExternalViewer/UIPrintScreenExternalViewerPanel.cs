@@ -33,7 +33,7 @@ public class UIPrintScreenExternalViewerPanel : UIPrintScreenPanel
 
     protected override void SetImagePicture()
     {
-        ResourcesManager.GLFTCommunicator.GetThumbnail("", "thumbnail.png", new Callback<Texture2D>(SetImageWithTexture));
+        ResourcesManager.GltfCommunicator.GetThumbnail("", "thumbnail.png", new Callback<Texture2D>(SetImageWithTexture));
     }
 
     public void MakeScreenShotIfNoneExisting()
@@ -90,7 +90,7 @@ public class UIPrintScreenExternalViewerPanel : UIPrintScreenPanel
         if(!string.IsNullOrEmpty(imagePath))
         {
             PlayerPrefs.SetString("FileBrowserPath", System.IO.Path.GetDirectoryName(imagePath));
-            ResourcesManager.GLFTCommunicator.SendThumbnail("thumbnail.png", System.IO.File.ReadAllBytes(imagePath), "", new Callback<string>((result) => {
+            ResourcesManager.GltfCommunicator.SendThumbnail("thumbnail.png", System.IO.File.ReadAllBytes(imagePath), "", new Callback<string>((result) => {
                 SetImagePicture();
             }));
         }
