@@ -123,17 +123,17 @@ public class UILightPanel : MonoBehaviour
 
 	public void ResetIntensityUIValue()
 	{
-		IntensitySlider.value = 1.2f;
-		_intensity = 1.2f;
+		IntensitySlider.value = My3DplayerManager.LIGHTINTENSITYDEFAULT;
+		_intensity = My3DplayerManager.LIGHTINTENSITYDEFAULT;
 	}
 
 	public void ResetAngleUIValue()
 	{
-		HorAngleSlider.value = 0f;
-		VerAngleSlider.value = 16.61912f;
+		HorAngleSlider.value = My3DplayerManager.LIGHTHORIZONTALORIENTATIONDEFAULT;
+		VerAngleSlider.value = My3DplayerManager.LIGHTVERTICALORIENTATIONDEFAULT;
 
-		_horizontalOrientation = 0f;
-		_verticalOrientation = 16.61912f;
+		_horizontalOrientation = My3DplayerManager.LIGHTHORIZONTALORIENTATIONDEFAULT;
+		_verticalOrientation = My3DplayerManager.LIGHTVERTICALORIENTATIONDEFAULT;
 	}
 
 	public void ResetColorUIValue()
