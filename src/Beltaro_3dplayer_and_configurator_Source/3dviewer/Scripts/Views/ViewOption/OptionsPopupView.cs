@@ -791,8 +791,8 @@ public class OptionsPopupView : AbstractWindowView
 
     private void ResetAllParameters()
     {
-        _antiAliasingLevel = 2;
-        _toolbarColor = 0;
+        _antiAliasingLevel = My3DplayerManager.ANTIALIASINGLEVELDEFAULT;
+        _toolbarColor = My3DplayerManager.TOOLBARCOLORDEFAULT;
         _userName = "";
         _filtersTreeView = "#name#";
         _highlightColor = "#4896CD";
@@ -800,9 +800,9 @@ public class OptionsPopupView : AbstractWindowView
         _cameraControleType = My3DplayerManager.CameraControlTypes.SOLIDWORKS;
         _isReverseZoom = false;
         _isZoomOnCenter = false;
-        _translationSpeed = 1f;
-        _rotationSpeed = 1f;
-        _zoomSpeed = 3;
+        _translationSpeed = My3DplayerManager.TRANSLATIONSPEEDDEFAULT;
+        _rotationSpeed = My3DplayerManager.ROTATIONSPEEDDEFAULT;
+        _zoomSpeed = My3DplayerManager.ZOOMSPEEDDEFAULT;
 
         UpdateAntiAliasingSettingButtonCheckbox();
         InitAntiAliasingDropDown();
