@@ -88,9 +88,9 @@ public class CameraAndManipulationControlsView : MonoBehaviour
         _isReverse = false;
         _isCenterZoom = false;
 
-        _translationSpeed = 1.0f;
-        _rotationSpeed = 1.0f;
-        _zoomSpeed = 3.0f;
+        _translationSpeed = My3DplayerManager.TRANSLATIONSPEEDDEFAULT;
+        _rotationSpeed = My3DplayerManager.ROTATIONSPEEDDEFAULT;
+        _zoomSpeed = My3DplayerManager.ZOOMSPEEDDEFAULT;
 
         SetAllFieldValue();
     }
