@@ -109,7 +109,7 @@ public class ComponentSelectionPreviewVRModule : AbstractComponentSelectionModul
         InstantiateLaser();
         AddColliderToHand();
 
-        ModelLimits limits = (ModelLimits)(ModelPreview.Instance.Scene.GetCurrentModelLimits());
+        ModelLimits limits = ModelPreview.Instance.Scene.GetCurrentModelLimits();
 
         float xSize = (limits.GetPanXmax() - limits.GetPanXmin()) / 2;
         float zSize = (limits.GetPanZmax() - limits.GetPanZmin()) / 2;
