@@ -325,7 +325,7 @@ public class UIColorPanel : MonoBehaviour
                         yield return new WaitForSecondsRealtime(0.25f);
                         if (ListMat.Count != 0)
                         {
-                            MaterialScrollBar.value = i == 0 ? 1f : (float)(1f - (float)i / (float)ListMat.Count);
+                            MaterialScrollBar.value = i == 0 ? 1f : 1f - (float)i / (float)ListMat.Count;
                         }
                     }
                     else
