@@ -323,7 +323,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	{
 		if (_mesureUnitText != null)
 		{
-			_mesureSize = ((Component)((TMP_Text)_mesureUnitText).transform.parent).gameObject.GetComponent<RectTransform>().sizeDelta;
+			_mesureSize = _mesureUnitText.transform.parent.gameObject.GetComponent<RectTransform>().sizeDelta;
 			Messenger.AddListener("_UPDATE_MEASURE_UNIT_", UpdateMesureUnit);
 		}
 	}
@@ -385,7 +385,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		_rulerCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.Ruler);
 		_annotationCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.Annotation);
 		_crossSectionCustomToggle.ForceChangeToggle(_currentMode == SandboxMode.CrossSection);
-		((Component)_containerGuide).gameObject.SetActive(_currentMode == SandboxMode.Ruler && My3DplayerManager.Instance.ContextualHelpDisplay);
+		_containerGuide.gameObject.SetActive(_currentMode == SandboxMode.Ruler && My3DplayerManager.Instance.ContextualHelpDisplay);
 	}
 
 	private void StopCurrentMode()
@@ -443,7 +443,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void OnChangeContextualHelpDisplay()
 	{
-		((Component)_containerGuide).gameObject.SetActive(_currentMode == SandboxMode.Ruler && My3DplayerManager.Instance.ContextualHelpDisplay);
+		_containerGuide.gameObject.SetActive(_currentMode == SandboxMode.Ruler && My3DplayerManager.Instance.ContextualHelpDisplay);
 	}
 
 	public void OnClickMeasureButton(bool value)
@@ -452,7 +452,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		if (!AbstractControler.AbstractInstance.HasModelEdges)
 		{
 			_rulerNoEdgesModelWarningText.text = Utils.ReplaceLinkWithUrl(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_NoEdgesModelSandboxRulerMessage"), InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_DocumentationLink"), "", "#0645AD");
-			((Component)_rulerNoEdgesModelWarningText).gameObject.SetActive(true);
+			_rulerNoEdgesModelWarningText.gameObject.SetActive(true);
 		}
 		StartMode(SandboxMode.Ruler);
 	}
@@ -476,7 +476,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	private IEnumerator WaitAndSetTooltipPositionCoroutine()
 	{
 		yield return new WaitForEndOfFrame();
-		_toolTipContainer.GetComponent<RectTransform>().anchoredPosition = new Vector2(_toolTipContainer.GetComponent<RectTransform>().anchoredPosition.x, ((Component)((Component)_defaultModeRuler).transform.parent).GetComponent<RectTransform>().offsetMax.y + 25f);
+		_toolTipContainer.GetComponent<RectTransform>().anchoredPosition = new Vector2(_toolTipContainer.GetComponent<RectTransform>().anchoredPosition.x, _defaultModeRuler.transform.parent.GetComponent<RectTransform>().offsetMax.y + 25f);
 	}
 
 	private bool IsOnRulerModeToggle(RulerToolMode mode)
@@ -614,9 +614,9 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void UpdateMesureUnit()
 	{
-		if (((Component)((TMP_Text)_mesureUnitText).transform.parent).gameObject.activeInHierarchy)
+		if (_mesureUnitText.transform.parent.gameObject.activeInHierarchy)
 		{
-			((TMP_Text)_mesureUnitText).text = AbstractControler.AbstractInstance.GetCurrentUnitMeasure().ToString();
+			_mesureUnitText.text = AbstractControler.AbstractInstance.GetCurrentUnitMeasure().ToString();
 		}
 	}
 
@@ -663,7 +663,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 			StartMode(SandboxMode.ExplodedView);
 			if (!_maxLevelExplodedViewInit)
 			{
-				ComputeLevelMaxForGameObject(((Component)ModelScene3D.SceneObjects.transform.GetChild(0)).gameObject);
+				ComputeLevelMaxForGameObject(ModelScene3D.SceneObjects.transform.GetChild(0).gameObject);
 			}
 			UpdateExplodedViewUiFromStoredAnimation();
 			ControlerExternalViewer.Instance.StopSlicerModuleAndRemoveExistingSlicer();
@@ -691,7 +691,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	public void UpdateExplodedView()
 	{
 		ViewExternalViewer.Instance.SetHasModificationInstantBar();
-		ControlerExternalViewer.Instance.AnimationManager.GenerateAndPlayExplodedViewAnimation(((Component)ModelScene3D.SceneObjects.transform.GetChild(0)).gameObject, Vector3.one, _explodedViewSlider.value, (int)_explodedViewLevelSlider.value, _isUsingCenterGravityForExplose.isOn);
+		ControlerExternalViewer.Instance.AnimationManager.GenerateAndPlayExplodedViewAnimation(ModelScene3D.SceneObjects.transform.GetChild(0).gameObject, Vector3.one, _explodedViewSlider.value, (int)_explodedViewLevelSlider.value, _isUsingCenterGravityForExplose.isOn);
 	}
 
 	public void StopExplodedMode()
@@ -704,7 +704,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		int maxChildrenForGameObject = AbstractControler.AbstractInstance.GetMaxChildrenForGameObject(gameobject);
 		if (_explodedViewLevelSlider.maxValue != (float)maxChildrenForGameObject)
 		{
-			((TMP_Text)_explodedViewLevelMaxText).text = ((maxChildrenForGameObject == -1) ? "1" : maxChildrenForGameObject.ToString());
+			_explodedViewLevelMaxText.text = ((maxChildrenForGameObject == -1) ? "1" : maxChildrenForGameObject.ToString());
 			_explodedViewLevelSlider.maxValue = maxChildrenForGameObject;
 			UISetExtensions.Set(_explodedViewLevelSlider, _explodedViewLevelSlider.maxValue, false);
 		}
@@ -1155,7 +1155,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		UISetExtensions.Set(_secondCuttingToggle, false, false);
 		UISetExtensions.Set(_sliceOnlyToggle, false, false);
 		UISetExtensions.Set(_useColorCrossSectionSliceToggle, false, false);
-		((Component)_sectionColorButton).gameObject.SetActive(value: false);
+		_sectionColorButton.gameObject.SetActive(value: false);
 		_crossSectionPanel.ForceCloseSection2(false);
     }
 
@@ -1211,7 +1211,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
         UISetExtensions.Set(_inverseCrossSection2Toggle, parameters._isInversed2, false);
         UISetExtensions.Set(_sliceOnlyToggle, parameters._sectionOnly, false);
 		UISetExtensions.Set(_useColorCrossSectionSliceToggle, parameters._colorSection.HasValue, false);
-		((Component)_sectionColorButton).gameObject.SetActive(parameters._colorSection.HasValue);
+		_sectionColorButton.gameObject.SetActive(parameters._colorSection.HasValue);
 		_currentColor = (parameters._colorSection.HasValue ? parameters._colorSection.Value : _rulerDefaultColor);
 		UISetExtensions.Set(_secondCuttingToggle, parameters._secondCuttingPlan, false);
         _crossSectionPanel.ForceCloseSection2(parameters._secondCuttingPlan);
@@ -1231,14 +1231,14 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	public void OnClickUseColorCrossSection()
 	{
-		((Component)_sectionColorButton).gameObject.SetActive(_useColorCrossSectionSliceToggle.isOn);
+		_sectionColorButton.gameObject.SetActive(_useColorCrossSectionSliceToggle.isOn);
 		UpdateCrossSection(endSlider: true);
 	}
 
 	private void OnValidateCrossSectionColor(Color color)
 	{
 		_currentColor = new Color(color.r, color.g, color.b, color.a);
-		((Selectable)_sectionColorButton).targetGraphic.color = _currentColor;
+		_sectionColorButton.targetGraphic.color = _currentColor;
 		UpdateCrossSection(endSlider: true);
 	}
 
@@ -1320,18 +1320,18 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		_startline = animation.m_lineStartPoint;
 		_endline = animation.m_lineEndPoint;
 		_gameObjectRecursiveNameAnnotation = animation.m_fullNameGameObject;
-		((TMP_Text)_targetName).SetText(((UnityEngine.Object)animation.m_GameObject).name);
+		_targetName.SetText(animation.m_GameObject.name);
 		_creationNameBack = animation.m_creatorName;
-		((TMP_Text)_creation).SetText(DateTime.FromFileTime((long)animation.m_creationDate).ToString("dd/MM/yy HH:mm") + " - " + animation.m_creatorName);
+		_creation.SetText(DateTime.FromFileTime((long)animation.m_creationDate).ToString("dd/MM/yy HH:mm") + " - " + animation.m_creatorName);
 		_creationDateBack = animation.m_creationDate;
-		((TMP_Text)_lastUpdate).SetText(DateTime.FromFileTime((long)animation.m_lastUpdateDate).ToString("dd/MM/yy HH:mm") + " - " + animation.m_lastUpdateName);
+		_lastUpdate.SetText(DateTime.FromFileTime((long)animation.m_lastUpdateDate).ToString("dd/MM/yy HH:mm") + " - " + animation.m_lastUpdateName);
 		_annotationMessageInputField.SetTextWithoutNotify(animation.m_message);
 		_metadataInsertButton.SetActive(AbstractControler.AbstractInstance.HasMetadaForGameObjectPath(_gameObjectRecursiveNameAnnotation));
-		((TMP_Text)_positionButtonText).SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationReposition"), true);
+		_positionButtonText.SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationReposition"), true);
 		_newannotationButton.SetActive(true);
 		_useColorAnnotationToggle.SetIsOnWithoutNotify(animation.m_backgroundColor != _annotationDefaultColor);
-		((Component)_annotationColorButton).gameObject.SetActive(_useColorAnnotationToggle.isOn);
-		((Selectable)_annotationColorButton).targetGraphic.color = animation.m_backgroundColor;
+		_annotationColorButton.gameObject.SetActive(_useColorAnnotationToggle.isOn);
+		_annotationColorButton.targetGraphic.color = animation.m_backgroundColor;
 		_currentColor = animation.m_backgroundColor;
 	}
 
@@ -1339,7 +1339,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	{
 		if (_gameObjectAnnotation != null)
 		{
-			((TMP_Text)_lastUpdate).SetText(DateTime.FromFileTime(DateTime.Now.ToFileTime()).ToString("dd/MM/yy HH:mm") + " - " + My3DplayerManager.Instance.UserName);
+			_lastUpdate.SetText(DateTime.FromFileTime(DateTime.Now.ToFileTime()).ToString("dd/MM/yy HH:mm") + " - " + My3DplayerManager.Instance.UserName);
 			int selectedAnnotationIndex = ViewExternalViewer.Instance.GetSelectedAnnotationIndex();
 			if (selectedAnnotationIndex == -1)
 			{
@@ -1364,14 +1364,14 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		_creationNameBack = "";
 		_annotationMessageInputField.SetTextWithoutNotify("");
 		UISetExtensions.Set(_useColorAnnotationToggle, false, false);
-		((TMP_Text)_targetName).SetText("");
-		((TMP_Text)_creation).SetText("");
-		((TMP_Text)_lastUpdate).SetText("");
-		((Selectable)_annotationColorButton).targetGraphic.color = _annotationDefaultColor;
-		((Component)_annotationColorButton).gameObject.SetActive(value: false);
+		_targetName.SetText("");
+		_creation.SetText("");
+		_lastUpdate.SetText("");
+		_annotationColorButton.targetGraphic.color = _annotationDefaultColor;
+		_annotationColorButton.gameObject.SetActive(value: false);
 		_metadataInsertButton.SetActive(value: false);
 		UISetExtensions.Set(_positionAnnotationToggle, false, false);
-		((TMP_Text)_positionButtonText).SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationPosition"), true);
+		_positionButtonText.SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationPosition"), true);
 		ViewExternalViewer.Instance.ForceSelectAnnotationIndex(-1);
 	}
 
@@ -1384,12 +1384,12 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		_creationDateBack = -1.0;
 		_creationNameBack = "";
 		_annotationMessageInputField.SetTextWithoutNotify("");
-		((TMP_Text)_targetName).SetText("");
-		((TMP_Text)_creation).SetText("");
-		((TMP_Text)_lastUpdate).SetText("");
+		_targetName.SetText("");
+		_creation.SetText("");
+		_lastUpdate.SetText("");
 		_metadataInsertButton.SetActive(value: false);
 		_positionAnnotationToggle.isOn = true;
-		((TMP_Text)_positionButtonText).SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationPosition"), true);
+		_positionButtonText.SetText(InternalLangManager.Instance.GetString("INTERNALM3PSYSAZA_AnnotationPosition"), true);
 		ViewExternalViewer.Instance.ForceSelectAnnotationIndex(-1);
 	}
 
@@ -1418,7 +1418,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		_gameObjectRecursiveNameAnnotation = AbstractControler.AbstractInstance.GetObject3DElementRecursiveNameForGameObject(gameobject);
 		_startline = startPosition;
 		_endline = endposition;
-		((TMP_Text)_targetName).SetText(((UnityEngine.Object)gameobject).name);
+		_targetName.SetText(gameobject.name);
 		_metadataInsertButton.SetActive(AbstractControler.AbstractInstance.HasMetadaForGameObjectPath(_gameObjectRecursiveNameAnnotation));
 		ViewExternalViewer.Instance.SetHasModificationInstantBar();
 		UpdateAnnotation();
@@ -1482,7 +1482,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 		int annotationCount = ((forceValue != -1) ? forceValue : ControlerExternalViewer.Instance.GetAllAnimationsOfTypeInCurrentPage(AnimationType.Annotation).Count);
 		foreach (TextMeshProUGUI item in _annotationCounterText)
 		{
-			((TMP_Text)item).SetText((annotationCount == 0) ? "" : annotationCount.ToString());
+			item.SetText((annotationCount == 0) ? "" : annotationCount.ToString());
 		}
 	}
 
@@ -1495,7 +1495,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	private void OnValidateAnnotationColor(Color color)
 	{
 		_currentColor = new Color(color.r, color.g, color.b, color.a);
-		((Selectable)_annotationColorButton).targetGraphic.color = _currentColor;
+		_annotationColorButton.targetGraphic.color = _currentColor;
 		UpdateAnnotation();
 	}
 
@@ -1513,7 +1513,7 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 
 	private void OnOpeningAnnotationPanel()
 	{
-		((Component)_annotationColorButton).gameObject.SetActive(_useColorAnnotationToggle.isOn);
+		_annotationColorButton.gameObject.SetActive(_useColorAnnotationToggle.isOn);
 	}
 
 	public void DisplayAskUserNameAnnotationPanel(bool show)
@@ -1607,9 +1607,9 @@ public class FooterControlsViewExternalViewer : AbstractWindowView
 	{
 		_rawImageGizmoRectransorm = UnityEngine.Object.Instantiate(_rawImageGizmoPrefab).GetComponent<RectTransform>();
 		Debug.Log("_rawImageGizmoRectransorm " + _rawImageGizmoRectransorm.anchoredPosition.ToString());
-		_rawImageGizmoRectransorm.SetParent(((Component)GetComponentInParent<Canvas>()).transform, worldPositionStays: false);
-		((Component)_rawImageGizmoRectransorm).transform.SetAsLastSibling();
-		((Component)_rawImageGizmoRectransorm).transform.SetSiblingIndex(((Component)_rawImageGizmoRectransorm).transform.GetSiblingIndex() - 1);
+		_rawImageGizmoRectransorm.SetParent(GetComponentInParent<Canvas>().transform, worldPositionStays: false);
+		_rawImageGizmoRectransorm.transform.SetAsLastSibling();
+		_rawImageGizmoRectransorm.transform.SetSiblingIndex(_rawImageGizmoRectransorm.transform.GetSiblingIndex() - 1);
 		MovePositionDownRawImageGizmo(!ViewExternalViewer.Instance.IsGameObjectActifInstantBar(), false);
 	}
 
