@@ -21,12 +21,6 @@ public partial class ControlerPreview : AbstractControler
     private const string DEEPLINKSCHEMEVR = "myvrviewer:";
     private const string ASSOCIATEDMODELSFOLDER = "AssociatedModels/";
 
-    // The launch modes under their old name: My3DplayerManager.FirstModeLaunch holds one of FirstModeLaunch's values.
-    public static class LaunchMode
-    {
-        public const FirstModeLaunch Globale = FirstModeLaunch.Globale;
-    }
-
     private static ControlerPreview instance = null;
 
     public static ControlerPreview Instance

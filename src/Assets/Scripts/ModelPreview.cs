@@ -406,7 +406,7 @@ public class ModelPreview : AbstractModel
                     // QUIT MODE SINGLE MODEL
                     ClearManuel();
 
-                    if (My3DplayerManager.Instance.IsGlobalVersion || (My3DplayerManager.Instance.FirstModeLaunch== ControlerPreview.LaunchMode.Globale))
+                    if (My3DplayerManager.Instance.IsGlobalVersion || (My3DplayerManager.Instance.FirstModeLaunch== FirstModeLaunch.Globale))
                     {
                         
                         if (!My3DplayerManager.Instance.DirectFromSequencesList && !keepProject)
