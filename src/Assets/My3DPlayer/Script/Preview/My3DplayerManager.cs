@@ -52,7 +52,6 @@ public class My3DplayerManager : MonoBehaviour
 
     // Scene management
     public enum Definition { Low, Medium, High }
-    public static class FirstModeToLaunch { public const global::FirstModeLaunch Generate3D = global::FirstModeLaunch.Generate3D; }
 
     // bool
     private bool _firstLoadDone = false;

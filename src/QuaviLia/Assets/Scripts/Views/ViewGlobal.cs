@@ -190,7 +190,7 @@ public class ViewGlobal : AbstractView
 				_manuelSequencesPageView.gameObject.SetActive(show);
 				break;
             case GlobalPageView.Publication:
-                if (AbstractControler.Mode == UserMode.Generate3D || AbstractControler.Mode == UserMode.GenerateVR  || My3DplayerManager.Instance.FirstModeLaunch == My3DplayerManager.FirstModeToLaunch.Generate3D )
+                if (AbstractControler.Mode == UserMode.Generate3D || AbstractControler.Mode == UserMode.GenerateVR  || My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.Generate3D )
                 {
                     if (_publicationPageViewGeneratePremium == null)
                     {
@@ -347,7 +347,7 @@ public class ViewGlobal : AbstractView
 
 	public void UpdatePublication(ModelBackEndAbstractPlayerManuel project, bool isUnlimitedOrganisation)
     {
-        if (AbstractControler.Mode == UserMode.Generate3D || AbstractControler.Mode == UserMode.GenerateVR || My3DplayerManager.Instance.FirstModeLaunch == My3DplayerManager.FirstModeToLaunch.Generate3D)
+        if (AbstractControler.Mode == UserMode.Generate3D || AbstractControler.Mode == UserMode.GenerateVR || My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.Generate3D)
         {
             if (_publicationPageViewGeneratePremium == null)
             {
