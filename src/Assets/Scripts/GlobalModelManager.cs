@@ -1481,7 +1481,7 @@ public class GlobalModelManager : MonoBehaviour
         _project = null;
         _sequence = null;
 
-        if (My3DplayerManager.Instance.FirstModeLaunch == LaunchMode.Edition && AbstractControler.Mode != global::UserMode.StepEditor)
+        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.Edition && AbstractControler.Mode != global::UserMode.StepEditor)
         {
             if (AbstractControler.Mode == global::UserMode.Global || AbstractControler.Mode == global::UserMode.Generate3D)
             {

@@ -1,4 +1,4 @@
-// The launch mode behind My3DplayerManager.FirstModeLaunch (None until a controller sets it), and the other names the code compares it under (ControlerPreview.LaunchMode is nested in ControlerPreview).
+// The launch mode behind My3DplayerManager.FirstModeLaunch (None until a controller sets it).
 public enum FirstModeLaunch
 {
     None,
@@ -8,19 +8,4 @@ public enum FirstModeLaunch
     Generate3D,
     Edition,
     Globale
-}
-
-public static class FirstModLaunch
-{
-    public const FirstModeLaunch PUBLICATION = FirstModeLaunch.PUBLICATION;
-}
-
-public static class Fl3DMode
-{
-    public const FirstModeLaunch Started = FirstModeLaunch.Started;
-}
-
-public static class LaunchMode
-{
-    public const FirstModeLaunch Edition = FirstModeLaunch.Edition;
 }

@@ -46,7 +46,7 @@ public class SequencesSelectionViewPreview : MonoBehaviour
     private void InitUI()
     {
         //If project exist so we are in the publication
-        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
+        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
         {
             Debug.Log("we are loading form publication page");
             _playerSequencesPageViewGlobalScript.gameObject.SetActive(true);
@@ -316,7 +316,7 @@ public class SequencesSelectionViewPreview : MonoBehaviour
         ModelSceneMarkerTexture texturePlayer = defaultStatePoi.m_sceneMarkerModel.CheckPlayerImage();
 
         //If Project exist so we get the title and description from the project      
-        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
+        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
         {
             _titlePlayer.ForceTextChange(
                     GlobalModelManager.Instance.CurrentProject.name
@@ -378,7 +378,7 @@ public class SequencesSelectionViewPreview : MonoBehaviour
             _imagePlayer.gameObject.SetActive(true);
         }
 
-        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
+        if (My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.PUBLICATION && GlobalModelManager.Instance.CurrentProject != null)
         {
             if (GlobalModelManager.Instance.CurrentProject.GetProjectType() == ProjectType.Manuel)
             {

@@ -201,7 +201,7 @@ public abstract class AbstractControler : MonoBehaviour
         Debug.Log(EditorConfigConst.M3PURL);
         if (EditorConfigConst.M3PURL.Contains("m3v") || EditorConfigConst.M3PURL.Contains("my3dviewer"))
         {
-            if (My3DplayerManager.Instance.FirstModeLaunch == Fl3DMode.Started && _currentMode == UserMode.Global)
+            if (My3DplayerManager.Instance.FirstModeLaunch == FirstModeLaunch.Started && _currentMode == UserMode.Global)
             {
                 _currentMode = UserMode.Generate3D;
                 _mode = _currentMode;
