@@ -23,23 +23,23 @@ public class MeshCombine2 : MonoBehaviour
             MeshFilter[] meshFilters = System.Array.FindAll(GetComponentsInChildren<MeshFilter>(), mf => mf.transform != transform);
             Mesh finalMesh = new Mesh();
             finalMesh.name = gameObject.name;
-            CombineInstance[] combine = new CombineInstance[meshFilters.Length];
+            List<CombineInstance> combine = new List<CombineInstance>();
             List<Material> materials = new List<Material>();
             for (int i = 0; i < meshFilters.Length; i++)
             {
-                foreach (Material matInObj in meshFilters[i].GetComponent<MeshRenderer>().materials)
+                Material[] matsInObj = meshFilters[i].GetComponent<MeshRenderer>().materials;
+                for (int subMeshIndex = 0; subMeshIndex < meshFilters[i].sharedMesh.subMeshCount && subMeshIndex < matsInObj.Length; subMeshIndex++)
                 {
-                    if (!materials.Contains(matInObj))
-                    {
-                        materials.Add(matInObj);
-                    }
+                    CombineInstance ci = new CombineInstance();
+                    ci.subMeshIndex = subMeshIndex;
+                    ci.mesh = meshFilters[i].sharedMesh;
+                    ci.transform = meshFilters[i].transform.localToWorldMatrix;
+                    combine.Add(ci);
+                    materials.Add(matsInObj[subMeshIndex]);
                 }
-                combine[i].subMeshIndex = 0;
-                combine[i].mesh = meshFilters[i].sharedMesh;
-                combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
                 meshFilters[i].gameObject.SetActive(false);
             }
-            finalMesh.CombineMeshes(combine);
+            finalMesh.CombineMeshes(combine.ToArray(), false);
             GetComponent<MeshFilter>().sharedMesh = finalMesh;
             transform.rotation = currentRotation;
             transform.position = currentPosition;
