@@ -68,6 +68,14 @@ namespace Program.Tests.Preview {
         [Fact]
         public void SlideshowFromTheOptionsMovesOnAfterTheStepTimeAndLoops() {
             using var s = new Servers();
+            // The first step's cube blinks without end (loop count -1) from 12 s on, 3 s a blink: the step stays 12 + 3 + 2 = 17 s
+            string player = "players/" + Play.SampleId(s);
+            string path = player + "/sequences/" + JsonDocument.Parse(Play.Api(s, HttpMethod.Get, player)).RootElement.GetProperty("sequences")[0].GetProperty("id");
+            var sequence = System.Text.Json.Nodes.JsonNode.Parse(Play.Api(s, HttpMethod.Get, path));
+            sequence["steps"][0]["Scene3D"] = "<Objects3D><Object3D><Id /><Name>0/Cube</Name><HashName>1201790785</HashName></Object3D></Objects3D><Animations><BasicAnimation>"
+                + "<Delay>12</Delay><IdHashObject>1201790785</IdHashObject><Duration>3</Duration><Type>To</Type><Target>material</Target><Property>color</Property>"
+                + "<Value>1;1;0;1</Value><State>play</State><EaseType>InOutSine</EaseType><LoopType>Yoyo</LoopType><LoopCount>-1</LoopCount></BasicAnimation></Animations><VersionNumber>1.5</VersionNumber>";
+            Play.Api(s, HttpMethod.Put, path, sequence.ToJsonString());
             Play.Preview();
             ModelScene scene = Play.PlaySampleSequence(s);
             Play.Find<Header3DViewPreview>().OnClickOnOptionsButton();
@@ -78,6 +86,9 @@ namespace Program.Tests.Preview {
             Assert.Equal(1, scene.GetCurrentPOIindex());
             Assert.True(Play.Until(() => scene.GetCurrentPOIindex() == 0, 2000));
             Assert.True(ModelPreview.Instance.IsSlideshowing());
+            EngineHost.RunFrames(900);
+            Assert.Equal(0, scene.GetCurrentPOIindex());
+            Assert.True(Play.Until(() => scene.GetCurrentPOIindex() == 1, 180));
         }
 
         [Fact]

@@ -787,7 +787,7 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
 
     public override float GetTotalDuration()
     {
-        return m_delay + (m_duration * m_loopCount);
+        return m_delay + (m_duration * Mathf.Max(1, m_loopCount));
     }
 
     public static new ModelScene3DBasicAnimation ParseXml(XmlReader reader)
