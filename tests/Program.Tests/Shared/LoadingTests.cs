@@ -84,13 +84,15 @@ namespace Program.Tests.Shared {
             Assert.Empty(Edges());
         }
 
-        // steel-cube's assembly with an empty metadata list (<MetaDatas />) on its top component, before its parts, as
-        // published: the part below is still read and gets its colour.
-        [Fact]
-        public void AnEmptyListInTheAssemblyLeavesThePartsAfterItRead() {
+        // steel-cube's assembly with an empty metadata list (<MetaDatas />) on its top component before its parts, or with an empty
+        // metadata (<MetaData />) in a list before the part's colour, as published: what follows is still read and the part gets its colour.
+        [Theory]
+        [InlineData("<ID>0</ID>", "<ID>0</ID>\n    <MetaDatas />")]
+        [InlineData("<Color>1</Color>", "<MetaDatas><MetaData /></MetaDatas>\n        <Color>1</Color>")]
+        public void AnEmptyListInTheAssemblyLeavesThePartsAfterItRead(string text, string replacement) {
             using var s = new Servers();
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
-            string xml = File.ReadAllText(Path.Combine(seed, "steel-cube-assembly.xml")).Replace("<ID>0</ID>", "<ID>0</ID>\n    <MetaDatas />");
+            string xml = File.ReadAllText(Path.Combine(seed, "steel-cube-assembly.xml")).Replace(text, replacement);
             using var form = new MultipartFormDataContent {
                 { new ByteArrayContent(File.ReadAllBytes(Path.Combine(seed, "cube.glb"))), "file", "cube.glb" },
                 { new ByteArrayContent(Encoding.UTF8.GetBytes(xml)), "file", "Assembly.xml" }

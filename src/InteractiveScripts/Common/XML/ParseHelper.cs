@@ -7,6 +7,10 @@ public static class ParseHelper
 {
     public static string GetValueAsString(XmlReader reader)
     {
+        if (reader.IsEmptyElement)
+        {
+            return string.Empty;
+        }
         while (reader.NodeType != XmlNodeType.Text)
         {
             reader.Read();

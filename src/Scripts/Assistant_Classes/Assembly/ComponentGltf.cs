@@ -185,6 +185,10 @@ public class ComponentGltf
     public static ComponentGltf ParseXml(XmlReader reader)
     {
         ComponentGltf component = new ComponentGltf();
+        if (reader.IsEmptyElement)
+        {
+            return component;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {

@@ -59,6 +59,10 @@ public class MetaDataGltfXml
     public static MetaDataGltfXml ParseXml(XmlReader reader)
     {
         MetaDataGltfXml metaData = new MetaDataGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return metaData;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -182,6 +186,10 @@ public class NodeGltfXml
     public static NodeGltfXml ParseXml(XmlReader reader)
     {
         NodeGltfXml node = new NodeGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return node;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -284,6 +292,10 @@ public class MeshGltfXml
     public static MeshGltfXml ParseXml(XmlReader reader)
     {
         MeshGltfXml mesh = new MeshGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return mesh;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -361,6 +373,10 @@ public class FaceGltfXml
     public static FaceGltfXml ParseXml(XmlReader reader)
     {
         FaceGltfXml face = new FaceGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return face;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -420,6 +436,10 @@ public class RenderInfoGltfXml
     public static RenderInfoGltfXml ParseXml(XmlReader reader)
     {
         RenderInfoGltfXml renderInfo = new RenderInfoGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return renderInfo;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -500,6 +520,10 @@ public class ColorInfoTableGltfXml
     public static ColorInfoTableGltfXml ParseXml(XmlReader reader)
     {
         ColorInfoTableGltfXml colorTable = new ColorInfoTableGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return colorTable;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -580,6 +604,10 @@ public class EdgeGltfXml
     public static EdgeGltfXml ParseXml(XmlReader reader)
     {
         EdgeGltfXml edge = new EdgeGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return edge;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -656,6 +684,10 @@ public class LineGltfXml
     public static LineGltfXml ParseXml(XmlReader reader)
     {
         LineGltfXml line = new LineGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return line;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -747,6 +779,10 @@ public class CircleGltfXml
     public static CircleGltfXml ParseXml(XmlReader reader)
     {
         CircleGltfXml circle = new CircleGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return circle;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -887,6 +923,10 @@ public class EllipseGltfXml
     public static EllipseGltfXml ParseXml(XmlReader reader)
     {
         EllipseGltfXml ellipse = new EllipseGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return ellipse;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -980,6 +1020,10 @@ public class CurveTftGltfXml
     public static CurveTftGltfXml ParseXml(XmlReader reader)
     {
         CurveTftGltfXml curveTft = new CurveTftGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return curveTft;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -1019,6 +1063,10 @@ public class PolylineGltfXml
     public static PolylineGltfXml ParseXml(XmlReader reader)
     {
         PolylineGltfXml polyline = new PolylineGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return polyline;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -1091,6 +1139,10 @@ public class HyperbolaGltfXml
     public static HyperbolaGltfXml ParseXml(XmlReader reader)
     {
         HyperbolaGltfXml hyperbola = new HyperbolaGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return hyperbola;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
@@ -1188,6 +1240,10 @@ public class ParabolaGltfXml
     public static ParabolaGltfXml ParseXml(XmlReader reader)
     {
         ParabolaGltfXml parabola = new ParabolaGltfXml();
+        if (reader.IsEmptyElement)
+        {
+            return parabola;
+        }
         var outerDepth = reader.Depth;
         while (reader.Depth == outerDepth)
         {
