@@ -85,10 +85,12 @@ namespace Program.Tests.Shared {
         }
 
         // steel-cube's assembly with an empty metadata list (<MetaDatas />) on its top component before its parts, or with an empty
-        // metadata (<MetaData />) in a list before the part's colour, as published: what follows is still read and the part gets its colour.
+        // metadata (<MetaData />) or an empty value (<Value />) in a list before the part's colour, as published: what follows is
+        // still read and the part gets its colour.
         [Theory]
         [InlineData("<ID>0</ID>", "<ID>0</ID>\n    <MetaDatas />")]
         [InlineData("<Color>1</Color>", "<MetaDatas><MetaData /></MetaDatas>\n        <Color>1</Color>")]
+        [InlineData("<Color>1</Color>", "<MetaDatas><MetaData><Title>Part number</Title><Value /></MetaData></MetaDatas>\n        <Color>1</Color>")]
         public void AnEmptyListInTheAssemblyLeavesThePartsAfterItRead(string text, string replacement) {
             using var s = new Servers();
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
