@@ -31,8 +31,17 @@ namespace Program.Tests.Preview {
         [Fact]
         public void SequencePlaysStepByStepAndEndsWithItsPopup() {
             using var s = new Servers();
+            // The second step raises the cube by 2; back on the first step it stands where it was
+            string player = "players/" + Play.SampleId(s);
+            string path = player + "/sequences/" + JsonDocument.Parse(Play.Api(s, HttpMethod.Get, player)).RootElement.GetProperty("sequences")[0].GetProperty("id");
+            var sequence = System.Text.Json.Nodes.JsonNode.Parse(Play.Api(s, HttpMethod.Get, path));
+            sequence["steps"][1]["Scene3D"] = "<Objects3D><Object3D><Id /><Name>0/Cube</Name><HashName>1201790785</HashName></Object3D></Objects3D><Animations><BasicAnimation>"
+                + "<Delay>0</Delay><IdHashObject>1201790785</IdHashObject><Duration>1</Duration><Type>To</Type><Target>transform</Target><Property>localPositionY</Property>"
+                + "<Value>2</Value><State>play</State><EaseType>Linear</EaseType><LoopType>Restart</LoopType><LoopCount>1</LoopCount></BasicAnimation></Animations><VersionNumber>1.5</VersionNumber>";
+            Play.Api(s, HttpMethod.Put, path, sequence.ToJsonString());
             Play.Preview();
             ModelScene scene = Play.PlaySampleSequence(s);
+            Transform cube = GameObject.Find("SceneObjects/0/Cube").transform;
             var footer = Play.Find<Footer3DViewPreview>();
             Assert.NotNull(Play.Find<Header3DViewPreview>());
             Assert.Equal("Overview", Play.StepTitle());
@@ -40,6 +49,13 @@ namespace Program.Tests.Preview {
             footer.OnClickNextButton();
             Assert.True(Play.Until(() => Play.StepTitle() == "Detail"));
             Assert.Equal(1, scene.GetCurrentPOIindex());
+            Assert.True(Play.Until(() => Mathf.Abs(cube.position.y - 2f) < 0.001f, 120));
+            footer.OnClickPreviousButton();
+            Assert.True(Play.Until(() => Play.StepTitle() == "Overview"));
+            EngineHost.RunFrames(60);
+            Assert.Equal(0f, cube.position.y, 3);
+            footer.OnClickNextButton();
+            Assert.True(Play.Until(() => Play.StepTitle() == "Detail" && Mathf.Abs(cube.position.y - 2f) < 0.001f, 120));
             footer.OnClickOnPauseButton();
             Assert.True(ModelPreview.Instance.IsPausedScene());
             footer.OnClickOnPlayButton();

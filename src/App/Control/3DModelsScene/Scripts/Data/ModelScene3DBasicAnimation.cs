@@ -406,7 +406,9 @@ public class ModelScene3DBasicAnimation : ModelScene3DAnimation
     {
         if (m_property != BasicAnimProperty.color && m_property != BasicAnimProperty.visibility)
         {
+            Rewind();
             m_animation.Kill();
+            m_animation = null;
         }else
         {
             UpdateMaterial(MaterialState.Rewind);
