@@ -11,6 +11,16 @@ namespace Program.Tests.Preview {
     public class PreviewSequenceTests {
         static string Text(object view, string field) => Play.Field<Component>(view, field).GetComponent<TextMeshProUGUI>().text;
 
+        // The sample sequence's step on the server holds the cube and one animation of it, given by its timing and value elements.
+        static void AnimateCubeInStep(Servers s, int step, string animation) {
+            string player = "players/" + Play.SampleId(s);
+            string path = player + "/sequences/" + JsonDocument.Parse(Play.Api(s, HttpMethod.Get, player)).RootElement.GetProperty("sequences")[0].GetProperty("id");
+            var sequence = System.Text.Json.Nodes.JsonNode.Parse(Play.Api(s, HttpMethod.Get, path));
+            sequence["steps"][step]["Scene3D"] = "<Objects3D><Object3D><Id /><Name>0/Cube</Name><HashName>1201790785</HashName></Object3D></Objects3D><Animations><BasicAnimation>"
+                + "<IdHashObject>1201790785</IdHashObject><State>play</State>" + animation + "</BasicAnimation></Animations><VersionNumber>1.5</VersionNumber>";
+            Play.Api(s, HttpMethod.Put, path, sequence.ToJsonString());
+        }
+
         [Fact]
         public void SequencesPageShowsHeaderAndCardsAndLeadsToTheExternalViewer() {
             using var s = new Servers();
@@ -32,13 +42,8 @@ namespace Program.Tests.Preview {
         public void SequencePlaysStepByStepAndEndsWithItsPopup() {
             using var s = new Servers();
             // The second step raises the cube by 2; back on the first step it stands where it was
-            string player = "players/" + Play.SampleId(s);
-            string path = player + "/sequences/" + JsonDocument.Parse(Play.Api(s, HttpMethod.Get, player)).RootElement.GetProperty("sequences")[0].GetProperty("id");
-            var sequence = System.Text.Json.Nodes.JsonNode.Parse(Play.Api(s, HttpMethod.Get, path));
-            sequence["steps"][1]["Scene3D"] = "<Objects3D><Object3D><Id /><Name>0/Cube</Name><HashName>1201790785</HashName></Object3D></Objects3D><Animations><BasicAnimation>"
-                + "<Delay>0</Delay><IdHashObject>1201790785</IdHashObject><Duration>1</Duration><Type>To</Type><Target>transform</Target><Property>localPositionY</Property>"
-                + "<Value>2</Value><State>play</State><EaseType>Linear</EaseType><LoopType>Restart</LoopType><LoopCount>1</LoopCount></BasicAnimation></Animations><VersionNumber>1.5</VersionNumber>";
-            Play.Api(s, HttpMethod.Put, path, sequence.ToJsonString());
+            AnimateCubeInStep(s, 1, "<Delay>0</Delay><Duration>1</Duration><Type>To</Type><Target>transform</Target><Property>localPositionY</Property>"
+                + "<Value>2</Value><EaseType>Linear</EaseType><LoopType>Restart</LoopType><LoopCount>1</LoopCount>");
             Play.Preview();
             ModelScene scene = Play.PlaySampleSequence(s);
             Transform cube = GameObject.Find("SceneObjects/0/Cube").transform;
@@ -85,13 +90,8 @@ namespace Program.Tests.Preview {
         public void SlideshowFromTheOptionsMovesOnAfterTheStepTimeAndLoops() {
             using var s = new Servers();
             // The first step's cube blinks without end (loop count -1) from 12 s on, 3 s a blink: the step stays 12 + 3 + 2 = 17 s
-            string player = "players/" + Play.SampleId(s);
-            string path = player + "/sequences/" + JsonDocument.Parse(Play.Api(s, HttpMethod.Get, player)).RootElement.GetProperty("sequences")[0].GetProperty("id");
-            var sequence = System.Text.Json.Nodes.JsonNode.Parse(Play.Api(s, HttpMethod.Get, path));
-            sequence["steps"][0]["Scene3D"] = "<Objects3D><Object3D><Id /><Name>0/Cube</Name><HashName>1201790785</HashName></Object3D></Objects3D><Animations><BasicAnimation>"
-                + "<Delay>12</Delay><IdHashObject>1201790785</IdHashObject><Duration>3</Duration><Type>To</Type><Target>material</Target><Property>color</Property>"
-                + "<Value>1;1;0;1</Value><State>play</State><EaseType>InOutSine</EaseType><LoopType>Yoyo</LoopType><LoopCount>-1</LoopCount></BasicAnimation></Animations><VersionNumber>1.5</VersionNumber>";
-            Play.Api(s, HttpMethod.Put, path, sequence.ToJsonString());
+            AnimateCubeInStep(s, 0, "<Delay>12</Delay><Duration>3</Duration><Type>To</Type><Target>material</Target><Property>color</Property>"
+                + "<Value>1;1;0;1</Value><EaseType>InOutSine</EaseType><LoopType>Yoyo</LoopType><LoopCount>-1</LoopCount>");
             Play.Preview();
             ModelScene scene = Play.PlaySampleSequence(s);
             Play.Find<Header3DViewPreview>().OnClickOnOptionsButton();
