@@ -91,7 +91,7 @@ namespace Program.Tests.Shared {
         [InlineData("<ID>0</ID>", "<ID>0</ID>\n    <MetaDatas />")]
         [InlineData("<Color>1</Color>", "<MetaDatas><MetaData /></MetaDatas>\n        <Color>1</Color>")]
         [InlineData("<Color>1</Color>", "<MetaDatas><MetaData><Title>Part number</Title><Value /></MetaData></MetaDatas>\n        <Color>1</Color>")]
-        public void AnEmptyListInTheAssemblyLeavesThePartsAfterItRead(string text, string replacement) {
+        public void AnEmptyElementInTheAssemblyLeavesWhatFollowsItRead(string text, string replacement) {
             using var s = new Servers();
             string seed = Path.Combine(Application.dataPath, "../../stubs/Backend/seed/files");
             string xml = File.ReadAllText(Path.Combine(seed, "steel-cube-assembly.xml")).Replace(text, replacement);
